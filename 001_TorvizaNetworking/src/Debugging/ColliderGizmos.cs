@@ -1,0 +1,17 @@
+using UnityEngine;
+
+namespace Torviza.Networking.Debugging
+	{
+	public static class ColliderGizmos
+		{
+		///////////////////////////////////////////////////////////////////////////////
+		public static void DrawWireCapsule( Vector3 _pos, Quaternion _rot, float _radius, float _height, Color _color )
+			{
+			}
+
+		///////////////////////////////////////////////////////////////////////////////
+		public static void DrawWireCollider( Collider c, Color color )
+			{
+			}
+		}
+	}

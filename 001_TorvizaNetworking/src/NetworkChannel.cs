@@ -1,0 +1,142 @@
+using System;
+using System.Collections.Generic;
+using System.Runtime.InteropServices;
+using UnityEngine;
+
+namespace Torviza.Networking
+{
+	[Serializable]
+	[StructLayout(LayoutKind.Sequential, Pack = 1)]
+	public struct NetworkChannel : IConvertible
+	{
+		public static class Internal
+		{
+			internal static readonly NetworkChannel None = new NetworkChannel(0);
+			internal static readonly NetworkChannel Disconnect = new NetworkChannel(1);
+			internal static readonly NetworkChannel Ping = new NetworkChannel(2);
+			internal static readonly NetworkChannel SessionData = new NetworkChannel(3);
+
+			internal static readonly int Count = 4;
+		}
+		
+		[SerializeField] private byte value;
+
+		private NetworkChannel(byte value)
+		{
+			this.value = value;
+		}
+		
+		public static implicit operator NetworkChannel(byte b)
+		{
+			return new NetworkChannel(b);
+		}
+
+		public static implicit operator byte(NetworkChannel n)
+		{
+			return n.value;
+		}
+
+		public override int GetHashCode()
+		{
+			return value.GetHashCode();
+		}
+
+		private static List<NetworkChannel> all;
+		public static NetworkChannel RegisterChannel()
+		{
+			all ??= new List<NetworkChannel>();
+			int value = Internal.Count + all.Count;
+			var channel = new NetworkChannel((byte)value);
+			all.Add(channel);
+			return channel;
+		}
+
+
+        #region interface implementations
+        TypeCode IConvertible.GetTypeCode()
+        {
+            return value.GetTypeCode();
+        }
+
+        bool IConvertible.ToBoolean(IFormatProvider provider)
+        {
+            return ((IConvertible) value).ToBoolean(provider);
+        }
+
+        byte IConvertible.ToByte(IFormatProvider provider)
+        {
+            return ((IConvertible) value).ToByte(provider);
+        }
+
+        char IConvertible.ToChar(IFormatProvider provider)
+        {
+            return ((IConvertible) value).ToChar(provider);
+        }
+
+        DateTime IConvertible.ToDateTime(IFormatProvider provider)
+        {
+            return ((IConvertible) value).ToDateTime(provider);
+        }
+
+        decimal IConvertible.ToDecimal(IFormatProvider provider)
+        {
+            return ((IConvertible) value).ToDecimal(provider);
+        }
+
+        double IConvertible.ToDouble(IFormatProvider provider)
+        {
+            return ((IConvertible) value).ToDouble(provider);
+        }
+
+        short IConvertible.ToInt16(IFormatProvider provider)
+        {
+            return ((IConvertible) value).ToInt16(provider);
+        }
+
+        int IConvertible.ToInt32(IFormatProvider provider)
+        {
+            return ((IConvertible) value).ToInt32(provider);
+        }
+
+        long IConvertible.ToInt64(IFormatProvider provider)
+        {
+            return ((IConvertible) value).ToInt64(provider);
+        }
+
+        sbyte IConvertible.ToSByte(IFormatProvider provider)
+        {
+            return ((IConvertible) value).ToSByte(provider);
+        }
+
+        float IConvertible.ToSingle(IFormatProvider provider)
+        {
+            return ((IConvertible) value).ToSingle(provider);
+        }
+
+        string IConvertible.ToString(IFormatProvider provider)
+        {
+            return ((IConvertible) value).ToString(provider);
+        }
+
+        object IConvertible.ToType(Type conversionType, IFormatProvider provider)
+        {
+            return ((IConvertible) value).ToType(conversionType, provider);
+        }
+
+        ushort IConvertible.ToUInt16(IFormatProvider provider)
+        {
+            return ((IConvertible) value).ToUInt16(provider);
+        }
+
+        uint IConvertible.ToUInt32(IFormatProvider provider)
+        {
+            return ((IConvertible) value).ToUInt32(provider);
+        }
+
+        ulong IConvertible.ToUInt64(IFormatProvider provider)
+        {
+            return ((IConvertible) value).ToUInt64(provider);
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,45 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace Torviza.Networking.Physics.Monitors {
+    internal class ColliderMonitor : ComponentMonitor<Collider> {
+        Rigidbody rb;
+        Dictionary<int, ColliderPropertyMonitor> properties;
+
+        public event OnPropertyModified<Collider, bool> OnIsTriggerModified;
+
+        void CreateColliderPropertyMonitor(Collider col) {
+            properties.Add(col.GetInstanceID(), new ColliderPropertyMonitor(col));
+        }
+
+        protected override void OnComponentAdded(Collider added) {
+            CreateColliderPropertyMonitor(added);
+        }
+
+        protected override void OnComponentRemoved(int instanceId) {
+            properties.Remove(instanceId);
+        }
+
+        protected override bool PostRefresh() {
+            bool modified = false;
+            foreach (var property in properties.Values) {
+                if (property.IsTrigger.Refresh()) {
+                    OnIsTriggerModified?.Invoke(property.Collider, property.IsTrigger.Previous, property.IsTrigger.Current);
+
+                    modified = true;
+                }
+            }
+            return modified;
+        }
+
+        class ColliderPropertyMonitor {
+            public Collider Collider { get; }
+            public PropertyMonitor<Collider, bool> IsTrigger { get; }
+
+            public ColliderPropertyMonitor(Collider col) {
+                Collider = col;
+                IsTrigger = new PropertyMonitor<Collider, bool>(Collider, () => col.isTrigger);
+            }
+        }
+    }
+}

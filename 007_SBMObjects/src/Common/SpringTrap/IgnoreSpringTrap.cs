@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace SBM.Objects.Common.SpringTrap
+{
+    public class IgnoreSpringTrap : MonoBehaviour
+    {
+    }
+}

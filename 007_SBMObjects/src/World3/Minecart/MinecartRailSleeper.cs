@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace SBM.Objects.World3.Minecart
+{
+
+    public class MinecartRailSleeper : MonoBehaviour
+	{
+	}
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace SBM.Objects.World5.Scaffolding
+{
+    public class ScaffoldPipeSingle : MonoBehaviour
+    {
+
+    }
+}

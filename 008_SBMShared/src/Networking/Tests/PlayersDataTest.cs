@@ -1,0 +1,33 @@
+using Torviza.Networking;
+using SBM.Shared.Networking.Data;
+using UnityEngine;
+
+namespace SBM.Shared.Networking.Tests
+{
+    [ExecuteInEditMode]
+    public class PlayersDataTest : MonoBehaviour
+    {
+        [SerializeField] private PlayersData input;
+        [SerializeField] private PlayersData output;
+        [SerializeField] private byte[] bytes = new byte[1024];
+        Serializer inputSer;
+        Serializer outputSer;
+
+        private void OnEnable()
+        {   
+            input = ScriptableObject.CreateInstance<PlayersData>();
+            output = ScriptableObject.CreateInstance<PlayersData>();
+
+            inputSer = new();
+            outputSer = new();
+        }
+
+        private void Update()
+        {
+            inputSer.SetTarget(bytes);
+            ((ISerializer)inputSer).Serialize(input);
+            outputSer.SetTarget(bytes);
+            ((IDeserializer)outputSer).Deserialize(output);
+        }
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+using SBM.Shared;
+
+namespace SBM.Shared
+{
+	public class PlayerHeadband : MonoBehaviour
+	{
+	}
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace SBM.Shared
+{
+	public class PlayerKickScanIgnore : MonoBehaviour
+	{
+	}
+}

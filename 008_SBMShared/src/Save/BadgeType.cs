@@ -1,0 +1,10 @@
+namespace SBM.Shared.Save
+{
+    public enum BadgeType
+    {
+        Completion,
+        CoopCompletion,
+        Carrot,
+        TimeAttack
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace SBM.Shared.Utilities.Pool
+{
+    public interface IPoolable {
+		void Clear();
+	}
+}

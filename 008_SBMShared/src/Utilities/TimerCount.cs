@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace SBM.Shared.Utilities
+{
+    [System.Serializable]
+    public enum TimerCount
+    {
+        Up,
+        Down
+    }
+}

@@ -1,0 +1,10 @@
+namespace SBM.UI.Utilities.Transitioner
+{
+	
+	[System.Serializable]
+	public enum Trans
+	{
+		In,
+		Out,
+	}
+}
