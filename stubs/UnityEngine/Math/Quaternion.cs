@@ -16,6 +16,12 @@ namespace UnityEngine
 
         public Quaternion(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
 
+        public float this[int index] => index switch
+        {
+            0 => x, 1 => y, 2 => z, 3 => w,
+            _ => throw new IndexOutOfRangeException("Invalid Quaternion index!")
+        };
+
         public static Quaternion identity => new Quaternion(0f, 0f, 0f, 1f);
 
         public static Quaternion operator *(Quaternion lhs, Quaternion rhs) => new Quaternion(
