@@ -96,8 +96,9 @@ namespace UnityEngine
                 float m10 = 2f * (q.x * q.y + q.w * q.z), m11 = 1f - 2f * (q.x * q.x + q.z * q.z);
                 float m12 = 2f * (q.y * q.z - q.w * q.x);
                 float m00 = 1f - 2f * (q.y * q.y + q.z * q.z), m20 = 2f * (q.x * q.z - q.w * q.y);
-                float ex = (float)Math.Asin(Mathf.Clamp(-m12, -1f, 1f)), ey, ez;
-                if (Math.Abs(m12) < 0.9999f)
+                float cx = (float)Math.Sqrt(m10 * m10 + m11 * m11);
+                float ex = (float)Math.Atan2(-m12, cx), ey, ez;
+                if (cx > 1E-03f)
                 {
                     ey = (float)Math.Atan2(m02, m22);
                     ez = (float)Math.Atan2(m10, m11);

@@ -46,7 +46,6 @@ namespace UnityEngine
         public void Normalize() => this = Normalize(this);
 
         public static float Magnitude(Vector3 vector) => vector.magnitude;
-        public static float SqrMagnitude(Vector3 vector) => vector.sqrMagnitude;
 
         public static Vector3 Normalize(Vector3 value)
         {
