@@ -76,7 +76,7 @@ namespace SBM.Objects.Items
                     // Playing systems are detached so their particles can finish after this object
                     // is destroyed.
                     ps.DetachFromParent(true, ParticleSystemStopAction.Destroy);
-                    ps.gameObject.layer = LayerHelper.LayerHelper.DefaultLayer;
+                    ps.gameObject.layer = Torviza.Utilities.LayerHelper.LayerHelper.DefaultLayer;
                 }
             }
 

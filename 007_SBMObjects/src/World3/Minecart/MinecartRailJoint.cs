@@ -76,7 +76,7 @@ namespace SBM.Objects.World3.Minecart
             rail = null;
 
             // Raycast for tracks
-            var n = Physics.RaycastNonAlloc(RailCheckPos, -transform.parent.up, railCheckHits, railCheckDistanceMax, (int)LayerHelper.LayerHelper.DefaultMask, QueryTriggerInteraction.Ignore);
+            var n = Physics.RaycastNonAlloc(RailCheckPos, -transform.parent.up, railCheckHits, railCheckDistanceMax, (int)Torviza.Utilities.LayerHelper.LayerHelper.DefaultMask, QueryTriggerInteraction.Ignore);
             for (int i = 0; i < n; i++)
             {
                 var _rail = railCheckHits[i].collider.GetComponent<MinecartRail>();

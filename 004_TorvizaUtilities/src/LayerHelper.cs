@@ -1,0 +1,25 @@
+using UnityEngine;
+
+namespace Torviza.Utilities.LayerHelper
+{
+    public static class LayerHelper
+    {
+        public static readonly int DefaultLayer = LayerMask.NameToLayer("Default");
+        public static readonly int HiddenLayer = LayerMask.NameToLayer("Hidden");
+        /// <summary>
+        /// Only the default layer, so hidden objects are left out of queries that use it.
+        /// </summary>
+        public static readonly int DefaultMask = 1 << DefaultLayer;
+
+        /// <summary>
+        /// Moves the object and all its children to the hidden layer, or back to the default layer.
+        /// </summary>
+        public static void SetHidden(this GameObject g, bool hidden)
+        {
+            foreach (var t in g.GetComponentsInChildren<Transform>(true))
+            {
+                t.gameObject.layer = hidden ? HiddenLayer : DefaultLayer;
+            }
+        }
+    }
+}
