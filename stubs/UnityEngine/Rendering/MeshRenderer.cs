@@ -1,0 +1,7 @@
+// Stand-in for Unity's MeshRenderer: a Renderer.
+namespace UnityEngine
+{
+    public partial class MeshRenderer : Renderer
+    {
+    }
+}
