@@ -29,7 +29,7 @@ namespace Torviza.Utilities
 				{
 					var worldPoint = meshFilter.transform.TransformPoint(meshFilter.mesh.vertices[vertexIdx]);
 					// Expects one normal per vertex index.
-					Gizmos.DrawLine(worldPoint, worldPoint + meshFilter.mesh.normals[vertexIdx] * DebugNormalsLength);
+					Gizmos.DrawLine(worldPoint, worldPoint + meshFilter.transform.TransformDirection(meshFilter.mesh.normals[vertexIdx]) * DebugNormalsLength);
 				}
 			}
 		}
