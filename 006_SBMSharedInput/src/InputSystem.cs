@@ -259,7 +259,7 @@ namespace SBM.Shared.Input
         public static void VibrateController(int inputDeviceIndex, float level_L, float duration_L, float level_R,
             float duration_R)
         {
-            if (!VibrationSetting[inputDeviceIndex])
+            if (!Torviza.Settings.Settings.Controllers[inputDeviceIndex].Vibration.GetValue())
                 return;
                 
             var player = ReInput.players.GetPlayer(inputDeviceIndex);
