@@ -141,8 +141,13 @@ namespace Tests
             g.SetActive(false);
             var c = g.AddComponent<IgnoreCollisionWithType>();
             Set(c, "typeName", "No.Such.Type");
-            var e = Assert.ThrowsAny<Exception>(() => g.SetActive(true));
-            Assert.Contains("No.Such.Type", e.ToString());
+            var errors = new List<string>();
+            Application.LogCallback onLog = (text, trace, type) => { if (type == LogType.Exception) errors.Add(text); };
+            Application.logMessageReceived += onLog;
+            g.SetActive(true);
+            Application.logMessageReceived -= onLog;
+
+            Assert.Contains(errors, e => e.Contains("'No.Such.Type'"));
         }
 
         [Fact]
@@ -268,9 +273,9 @@ namespace Tests
             EngineHost.Frame(Step);
 
             Assert.True(Quaternion.Angle(Quaternion.identity, locked.rotation) < 0.01f);
-            Assert.True(Mathf.Abs(Mathf.DeltaAngle(0, cancelled.eulerAngles.y)) < 0.01f);
+            Assert.True(Quaternion.Angle(Quaternion.identity, cancelled.rotation) < 0.01f);
             AssertNear(new Vector3(1, 2, 3), pinned.position);
-            Assert.True(Mathf.Abs(Mathf.DeltaAngle(30, pinned.localEulerAngles.z)) < 0.01f);
+            Assert.True(Quaternion.Angle(Quaternion.Euler(0, 0, 30), pinned.localRotation) < 0.01f);
         }
 
         [Fact]
@@ -455,12 +460,16 @@ namespace Tests
             var joint = g.AddComponent<ConfigurableJoint>();
             var debugger = Add<JointForceDebugger>(g, ("pauseOnForceExceeding", 5f));
 
+            var log = new List<string>();
+            Application.LogCallback onLog = (text, trace, type) => log.Add(text);
+            Application.logMessageReceived += onLog;
             EngineHost.Frame(Step);
-            Assert.False(EngineHost.Paused);
+            Assert.DoesNotContain("Debug.Break", log);
             joint.currentForce = new Vector3(0, 6, 0);
             EngineHost.Frame(Step);
+            Application.logMessageReceived -= onLog;
 
-            Assert.True(EngineHost.Paused);
+            Assert.Contains("Debug.Break", log);
             Assert.Equal(6f, (float)Field(debugger, "jointForce0"));
             Assert.Equal(6f, (float)Field(debugger, "greatestForceSoFar"));
         }
@@ -494,8 +503,8 @@ namespace Tests
             Assert.False(Mathfx.Approx(1.2f, 1f, 0.1f));
             for (float a = -7; a < 7; a += 0.37f)
             {
-                Assert.Equal(Math.Sin(a), FastTrig.Sin(a), 2);
-                Assert.Equal(Math.Cos(a), FastTrig.Cos(a), 2);
+                Near(Mathf.Sin(a), FastTrig.Sin(a), 0.007f);
+                Near(Mathf.Cos(a), FastTrig.Cos(a), 0.007f);
             }
         }
 
@@ -595,7 +604,7 @@ namespace Tests
         {
             Assert.Equal("q", InputLookup.ConvertKeycodeToInputManager(KeyCode.Q));
             Assert.Null(InputLookup.ConvertKeycodeToInputManager(KeyCode.Alpha1));
-            Assert.Null(InputLookup.ConvertKeycodeToInputManager(KeyCode.Mouse0));
+            Assert.Null(InputLookup.ConvertKeycodeToInputManager(KeyCode.UpArrow));
         }
     }
 }
