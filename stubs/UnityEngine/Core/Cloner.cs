@@ -27,7 +27,7 @@ namespace UnityEngine
                 for (var t = type; t != null && t != typeof(object); t = t.BaseType)
                     foreach (var f in t.GetFields(Flags))
                     {
-                        if (f.IsNotSerialized || f.IsLiteral || f.IsDefined(typeof(CompilerGeneratedAttribute)) && !IsEngine(t)) continue;
+                        if (f.IsDefined(typeof(NonSerializedAttribute)) || f.IsLiteral || f.IsDefined(typeof(CompilerGeneratedAttribute)) && !IsEngine(t)) continue;
                         if (IsEngine(t) ? f.IsInitOnly && f.FieldType.IsClass && !typeof(Object).IsAssignableFrom(f.FieldType) : (!f.IsPublic && !f.IsDefined(typeof(SerializeField))) || f.IsInitOnly || !IsSerializable(f.FieldType)) continue;
                         list.Add(f);
                     }

@@ -31,7 +31,8 @@ namespace UnityEngine
 
         public static bool QuitRequested { get; internal set; }
 
-        // Destroys everything immediately and clears scenes, resources, time, coroutines, registrations and the quit flag.
+        // Destroys everything immediately and clears scenes, resources, time, coroutines, registrations and the quit flag;
+        // installs the main-thread SynchronizationContext on the calling thread (the loop's thread from then on).
         public static void Reset()
         {
             foreach (var o in s_Objects.ToArray())
@@ -40,6 +41,7 @@ namespace UnityEngine
             s_Objects.Clear(); s_Components.Clear(); s_Coroutines.Clear(); s_Invokes.Clear();
             s_PendingDestroy.Clear(); s_PendingOps.Clear(); s_Resources.Clear();
             s_Context.Clear();
+            SynchronizationContext.SetSynchronizationContext(s_Context);
             SceneManager.ResetScenes();
             Time.ResetTime();
             Physics.ResetPhysics();
@@ -64,9 +66,7 @@ namespace UnityEngine
 
         public static void Boot()
         {
-            var prev = SynchronizationContext.Current;
             SynchronizationContext.SetSynchronizationContext(s_Context);
-            try
             {
                 LoadPluginAssemblies();
                 var methods = AppDomain.CurrentDomain.GetAssemblies().Where(ReferencesEngine)
@@ -87,7 +87,6 @@ namespace UnityEngine
                 if (SceneManager.s_BuildScenes.Count > 0) SceneManager.LoadNow(SceneManager.s_BuildScenes[0], LoadSceneMode.Single);
                 Run(RuntimeInitializeLoadType.AfterSceneLoad);
             }
-            finally { SynchronizationContext.SetSynchronizationContext(prev); }
         }
 
         static bool ReferencesEngine(Assembly a) => a.GetReferencedAssemblies().Any(n => n.Name == "UnityEngine");
@@ -114,7 +113,6 @@ namespace UnityEngine
 
         public static void Frame(float deltaTime)
         {
-            var prev = SynchronizationContext.Current;
             SynchronizationContext.SetSynchronizationContext(s_Context);
             s_InFrame = true;
             try
@@ -146,7 +144,6 @@ namespace UnityEngine
             finally
             {
                 s_InFrame = false;
-                SynchronizationContext.SetSynchronizationContext(prev);
             }
         }
 
@@ -387,5 +384,14 @@ namespace UnityEngine
             QuitRequested = true;
             SendToAll("OnApplicationQuit");
         }
+    }
+}
+
+namespace UnityEngine
+{
+    public static partial class EngineHost
+    {
+        // The physics engine's part, played by the run: hands contacts to Physics.ContactModifyEvent.
+        public static void ModifyContacts(params ModifiableContactPair[] pairs) => Physics.RaiseContactModify(pairs);
     }
 }

@@ -59,11 +59,4 @@ namespace UnityEngine
 
         public static void print(object message) => Debug.Log(message);
     }
-
-    public partial class UnityException : Exception
-    {
-        public UnityException() { }
-        public UnityException(string message) : base(message) { }
-        public UnityException(string message, Exception inner) : base(message, inner) { }
-    }
 }

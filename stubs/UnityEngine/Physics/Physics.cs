@@ -30,6 +30,7 @@ namespace UnityEngine
             queriesHitTriggers = true; autoSimulation = true;
             defaultSolverIterations = 6; defaultSolverVelocityIterations = 1;
             s_IgnoredPairs.Clear(); Array.Clear(s_IgnoredLayers, 0, s_IgnoredLayers.Length);
+            ContactModifyEvent = null; ContactModifyEventCCD = null;
         }
 
         static (int, int) Pair(Collider a, Collider b) { int x = a.GetInstanceID(), y = b.GetInstanceID(); return x < y ? (x, y) : (y, x); }
@@ -206,5 +207,21 @@ namespace UnityEngine
             => OverlapCapsuleAll(start, end, radius, layerMask, queryTriggerInteraction).Any();
 
         public static Vector3 ClosestPoint(Vector3 point, Collider collider, Vector3 position, Quaternion rotation) => collider.ClosestPoint(point);
+    }
+}
+
+namespace UnityEngine
+{
+    public static partial class Physics
+    {
+        public static event System.Action<PhysicsScene, Unity.Collections.NativeArray<ModifiableContactPair>> ContactModifyEvent;
+        public static event System.Action<PhysicsScene, Unity.Collections.NativeArray<ModifiableContactPair>> ContactModifyEventCCD;
+        public static PhysicsScene defaultPhysicsScene => default;
+
+        internal static void RaiseContactModify(ModifiableContactPair[] pairs)
+        {
+            var array = new Unity.Collections.NativeArray<ModifiableContactPair>(pairs, Unity.Collections.Allocator.Temp);
+            ContactModifyEvent?.Invoke(default, array);
+        }
     }
 }
