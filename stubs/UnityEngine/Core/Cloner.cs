@@ -102,8 +102,11 @@ namespace UnityEngine
             var go = new GameObject(src.name, true) { layer = src.layer, tag = src.tag, isStatic = src.isStatic };
             go.m_ActiveSelf = src.m_ActiveSelf;
             map[src] = go;
-            if (src.transform.GetType() != typeof(Transform)) go.ReplaceTransform((Transform)CreateUninitializedComponent(src.transform.GetType()));
-            EngineHost.Attach(go, go.transform);
+            if (src.transform.GetType() != typeof(Transform))
+            {
+                go.ReplaceTransform((Transform)CreateUninitializedComponent(src.transform.GetType()));
+                EngineHost.Attach(go, go.transform);
+            }
             map[src.transform] = go.transform;
             foreach (var c in src.m_Components)
             {
@@ -150,6 +153,13 @@ namespace UnityEngine
                 map[v] = copy;
                 foreach (var e in (IList)v) copy.Add(CloneValue(e, map, depth + 1));
                 return copy;
+            }
+            if (t.IsGenericType && t.Namespace == "System.Collections.Generic")
+            {
+                var args = t.GetGenericArguments();
+                var ctor = t.GetConstructor(new[] { args.Length == 2 ? typeof(IDictionary<,>).MakeGenericType(args) : typeof(IEnumerable<>).MakeGenericType(args) });
+                if (ctor == null) return v;
+                return map[v] = ctor.Invoke(new[] { v });
             }
             if (t.IsValueType)
             {

@@ -28,8 +28,8 @@ namespace UnityEngine
             m_Name = name ?? "";
             m_Scene = SceneManager.ActiveSceneHandle;
             m_Transform = new Transform();
-            m_Transform.m_GameObject = this;
             m_Components.Add(m_Transform);
+            EngineHost.Attach(this, m_Transform);
         }
 
         public Transform transform => m_Transform;

@@ -18,10 +18,11 @@ namespace UnityEngine
 
     public partial class Rigidbody : Component
     {
-        Vector3 m_Velocity, m_AngularVelocity, m_Force, m_Torque, m_VelocityChange, m_AngularChange;
-        Vector3? m_CenterOfMass, m_InertiaTensor, m_MovePosition;
-        Quaternion? m_MoveRotation;
-        bool m_Sleeping;
+        [NonSerialized] Vector3 m_Velocity, m_AngularVelocity, m_Force, m_Torque, m_VelocityChange, m_AngularChange;
+        [NonSerialized] Vector3? m_MovePosition;
+        [NonSerialized] Quaternion? m_MoveRotation;
+        [NonSerialized] bool m_Sleeping;
+        Vector3? m_CenterOfMass, m_InertiaTensor;
         float m_Mass = 1f;
 
         public float mass { get => m_Mass; set => m_Mass = Mathf.Max(value, 1e-7f); }
