@@ -50,6 +50,10 @@ namespace Tests
             return mesh;
         }
 
+        /// <summary>A contact as the physics engine reports it to the object of self.</summary>
+        static Collision Hit(Collider self, Collider other) =>
+            new Collision(other, default, default, new ContactPoint(other.transform.position, Vector3.up, self, other));
+
         static void Near(float expected, float actual, float tolerance = 0.05f) =>
             Assert.True(Mathf.Abs(expected - actual) < tolerance, $"expected {expected}, got {actual}");
 
@@ -85,8 +89,8 @@ namespace Tests
             var wall = new GameObject("wall") { isStatic = true }.AddComponent<BoxCollider>();
             Add<IgnoreCollision>(self, ("ignoreOnCollisionEnter", true), ("staticCollidersOnly", true));
 
-            self.SendMessage("OnCollisionEnter", new Collision(selfCol, moving));
-            self.SendMessage("OnCollisionEnter", new Collision(selfCol, wall));
+            self.SendMessage("OnCollisionEnter", Hit(selfCol, moving));
+            self.SendMessage("OnCollisionEnter", Hit(selfCol, wall));
             EngineHost.Frame(Step);
 
             Assert.False(Physics.GetIgnoreCollision(selfCol, moving));
@@ -126,8 +130,8 @@ namespace Tests
             // The type lives in another assembly, so it is found by the search over loaded assemblies.
             Add<IgnoreCollisionWithType>(self, ("typeName", "UnityEngine.Light"));
 
-            self.SendMessage("OnCollisionEnter", new Collision(selfCol, litCol));
-            self.SendMessage("OnCollisionEnter", new Collision(selfCol, plain));
+            self.SendMessage("OnCollisionEnter", Hit(selfCol, litCol));
+            self.SendMessage("OnCollisionEnter", Hit(selfCol, plain));
 
             Assert.True(Physics.GetIgnoreCollision(selfCol, litCol));
             Assert.False(Physics.GetIgnoreCollision(selfCol, plain));
@@ -163,7 +167,7 @@ namespace Tests
             redirector.d_OnCollisionEnter += c => entered = c;
             redirector.d_OnTriggerExit += c => triggered = c;
 
-            var hit = new Collision(col, other);
+            var hit = Hit(col, other);
             g.SendMessage("OnCollisionEnter", hit);
             g.SendMessage("OnTriggerExit", other);
 
