@@ -4,12 +4,15 @@ namespace Torviza.Utilities.LayerHelper
 {
     public static class LayerHelper
     {
-        public static readonly int DefaultLayer = LayerMask.NameToLayer("Default");
-        public static readonly int HiddenLayer = LayerMask.NameToLayer("Hidden");
+        /// <summary>
+        /// Layers by their names in the project's layer settings.
+        /// </summary>
+        public static int DefaultLayer => LayerMask.NameToLayer("Default");
+        public static int HiddenLayer => LayerMask.NameToLayer("Hidden");
         /// <summary>
         /// Only the default layer, so hidden objects are left out of queries that use it.
         /// </summary>
-        public static readonly int DefaultMask = 1 << DefaultLayer;
+        public static int DefaultMask => 1 << DefaultLayer;
 
         /// <summary>
         /// Moves the object and all its children to the hidden layer, or back to the default layer.
