@@ -40,7 +40,7 @@ namespace Torviza.Networking
         {
             if (splitNumber < 1 || splitNumber > this.buffers.Count)
                 return;
-            this.buffers[splitNumber - 1].Write(source, sourceStartIndex, count);
+            this.buffers[splitNumber - 1].Write(source, sourceStartIndex, count, 0);
         }
         
         public void Read(byte[] output, out int length)

@@ -355,7 +355,7 @@ namespace Torviza.Networking
             return true;
         }
 
-        private async void End()
+        internal async void End()
         {
             await EndAsync();
             return;

@@ -181,7 +181,7 @@ namespace SBM.Debug
             if (!Application.isEditor && !UnityEngine.Debug.isDebugBuild)
                 return;
 
-            NetworkSystem.HostSession(PlayerRoster.MAX_PLAYERS, SessionAccess.Private);
+            NetworkSystem.HostSession(PlayerRoster.MAX_PLAYERS, SessionAccess.InviteOnly);
         }
         static void timeoutEnabled(bool enabled)
         {

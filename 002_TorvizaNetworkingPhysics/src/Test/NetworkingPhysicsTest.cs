@@ -43,7 +43,7 @@ namespace Torviza.Networking.Physics.Test
 			if(host)
 			{
 				host = false;
-				Network.Session.Host(4, SessionAccess.kPublic);
+				Network.Session.Host(4, SessionAccess.Public);
 			}
 		}
 

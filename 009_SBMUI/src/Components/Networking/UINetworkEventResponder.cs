@@ -128,10 +128,10 @@ namespace SBM.UI.Components.Networking
 
                 switch (reason)
                 {
-                    case DisconnectReason.User:
+                    case DisconnectReason.ManualDisconnection:
                         onRemotePlayerManuallyDisconnected?.Invoke(index);
                         break;
-                    case DisconnectReason.TimeOut:
+                    case DisconnectReason.TimedOut:
                         onRemotePlayerTimedOut?.Invoke(index);
                         break;
                     case DisconnectReason.Session:
@@ -143,7 +143,7 @@ namespace SBM.UI.Components.Networking
                 {
                     onHostLeft?.Invoke();
 
-                    if (reason == DisconnectReason.TimeOut)
+                    if (reason == DisconnectReason.TimedOut)
                     {
                         onConnectionToHostTimedOut?.Invoke();
                     }

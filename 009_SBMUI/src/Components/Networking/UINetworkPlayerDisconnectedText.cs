@@ -118,7 +118,7 @@ namespace SBM.UI.Components.Networking
         private void SetTextPrefabDisconnectMessage(Text text, string username, DisconnectReason disconnectReason)
         {
             string displayText = "";
-            if (disconnectReason == DisconnectReason.TimeOut)
+            if (disconnectReason == DisconnectReason.TimedOut)
             {
                 displayText = locString_PlayerTimedOut.GetLocalizedString().Replace(locString_PlayerTimedOut_ReplaceStr, username);
             }

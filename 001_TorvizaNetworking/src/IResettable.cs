@@ -1,0 +1,12 @@
+namespace Torviza.Networking
+{
+	public interface IResettable
+	{
+		void Reset();
+	}
+
+	public interface ICopyable<T>
+	{
+		void CopyFrom(T other);
+	}
+}
