@@ -1,0 +1,92 @@
+// The second process of the networking tests: a game that finds the host's lobby, joins it from the
+// "+connect_lobby <id>" argument, exchanges TestMessages on the channel given, waits for an invite and leaves.
+// Arguments: <channel> <value filter> +connect_lobby <lobby id>
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+using Torviza.Networking;
+using Torviza.Networking.Steam;
+using UnityEngine;
+
+namespace Tests.Networking
+{
+    public class TestMessage : NetworkData
+    {
+        public int Value;
+        protected override void Serialize(ISerializer ser) => ser.Write(Value);
+        protected override void Deserialize(IDeserializer deser) => Value = deser.Read<int>();
+    }
+
+    public static class Peer
+    {
+        // Runs frames in real time until the condition holds; false on timeout.
+        public static bool RunUntil(Func<bool> done, float seconds)
+        {
+            var clock = Stopwatch.StartNew();
+            while (!done())
+            {
+                if (clock.Elapsed.TotalSeconds > seconds) return false;
+                EngineHost.Frame();
+                Thread.Sleep(5);
+            }
+            return true;
+        }
+
+#if NETWORKING_PEER
+        public static int Main(string[] args)
+        {
+            NetworkChannel channel = byte.Parse(args[0]);
+            int run = int.Parse(args[1]);
+            EngineHost.Reset();
+            var service = new GameObject("Network").AddComponent<SteamService>();
+
+            var list = Network.Service.FetchSessionList(Region.Worldwide, true, new SessionQueryFilter("TestRun", Compare.EqualTo, run));
+            RunUntil(() => list.IsCompleted, 5);
+            Console.WriteLine("FOUND " + string.Join(",", list.Result ?? new NetworkSessionId[0]));
+
+            bool invited = false;
+            service.OnSessionInvitationReceived += () => invited = true;
+            service.AcceptPreLaunchInvitation();
+            if (!RunUntil(() => Network.Session.Exists && Network.Session.MemberCount == 2, 10)) return Fail("JOIN");
+            NetworkUserId host = Network.Session.HostId;
+            Console.WriteLine("JOINED " + host);
+
+            int received = 0;
+            SessionBase.Instance.SubscribeToReceiveEvent<TestMessage>(host, channel,
+                (sender, tick, data) => received = ((TestMessage)data).Value, false);
+            var message = ScriptableObject.CreateInstance<TestMessage>();
+            message.Value = 2;
+            if (!RunUntil(() =>
+                {
+                    Network.Session.Send(host, channel, message);
+                    return received == 1 && invited && Network.Session.GetMemberPing(host) > 0;
+                }, 10)) return Fail($"EXCHANGE received={received} invited={invited}");
+            Console.WriteLine("PING " + Network.Session.GetMemberPing(host));
+
+            var end = Network.Session.EndAsync();
+            RunUntil(() => end.IsCompleted && !Network.Session.Exists, 5);
+            Console.WriteLine("LEFT");
+            UnityEngine.Object.Destroy(service.gameObject);
+            EngineHost.Frame();
+            return 0;
+        }
+
+        private static int Fail(string what)
+        {
+            Console.WriteLine("FAILED " + what);
+            return 1;
+        }
+#endif
+
+        // The peer's program, built beside the tests by Peer.csproj.
+        public static string Program
+        {
+            get
+            {
+                var dir = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
+                return Path.Combine(dir.Parent.Parent.FullName, "peer", dir.Parent.Name, dir.Name, "NetworkingPeer.dll");
+            }
+        }
+    }
+}
