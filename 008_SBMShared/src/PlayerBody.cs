@@ -338,7 +338,7 @@ namespace SBM.Shared
             {
                 case PlayerRoster.Event.ProfileModified:
                     if (profile.PlayerNumber == Number)
-                        Agent.Type = profile.IsLocal ? AgentType.Authority : AgentType.Proxy;
+                        Agent.Type = profile.IsLocal ? AgentType.Local : AgentType.Remote;
                     break;
                 default:
                     break;
@@ -471,9 +471,9 @@ namespace SBM.Shared
         public void RefreshNetworkAgent()
         {
             Agent.DebugColor = colorDefault;
-            Agent.Type = AgentType.Authority;
+            Agent.Type = AgentType.Local;
             if (PlayerRoster.GetProfile(number).IsRemote)
-                Agent.Type = AgentType.Proxy;
+                Agent.Type = AgentType.Remote;
         }
 
         public BodyPart GetBodyPart(BodyPartType type)

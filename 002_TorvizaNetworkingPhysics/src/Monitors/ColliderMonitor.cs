@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Torviza.Networking.Physics.Utilities;
 using UnityEngine;
 
 namespace Torviza.Networking.Physics.Monitors {
@@ -7,6 +8,14 @@ namespace Torviza.Networking.Physics.Monitors {
         Dictionary<int, ColliderPropertyMonitor> properties;
 
         public event OnPropertyModified<Collider, bool> OnIsTriggerModified;
+
+        public ColliderMonitor(Rigidbody rb) : base(rb.gameObject, rb.GetChildColliders) {
+            this.rb = rb;
+            properties = new Dictionary<int, ColliderPropertyMonitor>();
+            foreach (var col in Components) {
+                CreateColliderPropertyMonitor(col);
+            }
+        }
 
         void CreateColliderPropertyMonitor(Collider col) {
             properties.Add(col.GetInstanceID(), new ColliderPropertyMonitor(col));

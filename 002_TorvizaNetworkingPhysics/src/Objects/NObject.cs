@@ -186,7 +186,7 @@ namespace Torviza.Networking.Physics.Objects
                     return prevPosition != transform.position;
                 }
 
-                return rb.IsSleeping();
+                return !rb.IsSleeping();
             }
         }
 
@@ -662,7 +662,10 @@ namespace Torviza.Networking.Physics.Objects
         internal void PushState(NObjectState newState)
         {
             pendingState.CopyFrom(newState);
-            nObjectsWithPendingStates.Add(this);
+            if (!nObjectsWithPendingStates.Contains(this))
+            {
+                nObjectsWithPendingStates.Add(this);
+            }
         }
 
         private void ApplyState(NObjectState newState)

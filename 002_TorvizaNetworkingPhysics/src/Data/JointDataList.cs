@@ -1,0 +1,10 @@
+using System;
+
+namespace Torviza.Networking.Physics.Data
+{
+    [Serializable]
+    public class JointDataList : RecycledList<JointData>
+    {
+        public JointDataList(int initialCapacity) : base(initialCapacity) { }
+    }
+}
