@@ -53,13 +53,21 @@ namespace Torviza.Networking.Physics
         [RuntimeInitializeOnLoadMethod]
         private static void Init()
         {
-            if (initialized) return;
+            if (!initialized)
+            {
+                initialized = true;
+                channel = NetworkChannel.RegisterChannel();
+                Network.Session.OnStart += Reset;
+                Network.Session.OnMemberJoined += SubscribeToMember;
+            }
 
-            initialized = true;
-            channel = NetworkChannel.RegisterChannel();
-            SceneManager.sceneLoaded += (scene, mode) => Reset();
-            Network.Session.OnStart += Reset;
-            Network.Session.OnMemberJoined += SubscribeToMember;
+            SceneManager.sceneLoaded -= OnSceneLoaded;
+            SceneManager.sceneLoaded += OnSceneLoaded;
+        }
+
+        private static void OnSceneLoaded(Scene scene, LoadSceneMode mode)
+        {
+            Reset();
         }
 
         private static void Refresh()

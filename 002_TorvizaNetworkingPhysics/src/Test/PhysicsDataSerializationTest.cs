@@ -76,6 +76,8 @@ namespace Torviza.Networking.Physics.Test
             {
                 if (!autoRunTests)
                     runTests = false;
+                inputSerializer.Serialize(inputData, bytes, 0);
+                outputSerializer.Deserialize(bytes, 0, outputData);
                 testPassed_sceneIndex = (byte)outputData.SceneIndex == (byte)inputData.SceneIndex;
                 testPassed_physicsSessionId = (ushort)outputData.PhysicsSessionId == (ushort)inputData.PhysicsSessionId;
                 testPassed_agentId = (ushort)outputData.AgentId == (ushort)inputData.AgentId;
