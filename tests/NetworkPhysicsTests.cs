@@ -407,7 +407,7 @@ namespace Tests
 
                 var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, UseShellExecute = false };
                 byte channel = (NetworkChannel)typeof(NetworkPhysics).GetField("channel", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
-                foreach (var arg in new[] { Program, channel.ToString(), "+connect_lobby", Network.Session.Id.ToString() })
+                foreach (var arg in new[] { Program, channel.ToString(), Network.Service.UserId.ToString(), Network.Session.Id.ToString() })
                     start.ArgumentList.Add(arg);
                 peer = Process.Start(start);
                 var output = peer.StandardOutput.ReadToEndAsync();
@@ -438,7 +438,7 @@ namespace Tests
                 NetworkPhysics.IsEnabled = false;
                 if (peer != null && !peer.HasExited) peer.Kill();
                 if (Network.Session.Exists) Network.Session.EndAsync();
-                UnityEngine.Object.DestroyImmediate(service.gameObject);
+                UnityEngine.Object.DestroyImmediate(service);
             }
         }
     }

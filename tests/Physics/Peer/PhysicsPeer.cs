@@ -1,6 +1,6 @@
 // The scene of the network physics tests, and their second process: a game that joins the host's session from the
-// "+connect_lobby <id>" argument, drives its own agent's body, and prints where both bodies ended.
-// Arguments: <physics channel> +connect_lobby <lobby id>
+// arguments, drives its own agent's body, and prints where both bodies ended.
+// Arguments: <physics channel> <host id> <session id>
 using System;
 using System.Diagnostics;
 using System.Linq;
@@ -13,7 +13,6 @@ using Torviza.Networking.Physics;
 using Torviza.Networking.Physics.Authority;
 using Torviza.Networking.Physics.Objects;
 using Torviza.Networking.Physics.Test;
-using Torviza.Networking.Steam;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -54,14 +53,15 @@ namespace Tests.Physics
         }
 
         // A fresh start of the game with the Steam stand-in, then the physics scene loaded as the game loads a level.
-        public static SteamService Start()
+        public static GameObject Start()
         {
             Fresh();
             EngineHost.SetBuildScenes("Boot", SceneName);
             EngineHost.RegisterScene(SceneName, BuildScene);
             EngineHost.Boot();
-            var service = new GameObject("Network").AddComponent<SteamService>();
-            UnityEngine.Object.DontDestroyOnLoad(service.gameObject);
+            var service = new GameObject("Network");
+            service.AddComponent(typeof(Network).Assembly.GetType("Torviza.Networking.Steam.SteamService"));
+            UnityEngine.Object.DontDestroyOnLoad(service);
             SceneManager.LoadScene(SceneName);
             EngineHost.Frame();
             return service;
@@ -96,7 +96,7 @@ namespace Tests.Physics
                 while (NetworkChannel.RegisterChannel() + 1 < channel) { }
             var service = Start();
             Rigidbody a = Rb("Agent A"), b = Rb("Agent B");
-            service.AcceptPreLaunchInvitation();
+            Network.Session.Join(new NetworkUserId(ulong.Parse(args[1])), new NetworkSessionId(ulong.Parse(args[2])));
             if (!RunUntil(() => NetworkPhysics.IsEnabled && Network.Session.MemberCount == 2, 20)) return Fail("JOIN");
 
             Vector3 seenA = Vector3.zero;
@@ -112,7 +112,7 @@ namespace Tests.Physics
 
             var end = Network.Session.EndAsync();
             RunUntil(() => end.IsCompleted && !Network.Session.Exists, 5);
-            UnityEngine.Object.Destroy(service.gameObject);
+            UnityEngine.Object.Destroy(service);
             EngineHost.Frame();
             return 0;
         }
