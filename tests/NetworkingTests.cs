@@ -21,9 +21,12 @@ namespace Tests
             o.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(o, value);
         private static T Get<T>(object o, string field) =>
             (T)o.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(o);
-        private static void ContextMenu(object o, string entry) =>
-            o.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
-                .First(m => m.GetCustomAttribute<ContextMenu>()?.menuItem == entry).Invoke(o, null);
+        private static void ContextMenu(object o, string entry)
+        {
+            for (var type = o.GetType(); ; type = type.BaseType)
+                foreach (var m in type.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    if (m.GetCustomAttribute<ContextMenu>()?.menuItem == entry) { m.Invoke(o, null); return; }
+        }
 
         private static List<string> CaptureLog()
         {
@@ -357,6 +360,7 @@ namespace Tests
                 var lobby = Network.Session.Id;
 
                 var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, UseShellExecute = false };
+                start.Environment.Remove("STANDIN_STEAM_ID");
                 foreach (var arg in new[] { Peer.Program, ((byte)channel).ToString(), "77", "+connect_lobby", lobby.ToString() })
                     start.ArgumentList.Add(arg);
                 peer = Process.Start(start);

@@ -39,6 +39,7 @@ namespace Tests.Networking
             NetworkChannel channel = byte.Parse(args[0]);
             int run = int.Parse(args[1]);
             EngineHost.Reset();
+            EngineHost.Boot();
             var service = new GameObject("Network").AddComponent<SteamService>();
 
             var list = Network.Service.FetchSessionList(Region.Worldwide, true, new SessionQueryFilter("TestRun", Compare.EqualTo, run));
