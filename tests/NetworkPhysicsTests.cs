@@ -372,7 +372,7 @@ namespace Tests
             Set(test, "runTest", true);
             EngineHost.Frame();
             var output = Get<NObjectState>(test, "output");
-            AssertNear(new Vector3(1f, 0f, 3f), output.Position);
+            AssertNear(Vector3.Scale(sent.transform.position, new Vector3(1f, 0f, 1f)), output.Position);
             AssertNear(new Vector3(0f, 5f, 0f), output.Velocity);
             Assert.Equal(Vector3.zero, output.AngularVelocity);
         }
@@ -407,12 +407,16 @@ namespace Tests
 
                 var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, UseShellExecute = false };
                 byte channel = (NetworkChannel)typeof(NetworkPhysics).GetField("channel", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
-                foreach (var arg in new[] { Program, channel.ToString(), Network.Service.UserId.ToString(), Network.Session.Id.ToString() })
+                foreach (var arg in new[] { Program, channel.ToString(), "+connect_lobby", Network.Session.Id.ToString() })
                     start.ArgumentList.Add(arg);
                 peer = Process.Start(start);
                 var output = peer.StandardOutput.ReadToEndAsync();
 
-                Assert.True(RunUntil(() => agentB.HasAuthorityOf(b.GetComponent<NObject>()), 30), "no physics from the peer");
+                if (!RunUntil(() => agentB.HasAuthorityOf(b.GetComponent<NObject>()), 30))
+                {
+                    peer.Kill();
+                    Assert.Fail("no physics from the peer: " + output.Result);
+                }
                 a.velocity = HostDrive;
                 RunUntil(() => false, 1f);
                 a.velocity = Vector3.zero;

@@ -1,6 +1,6 @@
 // The scene of the network physics tests, and their second process: a game that joins the host's session from the
-// arguments, drives its own agent's body, and prints where both bodies ended.
-// Arguments: <physics channel> <host id> <session id>
+// "+connect_lobby <id>" argument, drives its own agent's body, and prints where both bodies ended.
+// Arguments: <physics channel> +connect_lobby <lobby id>
 using System;
 using System.Diagnostics;
 using System.Linq;
@@ -96,7 +96,8 @@ namespace Tests.Physics
                 while (NetworkChannel.RegisterChannel() + 1 < channel) { }
             var service = Start();
             Rigidbody a = Rb("Agent A"), b = Rb("Agent B");
-            Network.Session.Join(new NetworkUserId(ulong.Parse(args[1])), new NetworkSessionId(ulong.Parse(args[2])));
+            var steam = service.GetComponent(typeof(Network).Assembly.GetType("Torviza.Networking.Steam.SteamService"));
+            steam.GetType().GetMethod("AcceptPreLaunchInvitation", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(steam, null);
             if (!RunUntil(() => NetworkPhysics.IsEnabled && Network.Session.MemberCount == 2, 20)) return Fail("JOIN");
 
             Vector3 seenA = Vector3.zero;
