@@ -18,7 +18,7 @@ namespace UnityEngine
         public static event Action<bool> focusChanged;
 
         public static bool isEditor => Environment.GetEnvironmentVariable("STANDIN_IS_EDITOR") == "1";
-        public static bool isPlaying => true;
+        public static bool isPlaying => !EngineHost.EditMode;
         public static bool isFocused { get; internal set; } = true;
         public static bool isBatchMode => false;
         public static bool isMobilePlatform => false;
@@ -57,6 +57,8 @@ namespace UnityEngine
             EngineHost.RequestQuit();
         }
         public static void OpenURL(string url) => Debug.Log("OpenURL: " + url);
+
+        internal static void ResetEvents() { logMessageReceived = null; logMessageReceivedThreaded = null; quitting = null; focusChanged = null; }
 
         internal static void RaiseLog(string condition, string stackTrace, LogType type)
         {

@@ -30,6 +30,10 @@ namespace UnityEngine
         internal static bool s_InFrame;
 
         public static bool QuitRequested { get; internal set; }
+        // Set by Debug.Break (the editor's pause button); the loop keeps running.
+        public static bool Paused { get; set; }
+        // Edit mode, as in the editor outside play mode: Application.isPlaying is false.
+        public static bool EditMode { get; set; }
 
         // Destroys everything immediately and clears scenes, resources, time, coroutines, registrations and the quit flag;
         // installs the main-thread SynchronizationContext on the calling thread (the loop's thread from then on).
@@ -47,7 +51,8 @@ namespace UnityEngine
             Physics.ResetPhysics();
             LayerMask.ResetLayers();
             PlayerPrefs.Forget();
-            QuitRequested = false;
+            Application.ResetEvents();
+            QuitRequested = false; Paused = false; EditMode = false;
         }
 
         public static void SetBuildScenes(params string[] names) => SceneManager.s_BuildScenes = names.ToList();
