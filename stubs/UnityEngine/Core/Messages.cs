@@ -37,11 +37,14 @@ namespace UnityEngine
             return null;
         }
 
-        internal static bool Has(Type type, string name) => Candidates(type, name).Length > 0;
+        // Loop messages (Awake, Update, ...) are parameterless.
+        internal static bool Has(Type type, string name) => Array.Exists(Candidates(type, name), m => m.GetParameters().Length == 0);
 
-        internal static bool Invoke(Object c, string name, object arg = null)
+        internal static bool Invoke(Object c, string name) => Invoke(c, name, null, true);
+
+        internal static bool Invoke(Object c, string name, object arg, bool parameterless = false)
         {
-            var m = Find(c.GetType(), name, arg);
+            var m = parameterless ? Array.Find(Candidates(c.GetType(), name), x => x.GetParameters().Length == 0) : Find(c.GetType(), name, arg);
             if (m == null) return false;
             try
             {
