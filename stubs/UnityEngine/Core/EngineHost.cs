@@ -128,7 +128,7 @@ namespace UnityEngine
                 {
                     RunStarts();
                     Call("FixedUpdate");
-                    Physics.Simulate(Time.fixedDeltaTime);
+                    if (Physics.autoSimulation) Physics.Simulate(Time.fixedDeltaTime);
                     ResumeCoroutines(Coroutine.Wait.Fixed);
                 }
                 Time.EndFixedSteps();
