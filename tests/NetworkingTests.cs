@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text;
 using System.Threading.Tasks;
 using Tests.Networking;
 using Torviza.Networking;
@@ -49,6 +50,13 @@ namespace Tests
             EngineHost.Reset();
             EngineHost.Boot();
             return new GameObject("Network").AddComponent<SteamService>();
+        }
+
+        // The session goes first, so that it leaves its lobby while Steam still runs.
+        private static void StopSteam(SteamService service)
+        {
+            if (SessionBase.Instance != null) UnityEngine.Object.DestroyImmediate(SessionBase.Instance);
+            UnityEngine.Object.DestroyImmediate(service.gameObject);
         }
 
         [Fact]
@@ -145,15 +153,20 @@ namespace Tests
             go.SetActive(false);
             var test = go.AddComponent<PacketSplitterTest>();
             Set(test, "debugLogging", true);
-            Set(test, "dataToSend", new byte[1]);
+            Set(test, "dataToSend", Enumerable.Range(0, 40).Select(i => (byte)i).ToArray());
+            Set(test, "dataToSendLength", 40);
             Set(test, "maxPacketSize", 16);
             go.SetActive(true);
+            Set(test, "test", true);
+            EngineHost.Frame();
+            Assert.Contains("Split into 4 parts.", log);
+            Assert.Contains("PACKET JOIN SUCCESS", log);
+
             Set(test, "bigTest", true);
             Set(test, "bigTestIterations", 30);
             EngineHost.Frame();
             Assert.Contains("BIG PACKET JOIN TEST: SUCCESS", log);
             Assert.DoesNotContain(log, l => l.Contains("FAILED"));
-            Assert.Contains(log, l => l.Contains("Split 3 of "));
         }
 
         [Fact]
@@ -339,8 +352,34 @@ namespace Tests
             {
                 Network.Session.OnStart -= onStart;
                 Network.Session.OnEnd -= onEnd;
-                UnityEngine.Object.DestroyImmediate(service.gameObject);
+                StopSteam(service);
             }
+        }
+
+        // Hosts a public session and starts the peer, which finds it and joins it from its command line.
+        private static Process StartPeer(string mode, NetworkChannel channel)
+        {
+            Assert.True(Await(Network.Session.HostAsync(2, SessionAccess.Public)));
+            SessionBase.Instance.SetPublicData("TestRun", 77);
+            var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, UseShellExecute = false };
+            start.Environment.Remove("STANDIN_STEAM_ID");
+            foreach (var arg in new[] { Peer.Program, mode, ((byte)channel).ToString(), "77", "+connect_lobby", Network.Session.Id.ToString() })
+                start.ArgumentList.Add(arg);
+            var peer = Process.Start(start);
+            peerOutput.Clear();
+            peer.OutputDataReceived += (o, e) => { lock (peerOutput) peerOutput.AppendLine(e.Data); };
+            peer.BeginOutputReadLine();
+            Assert.True(Peer.RunUntil(() => Network.Session.MemberCount == 2, 20), "the peer didn't join");
+            return peer;
+        }
+
+        private static readonly StringBuilder peerOutput = new StringBuilder();
+
+        private static string Output(Process peer)
+        {
+            Assert.True(peer.WaitForExit(10000));
+            peer.WaitForExit();
+            lock (peerOutput) return peerOutput.ToString();
         }
 
         [Fact]
@@ -354,19 +393,15 @@ namespace Tests
             Process peer = null;
             try
             {
-                Assert.True(Await(Network.Session.HostAsync(2, SessionAccess.Public)));
-                SessionBase.Instance.SetPublicData("TestRun", 77);
                 NetworkChannel channel = NetworkChannel.RegisterChannel();
+                var graph = service.gameObject.AddComponent<NetworkGraph>();
+                var plot = new Plot();
+                Set(plot, "graphs", new List<Graph> { new Graph(), new Graph() });
+                Set(graph, "plots", new List<Plot> { plot });
+                Set(graph, "pingGraphXAxisConfig", new Graph.XAxisConfig { maxDataPoints = 100 });
+                peer = StartPeer("exchange", channel);
                 var lobby = Network.Session.Id;
 
-                var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, UseShellExecute = false };
-                start.Environment.Remove("STANDIN_STEAM_ID");
-                foreach (var arg in new[] { Peer.Program, ((byte)channel).ToString(), "77", "+connect_lobby", lobby.ToString() })
-                    start.ArgumentList.Add(arg);
-                peer = Process.Start(start);
-                var output = peer.StandardOutput.ReadToEndAsync();
-
-                Assert.True(Peer.RunUntil(() => Network.Session.MemberCount == 2, 20), "the peer didn't join");
                 var peerId = Network.Session.GetMemberId(1);
                 int received = 0;
                 SessionBase.Instance.SubscribeToReceiveEvent<TestMessage>(peerId, channel, (s, t, d) => received = ((TestMessage)d).Value, false);
@@ -378,11 +413,12 @@ namespace Tests
                     Network.Session.Send(peerId, channel, message);
                     return received == 2 && Network.Session.GetMemberPing(peerId) > 0;
                 }, 15), "no message or ping from the peer");
+                Assert.Equal("NETWORK USER: " + Network.Service.GetUsernameById(peerId), plot.title);
+                Assert.True(Get<List<Graph>>(plot, "graphs")[0].ValueCount > 0);
 
                 Assert.True(Peer.RunUntil(() => left == peerId, 15), "the peer didn't leave");
                 Assert.Equal(DisconnectReason.ManualDisconnection, reason);
-                Assert.True(peer.WaitForExit(10000));
-                string said = output.Result;
+                string said = Output(peer);
                 Assert.True(peer.ExitCode == 0, said);
                 Assert.Contains("FOUND " + lobby, said);
                 Assert.Contains("JOINED " + Network.Service.UserId, said);
@@ -392,7 +428,63 @@ namespace Tests
             {
                 Network.Session.OnMemberLeft -= onLeft;
                 if (peer != null && !peer.HasExited) peer.Kill();
-                UnityEngine.Object.DestroyImmediate(service.gameObject);
+                StopSteam(service);
+            }
+        }
+
+        [Fact]
+        public void KickedPeerEndsItsSession()
+        {
+            var service = StartSteam();
+            Process peer = null;
+            try
+            {
+                peer = StartPeer("stay", NetworkChannel.Internal.None);
+                var peerId = Network.Session.GetMemberId(1);
+                Assert.True(Peer.RunUntil(() => Network.Session.GetMemberPing(peerId) > 0, 10));
+                SessionBase.Instance.KickMember(peerId, "test");
+                bool gone = Peer.RunUntil(() => Network.Session.MemberCount == 1, 15);
+                string said = Output(peer);
+                Assert.True(gone, said);
+                Assert.Contains("Lobby owner kicked member", said);
+                Assert.Contains("ENDED", said);
+            }
+            finally
+            {
+                if (peer != null && !peer.HasExited) peer.Kill();
+                StopSteam(service);
+            }
+        }
+
+        [Fact]
+        public void SilentMemberTimesOutOnlyWhileTimeoutsAreOn()
+        {
+            var service = StartSteam();
+            var log = CaptureLog();
+            DisconnectReason? reason = null;
+            Action<NetworkUserId, DisconnectReason> onLeft = (id, r) => reason = r;
+            Network.Session.OnMemberLeft += onLeft;
+            try
+            {
+                Assert.True(Await(Network.Session.HostAsync(4, SessionAccess.Public)));
+                // Steam's part: a user who never answers joins the lobby.
+                typeof(SteamLobbyHelper).GetMethod("OnLobbyMemberJoined", BindingFlags.Static | BindingFlags.NonPublic)
+                    .Invoke(null, new object[] { default(Steamworks.Data.Lobby), new Steamworks.Friend(12345) });
+                Assert.Equal(2, Network.Session.MemberCount);
+
+                Network.Session.TimeoutEnabled = false;
+                for (int i = 0; i < 20; i++) EngineHost.Frame(1f);
+                Assert.Null(reason);
+                Network.Session.TimeoutEnabled = true;
+                for (int i = 0; i < 20 && reason == null; i++) EngineHost.Frame(1f);
+                Assert.Equal(DisconnectReason.TimedOut, reason);
+                Assert.Equal(1, Network.Session.MemberCount);
+                Assert.Contains(log, l => l.StartsWith("Analytics event Networking_SteamUser_TimedOut"));
+            }
+            finally
+            {
+                Network.Session.OnMemberLeft -= onLeft;
+                StopSteam(service);
             }
         }
     }

@@ -41,7 +41,7 @@ namespace Torviza.Networking
 		/// <summary>
 		/// Packet loss during the last second
 		/// </summary>
-		internal float PacketLoss => rxPing.PacketLoss.Latest.GetValueOrDefault();
+		internal float PacketLoss => rxPing != null ? rxPing.PacketLoss.Latest.GetValueOrDefault() : 0f;
 		
 		internal bool TimeoutEnabled
 		{

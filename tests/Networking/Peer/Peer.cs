@@ -1,6 +1,7 @@
-// The second process of the networking tests: a game that finds the host's lobby, joins it from the
-// "+connect_lobby <id>" argument, exchanges TestMessages on the channel given, waits for an invite and leaves.
-// Arguments: <channel> <value filter> +connect_lobby <lobby id>
+// The second process of the networking tests: a game that finds the host's lobby and joins it from the
+// "+connect_lobby <id>" argument. In "exchange" mode it exchanges TestMessages on the channel given, waits for
+// an invite and leaves; in "stay" mode it stays until its session ends (a kick).
+// Arguments: <mode> <channel> <TestRun value> +connect_lobby <lobby id>
 using System;
 using System.Diagnostics;
 using System.IO;
@@ -36,8 +37,8 @@ namespace Tests.Networking
 #if NETWORKING_PEER
         public static int Main(string[] args)
         {
-            NetworkChannel channel = byte.Parse(args[0]);
-            int run = int.Parse(args[1]);
+            NetworkChannel channel = byte.Parse(args[1]);
+            int run = int.Parse(args[2]);
             EngineHost.Reset();
             EngineHost.Boot();
             var service = new GameObject("Network").AddComponent<SteamService>();
@@ -52,6 +53,12 @@ namespace Tests.Networking
             if (!RunUntil(() => Network.Session.Exists && Network.Session.MemberCount == 2, 10)) return Fail("JOIN");
             NetworkUserId host = Network.Session.HostId;
             Console.WriteLine("JOINED " + host);
+            if (args[0] == "stay")
+            {
+                RunUntil(() => !Network.Session.Exists, 20);
+                Console.WriteLine(Network.Session.Exists ? "STAYED" : "ENDED");
+                return 0;
+            }
 
             int received = 0;
             SessionBase.Instance.SubscribeToReceiveEvent<TestMessage>(host, channel,
