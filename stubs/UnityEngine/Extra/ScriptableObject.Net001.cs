@@ -1,0 +1,10 @@
+// Stand-in for Unity's ScriptableObject layout: sequential, as Mono lets NetworkData (sequential) derive from it; CoreCLR needs the base to say so.
+using System.Runtime.InteropServices;
+
+namespace UnityEngine
+{
+    [StructLayout(LayoutKind.Sequential)]
+    public partial class ScriptableObject
+    {
+    }
+}
