@@ -8,6 +8,7 @@ using System.Text;
 using System.Threading.Tasks;
 using Tests.Networking;
 using Torviza.Networking;
+using Torviza.Networking.Debugging.DebugGUI;
 using Torviza.Networking.Steam;
 using Torviza.Networking.Tests;
 using UnityEngine;
@@ -42,13 +43,17 @@ namespace Tests
             return task.Result;
         }
 
+        private static bool booted;
+
         // A Steam service of its own, in a shared folder of its own.
         private static SteamService StartSteam()
         {
             string dir = Path.Combine(Path.GetTempPath(), "standin-steam-test-" + Guid.NewGuid().ToString("N"));
             Environment.SetEnvironmentVariable("STANDIN_STEAM_SHARED_DIR", dir);
             EngineHost.Reset();
-            EngineHost.Boot();
+            // One play session a process: the lobby helper subscribes to Steam's callbacks at boot.
+            if (!booted) EngineHost.Boot();
+            booted = true;
             return new GameObject("Network").AddComponent<SteamService>();
         }
 
@@ -57,6 +62,7 @@ namespace Tests
         {
             if (SessionBase.Instance != null) UnityEngine.Object.DestroyImmediate(SessionBase.Instance);
             UnityEngine.Object.DestroyImmediate(service.gameObject);
+            Directory.Delete(Environment.GetEnvironmentVariable("STANDIN_STEAM_SHARED_DIR"), true);
         }
 
         [Fact]
@@ -373,6 +379,13 @@ namespace Tests
             return peer;
         }
 
+        private static void Press(params KeyCode[] keys)
+        {
+            foreach (var key in keys) Input.SetKey(key, true);
+            EngineHost.Frame();
+            foreach (var key in keys) Input.SetKey(key, false);
+        }
+
         private static readonly StringBuilder peerOutput = new StringBuilder();
 
         private static string Output(Process peer)
@@ -406,6 +419,7 @@ namespace Tests
                 int received = 0;
                 SessionBase.Instance.SubscribeToReceiveEvent<TestMessage>(peerId, channel, (s, t, d) => received = ((TestMessage)d).Value, false);
                 Network.Session.Invite(peerId);
+                Press(KeyCode.F1, KeyCode.Period);
                 var message = ScriptableObject.CreateInstance<TestMessage>();
                 message.Value = 1;
                 Assert.True(Peer.RunUntil(() =>
@@ -415,6 +429,9 @@ namespace Tests
                 }, 15), "no message or ping from the peer");
                 Assert.Equal("NETWORK USER: " + Network.Service.GetUsernameById(peerId), plot.title);
                 Assert.True(Get<List<Graph>>(plot, "graphs")[0].ValueCount > 0);
+                Assert.Contains(DebugGUI.Graphs.Values, g => g.Label.StartsWith("Ping (ms)") && g.Values.Count > 0);
+                Press(KeyCode.Alpha6, KeyCode.Alpha8, KeyCode.P);
+                Assert.False(Get<bool>(graph, "showPlots"));
 
                 Assert.True(Peer.RunUntil(() => left == peerId, 15), "the peer didn't leave");
                 Assert.Equal(DisconnectReason.ManualDisconnection, reason);
