@@ -4,7 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using Tests.Physics;
+using Tests.PhysicsSync;
 using Torviza.Networking;
 using Torviza.Networking.Physics;
 using Torviza.Networking.Physics.Authority;
@@ -16,7 +16,7 @@ using Torviza.Networking.Physics.Utilities;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
-using static Tests.Physics.PhysicsPeer;
+using static Tests.PhysicsSync.PhysicsPeer;
 
 namespace Tests
 {
@@ -30,17 +30,6 @@ namespace Tests
             var log = new List<string>();
             Application.logMessageReceived += (condition, stack, type) => log.Add(condition);
             return log;
-        }
-
-        // Boots, then loads a level built by the run, as the game loads one after its boot scene.
-        private static void LoadLevel(Action build)
-        {
-            Fresh();
-            EngineHost.SetBuildScenes("Boot", "Level");
-            EngineHost.RegisterScene("Level", build);
-            EngineHost.Boot();
-            SceneManager.LoadScene("Level");
-            EngineHost.Frame();
         }
 
         private static NObject N(string name) => GameObject.Find(name).GetComponent<NObject>();
@@ -393,56 +382,46 @@ namespace Tests
         [Fact]
         public void TwoProcessesSeeEachOthersBodiesWhereTheirAuthorityMovedThem()
         {
-            Environment.SetEnvironmentVariable("STANDIN_STEAM_SHARED_DIR", Path.Combine(Path.GetTempPath(), "standin-physics-" + Guid.NewGuid().ToString("N")));
-            var service = PhysicsPeer.Start();
-            Process peer = null;
+            string dir = Path.Combine(Path.GetTempPath(), "standin-physics-" + Guid.NewGuid().ToString("N"));
+            var lines = new Dictionary<Process, List<string>>();
+            Process Run(params string[] args)
+            {
+                var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, UseShellExecute = false };
+                start.Environment["STANDIN_STEAM_SHARED_DIR"] = dir;
+                start.Environment.Remove("STANDIN_STEAM_ID");
+                foreach (var arg in args.Prepend(Program)) start.ArgumentList.Add(arg);
+                var process = Process.Start(start);
+                var said = lines[process] = new List<string>();
+                process.OutputDataReceived += (o, e) => { lock (said) said.Add(e.Data ?? ""); };
+                process.BeginOutputReadLine();
+                return process;
+            }
+            string Said(Process p, string prefix) { lock (lines[p]) return lines[p].FirstOrDefault(l => l.StartsWith(prefix)); }
+            Process host = null, peer = null;
             try
             {
-                Set(UnityEngine.Object.FindObjectOfType<NetworkingPhysicsTest>(), "host", true);
-                Assert.True(RunUntil(() => NetworkPhysics.IsEnabled, 10), "no session hosted");
-                Rigidbody a = Rb("Agent A"), b = Rb("Agent B");
-                var agentB = b.GetComponent<NetworkAgent>();
-                Assert.Equal(AgentType.Local, a.GetComponent<NetworkAgent>().Type);
-                Assert.Equal(AgentType.Remote, agentB.Type);
+                host = Run("host");
+                var clock = Stopwatch.StartNew();
+                while (Said(host, "LOBBY ") == null && !host.HasExited && clock.Elapsed.TotalSeconds < 20) System.Threading.Thread.Sleep(20);
+                Assert.True(Said(host, "LOBBY ") != null, string.Join("\n", lines[host]));
+                peer = Run("join", "+connect_lobby", Said(host, "LOBBY ").Substring(6));
+                Assert.True(host.WaitForExit(60000) && peer.WaitForExit(60000), "the processes didn't finish");
+                host.WaitForExit();
+                peer.WaitForExit();
+                string all = string.Join("\n", lines[host]) + "\n--\n" + string.Join("\n", lines[peer]);
+                Assert.True(host.ExitCode == 0 && peer.ExitCode == 0, all);
 
-                var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, UseShellExecute = false };
-                byte channel = (NetworkChannel)typeof(NetworkPhysics).GetField("channel", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
-                foreach (var arg in new[] { Program, channel.ToString(), "+connect_lobby", Network.Session.Id.ToString() })
-                    start.ArgumentList.Add(arg);
-                peer = Process.Start(start);
-                var output = peer.StandardOutput.ReadToEndAsync();
-
-                if (!RunUntil(() => agentB.HasAuthorityOf(b.GetComponent<NObject>()), 30))
-                {
-                    peer.Kill();
-                    Assert.Fail("no physics from the peer: " + output.Result);
-                }
-                a.velocity = HostDrive;
-                RunUntil(() => false, 1f);
-                a.velocity = Vector3.zero;
-                Vector3 seenB = Vector3.zero;
-                Assert.True(RunUntil(() =>
-                {
-                    if (b.velocity.magnitude > seenB.magnitude) seenB = b.velocity;
-                    return peer.HasExited;
-                }, 30), "the peer didn't finish");
-
-                string said = output.Result;
-                Assert.True(peer.ExitCode == 0, said);
-                var peerA = said.Split('\n').First(l => l.StartsWith("A ")).Split(' ');
-                var peerB = said.Split('\n').First(l => l.StartsWith("B ")).Split(' ');
-                AssertNear(a.position, Parse(peerA, 1));
-                AssertNear(HostDrive, Parse(peerA, 4));
-                Assert.True(a.position.x > -1f, "the host's body didn't move");
-                AssertNear(b.position, Parse(peerB, 1));
-                AssertNear(PeerDrive, seenB);
+                Assert.True(Parse(Said(host, "OWN "), 1).x > -1f, all);
+                AssertNear(Parse(Said(host, "OWN "), 1), Parse(Said(peer, "OTHER "), 1));
+                AssertNear(HostDrive, Parse(Said(peer, "OTHER "), 4));
+                AssertNear(Parse(Said(peer, "OWN "), 1), Parse(Said(host, "OTHER "), 1));
+                AssertNear(PeerDrive, Parse(Said(host, "OTHER "), 4));
             }
             finally
             {
-                NetworkPhysics.IsEnabled = false;
-                if (peer != null && !peer.HasExited) peer.Kill();
-                if (Network.Session.Exists) Network.Session.EndAsync();
-                UnityEngine.Object.DestroyImmediate(service);
+                foreach (var p in new[] { host, peer })
+                    if (p != null && !p.HasExited) p.Kill();
+                if (Directory.Exists(dir)) Directory.Delete(dir, true);
             }
         }
     }

@@ -1,11 +1,11 @@
-// The scene of the network physics tests, and their second process: a game that joins the host's session from the
-// "+connect_lobby <id>" argument, drives its own agent's body, and prints where both bodies ended.
-// Arguments: <physics channel> +connect_lobby <lobby id>
+// The scene of the network physics tests, and their two processes: "host" hosts a session, "join" joins it from the
+// "+connect_lobby <id>" argument. Each drives its own agent's body, and prints where both bodies ended.
+// Arguments: host | join +connect_lobby <lobby id>
 using System;
 using System.Diagnostics;
-using System.Linq;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using Torviza.Networking;
@@ -16,7 +16,7 @@ using Torviza.Networking.Physics.Test;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
-namespace Tests.Physics
+namespace Tests.PhysicsSync
 {
     public static class PhysicsPeer
     {
@@ -45,26 +45,18 @@ namespace Tests.Physics
             Set(test, "agent_B", Body("Agent B", new Vector3(2f, 1f, 0f)).AddComponent<NetworkAgent>());
         }
 
-        // A new game starts with the registry not yet initialised; the test process keeps statics from test to test.
-        public static void Fresh()
+        // The test process boots once (other parts subscribe to Steam at boot), so a new game is played for this part
+        // alone: its registry starts uninitialised and its load methods run, then the level loads after the boot scene.
+        public static void LoadLevel(Action build)
         {
             EngineHost.Reset();
             typeof(NRegistry).GetField("initialized", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
-        }
-
-        // A fresh start of the game with the Steam stand-in, then the physics scene loaded as the game loads a level.
-        public static GameObject Start()
-        {
-            Fresh();
-            EngineHost.SetBuildScenes("Boot", SceneName);
-            EngineHost.RegisterScene(SceneName, BuildScene);
-            EngineHost.Boot();
-            var service = new GameObject("Network");
-            service.AddComponent(typeof(Network).Assembly.GetType("Torviza.Networking.Steam.SteamService"));
-            UnityEngine.Object.DontDestroyOnLoad(service);
-            SceneManager.LoadScene(SceneName);
+            foreach (var m in typeof(NObject).Assembly.GetTypes().SelectMany(t => t.GetMethods(BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public)))
+                if (m.IsDefined(typeof(RuntimeInitializeOnLoadMethodAttribute))) m.Invoke(null, null);
+            EngineHost.SetBuildScenes("Boot", "Level");
+            EngineHost.RegisterScene("Level", build);
+            SceneManager.LoadScene("Level");
             EngineHost.Frame();
-            return service;
         }
 
         public static Rigidbody Rb(string name) => GameObject.Find(name).GetComponent<Rigidbody>();
@@ -84,32 +76,58 @@ namespace Tests.Physics
 
         public static string Format(Vector3 v) => string.Join(" ", new[] { v.x, v.y, v.z }.Select(f => f.ToString("R", CultureInfo.InvariantCulture)));
 
-        public static Vector3 Parse(string[] words, int at) =>
-            new Vector3(float.Parse(words[at], CultureInfo.InvariantCulture), float.Parse(words[at + 1], CultureInfo.InvariantCulture), float.Parse(words[at + 2], CultureInfo.InvariantCulture));
+        public static Vector3 Parse(string line, int at)
+        {
+            var words = line.Split(' ');
+            return new Vector3(float.Parse(words[at], CultureInfo.InvariantCulture), float.Parse(words[at + 1], CultureInfo.InvariantCulture), float.Parse(words[at + 2], CultureInfo.InvariantCulture));
+        }
 
 #if PHYSICS_PEER
         public static int Main(string[] args)
         {
-            // The host's process may have registered other channels before its physics channel: take the same one here.
-            byte channel = byte.Parse(args[0]);
-            if (channel > 4)
-                while (NetworkChannel.RegisterChannel() + 1 < channel) { }
-            var service = Start();
+            bool host = args[0] == "host";
+            EngineHost.Reset();
+            EngineHost.SetBuildScenes("Boot", SceneName);
+            EngineHost.RegisterScene(SceneName, BuildScene);
+            EngineHost.Boot();
+            SceneManager.LoadScene(SceneName);
+            EngineHost.Frame();
+            var service = new GameObject("Network");
+            var steam = service.AddComponent(typeof(Network).Assembly.GetType("Torviza.Networking.Steam.SteamService"));
+            UnityEngine.Object.DontDestroyOnLoad(service);
             Rigidbody a = Rb("Agent A"), b = Rb("Agent B");
-            var steam = service.GetComponent(typeof(Network).Assembly.GetType("Torviza.Networking.Steam.SteamService"));
-            steam.GetType().GetMethod("AcceptPreLaunchInvitation", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(steam, null);
-            if (!RunUntil(() => NetworkPhysics.IsEnabled && Network.Session.MemberCount == 2, 20)) return Fail("JOIN");
+            Rigidbody own = host ? a : b, other = host ? b : a;
 
-            Vector3 seenA = Vector3.zero;
-            if (!RunUntil(() => (seenA = a.velocity).magnitude > 0.1f, 20)) return Fail("A never moved");
-            b.velocity = PeerDrive;
-            RunUntil(() => false, 1f);
-            b.velocity = Vector3.zero;
-            if (!RunUntil(() => a.velocity.magnitude < 0.02f, 20)) return Fail("A never stopped");
-            RunUntil(() => false, 0.5f);
-            Console.WriteLine("A " + Format(a.position) + " " + Format(seenA));
-            Console.WriteLine("B " + Format(b.position));
-            RunUntil(() => false, 1f);
+            if (host)
+            {
+                Set(UnityEngine.Object.FindObjectOfType<NetworkingPhysicsTest>(), "host", true);
+                if (!RunUntil(() => NetworkPhysics.IsEnabled, 10)) return Fail("HOST");
+                Console.WriteLine("LOBBY " + Network.Session.Id);
+            }
+            else
+            {
+                steam.GetType().GetMethod("AcceptPreLaunchInvitation", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(steam, null);
+            }
+            if (!RunUntil(() => NetworkPhysics.IsEnabled && Network.Session.MemberCount == 2, 20)) return Fail("JOIN");
+            var remoteAgent = other.GetComponent<NetworkAgent>();
+            if (!RunUntil(() => remoteAgent.HasAuthorityOf(other.GetComponent<NObject>()), 20)) return Fail("NO PHYSICS");
+
+            // Each side drives its own body for a second, and notes the fastest the other's went.
+            Vector3 seen = Vector3.zero;
+            Func<bool> watch = () => { if (other.velocity.magnitude > seen.magnitude) seen = other.velocity; return false; };
+            own.velocity = host ? HostDrive : PeerDrive;
+            RunUntil(watch, 1f);
+            own.velocity = Vector3.zero;
+            if (host)
+            {
+                if (!RunUntil(() => watch() || Network.Session.MemberCount == 1, 20)) return Fail("PEER STAYED");
+            }
+            else
+            {
+                RunUntil(watch, 2f);
+            }
+            Console.WriteLine("OWN " + Format(own.position));
+            Console.WriteLine("OTHER " + Format(other.position) + " " + Format(seen));
 
             var end = Network.Session.EndAsync();
             RunUntil(() => end.IsCompleted && !Network.Session.Exists, 5);
