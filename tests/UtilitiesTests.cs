@@ -464,16 +464,12 @@ namespace Tests
             var joint = g.AddComponent<ConfigurableJoint>();
             var debugger = Add<JointForceDebugger>(g, ("pauseOnForceExceeding", 5f));
 
-            var log = new List<string>();
-            Application.LogCallback onLog = (text, trace, type) => log.Add(text);
-            Application.logMessageReceived += onLog;
             EngineHost.Frame(Step);
-            Assert.DoesNotContain("Debug.Break", log);
+            Assert.False(EngineHost.Paused);
             joint.currentForce = new Vector3(0, 6, 0);
             EngineHost.Frame(Step);
-            Application.logMessageReceived -= onLog;
 
-            Assert.Contains("Debug.Break", log);
+            Assert.True(EngineHost.Paused);
             Assert.Equal(6f, (float)Field(debugger, "jointForce0"));
             Assert.Equal(6f, (float)Field(debugger, "greatestForceSoFar"));
         }
