@@ -313,6 +313,8 @@ namespace Tests
         [Fact]
         public void HostedSessionIsListedByItsDataAndGoneWhenEnded()
         {
+            // This user is the second dev user.
+            Environment.SetEnvironmentVariable("STANDIN_STEAM_ID", "76561198958996101");
             var service = StartSteam();
             var log = CaptureLog();
             int started = 0, ended = 0;
@@ -341,9 +343,9 @@ namespace Tests
                 Peer.RunUntil(() => log.Any(l => l.StartsWith("Fetched session list")), 5);
                 Assert.Contains("Fetched session list (1 found)", log);
 
-                // Not one of the dev users, so all four are invited.
+                // The other three dev users are invited.
                 ContextMenu(SessionBase.Instance, "Invite all");
-                Assert.Equal(4, log.Count(l => l.StartsWith("SteamLobby: Invited user")));
+                Assert.Equal(3, log.Count(l => l.StartsWith("SteamLobby: Invited user")));
 
                 SessionBase.Instance.SetAccessType(SessionAccess.Locked);
                 Assert.Null(Await(Network.Service.FetchSessionList(Region.Near, false)));
@@ -356,6 +358,7 @@ namespace Tests
             }
             finally
             {
+                Environment.SetEnvironmentVariable("STANDIN_STEAM_ID", null);
                 Network.Session.OnStart -= onStart;
                 Network.Session.OnEnd -= onEnd;
                 StopSteam(service);
