@@ -59,11 +59,19 @@ namespace Steamworks
             return string.Join("\n", copy);
         }
 
+        // Steam's back end drops the members whose game has stopped, once a second.
+        private static readonly System.Diagnostics.Stopwatch sinceDropCheck = System.Diagnostics.Stopwatch.StartNew();
+
         internal static void Poll()
         {
+            bool dropCheck = sinceDropCheck.Elapsed.TotalSeconds >= 1;
+            if (dropCheck) sinceDropCheck.Restart();
             foreach (var (id, seen) in new List<KeyValuePair<ulong, Seen>>(joined))
             {
                 var lobby = new Lobby(id);
+                if (dropCheck)
+                    foreach (var m in seen.Members)
+                        if (!new Friend(m).IsOnline) lobby.Remove(m);
                 var rec = StandInStore.Read(StandInStore.LobbyPath(id));
                 if (rec == null) { joined.Remove(id); continue; }
                 var members = StandInStore.Ids(rec["members"]);

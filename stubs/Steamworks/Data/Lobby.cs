@@ -85,20 +85,22 @@ namespace Steamworks.Data
             return Task.FromResult(result);
         }
 
-        // The first remaining member becomes the owner when the owner leaves.
         public void Leave()
         {
-            ulong self = SteamClient.SteamId;
             SteamMatchmaking.Left(Id);
+            Remove(SteamClient.SteamId);
+        }
+
+        // The first remaining member becomes the owner when the owner goes.
+        internal void Remove(ulong member) =>
             StandInStore.Edit(StandInStore.LobbyPath(Id), r =>
             {
                 var members = StandInStore.Ids(r["members"]);
-                if (!members.Remove(self)) return false;
+                if (!members.Remove(member)) return false;
                 r["members"] = string.Join(",", members);
-                if (r["owner"] == self.ToString() && members.Count > 0) r["owner"] = members[0].ToString();
+                if (r["owner"] == member.ToString() && members.Count > 0) r["owner"] = members[0].ToString();
                 return true;
             });
-        }
 
         public bool InviteFriend(SteamId friend)
         {
