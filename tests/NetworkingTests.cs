@@ -402,6 +402,7 @@ namespace Tests
         public void TwoProcessesHostFindJoinExchangePingAndLeave()
         {
             var service = StartSteam();
+            var log = CaptureLog();
             NetworkUserId left = default;
             DisconnectReason reason = DisconnectReason.Session;
             Action<NetworkUserId, DisconnectReason> onLeft = (id, r) => (left, reason) = (id, r);
@@ -438,6 +439,8 @@ namespace Tests
 
                 Assert.True(Peer.RunUntil(() => left == peerId, 15), "the peer didn't leave");
                 Assert.Equal(DisconnectReason.ManualDisconnection, reason);
+                // The peer's disconnect signal arrives before it leaves the lobby.
+                Assert.DoesNotContain(log, l => l.EndsWith("left Steam lobby."));
                 string said = Output(peer);
                 Assert.True(peer.ExitCode == 0, said);
                 Assert.Contains("FOUND " + lobby, said);

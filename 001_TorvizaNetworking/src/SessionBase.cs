@@ -343,6 +343,7 @@ namespace Torviza.Networking
 
                 while (disconnectElapsed <= DisconnectSignalDuration)
                 {
+                    SendToAll(NetworkChannel.Internal.Disconnect, signal);
                     disconnectElapsed += 60 / 1000f;
                     await Task.Delay(60); // temp hack so editor doesn't hang on End()
                 }
