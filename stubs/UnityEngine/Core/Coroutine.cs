@@ -34,9 +34,9 @@ namespace UnityEngine
             switch (m_Wait)
             {
                 case Wait.Frame: return phase == Wait.Frame && m_Frame < Time.frameCount;
-                case Wait.Seconds: return phase == Wait.Frame && Time.time >= m_Until;
+                case Wait.Seconds: return phase == Wait.Frame && m_Frame < Time.frameCount && Time.time >= m_Until;
                 case Wait.Routine: return phase == Wait.Frame && m_WaitFor.m_Done;
-                case Wait.Async: return phase == Wait.Frame && m_Op.isDone;
+                case Wait.Async: return phase == Wait.Frame && m_Frame < Time.frameCount && m_Op.isDone;
                 default: return phase == m_Wait;
             }
         }
@@ -56,6 +56,7 @@ namespace UnityEngine
                     if (m_Stack.Count == 0) { Stop(); return; }
                     continue;
                 }
+                m_Frame = Time.frameCount;
                 switch (top.Current)
                 {
                     case WaitForSeconds w: m_Wait = Wait.Seconds; m_Until = Time.time + w.m_Seconds; return;
@@ -68,7 +69,7 @@ namespace UnityEngine
                         if (op.isDone) continue;
                         m_Wait = Wait.Async; m_Op = op; return;
                     case IEnumerator e: m_Stack.Push(e); continue;
-                    default: m_Wait = Wait.Frame; m_Frame = Time.frameCount; return;
+                    default: m_Wait = Wait.Frame; return;
                 }
             }
         }
