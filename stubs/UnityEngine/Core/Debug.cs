@@ -45,7 +45,7 @@ namespace UnityEngine
         public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
         public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration) { }
         public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration, bool depthTest) { }
-        public static void Break() => EngineHost.Paused = true;
+        public static void Break() { EngineHost.Paused = true; Write(LogType.Log, "Debug.Break"); }
         public static void ClearDeveloperConsole() { }
     }
 }
