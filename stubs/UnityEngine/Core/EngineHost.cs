@@ -331,11 +331,16 @@ namespace UnityEngine
             if (b.m_Enabled) Wake(b); else Sleep(b);
         }
 
-        internal static void ParentChanged(Transform t, Transform old, bool wasActive)
+        internal static void SendToSubtree(Transform t, string message)
         {
             foreach (var d in t.SelfAndDescendants().ToArray())
                 foreach (var c in d.gameObject.m_Components.ToArray())
-                    if (c is MonoBehaviour && c.IsLive) Messages.Invoke(c, "OnTransformParentChanged");
+                    if (c is MonoBehaviour && c.IsLive) Messages.Invoke(c, message);
+        }
+
+        internal static void ParentChanged(Transform t, Transform old, bool wasActive)
+        {
+            SendToSubtree(t, "OnTransformParentChanged");
             foreach (var p in new[] { old, t.m_Parent })
                 if (p != null)
                     foreach (var c in p.gameObject.m_Components.ToArray())

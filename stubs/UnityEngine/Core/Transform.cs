@@ -138,6 +138,7 @@ namespace UnityEngine
             var old = m_Parent;
             if (old == p) return;
             bool wasActive = gameObject.activeInHierarchy;
+            EngineHost.SendToSubtree(this, "OnBeforeTransformParentChanged");
             Vector3 pos = position, scale = lossyScale; Quaternion rot = rotation;
             old?.m_Children.Remove(this);
             m_Parent = p;
