@@ -365,19 +365,28 @@ namespace Tests
             }
         }
 
-        // Hosts a public session and starts the peer, which finds it and joins it from its command line.
-        private static Process StartPeer(string mode, NetworkChannel channel)
+        // Hosts a session and starts the peer, which joins a public one from its command line, a private one when invited.
+        private static Process StartPeer(string mode, NetworkChannel channel, SessionAccess access = SessionAccess.Public)
         {
-            Assert.True(Await(Network.Session.HostAsync(2, SessionAccess.Public)));
+            Assert.True(Await(Network.Session.HostAsync(2, access)));
             SessionBase.Instance.SetPublicData("TestRun", 77);
             var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, UseShellExecute = false };
             start.Environment.Remove("STANDIN_STEAM_ID");
-            foreach (var arg in new[] { Peer.Program, mode, ((byte)channel).ToString(), "77", "+connect_lobby", Network.Session.Id.ToString() })
+            foreach (var arg in new[] { Peer.Program, mode, ((byte)channel).ToString(), "77" })
                 start.ArgumentList.Add(arg);
+            if (access == SessionAccess.Public)
+                foreach (var arg in new[] { "+connect_lobby", Network.Session.Id.ToString() })
+                    start.ArgumentList.Add(arg);
             var peer = Process.Start(start);
             peerOutput.Clear();
             peer.OutputDataReceived += (o, e) => { lock (peerOutput) peerOutput.AppendLine(e.Data); };
             peer.BeginOutputReadLine();
+            if (access != SessionAccess.Public)
+            {
+                var friends = new List<NetworkUserId>();
+                Assert.True(Peer.RunUntil(() => { Network.Service.GetFriends(friends); return friends.Count == 1; }, 10));
+                Network.Session.Invite(friends[0]);
+            }
             Assert.True(Peer.RunUntil(() => Network.Session.MemberCount == 2, 20), "the peer didn't join");
             return peer;
         }
@@ -456,19 +465,20 @@ namespace Tests
         }
 
         [Fact]
-        public void KickedPeerEndsItsSession()
+        public void InvitedPeerJoinsAPrivateSessionAndEndsItWhenKicked()
         {
             var service = StartSteam();
             Process peer = null;
             try
             {
-                peer = StartPeer("stay", NetworkChannel.Internal.None);
+                peer = StartPeer("stay", NetworkChannel.Internal.None, SessionAccess.InviteOnly);
                 var peerId = Network.Session.GetMemberId(1);
                 Assert.True(Peer.RunUntil(() => Network.Session.GetMemberPing(peerId) > 0, 10));
                 SessionBase.Instance.KickMember(peerId, "test");
                 bool gone = Peer.RunUntil(() => Network.Session.MemberCount == 1, 15);
                 string said = Output(peer);
                 Assert.True(gone, said);
+                Assert.Contains("FOUND \n", said.Replace("\r", ""));
                 Assert.Contains("Lobby owner kicked member", said);
                 Assert.Contains("ENDED", said);
             }

@@ -1,7 +1,7 @@
-// The second process of the networking tests: a game that finds the host's lobby and joins it from the
-// "+connect_lobby <id>" argument. In "exchange" mode it exchanges TestMessages on the channel given, waits for
+// The second process of the networking tests: a game that looks for the host's lobby and joins it from the
+// "+connect_lobby <id>" argument, or else from an invitation. In "exchange" mode it exchanges TestMessages on the channel given, waits for
 // an invite and leaves; in "stay" mode it stays until its session ends (a kick).
-// Arguments: <mode> <channel> <TestRun value> +connect_lobby <lobby id>
+// Arguments: <mode> <channel> <TestRun value> [+connect_lobby <lobby id>]
 using System;
 using System.Diagnostics;
 using System.IO;
@@ -49,7 +49,8 @@ namespace Tests.Networking
 
             bool invited = false;
             service.OnSessionInvitationReceived += () => invited = true;
-            service.AcceptPreLaunchInvitation();
+            if (Array.IndexOf(args, "+connect_lobby") >= 0) service.AcceptPreLaunchInvitation();
+            else if (RunUntil(() => invited, 10)) service.AcceptLastInvitation();
             if (!RunUntil(() => Network.Session.Exists && Network.Session.MemberCount == 2, 10)) return Fail("JOIN");
             NetworkUserId host = Network.Session.HostId;
             Console.WriteLine("JOINED " + host);
