@@ -1,6 +1,6 @@
 // The second process of the networking tests: a game that looks for the host's lobby and joins it from the
-// "+connect_lobby <id>" argument, or else from an invitation. In "exchange" mode it exchanges TestMessages on the channel given, waits for
-// an invite and leaves; in "stay" mode it stays until its session ends (a kick).
+// "+connect_lobby <id>" argument, or else from an invitation. In "exchange" mode it exchanges TestMessages on the
+// channel given, waits for an invite and leaves; in "stay" mode it stays until its session ends (a kick).
 // Arguments: <mode> <channel> <TestRun value> [+connect_lobby <lobby id>]
 using System;
 using System.Diagnostics;
