@@ -7,9 +7,8 @@ using System.Diagnostics.CodeAnalysis;
 using Torviza.Networking;
 using SBM.Shared.Cameras;
 using SBM.Shared.Networking;
-using SBM.Shared.Networking.Data.GameData;
+using static SBM.Shared.Networking.Data.GameData;
 using SBM.Shared.UI;
-using SBM.Shared.UI.Configurator;
 using SBM.Shared.Utilities;
 using Torviza.Utilities;
 using System.Linq;
@@ -254,7 +253,7 @@ namespace SBM.Shared
             if (!isPaused &&
                 roundState != RoundState.Ending &&
                 roundState != RoundState.Ended &&
-                InputSystem.GetInputFromAny(InputType.Pause, InputValueType.Press) > 0f)
+                InputSystem.GetInputFromAny(InputType.Pause, InputValueType.ButtonDown) > 0f)
             {
                 SetGamePaused(true);
             }
@@ -451,7 +450,7 @@ namespace SBM.Shared
                 return false;
             }
 
-            return InputSystem.GetInputFromAny(InputType.Restart, InputValueType.Press) > 0f;
+            return InputSystem.GetInputFromAny(InputType.Restart, InputValueType.ButtonDown) > 0f;
         }
 
         //-----------------

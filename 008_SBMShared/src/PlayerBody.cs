@@ -4,7 +4,6 @@ using Torviza.Settings;
 using Torviza.Utilities;
 using Torviza.Utilities.LayerHelper;
 using Torviza.Utilities.RigidbodyHelper;
-using SBM.Shared.Attributes;
 using SBM.Shared.Audio;
 using SBM.Shared.Input;
 using SBM.Shared.Interfaces;

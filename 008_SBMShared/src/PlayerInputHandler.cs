@@ -62,11 +62,11 @@ namespace SBM.Shared
 			
 			int deviceIndex = profile.InputDeviceIndex;
 			
-			float rollRight = InputSystem.GetInput(InputType.Move_Right, InputValueType.Raw, deviceIndex); 
-			float rollLeft = InputSystem.GetInput(InputType.Move_Left, InputValueType.Raw, deviceIndex);
+			float rollRight = InputSystem.GetInput(InputType.RollRight, InputValueType.AxisValue, deviceIndex); 
+			float rollLeft = InputSystem.GetInput(InputType.RollLeft, InputValueType.AxisValue, deviceIndex);
 			float roll = rollRight - rollLeft;
-			bool jump = InputSystem.GetInput(InputType.Jump, InputValueType.Binary, deviceIndex) > 0f;
-			bool grab = InputSystem.GetInput(InputType.Grab, InputValueType.Binary, deviceIndex) > 0f;
+			bool jump = InputSystem.GetInput(InputType.Jump, InputValueType.ButtonHeld, deviceIndex) > 0f;
+			bool grab = InputSystem.GetInput(InputType.Grab, InputValueType.ButtonHeld, deviceIndex) > 0f;
 			
 			if (this.AwaitJumpButtonUp)
 			{

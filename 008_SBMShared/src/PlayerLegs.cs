@@ -486,7 +486,7 @@ namespace SBM.Shared
 			
 			audioSource_Jump.Play();
 			
-			player.Voice.Play(shouldJump ? VoiceType.Yee : VoiceType.Exhaust);
+			player.Voice.Play(shouldJump ? VoiceType.JumpSuccess : VoiceType.JumpFail);
 
 			var vibrationLevel = shouldJump ? ControllerVibrationLevelJumpSuccess : ControllerVibrationLevelJumpFail;
 			var vibrationDuration = shouldJump ? ControllerVibrationDurationJumpSuccess : ControllerVibrationDurationJumpFail;

@@ -80,6 +80,7 @@ namespace SBM.Shared
         Started,
         Ending,
         Ended,
+        None,
     }
 
 

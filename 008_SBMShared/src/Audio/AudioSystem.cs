@@ -1,5 +1,4 @@
 using System.Linq;
-using SBM.Input;
 using SBM.Shared.Utilities;
 using SBM.Shared.Utilities.Water;
 using UnityEngine;
@@ -400,7 +399,7 @@ namespace SBM.Shared.Audio
 
 
 
-        public static void PlayClipAtPosition(AudioClip clip, Vector3 position, float volume, float pitch, bool ignoreUnderwater)
+        public static void PlayClipAtPosition(AudioClip clip, Vector3 position, float volume, float pitch = 1f, bool ignoreUnderwater = false)
         {
             var oneshot = oneshotPool.FirstOrDefault(a => !a.gameObject.activeSelf);
 

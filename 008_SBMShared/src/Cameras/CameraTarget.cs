@@ -79,14 +79,14 @@ namespace SBM.Shared.Cameras
 			}
 		}
 
-		public void SetTrackingEnabledAfterTime(bool trackEnabled, float duration)
+		public void SetTrackingEnabledAfterTime(bool enabled, float time)
 		{
 			CancelPendingTrackingChange();
 			cSetTrackingEnabledAfterTime = StartCoroutine(c());
 			IEnumerator c()
 			{
-				yield return new WaitForSeconds(duration);
-				trackingEnabled = trackEnabled;
+				yield return new WaitForSeconds(time);
+				trackingEnabled = enabled;
 			}
 		}
 

@@ -28,7 +28,7 @@ namespace SBM.Shared.Cameras
 
     [SerializeField] private MonoBehaviour[] overriddenScripts;
 
-    private Player player;
+    private Rewired.Player player;
     private Camera[] cameras;
     private Vector3 velocity;
     private Vector3 angularVelocity;

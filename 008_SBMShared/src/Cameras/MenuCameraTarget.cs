@@ -1,5 +1,3 @@
-using Cinemachine;
-using Cinemachine.Utility;
 using SBM.Shared;
 using UnityEngine;
 

@@ -1,4 +1,3 @@
-using Cinemachine;
 using SBM.Shared.Audio;
 using UnityEngine;
 using UnityEngine.Playables;

@@ -34,6 +34,10 @@ namespace SBM.Shared.Interfaces
         void RemoveFromWearer();
     }
 
+    public interface IWearer
+    {
+    }
+
     public interface IGrabbable
     {
         void OnGrabbed(GameObject grabbedBy);

@@ -81,6 +81,11 @@ namespace SBM.Shared.Save
                     Badges.Unlock(level.CompletionBadge);
                 }
 
+                if (IsBadgeUnlocked(level.CoopCompletionBadge))
+                {
+                    Badges.Unlock(level.CoopCompletionBadge);
+                }
+
                 if (IsBadgeUnlocked(level.CarrotBadge))
                 {
                     Badges.Unlock(level.CarrotBadge);

@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using SBM.Shared.Networking;
-using SBM.Shared.Settings;
 using UnityEngine;
 using Torviza.Networking;
-using SBM.Input;
 using SBM.Shared.Input;
 
 namespace SBM.Shared.Tests
