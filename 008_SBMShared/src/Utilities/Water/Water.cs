@@ -130,8 +130,8 @@ namespace SBM.Shared.Utilities.Water
 		}
 
 		#region Getters & Setters
-		public float Width { get => width; set { } }
-		public float Height { get => height; set { } }
+		public float Width { get => width; set => width = value; }
+		public float Height { get => height; set => height = value; }
 		#endregion
 
 		private void OnDrawGizmos()
