@@ -24,9 +24,9 @@ namespace SBM.Shared.Networking.Tests
 
         private void Update()
         {
-            inputSer.SetTarget(bytes);
+            inputSer.SetTarget(bytes, 0);
             ((ISerializer)inputSer).Serialize(input);
-            outputSer.SetTarget(bytes);
+            outputSer.SetTarget(bytes, 0);
             ((IDeserializer)outputSer).Deserialize(output);
         }
     }
