@@ -302,5 +302,186 @@ namespace Tests
             Assert.False(badges.LevelIsLocked(level2));
             Assert.True(badges.LevelIsLocked(LevelSystem.GetStoryLevel(3)));
         }
+
+        [Fact]
+        public void PauseStopsTimeAndRestartWaitsHalfASecondAfterResuming()
+        {
+            Start();
+            Keys();
+            SpawnPoint(0);
+            PlayerRoster.RegisterLocalPlayer(1, 0);
+            var gm = Round(c => { c.RoundAutostartsAfterReset = true; c.AllowRoundResetButton = true; });
+            Frames(3);
+            int paused = 0;
+            gm.OnPaused += () => paused++;
+
+            Tap(KeyCode.Escape);
+            Assert.True(gm.IsPaused);
+            Assert.Equal(0f, Time.timeScale);
+            Assert.Equal(1, paused);
+            Tap(KeyCode.R);
+            Assert.Equal(0, gm.ResetCount);
+
+            gm.SetGamePaused(false);
+            Assert.Equal(1f, Time.timeScale);
+            Assert.Equal(1, gm.ResumeCount);
+            Tap(KeyCode.R);
+            Assert.Equal(0, gm.ResetCount);
+            Seconds(0.6f);
+            Tap(KeyCode.R);
+            Frames(1);
+            Assert.Equal(1, gm.ResetCount);
+        }
+
+        [Fact]
+        public void PlayerInputIsIgnoredAfterRespawnUntilJumpIsReleased()
+        {
+            Start();
+            Keys();
+            SpawnPoint(0);
+            PlayerRoster.RegisterLocalPlayer(1, 0);
+            var gm = Round(c => c.RoundAutostartsAfterReset = true);
+            Input.SetKey(KeyCode.Space, true);
+            Input.SetKey(KeyCode.D, true);
+            Frames(5);
+            var player = Player.GetByNumber(1);
+            Assert.False(player.Input.GetButton_Jump());
+            Assert.Equal(0f, player.Input.GetAxis_Roll());
+
+            Input.SetKey(KeyCode.Space, false);
+            Frames(2);
+            Assert.Equal(1f, player.Input.GetAxis_Roll());
+            Assert.Equal(1f, player.PhysicsInput.RollAmount);
+            Input.SetKey(KeyCode.Space, true);
+            Frames(1);
+            Assert.True(player.Input.GetButtonDown_Jump());
+            Assert.True(player.PhysicsInput.LegsExtended);
+
+            var bytes = new byte[16];
+            var ser = new Torviza.Networking.Serializer();
+            ser.SetTarget(bytes, 0);
+            ((Torviza.Networking.ISerializer)ser).Serialize(player.PhysicsInput);
+            Assert.Equal(9, ser.Index);
+            var copy = new PlayerPhysicsInput();
+            ser.SetTarget(bytes, 0);
+            ((Torviza.Networking.IDeserializer)ser).Deserialize(ref copy);
+            Assert.Equal(player.PhysicsInput, copy);
+        }
+
+        [Fact]
+        public void JumpingOffTheGroundPushesTheChestAndKicksWhatTheFeetTouch()
+        {
+            Start();
+            Keys();
+            SpawnPoint(0);
+            PlayerRoster.RegisterLocalPlayer(1, 0);
+            var gm = Round(c => c.RoundAutostartsAfterReset = true);
+            Frames(3);
+            var player = Player.GetByNumber(1);
+            var ground = new GameObject("Ground");
+            ground.transform.position = player.transform.position;
+            ground.AddComponent<BoxCollider>().size = new Vector3(6, 6, 6);
+            var kickable = ground.AddComponent<KickCounter>();
+            player.Chest.Rigidbody.useGravity = false;
+
+            Hold(KeyCode.Space, 3);
+            Assert.Equal(2, kickable.Kicks);
+            Assert.True(Vector3.Dot(player.Chest.Rigidbody.velocity, player.transform.up) > 1f);
+
+            // a suppressor under the feet cancels the jump force, not the kick
+            player.Chest.Rigidbody.velocity = Vector3.zero;
+            ground.AddComponent<SuppressPlayerJumpForce>();
+            Seconds(0.2f);
+            Hold(KeyCode.Space, 3);
+            Assert.Equal(4, kickable.Kicks);
+            Assert.True(player.Chest.Rigidbody.velocity.magnitude < 0.5f);
+        }
+
+        [Fact]
+        public void GrabbingHoldsWhatIsBetweenTheHandsUntilReleased()
+        {
+            Start();
+            Keys();
+            SpawnPoint(0);
+            PlayerRoster.RegisterLocalPlayer(1, 0);
+            var gm = Round(c => c.RoundAutostartsAfterReset = true);
+            Frames(3);
+            var player = Player.GetByNumber(1);
+            var box = new GameObject("Crate");
+            box.transform.position = player.ArmLowerL.transform.position;
+            box.AddComponent<BoxCollider>().size = new Vector3(2, 2, 2);
+            box.AddComponent<Rigidbody>().useGravity = false;
+            var grabbable = box.AddComponent<GrabModifier>();
+            grabbable.CanBeGrabbed = true;
+
+            Input.SetKey(KeyCode.G, true);
+            Frames(3);
+            Assert.True(player.Arms.GetGrabbedRigidbody(out var held));
+            Assert.Same(box.GetComponent<Rigidbody>(), held);
+            Assert.Contains(player, grabbable.GrabbingPlayers);
+
+            grabbable.CanBeGrabbed = false;
+            Frames(2);
+            Assert.False(player.Arms.GetGrabbedRigidbody(out _));
+            Assert.Empty(grabbable.GrabbingPlayers);
+            Input.SetKey(KeyCode.G, false);
+        }
+
+        [Fact]
+        public void DeathSwapsInTheRagdollWhichDespawnsLater()
+        {
+            Start();
+            SpawnPoint(0);
+            PlayerRoster.RegisterLocalPlayer(1, 0);
+            var gm = Round(c => { c.RoundAutostartsAfterReset = true; c.AutoRespawn = true; c.RagdollDespawnDelay = 0.2f; c.PlayerRespawnDelay = 5f; });
+            Frames(3);
+            var player = Player.GetByNumber(1);
+            player.transform.position = new Vector3(1, 2, 0);
+            DeathType? died = null;
+            Player.OnDeath += (p, d) => died = d;
+            Seconds(0.3f);
+
+            ((IOutOfBoundsResponse)player).OutOfBoundsResponse();
+            Assert.Equal(DeathType.Falling, died);
+            Assert.False(player.Alive);
+            Assert.Equal(player.transform.position, player.Ragdoll.transform.position);
+            Assert.False(player.Ragdoll.Chest.Rigidbody.isKinematic);
+            Assert.True(player.Chest.Rigidbody.isKinematic);
+            Assert.Equal(Torviza.Utilities.LayerHelper.LayerHelper.HiddenLayer, player.gameObject.layer);
+
+            Seconds(1.5f);
+            Assert.Equal(Torviza.Utilities.LayerHelper.LayerHelper.HiddenLayer, player.Ragdoll.gameObject.layer);
+            Assert.Equal(Vector3.one, player.Ragdoll.transform.localScale);
+        }
+
+        [Fact]
+        public void ASpikeImpalesTheHeadAndKillsThePlayer()
+        {
+            Start();
+            SpawnPoint(0);
+            PlayerRoster.RegisterLocalPlayer(1, 0);
+            var gm = Round(c => c.RoundAutostartsAfterReset = true);
+            Frames(3);
+            Seconds(0.3f);
+            var player = Player.GetByNumber(1);
+            var spike = new GameObject("Spike");
+            var rb = spike.AddComponent<Rigidbody>();
+            spike.AddComponent<CapsuleCollider>();
+            var impaler = spike.AddComponent<Impaler>();
+            spike.transform.position = player.Head.transform.position - Vector3.down;
+            int impalements = 0;
+            impaler.OnImpalement += () => impalements++;
+            rb.velocity = new Vector3(0, -5, 0);
+
+            spike.SendMessage("OnCollisionEnter", new Collision(player.Head.Collider, new[] { player.Head.transform.position }));
+            Assert.Equal(1, impalements);
+            Assert.False(player.Alive);
+            Assert.Equal(DeathType.Impalement, player.LastDeathType);
+            Assert.Single(spike.GetComponents<FixedJoint>());
+
+            impaler.ResetImpaler();
+            Frames(1);
+            Assert.Empty(spike.GetComponents<FixedJoint>());
+        }
     }
 }
