@@ -222,7 +222,7 @@ namespace Tests
         public void BadgesAndRecordsSavedInOneRunAreReadInTheNext()
         {
             Start();
-            var levels = new GameObject("LevelSystem").AddComponent<LevelSystem>();
+            Levels();
             string dir = Application.persistentDataPath;
             File.Delete(Path.Combine(dir, "SBM_SaveData.sav"));
             ResetSaveSystem();
@@ -259,7 +259,7 @@ namespace Tests
         public void AnOldSaveIsBackedUpAndOldSettingsMoveToTheSettingsStore()
         {
             Start();
-            new GameObject("LevelSystem").AddComponent<LevelSystem>();
+            Levels();
             string dir = Application.persistentDataPath;
             foreach (var f in Directory.GetFiles(dir, "SBM_*")) File.Delete(f);
             File.WriteAllText(Path.Combine(dir, "SBM_SaveData.sav"), "{\"Data\":{\"LevelData.1.BadgeUnlocked_Completion\":\"True\"}}");
@@ -288,7 +288,7 @@ namespace Tests
         public void BadgeCountsUnlockWorldsAndLevels()
         {
             Start();
-            var levels = new GameObject("LevelSystem").AddComponent<LevelSystem>();
+            Levels();
             var badges = new Badges();
             var unlocked = new List<Badge>();
             badges.OnBadgeUnlocked += unlocked.Add;
@@ -301,6 +301,10 @@ namespace Tests
             Assert.Equal(1, badges.Count);
             Assert.False(badges.LevelIsLocked(level2));
             Assert.True(badges.LevelIsLocked(LevelSystem.GetStoryLevel(3)));
+            Assert.True(badges.WorldIsLocked(LevelSystem.GetStoryLevel(11).World));
+            Assert.True(badges.WorldIsLocked(LevelSystem.GetStoryLevel(41).World));
+            badges.RemoveBadge(level2.CompletionBadge);
+            Assert.True(badges.LevelIsLocked(level2));
         }
 
         [Fact]
@@ -482,6 +486,554 @@ namespace Tests
             impaler.ResetImpaler();
             Frames(1);
             Assert.Empty(spike.GetComponents<FixedJoint>());
+        }
+
+        [Fact]
+        public void LoadingALevelSceneMakesItCurrentAndSavesItAsLastPlayed()
+        {
+            Start("Menu", "Level_7", "Deathmatch_2");
+            Levels();
+            File.Delete(Path.Combine(Application.persistentDataPath, "SBM_SaveData.sav"));
+            ResetSaveSystem();
+            var events = new List<(SceneEvent, string)>();
+            SceneSystem.OnSceneEvent += (e, scene) => events.Add((e, scene.name));
+            Level loaded = null;
+            LevelSystem.OnLevelLoaded += l => loaded = l;
+
+            SceneSystem.LoadScene("Level_7");
+            Frames(2);
+            Assert.Same(LevelSystem.GetStoryLevel(7), loaded);
+            Assert.Same(LevelSystem.GetStoryLevel(7), LevelSystem.CurrentStoryLevel);
+            Assert.Equal(new[] { (SceneEvent.UnloadStart, "Menu"), (SceneEvent.UnloadComplete, "Menu"), (SceneEvent.LoadStart, "Level_7"), (SceneEvent.LoadComplete, "Level_7") }, events);
+            Assert.Equal("Menu", SceneSystem.PreviousSceneName);
+            Assert.False(SceneSystem.Loading);
+            Assert.True(SceneSystem.GetState() == new SceneState { CurrentSceneIndex = 1, TargetSceneIndex = 1 });
+            Assert.Equal(7, new SaveFile(Application.persistentDataPath, "SBM_SaveData.sav").ReadValue<int>("PlayerData.LastPlayedStoryLevel"));
+            Assert.Equal(8, LevelSystem.NextStoryLevel.Number);
+            Assert.Equal(1, LevelSystem.GetStoryLevel(7).World.Index);
+
+            SceneSystem.TargetSceneIndex = 2;
+            SceneSystem.LoadTargetScene();
+            Frames(2);
+            Assert.Equal(GameModeType.Deathmatch, LevelSystem.CurrentPartyModeLevel.ModeType);
+            Assert.Null(LevelSystem.CurrentStoryLevel);
+        }
+
+        /// <summary>The level system as the systems scene holds it, with its worlds set in the inspector.</summary>
+        private static LevelSystem Levels()
+        {
+            var go = new GameObject("LevelSystem");
+            go.SetActive(false);
+            var levels = go.AddComponent<LevelSystem>();
+            var worlds = new World[5];
+            int[] requirements = { 0, 15, 34, 57, 80 };
+            for (int i = 0; i < worlds.Length; i++)
+            {
+                worlds[i] = new World();
+                Set(worlds[i], "index", i);
+                Set(worlds[i], "badgeUnlockRequirement", requirements[i]);
+            }
+            Set(levels, "Worlds", worlds);
+            Set(levels, "maxPlayableWorldIndex", 3);
+            UnityEngine.Object.DontDestroyOnLoad(go);
+            go.SetActive(true);
+            return levels;
+        }
+
+        /// <summary>The audio system as the systems scene holds it: music and effect sources, mixers, beat clock.</summary>
+        private static SBM.Shared.Audio.AudioSystem Audio(out AudioSource music, out UnityEngine.Audio.AudioMixer mixer)
+        {
+            var go = new GameObject("AudioSystem");
+            go.SetActive(false);
+            music = go.AddComponent<AudioSource>();
+            music.loop = true;
+            var effects = new GameObject("Effects");
+            effects.transform.SetParent(go.transform, false);
+            go.AddComponent<AudioListener>();
+            var clock = go.AddComponent<SBM.Shared.Audio.MusicTime.MusicTimeSourceFromAudioSource>();
+            Set(clock, "source", music);
+            Set(clock, "beatsPerMinute", 120f);
+            Set(clock, "beatsPerBar", 4);
+            var audio = go.AddComponent<SBM.Shared.Audio.AudioSystem>();
+            mixer = new UnityEngine.Audio.AudioMixer();
+            foreach (var group in new[] { "mixerMusic", "mixerSoundDefault", "mixerSoundUnderwater" })
+            {
+                var g = new UnityEngine.Audio.AudioMixerGroup();
+                g.name = group;
+                Set(g, "<audioMixer>k__BackingField", mixer);
+                Set(audio, group, g);
+            }
+            Set(audio, "musicSource", music);
+            Set(audio, "soundEffects", effects.AddComponent<AudioSource>());
+            Set(audio, "playerVoiceConfig", VoiceConfig());
+            UnityEngine.Object.DontDestroyOnLoad(go);
+            go.SetActive(true);
+            return audio;
+        }
+
+        private static float MixerValue(UnityEngine.Audio.AudioMixer mixer, string name) =>
+            Get<Dictionary<string, float>>(mixer, "values")[name];
+
+        [Fact]
+        public void ASongPlaysItsIntroOnceThenLoopsTheRestOnTheBeat()
+        {
+            Start();
+            var audio = Audio(out var music, out _);
+            var song = new SBM.Shared.Audio.Song { IntroLength = 2f, AudioClip = AudioClip.Create("Song", 441000, 1, 44100, false) };
+            var beats = new List<int>();
+            SBM.Shared.Audio.AudioSystem.Music.OnBeat += beats.Add;
+            SBM.Shared.Audio.AudioSystem.ScheduleSong(song, playIntro: true);
+            Frames(1);
+            Assert.True(music.isPlaying);
+            Assert.Same(song.AudioClip, music.clip);
+            Assert.InRange(music.time, 0f, 0.1f);
+
+            Seconds(1.1f);
+            Assert.Equal(new[] { 1, 2, 3 }, beats);
+            Assert.InRange(SBM.Shared.Audio.AudioSystem.Music.GetAnim_T(2f), 0.25f, 0.3f);
+            Seconds(9.5f);
+            Assert.InRange(music.time, 2f, 3f);
+
+            SBM.Shared.Audio.AudioSystem.FadeOutMusicVolume();
+            Seconds(0.6f);
+            Assert.Equal(0f, music.volume);
+            SBM.Shared.Audio.AudioSystem.Music.OnBeat -= beats.Add;
+        }
+
+        [Fact]
+        public void VolumeSettingsSetTheMixersAttenuation()
+        {
+            Start();
+            Torviza.Settings.Settings.Audio.MusicVolume.Set(25);
+            var audio = Audio(out _, out var mixer);
+            Frames(1);
+            Assert.Equal(-40f, MixerValue(mixer, "VolumeMusic"), 3);
+            Torviza.Settings.Settings.Audio.SoundVolume.Set(100);
+            Assert.Equal(0f, MixerValue(mixer, "VolumeSound"), 3);
+            Assert.Equal(0.25f, SBM.Shared.Audio.AudioSystem.AttenuationToVol(-40f), 3);
+        }
+
+        [Fact]
+        public void ClipsAtAPositionUseThePooledSourcesAndFreeThemWhenDone()
+        {
+            Start();
+            Audio(out _, out _);
+            Frames(1);
+            var clip = AudioClip.Create("Bang", 4410, 1, 44100, false);
+            SBM.Shared.Audio.AudioSystem.PlayClipAtPosition(clip, new Vector3(3, 1, 0), 0.5f);
+            var playing = UnityEngine.Object.FindObjectsOfType<AudioSource>().Where(a => a.clip == clip).ToList();
+            Assert.Single(playing);
+            Assert.True(playing[0].isPlaying);
+            Assert.Equal(new Vector3(3, 1, 0), playing[0].transform.position);
+            Assert.Equal(0.75f, playing[0].spatialBlend);
+            Assert.Equal("mixerSoundDefault", playing[0].outputAudioMixerGroup.name);
+            Seconds(0.2f);
+            Assert.False(playing[0].gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void ASceneLoadRoutesItsSoundsAndPausingMutesTheListener()
+        {
+            Start("Menu", "Arena");
+            Keys();
+            Audio(out var music, out _);
+            EngineHost.SetSceneContent("Arena", () =>
+            {
+                new GameObject("Birds").AddComponent<AudioSource>();
+                SpawnPoint(0);
+                NewGameManager<TestGameManager>(c => c.RoundAutostartsAfterReset = true);
+            });
+            RegisterPlayerPrefabs();
+            Frames(1);
+            SceneSystem.LoadScene("Arena");
+            Frames(2);
+            var birds = GameObject.Find("Birds").GetComponent<AudioSource>();
+            Assert.Equal("mixerSoundDefault", birds.outputAudioMixerGroup.name);
+            Assert.Equal(0.75f, birds.spatialBlend);
+            Assert.NotEqual(0.75f, music.spatialBlend);
+
+            GameManager.Instance.SetGamePaused(true);
+            Assert.True(AudioListener.pause);
+            GameManager.Instance.SetGamePaused(false);
+            Assert.False(AudioListener.pause);
+        }
+
+        [Fact]
+        public void TheTrackingCameraFramesTheTargetsAndWidensWhenNobodyLives()
+        {
+            Start();
+            var go = new GameObject("Camera");
+            var cam = go.AddComponent<Camera>();
+            cam.aspect = 16f / 9f;
+            var tracking = go.AddComponent<SBM.Shared.Cameras.TrackingCamera>();
+            Set(tracking, "FastestTargetSpeedVsSmoothDampTime", AnimationCurve.Constant(0, 100, 0.1f));
+            Set(tracking, "FOV_LerpSpeed", 10f);
+            foreach (var x in new[] { -4f, 4f })
+            {
+                var parent = new GameObject("Target");
+                parent.transform.position = new Vector3(x, 2, 0);
+                new GameObject("CameraTarget").AddComponent<SBM.Shared.Cameras.CameraTarget>().transform.SetParent(parent.transform, false);
+            }
+            Seconds(3f);
+            Assert.Equal(0f, go.transform.position.x, 1);
+            Assert.Equal(2f, go.transform.position.y, 1);
+            Assert.Equal(-2.5f * 8f / cam.aspect / 2f, go.transform.position.z, 1);
+            Assert.True(cam.fieldOfView < 55f);
+        }
+
+        [Fact]
+        public void TheMenuCameraMovesToItsTargetAndSwaysWithTheMusic()
+        {
+            Start();
+            Audio(out var music, out _);
+            var go = new GameObject("MenuCamera");
+            go.SetActive(false);
+            var cam = go.AddComponent<Camera>();
+            go.AddComponent<AmplifyOcclusionEffect>();
+            var menuCamera = go.AddComponent<SBM.Shared.Cameras.MenuCamera>();
+            Set(menuCamera, "posLerpEnabled", true);
+            Set(menuCamera, "posLerpRate", 10f);
+            Set(menuCamera, "posSwayMusicBars", 1f);
+            Set(menuCamera, "targetFov", 40f);
+            Set(menuCamera, "fovRate", 10f);
+            go.SetActive(true);
+            var target = new GameObject("Target").AddComponent<SBM.Shared.Cameras.MenuCameraTarget>();
+            target.transform.position = new Vector3(5, 1, -3);
+            Torviza.Settings.Settings.Graphics.AmbientOcclusion.Set(false);
+            Frames(1);
+            Assert.False(go.GetComponent<AmplifyOcclusionEffect>().enabled);
+
+            menuCamera.SetTarget(target);
+            Seconds(2f);
+            Assert.True(Vector3.Distance(target.PosTarget, go.transform.position) < 0.01f);
+            Assert.Equal(40f, cam.fieldOfView, 1);
+        }
+
+        [Fact]
+        public void TheFreeCameraFliesOnTheSystemPlayersAxesAndOverridesTheOthers()
+        {
+            Start();
+            Rewired.ReInput.Reset();
+            Rewired.ReInput.players.SystemPlayer.controllers.maps.AddDefaultMap("Default", Rewired.ControllerType.Keyboard, ("MoveX", "L"));
+            var go = new GameObject("Camera");
+            go.SetActive(false);
+            go.AddComponent<Camera>();
+            var tracking = go.AddComponent<SBM.Shared.Cameras.TrackingCamera>();
+            var free = go.AddComponent<SBM.Shared.Cameras.ManualCameraControl>();
+            free.moveAcceleration = 1f;
+            free.maxMoveSpeed = 2f;
+            Set(free, "overriddenScripts", new MonoBehaviour[] { tracking });
+            go.SetActive(true);
+            Assert.False(tracking.enabled);
+            Assert.Equal(CursorLockMode.Locked, Cursor.lockState);
+
+            Input.SetKey(KeyCode.L, true);
+            Seconds(1f);
+            Assert.True(go.transform.position.x > 1f);
+            free.enabled = false;
+            Assert.True(tracking.enabled);
+            Input.SetKey(KeyCode.L, false);
+        }
+
+        [Fact]
+        public void UIStatesGetIdsInNameOrderAndOneIsGlobal()
+        {
+            EngineHost.Reset();
+            var b = ScriptableObject.CreateInstance<SBM.Shared.UI.UIState>();
+            b.name = "B";
+            var a = ScriptableObject.CreateInstance<SBM.Shared.UI.UIState>();
+            a.name = "A";
+            EngineHost.RegisterResource("UI/State/B", b);
+            EngineHost.RegisterResource("UI/State/A", a);
+            EngineHost.SetBuildScenes("Test");
+            EngineHost.Boot();
+            Assert.Equal(0, a.Id);
+            Assert.Same(b, SBM.Shared.UI.UIState.GetById(1));
+            Assert.Null(SBM.Shared.UI.UIState.GetById(-1));
+            var changes = new List<SBM.Shared.UI.UIState>();
+            SBM.Shared.UI.UIState.OnGlobalStateChanged += changes.Add;
+            b.SetAsGlobalState();
+            b.SetAsGlobalState();
+            Assert.Same(b, SBM.Shared.UI.UIState.GetGlobalState());
+            Assert.Single(changes);
+            SBM.Shared.UI.UIState.OnGlobalStateChanged -= changes.Add;
+
+            var selections = new List<int>();
+            SBM.Shared.UI.UISelectionIndex.OnChanged += selections.Add;
+            SBM.Shared.UI.UISelectionIndex.Set(2);
+            SBM.Shared.UI.UISelectionIndex.Set(2);
+            SBM.Shared.UI.UISelectionIndex.OnChanged -= selections.Add;
+            Assert.Equal(new[] { 2 }, selections);
+
+            var color = ScriptableObject.CreateInstance<SBM.Shared.UI.Assets.ColorAsset>();
+            Set(color, "color", Color.red);
+            var palette = ScriptableObject.CreateInstance<SBM.Shared.UI.Assets.ColorAssetPalette>();
+            Set(palette, "palette", new[] { color });
+            Assert.Equal(Color.red, palette.GetColor(0));
+        }
+
+        [Fact]
+        public void ParticlePoolsHandOutFreeSystemsAndTakeThemBackOnReset()
+        {
+            Start();
+            var prefab = new GameObject("Sparks");
+            prefab.SetActive(false);
+            prefab.AddComponent<ParticleSystem>();
+            var pool = ParticleSystemPool.GetPool(prefab, 2);
+            Assert.Same(pool, ParticleSystemPool.GetPool(prefab, 5));
+            Assert.True(pool.GetNextAvailable(out var first));
+            Assert.True(pool.GetNextAvailable(out var second));
+            Assert.NotSame(first, second);
+            Assert.False(pool.GetNextAvailable(out _));
+
+            var holder = new GameObject("Holder");
+            second.transform.SetParent(holder.transform);
+            second.Play();
+            second.DetachFromParent();
+            Assert.Null(second.transform.parent);
+            Assert.False(second.main.loop);
+            Assert.False(second.emission.enabled);
+
+            WorldResetHandler.ScanForResettables();
+            WorldResetHandler.ResetWorld();
+            Assert.False(first.gameObject.activeSelf);
+            Assert.Same(pool.transform, second.transform.parent);
+            Assert.True(pool.GetNextAvailable(out _));
+        }
+
+        [Fact]
+        public void OneShotEffectsFireOnceUntilTheWorldResets()
+        {
+            Start();
+            var go = new GameObject("Bush");
+            go.SetActive(false);
+            var ps = go.AddComponent<ParticleSystem>();
+            var trigger = go.AddComponent<PlayParticlesOnTriggerEnter>();
+            Set(trigger, "ThresholdSpeed", 2f);
+            Set(trigger, "particleSystems", new[] { ps });
+            var sound = go.AddComponent<PlaySoundOnParticlesStart>();
+            var rustle = go.AddComponent<AudioSource>();
+            Set(sound, "audioSource", rustle);
+            Set(sound, "ps", ps);
+            Set(sound, "delay", 0.1f);
+            go.SetActive(true);
+            var ball = new GameObject("Ball");
+            var ballCollider = ball.AddComponent<SphereCollider>();
+            var rb = ball.AddComponent<Rigidbody>();
+            rb.useGravity = false;
+
+            rb.velocity = Vector3.right;
+            go.SendMessage("OnTriggerEnter", ballCollider);
+            Assert.False(ps.isPlaying);
+            rb.velocity = Vector3.right * 3;
+            go.SendMessage("OnTriggerEnter", ballCollider);
+            Assert.True(ps.isPlaying);
+            Frames(2);
+            Assert.False(rustle.isPlaying);
+            Seconds(0.2f);
+            Assert.True(rustle.isPlaying);
+
+            ps.Stop();
+            go.SendMessage("OnTriggerEnter", ballCollider);
+            Frames(1);
+            Assert.False(ps.isPlaying);
+            WorldResetHandler.ScanForResettables();
+            WorldResetHandler.ResetWorld();
+            Assert.False(rustle.isPlaying);
+            go.SendMessage("OnTriggerEnter", ballCollider);
+            Assert.True(ps.isPlaying);
+
+            var mover = new GameObject("Log");
+            mover.SetActive(false);
+            var splash = mover.AddComponent<ParticleSystem>();
+            var moveTrigger = mover.AddComponent<PlayParticlesOnRigidbodyMovement>();
+            var logRb = mover.AddComponent<Rigidbody>();
+            logRb.useGravity = false;
+            Set(moveTrigger, "rb", logRb);
+            Set(moveTrigger, "thresholdSpeed", 1f);
+            Set(moveTrigger, "particleSystems", new[] { splash });
+            mover.SetActive(true);
+            Frames(2);
+            Assert.False(splash.isPlaying);
+            logRb.velocity = Vector3.up * 2;
+            Frames(2);
+            Assert.True(splash.isPlaying);
+        }
+
+        [Fact]
+        public void KinematicHelpersHoldBodiesAfterAResetUntilTimeOrAHit()
+        {
+            Start();
+            var crate = new GameObject("Crate");
+            var crateRb = crate.AddComponent<Rigidbody>();
+            crate.AddComponent<KinematicOnWorldReset>();
+            var rock = new GameObject("Rock");
+            var rockRb = rock.AddComponent<Rigidbody>();
+            rock.AddComponent<KinematicUntilCollisionEntered>();
+            Frames(1);
+            WorldResetHandler.ScanForResettables();
+            WorldResetHandler.ResetWorld();
+            Assert.True(crateRb.isKinematic);
+            Assert.True(rockRb.isKinematic);
+
+            Seconds(0.6f);
+            Assert.False(crateRb.isKinematic);
+            Assert.True(rockRb.isKinematic);
+            rock.SendMessage("OnCollisionEnter", new Collision(crate.AddComponent<BoxCollider>(), new Vector3[0]));
+            Assert.False(rockRb.isKinematic);
+        }
+
+        [Fact]
+        public void WorldResetReachesScannedAndRegisteredObjectsButSkipsDestroyedOnes()
+        {
+            Start();
+            var kept = new GameObject("Kept").AddComponent<ResettableTransform>();
+            kept.transform.position = new Vector3(1, 2, 3);
+            var removed = new GameObject("Removed").AddComponent<KinematicOnWorldReset>();
+            var rb = removed.gameObject.AddComponent<Rigidbody>();
+            var late = new GameObject("Late");
+            Frames(1);
+            WorldResetHandler.ScanForResettables();
+            UnityEngine.Object.Destroy(removed.gameObject);
+            Frames(1);
+            var registered = late.AddComponent<ResettableTransform>();
+            late.transform.position = new Vector3(5, 0, 0);
+            kept.transform.position = Vector3.zero;
+
+            WorldResetHandler.ResetWorld();
+            Assert.Equal(new Vector3(1, 2, 3), kept.transform.position);
+            Assert.Equal(Vector3.zero, late.transform.position);
+
+            var go = new GameObject("Hidden");
+            go.AddComponent<DeactivateOnAwake>();
+            Assert.False(go.activeSelf);
+            go.SetActive(true);
+            Assert.True(go.activeSelf);
+        }
+
+        [Fact]
+        public void ObjectPoolsHandOutInactiveInstancesOnly()
+        {
+            Start();
+            var boulder = new GameObject("Boulder");
+            boulder.SetActive(false);
+            var pool = new GameObject("Spawner").AddComponent<SBM.Shared.Utilities.Pool.ObjectPool>();
+            pool.Prefab = boulder;
+            pool.PoolSize = 2;
+            pool.Populate();
+            var a = pool.GetNextAvailable();
+            var b = pool.GetNextAvailable();
+            Assert.NotNull(b);
+            Assert.NotSame(a, b);
+            Assert.Null(pool.GetNextAvailable());
+            pool.Clear();
+            Assert.False(a.activeSelf);
+            Assert.Same(a, pool.GetNextAvailable());
+
+            var items = new SBM.Shared.Utilities.Pool.Pool<Counter>();
+            var item = items.GetNew();
+            items.ReturnToPool(item);
+            items.ReturnToPool(item);
+            Assert.Same(item, items.GetNew());
+            Assert.NotSame(item, items.GetNew());
+        }
+
+        public class Counter : SBM.Shared.Utilities.Pool.IPoolable { public void Clear() { } }
+
+        [Fact]
+        public void VolumeFadesRunInRealTimeAndCanBeCancelled()
+        {
+            Start();
+            var source = new GameObject("Voice").AddComponent<AudioSource>();
+            source.volume = 1f;
+            source.FadeVolume(0f, 1f);
+            Time.timeScale = 0f;
+            Seconds(0.5f);
+            Assert.InRange(source.volume, 0.4f, 0.6f);
+            source.CancelVolumeFade();
+            Seconds(0.5f);
+            Assert.InRange(source.volume, 0.4f, 0.6f);
+            source.FadeVolume(0.2f, 1f, 0.2f);
+            Seconds(0.3f);
+            Assert.Equal(1f, source.volume);
+            Time.timeScale = 1f;
+        }
+
+        [Fact]
+        public void TimersCountUpOrDownAndTellOfStartAndStopOnce()
+        {
+            var timer = new Timer();
+            int started = 0, stopped = 0;
+            timer.OnTimerStarted += () => started++;
+            timer.OnTimerStopped += () => stopped++;
+            timer.Update(1f);
+            Assert.Equal(0f, timer.Seconds);
+            timer.Start();
+            timer.Start();
+            timer.Update(1.5f);
+            Assert.Equal(1500, timer.Milliseconds);
+
+            timer.Type = TimerCount.Down;
+            timer.Update(1f);
+            Assert.Equal(0.5f, timer.Seconds, 3);
+            timer.Update(1f);
+            Assert.Equal(0f, timer.Seconds);
+            timer.Stop();
+            Assert.Equal((1, 1), (started, stopped));
+        }
+
+        [Fact]
+        public void PrefabsAreHandedOutAsNewInstances()
+        {
+            Start();
+            var prefab = new GameObject("Egg");
+            prefab.SetActive(false);
+            EngineHost.RegisterResource("Prefabs/Level/EasterEgg", prefab);
+            var a = PrefabHandler.GetPrefab("Prefabs/Level/EasterEgg");
+            var b = PrefabHandler.GetPrefab("Prefabs/Level/EasterEgg", new Vector3(1, 2, 3), Quaternion.identity);
+            Assert.NotSame(a, b);
+            Assert.NotSame(prefab, a);
+            Assert.Equal(new Vector3(1, 2, 3), b.transform.position);
+            Assert.Equal("Egg", PrefabHandler.GetPrefab(prefab).name);
+            Assert.Throws<ArgumentException>(() => PrefabHandler.GetPrefab("Prefabs/None"));
+        }
+
+        [Fact]
+        public void CloudDiagnosticsNameTheMissingReference()
+        {
+            Start();
+            var ex = Assert.Throws<SBM.Shared.Utilities.CloudDiagnosticsHelper.CloudDiagnosticsHelperException>(() =>
+                SBM.Shared.Utilities.CloudDiagnosticsHelper.CloudDiagnostics.ExceptionPinpointer.InspectIfNull(null, "door", 22, "ISSUE #998"));
+            Assert.Equal("door is NULL (at line 22) - ISSUE #998", ex.Message);
+            SBM.Shared.Utilities.CloudDiagnosticsHelper.CloudDiagnostics.ExceptionPinpointer.InspectIfNull(new GameObject("Door"), "door", 22);
+        }
+
+        [Fact]
+        public void TheEndingCutsceneLightsTheSceneAndReturnsToTheMenu()
+        {
+            Start("Ending", "Menu");
+            RenderSettings.ambientLight = Color.gray;
+            var asset = ScriptableObject.CreateInstance<SBM.Shared.EndingCutscene.EnvironmentLightingAsset>();
+            asset.lightingAmbientColor = Color.blue;
+            var playable = asset.CreatePlayable(UnityEngine.Playables.PlayableGraph.Create(), null);
+            var behaviour = ((UnityEngine.Playables.ScriptPlayable<SBM.Shared.EndingCutscene.EnvironmentLightingBehaviour>)playable).GetBehaviour();
+            behaviour.ProcessFrame(playable, new UnityEngine.Playables.FrameData(), null);
+            Assert.Equal(Color.blue, RenderSettings.ambientLight);
+            behaviour.OnPlayableDestroy(playable);
+            Assert.Equal(Color.gray, RenderSettings.ambientLight);
+
+            Torviza.Settings.Settings.Audio.MusicVolume.Set(50);
+            Audio(out var music, out var mixer);
+            music.clip = AudioClip.Create("Finale", 441000, 1, 44100, false);
+            music.Play();
+            Frames(1);
+            var cutscene = new GameObject("Cutscene").AddComponent<SBM.Shared.EndingCutscene.EndingCutscene>();
+            Frames(1);
+            Assert.False(music.isPlaying);
+            Assert.Equal(0f, MixerValue(mixer, "VolumeMusic"));
+            cutscene.LoadMenuScene();
+            Frames(1);
+            Assert.Equal("Menu", SceneSystem.CurrentScene.name);
         }
     }
 }

@@ -15,5 +15,7 @@ namespace UnityEngine.Playables
         public T GetBehaviour() => (T)playable.behaviour;
 
         public static implicit operator Playable(ScriptPlayable<T> script) => script.playable;
+
+        public static explicit operator ScriptPlayable<T>(Playable playable) => new ScriptPlayable<T> { playable = playable };
     }
 }
