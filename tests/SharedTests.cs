@@ -25,10 +25,10 @@ namespace Tests
 
     public class SharedTests
     {
-        private static TestGameManager Round(Action<GameManagerConfig> configure)
+        private static TestGameManager Round(Action<GameManagerConfig> configure, GameModeType mode = GameModeType.None)
         {
             RegisterPlayerPrefabs();
-            return NewGameManager<TestGameManager>(configure);
+            return NewGameManager<TestGameManager>(configure, gm => gm.Mode = mode);
         }
 
         [Fact]
@@ -181,8 +181,10 @@ namespace Tests
             Assert.True(p3.Input.enabled);
             Assert.Equal(new[] { 1, 3 }, PlayerRoster.Profiles.Select(p => p.PlayerNumber));
 
+            var at = p3.transform.position;
             PlayerRoster.Deregister(3);
             Frames(1);
+            Assert.Contains(UnityEngine.Object.FindObjectsOfType<ParticleSystem>(), ps => ps.name.StartsWith("Particles_RagdollDespawn") && ps.transform.position == at);
             Assert.Null(Player.GetByNumber(3));
             Assert.Equal(0, gm.GetPlayerLives(3));
             Assert.Equal(1, Player.Count);
@@ -1034,6 +1036,96 @@ namespace Tests
             cutscene.LoadMenuScene();
             Frames(1);
             Assert.Equal("Menu", SceneSystem.CurrentScene.name);
+        }
+
+        [Fact]
+        public void SpawnPointsAreOrderedLeftToRightAndOnlyFreeOnesAreUsed()
+        {
+            Start();
+            SpawnPoint(3);
+            SpawnPoint(-1);
+            SpawnPoint(1);
+            Assert.Equal(new[] { -1f, 1f, 3f }, Enumerable.Range(0, PlayerSpawnPoint.Count).Select(i => PlayerSpawnPoint.GetByIndex(i).x));
+            var wall = new GameObject("Wall");
+            wall.transform.position = new Vector3(3, 1, 0);
+            wall.AddComponent<BoxCollider>();
+            var crate = new GameObject("Crate");
+            crate.transform.position = new Vector3(1, 1, 0);
+            crate.AddComponent<BoxCollider>();
+            crate.AddComponent<Rigidbody>();
+            for (int i = 0; i < 20; i++)
+            {
+                Assert.NotEqual(1f, PlayerSpawnPoint.GetRandomAvailable().Value.x);
+            }
+            UnityEngine.Object.DestroyImmediate(crate);
+            Assert.Contains(1f, Enumerable.Range(0, 40).Select(_ => PlayerSpawnPoint.GetRandomAvailable().Value.x));
+        }
+
+        [Fact]
+        public void PartyRoundResetsAreReportedToAnalytics()
+        {
+            Start();
+            SpawnPoint(0);
+            PlayerRoster.RegisterLocalPlayer(1, 0);
+            var logs = new List<string>();
+            Application.logMessageReceived += Log;
+            void Log(string message, string stack, LogType type) => logs.Add(message);
+            new GameObject("Analytics").AddComponent<AnalyticsSystem>();
+            var gm = Round(c => c.RoundAutostartsAfterReset = true, GameModeType.Deathmatch);
+            Frames(3);
+            Application.logMessageReceived -= Log;
+            Assert.Equal(GameModeType.Deathmatch, GameMode.Current);
+            Assert.Contains(logs, l => l.Contains("PartyModeRoundInfo") && l.Contains("GameMode=Deathmatch") && l.Contains("LocalPlayerCount=1"));
+        }
+
+        [Fact]
+        public void PlayersWearTheirColourAndBloodFollowsItsSetting()
+        {
+            Start();
+            SpawnPoint(-1);
+            SpawnPoint(1);
+            Torviza.Settings.Settings.Custom.InitializeCustomSetting("Blood", "blood", true);
+            ((Torviza.Settings.Setting<bool>)Torviza.Settings.Settings.Custom.Get("blood")).Set(false);
+            PlayerRoster.RegisterLocalPlayer(1, 0);
+            PlayerRoster.RegisterLocalPlayer(2, 1);
+            var gm = Round(c => c.RoundAutostartsAfterReset = true);
+            Frames(3);
+            var p2 = Player.GetByNumber(2);
+            Assert.Equal(PlayerColors.GetPlayerColor(2), p2.GetComponentInChildren<SkinnedMeshRenderer>().materials[2].color);
+            Assert.NotEqual(PlayerColors.GetPlayerColor(1), PlayerColors.GetPlayerColor(2));
+            Assert.False(p2.GetComponentInChildren<Blood>().GetComponent<ParticleSystemRenderer>().enabled);
+            Assert.False(p2.GetComponentInChildren<PlayerHeadband>().GetComponent<MeshRenderer>().enabled);
+            p2.ShowTeamHeadband();
+            Assert.True(p2.GetComponentInChildren<PlayerHeadband>().GetComponent<MeshRenderer>().enabled);
+        }
+
+        [Fact]
+        public void TheVoicePicksAFreshClipAndKeepsPainScreamsApart()
+        {
+            Start();
+            SpawnPoint(0);
+            PlayerRoster.RegisterLocalPlayer(1, 0);
+            var gm = Round(c => c.RoundAutostartsAfterReset = true);
+            Frames(3);
+            var player = Player.GetByNumber(1);
+            var source = player.Voice.GetComponent<AudioSource>();
+
+            player.Voice.Play(VoiceType.JumpSuccess);
+            var first = source.clip;
+            player.Voice.Play(VoiceType.JumpSuccess);
+            Assert.NotSame(first, source.clip);
+
+            player.Voice.Play(VoiceType.Pain);
+            var pain = source.clip;
+            Seconds(0.2f);
+            player.Voice.Play(VoiceType.Pain);
+            Assert.Same(pain, source.clip);
+            player.Voice.Play(VoiceType.JumpFail);
+            Assert.Same(pain, source.clip);
+            player.Voice.Play(VoiceType.Death);
+            Assert.StartsWith("clipsDeath", source.clip.name);
+            player.Voice.Stop();
+            Assert.False(source.isPlaying);
         }
     }
 }
