@@ -1,8 +1,11 @@
+using System;
 using System.Linq;
 using System.Reflection;
+using SBM.Shared;
 using SBM.Shared.Utilities.Fire;
 using SBM.Shared.Utilities.Water;
 using UnityEngine;
+using Tests.Shared;
 using Xunit;
 using Fire = SBM.Shared.Utilities.Fire.Fire;
 
@@ -24,10 +27,11 @@ namespace Tests
 
         // A Water as a scene holds it: mesh built in the editor (OnValidate), a trigger and two side colliders,
         // and a splash particle system below it. Its left bottom corner is at the origin.
-        private static Water MakeWater(WaterConfig config, float width = 4, float height = 2)
+        private static Water MakeWater(WaterConfig config, float width = 4, float height = 2, Vector3 position = default)
         {
             var go = new GameObject("Water");
             go.SetActive(false);
+            go.transform.position = position;
             go.AddComponent<MeshFilter>();
             go.AddComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null);
             go.AddComponent<BoxCollider>().isTrigger = true;
@@ -39,11 +43,11 @@ namespace Tests
             Set(water, "width", width);
             Set(water, "height", height);
             Set(water, "RegenerateOnValidate", true);
-            Application.isEditor = true;
-            Application.isPlaying = false;
+            Environment.SetEnvironmentVariable("STANDIN_IS_EDITOR", "1");
+            EngineHost.EditMode = true;
             Call(water, "OnValidate");
-            Application.isEditor = false;
-            Application.isPlaying = true;
+            EngineHost.EditMode = false;
+            Environment.SetEnvironmentVariable("STANDIN_IS_EDITOR", null);
             go.SetActive(true);
             return water;
         }
@@ -105,7 +109,7 @@ namespace Tests
         {
             EngineHost.Reset();
             var config = QuietConfig();
-            config.ImpactSpeedVsParticleEmissionCount = AnimationCurve.Constant(0, 100, 10);
+            config.ImpactSpeedVsParticleEmissionCount = new AnimationCurve(new Keyframe(0, 10), new Keyframe(100, 10));
             var water = MakeWater(config);
             var box = MakeBox(new Vector3(2, 2, 0));
             var free = MakeBox(new Vector3(20, 2, 0));
@@ -255,6 +259,54 @@ namespace Tests
             Assert.True(fire == null);
             Assert.True(wet.Wetness > 0);
             Assert.Equal(0, wet.TimeSinceWet, 1);
+        }
+    
+        // A registered player standing frozen at the origin before the round starts.
+        private static Player FrozenPlayer()
+        {
+            SharedRig.Start();
+            SharedRig.SpawnPoint(0);
+            PlayerRoster.RegisterLocalPlayer(1, 0);
+            SharedRig.RegisterPlayerPrefabs();
+            SharedRig.NewGameManager<TestGameManager>(c => { });
+            SharedRig.Frames(2);
+            return Player.GetByNumber(1);
+        }
+
+        [Fact]
+        public void PlayerUnderWaterGetsWetCannotCatchFireAndDrowns()
+        {
+            var player = FrozenPlayer();
+            MakeWater(QuietConfig(), width: 4, height: 3, position: new Vector3(-2, -1, 0));
+            SharedRig.Set(player, "inflammableDurationUponExitedWater", 1f);
+
+            SharedRig.Seconds(1);
+            Assert.True(player.MouthIsUnderwater && player.ChestIsUnderwater);
+            Assert.Equal(1f, player.Wetness, 2);
+            var chest = player.GetBodyPartCollider(BodyPartType.Chest);
+            Assert.Null(Fire.BurnCollider(chest, chest.transform.position, 100, 0.1f));
+            Assert.True(player.Alive);
+
+            SharedRig.Seconds(9.5f);
+            Assert.False(player.Alive);
+            Assert.Equal(DeathType.Drowning, player.LastDeathType);
+            Assert.Equal(1f, player.Ragdoll.Wetness, 2);
+        }
+
+        [Fact]
+        public void BurningPlayerDiesAndItsFiresMoveToTheRagdoll()
+        {
+            var player = FrozenPlayer();
+            var chest = player.GetBodyPartCollider(BodyPartType.Chest);
+            var fire = Fire.BurnCollider(chest, chest.transform.position, 100, 0.1f);
+
+            SharedRig.Seconds(1);
+            Assert.True(player.CurrentBurnFactor > 0);
+            for (int i = 0; i < 1500 && player.Alive; i++) SharedRig.Frames(1);
+            Assert.Equal(DeathType.Burning, player.LastDeathType);
+            var ragdollChest = player.Ragdoll.GetBodyPart(BodyPartType.Chest).BurnableCollider;
+            Assert.True(Fire.GetFireCountOn(ragdollChest) > 0);
+            Assert.Same(ragdollChest.transform, fire.transform.parent);
         }
     }
 }
