@@ -260,7 +260,7 @@ namespace Tests
             Assert.True(wet.Wetness > 0);
             Assert.Equal(0, wet.TimeSinceWet, 1);
         }
-    
+
         // A registered player standing frozen at the origin before the round starts.
         private static Player FrozenPlayer()
         {
