@@ -178,8 +178,8 @@ namespace SBM.Shared.Networking.Data
         public ReadOnlyCollection<ProfileData> RosterEntries { get { return roster.AsReadOnly(); } }
         public ReadOnlyCollection<ChangeRequest> ChangeRequests { get { return changeRequests.AsReadOnly(); } }
 
-        private Pool<ProfileData> pool_ProfileData;
-        private Pool<ChangeRequest> pool_ChangeRequests;
+        private Utilities.Pool.Pool<ProfileData> pool_ProfileData;
+        private Utilities.Pool.Pool<ChangeRequest> pool_ChangeRequests;
 
         #region Lifetime methods
         private void Awake()

@@ -1,0 +1,8 @@
+// Stand-in for Unity's Mathf: the members 008 adds.
+namespace UnityEngine
+{
+    public static partial class Mathf
+    {
+        public static float Tan(float f) => (float)System.Math.Tan(f);
+    }
+}
