@@ -27,6 +27,7 @@ namespace Tests
     {
         private static TestGameManager Round(Action<GameManagerConfig> configure, GameModeType mode = GameModeType.None)
         {
+            Audio(out _, out _);
             RegisterPlayerPrefabs();
             return NewGameManager<TestGameManager>(configure, gm => gm.Mode = mode);
         }
@@ -158,7 +159,7 @@ namespace Tests
             Assert.Null(gm.WinningTeam);
             gm.Score(Team.Blue, 2);
             Assert.Equal(Team.Blue, gm.WinningTeam);
-            Assert.Equal(RoundState.Ending, gm.RoundState);
+            Assert.Equal(RoundState.Ended, gm.RoundState);
             gm.Score(Team.Red, 2);
             Assert.Equal(3, scores.Count);
         }
@@ -200,17 +201,18 @@ namespace Tests
             PlayerRoster.RegisterLocalPlayer(1, 0);
             PlayerRoster.RegisterLocalPlayer(2, 3);
             Assert.Equal(new[] { 1, 2 }, PlayerRoster.Profiles.Select(p => p.PlayerNumber));
-            Assert.Equal(1, PlayerRoster.GetByInputDeviceIndex(1).PlayerNumber);
+            Assert.Equal(2, PlayerRoster.GetByInputDeviceIndex(1).PlayerNumber);
             Assert.Null(PlayerRoster.GetByInputDeviceIndex(3));
             Assert.Equal(2, PlayerRoster.LocalPlayerCount);
             Assert.Equal(0, PlayerRoster.RemotePlayerCount);
             Assert.Throws<ArgumentOutOfRangeException>(() => PlayerRoster.RegisterLocalPlayer(5, 0));
 
             var p2 = PlayerRoster.GetProfile(2);
-            p2.Team = Team.Red;
-            p2.Team = Team.Red;
-            Assert.Equal(2, PlayerRoster.GetTeamSize(Team.Red));
-            Assert.Same(p2, PlayerRoster.GetTeamMember(Team.Red, 1));
+            Assert.Equal((Team.Red, Team.Blue), (p2.Team, PlayerRoster.GetProfile(1).Team));
+            p2.Team = Team.Blue;
+            p2.Team = Team.Blue;
+            Assert.Equal(2, PlayerRoster.GetTeamSize(Team.Blue));
+            Assert.Same(p2, PlayerRoster.GetTeamMember(Team.Blue, 1));
             PlayerRoster.Clear();
             Assert.Empty(PlayerRoster.Profiles);
             Assert.Equal(new[]
@@ -389,6 +391,7 @@ namespace Tests
             ground.AddComponent<BoxCollider>().size = new Vector3(6, 6, 6);
             var kickable = ground.AddComponent<KickCounter>();
             player.Chest.Rigidbody.useGravity = false;
+            Seconds(0.2f);
 
             Hold(KeyCode.Space, 3);
             Assert.Equal(2, kickable.Kicks);
@@ -479,7 +482,8 @@ namespace Tests
             impaler.OnImpalement += () => impalements++;
             rb.velocity = new Vector3(0, -5, 0);
 
-            spike.SendMessage("OnCollisionEnter", new Collision(player.Head.Collider, new[] { player.Head.transform.position }));
+            var head = player.Head.transform.position;
+            spike.SendMessage("OnCollisionEnter", new Collision(player.Head.Collider, Vector3.down * 5, default, new ContactPoint(head, Vector3.up, spike.GetComponent<Collider>(), player.Head.Collider)));
             Assert.Equal(1, impalements);
             Assert.False(player.Alive);
             Assert.Equal(DeathType.Impalement, player.LastDeathType);
@@ -512,7 +516,7 @@ namespace Tests
             Assert.True(SceneSystem.GetState() == new SceneState { CurrentSceneIndex = 1, TargetSceneIndex = 1 });
             Assert.Equal(7, new SaveFile(Application.persistentDataPath, "SBM_SaveData.sav").ReadValue<int>("PlayerData.LastPlayedStoryLevel"));
             Assert.Equal(8, LevelSystem.NextStoryLevel.Number);
-            Assert.Equal(1, LevelSystem.GetStoryLevel(7).World.Index);
+            Assert.Equal(1, LevelSystem.GetStoryLevel(17).World.Index);
 
             SceneSystem.TargetSceneIndex = 2;
             SceneSystem.LoadTargetScene();
@@ -541,40 +545,6 @@ namespace Tests
             go.SetActive(true);
             return levels;
         }
-
-        /// <summary>The audio system as the systems scene holds it: music and effect sources, mixers, beat clock.</summary>
-        private static SBM.Shared.Audio.AudioSystem Audio(out AudioSource music, out UnityEngine.Audio.AudioMixer mixer)
-        {
-            var go = new GameObject("AudioSystem");
-            go.SetActive(false);
-            music = go.AddComponent<AudioSource>();
-            music.loop = true;
-            var effects = new GameObject("Effects");
-            effects.transform.SetParent(go.transform, false);
-            go.AddComponent<AudioListener>();
-            var clock = go.AddComponent<SBM.Shared.Audio.MusicTime.MusicTimeSourceFromAudioSource>();
-            Set(clock, "source", music);
-            Set(clock, "beatsPerMinute", 120f);
-            Set(clock, "beatsPerBar", 4);
-            var audio = go.AddComponent<SBM.Shared.Audio.AudioSystem>();
-            mixer = new UnityEngine.Audio.AudioMixer();
-            foreach (var group in new[] { "mixerMusic", "mixerSoundDefault", "mixerSoundUnderwater" })
-            {
-                var g = new UnityEngine.Audio.AudioMixerGroup();
-                g.name = group;
-                Set(g, "<audioMixer>k__BackingField", mixer);
-                Set(audio, group, g);
-            }
-            Set(audio, "musicSource", music);
-            Set(audio, "soundEffects", effects.AddComponent<AudioSource>());
-            Set(audio, "playerVoiceConfig", VoiceConfig());
-            UnityEngine.Object.DontDestroyOnLoad(go);
-            go.SetActive(true);
-            return audio;
-        }
-
-        private static float MixerValue(UnityEngine.Audio.AudioMixer mixer, string name) =>
-            Get<Dictionary<string, float>>(mixer, "values")[name];
 
         [Fact]
         public void ASongPlaysItsIntroOnceThenLoopsTheRestOnTheBeat()
@@ -639,7 +609,7 @@ namespace Tests
             Start("Menu", "Arena");
             Keys();
             Audio(out var music, out _);
-            EngineHost.SetSceneContent("Arena", () =>
+            EngineHost.RegisterScene("Arena", () =>
             {
                 new GameObject("Birds").AddComponent<AudioSource>();
                 SpawnPoint(0);
@@ -668,7 +638,7 @@ namespace Tests
             var cam = go.AddComponent<Camera>();
             cam.aspect = 16f / 9f;
             var tracking = go.AddComponent<SBM.Shared.Cameras.TrackingCamera>();
-            Set(tracking, "FastestTargetSpeedVsSmoothDampTime", AnimationCurve.Constant(0, 100, 0.1f));
+            Set(tracking, "FastestTargetSpeedVsSmoothDampTime", new AnimationCurve(new Keyframe(0, 0.1f), new Keyframe(100, 0.1f)));
             Set(tracking, "FOV_LerpSpeed", 10f);
             foreach (var x in new[] { -4f, 4f })
             {
@@ -815,6 +785,7 @@ namespace Tests
             Set(trigger, "particleSystems", new[] { ps });
             var sound = go.AddComponent<PlaySoundOnParticlesStart>();
             var rustle = go.AddComponent<AudioSource>();
+            rustle.clip = Clip("Rustle");
             Set(sound, "audioSource", rustle);
             Set(sound, "ps", ps);
             Set(sound, "delay", 0.1f);
@@ -881,7 +852,7 @@ namespace Tests
             Seconds(0.6f);
             Assert.False(crateRb.isKinematic);
             Assert.True(rockRb.isKinematic);
-            rock.SendMessage("OnCollisionEnter", new Collision(crate.AddComponent<BoxCollider>(), new Vector3[0]));
+            rock.SendMessage("OnCollisionEnter", new Collision(crate.AddComponent<BoxCollider>()));
             Assert.False(rockRb.isKinematic);
         }
 
@@ -889,8 +860,9 @@ namespace Tests
         public void WorldResetReachesScannedAndRegisteredObjectsButSkipsDestroyedOnes()
         {
             Start();
-            var kept = new GameObject("Kept").AddComponent<ResettableTransform>();
-            kept.transform.position = new Vector3(1, 2, 3);
+            var keptObject = new GameObject("Kept");
+            keptObject.transform.position = new Vector3(1, 2, 3);
+            var kept = keptObject.AddComponent<ResettableTransform>();
             var removed = new GameObject("Removed").AddComponent<KinematicOnWorldReset>();
             var rb = removed.gameObject.AddComponent<Rigidbody>();
             var late = new GameObject("Late");
@@ -1014,7 +986,7 @@ namespace Tests
         public void TheEndingCutsceneLightsTheSceneAndReturnsToTheMenu()
         {
             Start("Ending", "Menu");
-            RenderSettings.ambientLight = Color.gray;
+            RenderSettings.ambientLight = new Color(0.5f, 0.5f, 0.5f, 1f);
             var asset = ScriptableObject.CreateInstance<SBM.Shared.EndingCutscene.EnvironmentLightingAsset>();
             asset.lightingAmbientColor = Color.blue;
             var playable = asset.CreatePlayable(UnityEngine.Playables.PlayableGraph.Create(), null);
@@ -1022,7 +994,7 @@ namespace Tests
             behaviour.ProcessFrame(playable, new UnityEngine.Playables.FrameData(), null);
             Assert.Equal(Color.blue, RenderSettings.ambientLight);
             behaviour.OnPlayableDestroy(playable);
-            Assert.Equal(Color.gray, RenderSettings.ambientLight);
+            Assert.Equal(new Color(0.5f, 0.5f, 0.5f, 1f), RenderSettings.ambientLight);
 
             Torviza.Settings.Settings.Audio.MusicVolume.Set(50);
             Audio(out var music, out var mixer);

@@ -901,6 +901,7 @@ namespace SBM.Shared
 
             if (cStartRound != null)
                 StopCoroutine(cStartRound);
+            cStartRound = null;
             if (cEndRound != null)
                 StopCoroutine(cEndRound);
 
