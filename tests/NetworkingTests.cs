@@ -4,9 +4,11 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text;
 using System.Threading.Tasks;
 using Tests.Networking;
 using Torviza.Networking;
+using Torviza.Networking.Debugging.DebugGUI;
 using Torviza.Networking.Steam;
 using Torviza.Networking.Tests;
 using UnityEngine;
@@ -21,9 +23,12 @@ namespace Tests
             o.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(o, value);
         private static T Get<T>(object o, string field) =>
             (T)o.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(o);
-        private static void ContextMenu(object o, string entry) =>
-            o.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
-                .First(m => m.GetCustomAttribute<ContextMenu>()?.menuItem == entry).Invoke(o, null);
+        private static void ContextMenu(object o, string entry)
+        {
+            for (var type = o.GetType(); ; type = type.BaseType)
+                foreach (var m in type.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    if (m.GetCustomAttribute<ContextMenu>()?.menuItem == entry) { m.Invoke(o, null); return; }
+        }
 
         private static List<string> CaptureLog()
         {
@@ -38,14 +43,26 @@ namespace Tests
             return task.Result;
         }
 
+        private static bool booted;
+
         // A Steam service of its own, in a shared folder of its own.
         private static SteamService StartSteam()
         {
             string dir = Path.Combine(Path.GetTempPath(), "standin-steam-test-" + Guid.NewGuid().ToString("N"));
             Environment.SetEnvironmentVariable("STANDIN_STEAM_SHARED_DIR", dir);
             EngineHost.Reset();
-            EngineHost.Boot();
+            // One play session a process: the lobby helper subscribes to Steam's callbacks at boot.
+            if (!booted) EngineHost.Boot();
+            booted = true;
             return new GameObject("Network").AddComponent<SteamService>();
+        }
+
+        // The session goes first, so that it leaves its lobby while Steam still runs.
+        private static void StopSteam(SteamService service)
+        {
+            if (SessionBase.Instance != null) UnityEngine.Object.DestroyImmediate(SessionBase.Instance);
+            UnityEngine.Object.DestroyImmediate(service.gameObject);
+            Directory.Delete(Environment.GetEnvironmentVariable("STANDIN_STEAM_SHARED_DIR"), true);
         }
 
         [Fact]
@@ -142,15 +159,20 @@ namespace Tests
             go.SetActive(false);
             var test = go.AddComponent<PacketSplitterTest>();
             Set(test, "debugLogging", true);
-            Set(test, "dataToSend", new byte[1]);
+            Set(test, "dataToSend", Enumerable.Range(0, 40).Select(i => (byte)i).ToArray());
+            Set(test, "dataToSendLength", 40);
             Set(test, "maxPacketSize", 16);
             go.SetActive(true);
+            Set(test, "test", true);
+            EngineHost.Frame();
+            Assert.Contains("Split into 4 parts.", log);
+            Assert.Contains("PACKET JOIN SUCCESS", log);
+
             Set(test, "bigTest", true);
             Set(test, "bigTestIterations", 30);
             EngineHost.Frame();
             Assert.Contains("BIG PACKET JOIN TEST: SUCCESS", log);
             Assert.DoesNotContain(log, l => l.Contains("FAILED"));
-            Assert.Contains(log, l => l.Contains("Split 3 of "));
         }
 
         [Fact]
@@ -291,6 +313,8 @@ namespace Tests
         [Fact]
         public void HostedSessionIsListedByItsDataAndGoneWhenEnded()
         {
+            // This user is the second dev user.
+            Environment.SetEnvironmentVariable("STANDIN_STEAM_ID", "76561198958996101");
             var service = StartSteam();
             var log = CaptureLog();
             int started = 0, ended = 0;
@@ -319,9 +343,9 @@ namespace Tests
                 Peer.RunUntil(() => log.Any(l => l.StartsWith("Fetched session list")), 5);
                 Assert.Contains("Fetched session list (1 found)", log);
 
-                // Not one of the dev users, so all four are invited.
+                // The other three dev users are invited.
                 ContextMenu(SessionBase.Instance, "Invite all");
-                Assert.Equal(4, log.Count(l => l.StartsWith("SteamLobby: Invited user")));
+                Assert.Equal(3, log.Count(l => l.StartsWith("SteamLobby: Invited user")));
 
                 SessionBase.Instance.SetAccessType(SessionAccess.Locked);
                 Assert.Null(Await(Network.Service.FetchSessionList(Region.Near, false)));
@@ -334,16 +358,60 @@ namespace Tests
             }
             finally
             {
+                Environment.SetEnvironmentVariable("STANDIN_STEAM_ID", null);
                 Network.Session.OnStart -= onStart;
                 Network.Session.OnEnd -= onEnd;
-                UnityEngine.Object.DestroyImmediate(service.gameObject);
+                StopSteam(service);
             }
+        }
+
+        // Hosts a session and starts the peer, which joins a public one from its command line, a private one when invited.
+        private static Process StartPeer(string mode, NetworkChannel channel, SessionAccess access = SessionAccess.Public)
+        {
+            Assert.True(Await(Network.Session.HostAsync(2, access)));
+            SessionBase.Instance.SetPublicData("TestRun", 77);
+            var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, UseShellExecute = false };
+            start.Environment.Remove("STANDIN_STEAM_ID");
+            foreach (var arg in new[] { Peer.Program, mode, ((byte)channel).ToString(), "77" })
+                start.ArgumentList.Add(arg);
+            if (access == SessionAccess.Public)
+                foreach (var arg in new[] { "+connect_lobby", Network.Session.Id.ToString() })
+                    start.ArgumentList.Add(arg);
+            var peer = Process.Start(start);
+            peerOutput.Clear();
+            peer.OutputDataReceived += (o, e) => { lock (peerOutput) peerOutput.AppendLine(e.Data); };
+            peer.BeginOutputReadLine();
+            if (access != SessionAccess.Public)
+            {
+                var friends = new List<NetworkUserId>();
+                Assert.True(Peer.RunUntil(() => { Network.Service.GetFriends(friends); return friends.Count == 1; }, 10));
+                Network.Session.Invite(friends[0]);
+            }
+            Assert.True(Peer.RunUntil(() => Network.Session.MemberCount == 2, 20), "the peer didn't join");
+            return peer;
+        }
+
+        private static void Press(params KeyCode[] keys)
+        {
+            foreach (var key in keys) Input.SetKey(key, true);
+            EngineHost.Frame();
+            foreach (var key in keys) Input.SetKey(key, false);
+        }
+
+        private static readonly StringBuilder peerOutput = new StringBuilder();
+
+        private static string Output(Process peer)
+        {
+            Assert.True(peer.WaitForExit(10000));
+            peer.WaitForExit();
+            lock (peerOutput) return peerOutput.ToString();
         }
 
         [Fact]
         public void TwoProcessesHostFindJoinExchangePingAndLeave()
         {
             var service = StartSteam();
+            var log = CaptureLog();
             NetworkUserId left = default;
             DisconnectReason reason = DisconnectReason.Session;
             Action<NetworkUserId, DisconnectReason> onLeft = (id, r) => (left, reason) = (id, r);
@@ -351,22 +419,20 @@ namespace Tests
             Process peer = null;
             try
             {
-                Assert.True(Await(Network.Session.HostAsync(2, SessionAccess.Public)));
-                SessionBase.Instance.SetPublicData("TestRun", 77);
                 NetworkChannel channel = NetworkChannel.RegisterChannel();
+                var graph = service.gameObject.AddComponent<NetworkGraph>();
+                var plot = new Plot();
+                Set(plot, "graphs", new List<Graph> { new Graph(), new Graph() });
+                Set(graph, "plots", new List<Plot> { plot });
+                Set(graph, "pingGraphXAxisConfig", new Graph.XAxisConfig { maxDataPoints = 100 });
+                peer = StartPeer("exchange", channel);
                 var lobby = Network.Session.Id;
 
-                var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, UseShellExecute = false };
-                foreach (var arg in new[] { Peer.Program, ((byte)channel).ToString(), "77", "+connect_lobby", lobby.ToString() })
-                    start.ArgumentList.Add(arg);
-                peer = Process.Start(start);
-                var output = peer.StandardOutput.ReadToEndAsync();
-
-                Assert.True(Peer.RunUntil(() => Network.Session.MemberCount == 2, 20), "the peer didn't join");
                 var peerId = Network.Session.GetMemberId(1);
                 int received = 0;
                 SessionBase.Instance.SubscribeToReceiveEvent<TestMessage>(peerId, channel, (s, t, d) => received = ((TestMessage)d).Value, false);
                 Network.Session.Invite(peerId);
+                Press(KeyCode.F1, KeyCode.Period);
                 var message = ScriptableObject.CreateInstance<TestMessage>();
                 message.Value = 1;
                 Assert.True(Peer.RunUntil(() =>
@@ -374,11 +440,17 @@ namespace Tests
                     Network.Session.Send(peerId, channel, message);
                     return received == 2 && Network.Session.GetMemberPing(peerId) > 0;
                 }, 15), "no message or ping from the peer");
+                Assert.Equal("NETWORK USER: " + Network.Service.GetUsernameById(peerId), plot.title);
+                Assert.True(Get<List<Graph>>(plot, "graphs")[0].ValueCount > 0);
+                Assert.Contains(DebugGUI.Graphs.Values, g => g.Label.StartsWith("Ping (ms)") && g.Values.Count > 0);
+                Press(KeyCode.Alpha6, KeyCode.Alpha8, KeyCode.P);
+                Assert.False(Get<bool>(graph, "showPlots"));
 
                 Assert.True(Peer.RunUntil(() => left == peerId, 15), "the peer didn't leave");
                 Assert.Equal(DisconnectReason.ManualDisconnection, reason);
-                Assert.True(peer.WaitForExit(10000));
-                string said = output.Result;
+                // The peer's disconnect signal arrives before it leaves the lobby.
+                Assert.DoesNotContain(log, l => l.EndsWith("left Steam lobby."));
+                string said = Output(peer);
                 Assert.True(peer.ExitCode == 0, said);
                 Assert.Contains("FOUND " + lobby, said);
                 Assert.Contains("JOINED " + Network.Service.UserId, said);
@@ -388,7 +460,64 @@ namespace Tests
             {
                 Network.Session.OnMemberLeft -= onLeft;
                 if (peer != null && !peer.HasExited) peer.Kill();
-                UnityEngine.Object.DestroyImmediate(service.gameObject);
+                StopSteam(service);
+            }
+        }
+
+        [Fact]
+        public void InvitedPeerJoinsAPrivateSessionAndEndsItWhenKicked()
+        {
+            var service = StartSteam();
+            Process peer = null;
+            try
+            {
+                peer = StartPeer("stay", NetworkChannel.Internal.None, SessionAccess.InviteOnly);
+                var peerId = Network.Session.GetMemberId(1);
+                Assert.True(Peer.RunUntil(() => Network.Session.GetMemberPing(peerId) > 0, 10));
+                SessionBase.Instance.KickMember(peerId, "test");
+                bool gone = Peer.RunUntil(() => Network.Session.MemberCount == 1, 15);
+                string said = Output(peer);
+                Assert.True(gone, said);
+                Assert.Contains("FOUND \n", said.Replace("\r", ""));
+                Assert.Contains("Lobby owner kicked member", said);
+                Assert.Contains("ENDED", said);
+            }
+            finally
+            {
+                if (peer != null && !peer.HasExited) peer.Kill();
+                StopSteam(service);
+            }
+        }
+
+        [Fact]
+        public void SilentMemberTimesOutOnlyWhileTimeoutsAreOn()
+        {
+            var service = StartSteam();
+            var log = CaptureLog();
+            DisconnectReason? reason = null;
+            Action<NetworkUserId, DisconnectReason> onLeft = (id, r) => reason = r;
+            Network.Session.OnMemberLeft += onLeft;
+            try
+            {
+                Assert.True(Await(Network.Session.HostAsync(4, SessionAccess.Public)));
+                // Steam's part: a user who never answers joins the lobby.
+                typeof(SteamLobbyHelper).GetMethod("OnLobbyMemberJoined", BindingFlags.Static | BindingFlags.NonPublic)
+                    .Invoke(null, new object[] { default(Steamworks.Data.Lobby), new Steamworks.Friend(12345) });
+                Assert.Equal(2, Network.Session.MemberCount);
+
+                Network.Session.TimeoutEnabled = false;
+                for (int i = 0; i < 20; i++) EngineHost.Frame(1f);
+                Assert.Null(reason);
+                Network.Session.TimeoutEnabled = true;
+                for (int i = 0; i < 20 && reason == null; i++) EngineHost.Frame(1f);
+                Assert.Equal(DisconnectReason.TimedOut, reason);
+                Assert.Equal(1, Network.Session.MemberCount);
+                Assert.Contains(log, l => l.StartsWith("Analytics event Networking_SteamUser_TimedOut"));
+            }
+            finally
+            {
+                Network.Session.OnMemberLeft -= onLeft;
+                StopSteam(service);
             }
         }
     }
