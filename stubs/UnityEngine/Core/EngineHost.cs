@@ -1,8 +1,10 @@
 // Stand-in only, not a Unity API: the host loop that plays the Unity player's part for the example and the tests.
-// Reset() clears the engine; SetBuildScenes/RegisterScene/RegisterResource give it the content that the editor would
-// have built; Boot() runs the [RuntimeInitializeOnLoadMethod]s and loads build scene 0; Frame() runs one frame:
+// Reset() clears the engine; SetBuildScenes/RegisterScene/RegisterResource/SetLayerName give it what the editor
+// would have built; Boot() runs the [RuntimeInitializeOnLoadMethod]s and loads build scene 0; Frame() runs one frame:
 // fixed steps (FixedUpdate, rigidbodies moved, WaitForFixedUpdate), Start, Update, Invoke, coroutines, async
-// continuations, LateUpdate, WaitForEndOfFrame, deferred destroys and scene loads.
+// continuations, LateUpdate, WaitForEndOfFrame, deferred destroys and scene loads. Contacts are the run's to give:
+// SendMessage("OnCollisionEnter", new Collision(...)) and ModifyContacts(...). QuitRequested is set by
+// Application.Quit, Paused by Debug.Break; EditMode makes Application.isPlaying false.
 using System;
 using System.Collections.Generic;
 using System.IO;
