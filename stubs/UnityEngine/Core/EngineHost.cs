@@ -30,6 +30,7 @@ namespace UnityEngine
         static long s_Seq;
         static bool s_OrderDirty;
         internal static bool s_InFrame;
+        static int s_Suspended;
 
         public static bool QuitRequested { get; internal set; }
         // Set by Debug.Break (the editor's pause button); the loop keeps running.
@@ -245,7 +246,7 @@ namespace UnityEngine
                 go.ReplaceTransform(t);
                 Attach(go, t);
                 Cloner.ApplyDefaults(t);
-                if (go.activeInHierarchy && !go.m_IsAsset) Wake(t);
+                if (go.activeInHierarchy && !go.m_IsAsset && s_Suspended == 0) Wake(t);
                 return t;
             }
             if (type == null || !typeof(Component).IsAssignableFrom(type) || type.IsAbstract || typeof(Transform).IsAssignableFrom(type))
@@ -264,7 +265,7 @@ namespace UnityEngine
             var c = (Component)Activator.CreateInstance(type, true);
             Attach(go, c);
             Cloner.ApplyDefaults(c);
-            if (go.activeInHierarchy && !go.m_IsAsset) Wake(c);
+            if (go.activeInHierarchy && !go.m_IsAsset && s_Suspended == 0) Wake(c);
             return c;
         }
 
@@ -309,7 +310,7 @@ namespace UnityEngine
 
         internal static void Activate(GameObject go)
         {
-            if (go.m_IsAsset) return;
+            if (go.m_IsAsset || s_Suspended > 0) return;
             foreach (var g in ActiveChain(go).ToArray())
                 foreach (var c in g.m_Components.ToArray())
                     if (!c.m_Destroyed && g.activeInHierarchy) Wake(c);
@@ -325,7 +326,16 @@ namespace UnityEngine
             }
         }
 
-        internal static void Activate(Component c) { if (c.m_GameObject.activeInHierarchy && !c.m_GameObject.m_IsAsset) Wake(c); }
+        // A scene's content is built whole, then woken, as a loaded scene is: Awake and OnEnable after the builder returns.
+        internal static void BuildScene(Action build)
+        {
+            s_Suspended++;
+            try { build(); }
+            finally { s_Suspended--; }
+            if (s_Suspended == 0)
+                foreach (var go in LiveGameObjects().ToArray())
+                    if (go.transform.m_Parent == null && go.activeInHierarchy) Activate(go);
+        }
 
         internal static void EnabledChanged(Behaviour b)
         {

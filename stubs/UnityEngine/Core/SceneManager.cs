@@ -114,7 +114,7 @@ namespace UnityEngine.SceneManagement
             var scene = new Scene(handle);
             int previous = s_Active;
             s_Active = handle;
-            if (s_Builders.TryGetValue(name, out var build)) build();
+            if (s_Builders.TryGetValue(name, out var build)) EngineHost.BuildScene(build);
             if (mode == LoadSceneMode.Additive) s_Active = s_Loaded.Contains(previous) ? previous : handle;
             Time.LevelLoaded();
             if (mode == LoadSceneMode.Single) activeSceneChanged?.Invoke(old, scene);
