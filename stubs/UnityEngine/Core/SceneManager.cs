@@ -17,6 +17,7 @@ namespace UnityEngine.SceneManagement
         static readonly List<int> s_Loaded = new List<int>();
         static int s_Active, s_NextHandle;
         static (string name, LoadSceneMode mode)? s_Pending;
+        static bool s_Loading;
 
         public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
         public static event UnityAction<Scene> sceneUnloaded;
@@ -63,13 +64,13 @@ namespace UnityEngine.SceneManagement
 
         static string NameOf(int buildIndex) => buildIndex >= 0 && buildIndex < s_BuildScenes.Count ? s_BuildScenes[buildIndex] : null;
 
-        // Inside a frame the load happens at the frame's end, as in Unity; outside a frame (a run's setup) it happens now.
+        // Inside a frame or a load, the load happens at the frame's end, as in Unity; outside (a run's setup) it happens now.
         public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
         public static void LoadScene(int sceneBuildIndex) => LoadScene(NameOf(sceneBuildIndex) ?? "#" + sceneBuildIndex, LoadSceneMode.Single);
         public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode) => LoadScene(NameOf(sceneBuildIndex) ?? "#" + sceneBuildIndex, mode);
         public static void LoadScene(string sceneName, LoadSceneMode mode)
         {
-            if (EngineHost.s_InFrame) s_Pending = (sceneName, mode);
+            if (EngineHost.s_InFrame || s_Loading) s_Pending = (sceneName, mode);
             else LoadNow(sceneName, mode);
         }
         public static Scene LoadScene(string sceneName, LoadSceneParameters parameters) { LoadScene(sceneName, parameters.loadSceneMode); return GetSceneByName(sceneName); }
@@ -107,6 +108,13 @@ namespace UnityEngine.SceneManagement
         internal static void LoadNow(string name, LoadSceneMode mode)
         {
             if (!Exists(name)) { Error(name); return; }
+            s_Loading = true;
+            try { Load(name, mode); }
+            finally { s_Loading = false; }
+        }
+
+        static void Load(string name, LoadSceneMode mode)
+        {
             if (mode == LoadSceneMode.Single)
                 foreach (var h in s_Loaded.ToArray()) Unload(h);
             int handle = NewScene(name, s_BuildScenes.IndexOf(name));
