@@ -47,7 +47,6 @@ namespace UnityEngine
         public void SendMessage(string methodName, object value, SendMessageOptions options) => m_GameObject.SendMessage(methodName, value, options);
         public void BroadcastMessage(string methodName, object parameter = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) => m_GameObject.BroadcastMessage(methodName, parameter, options);
         public void BroadcastMessage(string methodName, SendMessageOptions options) => m_GameObject.BroadcastMessage(methodName, options);
-        public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) => m_GameObject.SendMessageUpwards(methodName, value, options);
 
         // Whether the loop sends this component its per-frame messages; Behaviour adds its enabled flag.
         internal virtual bool IsLive => !m_Destroyed && m_GameObject != null && m_GameObject.activeInHierarchy && !m_GameObject.m_IsAsset;

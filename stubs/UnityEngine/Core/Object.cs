@@ -7,7 +7,6 @@ namespace UnityEngine
 {
     public enum FindObjectsInactive { Exclude, Include }
     public enum FindObjectsSortMode { None, InstanceID }
-    [Flags] public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8, DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61 }
 
     public partial class Object
     {
@@ -19,7 +18,6 @@ namespace UnityEngine
         public Object() { if (!(this is Component)) EngineHost.s_Objects.Add(this); }
 
         public virtual string name { get => m_Name; set => m_Name = value ?? ""; }
-        public HideFlags hideFlags { get; set; }
         public int GetInstanceID() => m_InstanceID;
         public override int GetHashCode() => m_InstanceID;
         public override string ToString() => IsNull(this) ? "null" : name + " (" + GetType().FullName + ")";

@@ -19,14 +19,6 @@ namespace UnityEngine
         public static Object Load(string path, Type systemTypeInstance) =>
             EngineHost.s_Resources.TryGetValue(Key(path), out var a) ? Match(a, systemTypeInstance) : null;
         public static T Load<T>(string path) where T : Object => (T)Load(path, typeof(T));
-        public static ResourceRequest LoadAsync(string path) => LoadAsync(path, typeof(Object));
-        public static ResourceRequest LoadAsync<T>(string path) where T : Object => LoadAsync(path, typeof(T));
-        public static ResourceRequest LoadAsync(string path, Type type)
-        {
-            var r = new ResourceRequest { asset = Load(path, type) };
-            r.Complete();
-            return r;
-        }
         public static Object[] LoadAll(string path) => LoadAll(path, typeof(Object));
         public static Object[] LoadAll(string path, Type systemTypeInstance)
         {
@@ -35,12 +27,6 @@ namespace UnityEngine
                 .Select(p => Match(p.Value, systemTypeInstance)).Where(a => a != null).ToArray();
         }
         public static T[] LoadAll<T>(string path) where T : Object => LoadAll(path, typeof(T)).Cast<T>().ToArray();
-        public static void UnloadAsset(Object assetToUnload) { }
         public static AsyncOperation UnloadUnusedAssets() { var op = new AsyncOperation(); op.Complete(); return op; }
-    }
-
-    public partial class ResourceRequest : AsyncOperation
-    {
-        public Object asset { get; internal set; }
     }
 }

@@ -15,8 +15,6 @@ namespace UnityEngine.SceneManagement
         public string path => R?.path;
         public int buildIndex => R?.buildIndex ?? -1;
         public bool isLoaded => R?.loaded ?? false;
-        public bool isDirty => false;
-        public int rootCount => Roots().Count();
         public bool IsValid() => R != null;
         public GameObject[] GetRootGameObjects() => Roots().ToArray();
         public void GetRootGameObjects(List<GameObject> rootGameObjects) { rootGameObjects.Clear(); rootGameObjects.AddRange(Roots()); }

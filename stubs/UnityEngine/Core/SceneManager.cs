@@ -46,7 +46,6 @@ namespace UnityEngine.SceneManagement
         }
 
         public static int sceneCount => s_Loaded.Count;
-        public static int loadedSceneCount => s_Loaded.Count;
         public static int sceneCountInBuildSettings => s_BuildScenes.Count;
         public static Scene GetActiveScene() => new Scene(s_Active);
         public static bool SetActiveScene(Scene scene)
@@ -60,7 +59,6 @@ namespace UnityEngine.SceneManagement
         public static Scene GetSceneAt(int index) => new Scene(s_Loaded[index]);
         public static Scene GetSceneByName(string name) => new Scene(s_Loaded.FirstOrDefault(h => s_Scenes[h].name == name || s_Scenes[h].path == name));
         public static Scene GetSceneByBuildIndex(int buildIndex) => new Scene(s_Loaded.FirstOrDefault(h => s_Scenes[h].buildIndex == buildIndex));
-        public static Scene GetSceneByPath(string scenePath) => new Scene(s_Loaded.FirstOrDefault(h => s_Scenes[h].path == scenePath));
 
         static string NameOf(int buildIndex) => buildIndex >= 0 && buildIndex < s_BuildScenes.Count ? s_BuildScenes[buildIndex] : null;
 
@@ -73,7 +71,6 @@ namespace UnityEngine.SceneManagement
             if (EngineHost.s_InFrame || s_Loading) s_Pending = (sceneName, mode);
             else LoadNow(sceneName, mode);
         }
-        public static Scene LoadScene(string sceneName, LoadSceneParameters parameters) { LoadScene(sceneName, parameters.loadSceneMode); return GetSceneByName(sceneName); }
 
         public static AsyncOperation LoadSceneAsync(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
         public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) => LoadSceneAsync(NameOf(sceneBuildIndex) ?? "#" + sceneBuildIndex, LoadSceneMode.Single);
@@ -85,17 +82,6 @@ namespace UnityEngine.SceneManagement
             EngineHost.s_PendingOps.Add(op);
             return op;
         }
-        public static AsyncOperation UnloadSceneAsync(string sceneName) => UnloadSceneAsync(GetSceneByName(sceneName));
-        public static AsyncOperation UnloadSceneAsync(int sceneBuildIndex) => UnloadSceneAsync(GetSceneByBuildIndex(sceneBuildIndex));
-        public static AsyncOperation UnloadSceneAsync(Scene scene)
-        {
-            if (!scene.IsValid() || !s_Loaded.Contains(scene.m_Handle)) return null;
-            var op = new AsyncOperation { m_Work = () => Unload(scene.m_Handle) };
-            EngineHost.s_PendingOps.Add(op);
-            return op;
-        }
-        public static Scene CreateScene(string sceneName) => new Scene(NewScene(sceneName, -1));
-        public static void MoveGameObjectToScene(GameObject go, Scene scene) { if (go.transform.parent == null) go.MoveToScene(scene.m_Handle); }
 
         static bool Exists(string name) => s_BuildScenes.Contains(name) || s_Builders.ContainsKey(name);
         static void Error(string name) => Debug.LogError("Scene '" + name + "' couldn't be loaded because it has not been added to the build settings or the AssetBundle has not been loaded.");
@@ -138,11 +124,5 @@ namespace UnityEngine.SceneManagement
             sceneUnloaded?.Invoke(new Scene(handle));
             if (s_Active == handle) s_Active = s_Loaded.Count > 0 ? s_Loaded[0] : handle;
         }
-    }
-
-    public partial struct LoadSceneParameters
-    {
-        public LoadSceneMode loadSceneMode;
-        public LoadSceneParameters(LoadSceneMode mode) { loadSceneMode = mode; }
     }
 }

@@ -13,10 +13,8 @@ namespace UnityEngine
         static float s_TimeScale = 1f;
 
         public static float time => (float)(s_InFixed ? s_FixedTime : s_Time);
-        public static double timeAsDouble => s_InFixed ? s_FixedTime : s_Time;
         public static float deltaTime => s_InFixed ? fixedDeltaTime : s_DeltaTime;
         public static float unscaledTime => (float)(s_InFixed ? s_FixedUnscaled : s_Unscaled);
-        public static double unscaledTimeAsDouble => s_Unscaled;
         public static float unscaledDeltaTime => s_InFixed ? fixedUnscaledDeltaTime : s_UnscaledDelta;
         public static float fixedTime => (float)s_FixedTime;
         public static float fixedUnscaledTime => (float)s_FixedUnscaled;
@@ -25,11 +23,8 @@ namespace UnityEngine
         public static float maximumDeltaTime { get; set; } = 1f / 3f;
         public static float smoothDeltaTime => s_Smooth;
         public static float realtimeSinceStartup => (float)s_Clock.Elapsed.TotalSeconds;
-        public static double realtimeSinceStartupAsDouble => s_Clock.Elapsed.TotalSeconds;
         public static int frameCount { get; private set; }
         public static float timeSinceLevelLoad => (float)(s_Time - s_LevelLoad);
-        public static bool inFixedTimeStep => s_InFixed;
-        public static int captureFramerate { get; set; }
         public static float timeScale
         {
             get => s_TimeScale;

@@ -43,8 +43,6 @@ namespace UnityEngine
         public Matrix4x4 worldToLocalMatrix => localToWorldMatrix.inverse;
 
         public void SetPositionAndRotation(Vector3 position, Quaternion rotation) { this.position = position; this.rotation = rotation; }
-        public void SetLocalPositionAndRotation(Vector3 localPosition, Quaternion localRotation) { this.localPosition = localPosition; this.localRotation = localRotation; }
-        public void GetPositionAndRotation(out Vector3 position, out Quaternion rotation) { position = this.position; rotation = this.rotation; }
 
         static Quaternion Normalize(Quaternion q)
         {
@@ -127,8 +125,6 @@ namespace UnityEngine
             list.Remove(this);
             list.Insert(Math.Clamp(index, 0, list.Count), this);
         }
-        public void SetAsFirstSibling() => SetSiblingIndex(0);
-        public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
         List<Transform> SiblingList() { var l = new List<Transform>(); foreach (var g in gameObject.scene.GetRootGameObjects()) l.Add(g.transform); return l; }
 
         public void SetParent(Transform p) => SetParent(p, true);
@@ -175,7 +171,6 @@ namespace UnityEngine
             }
             return t;
         }
-        [Obsolete] public Transform FindChild(string n) => Find(n);
         public bool IsChildOf(Transform p)
         {
             for (var t = this; t != null; t = t.m_Parent) if (t == p) return true;

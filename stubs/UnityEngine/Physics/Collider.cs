@@ -8,8 +8,6 @@ namespace UnityEngine
         internal bool m_Enabled = true;
         public bool enabled { get => m_Enabled; set => m_Enabled = value; }
         public bool isTrigger { get; set; }
-        public float contactOffset { get; set; } = 0.01f;
-        public bool providesContacts { get; set; }
         public bool hasModifiableContacts { get; set; }
         public PhysicMaterial sharedMaterial { get; set; }
         PhysicMaterial m_Material;
@@ -23,13 +21,11 @@ namespace UnityEngine
             set { m_Material = value; sharedMaterial = value; }
         }
         public Rigidbody attachedRigidbody => m_GameObject?.GetComponentInParent<Rigidbody>(true);
-        public ArticulationBody attachedArticulationBody => null;
         public virtual Bounds bounds => new Bounds(transform.position, Vector3.zero);
         internal bool Live => !m_Destroyed && m_Enabled && m_GameObject != null && m_GameObject.activeInHierarchy && !m_GameObject.m_IsAsset;
 
         // Closest point on the world bounds (the shape for spheres); the point itself when inside.
         public virtual Vector3 ClosestPoint(Vector3 position) => bounds.ClosestPoint(position);
-        public Vector3 ClosestPointOnBounds(Vector3 position) => bounds.ClosestPoint(position);
 
         public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
         {

@@ -2,8 +2,6 @@
 namespace UnityEngine
 {
     public enum ConfigurableJointMotion { Locked, Limited, Free }
-    public enum RotationDriveMode { XYAndZ, Slerp }
-    public enum JointProjectionMode { None, PositionAndRotation, PositionOnly }
 
     public partial class ConfigurableJoint : Joint
     {
@@ -27,16 +25,9 @@ namespace UnityEngine
         public JointDrive zDrive { get; set; }
         public JointDrive angularXDrive { get; set; }
         public JointDrive angularYZDrive { get; set; }
-        public JointDrive slerpDrive { get; set; }
-        public RotationDriveMode rotationDriveMode { get; set; }
         public Vector3 targetPosition { get; set; }
         public Vector3 targetVelocity { get; set; }
         public Quaternion targetRotation { get; set; } = Quaternion.identity;
         public Vector3 targetAngularVelocity { get; set; }
-        public JointProjectionMode projectionMode { get; set; }
-        public float projectionDistance { get; set; } = 0.1f;
-        public float projectionAngle { get; set; } = 180f;
-        public bool configuredInWorldSpace { get; set; }
-        public bool swapBodies { get; set; }
     }
 }

@@ -5,7 +5,6 @@ namespace UnityEngine
     public partial class Joint : Component
     {
         public Rigidbody connectedBody { get; set; }
-        public ArticulationBody connectedArticulationBody { get; set; }
         public Vector3 anchor { get; set; }
         public Vector3 connectedAnchor { get; set; }
         public Vector3 axis { get; set; } = Vector3.right;

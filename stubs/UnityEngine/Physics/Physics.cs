@@ -14,15 +14,10 @@ namespace UnityEngine
 
         public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
         public static bool queriesHitTriggers { get; set; } = true;
-        public static bool queriesHitBackfaces { get; set; }
         public static bool autoSimulation { get; set; } = true;
-        public static bool autoSyncTransforms { get; set; }
         public static int defaultSolverIterations { get; set; } = 6;
         public static int defaultSolverVelocityIterations { get; set; } = 1;
-        public static float defaultContactOffset { get; set; } = 0.01f;
-        public static float bounceThreshold { get; set; } = 2f;
         public static float sleepThreshold { get; set; } = 0.005f;
-        public static float defaultMaxAngularSpeed { get; set; } = 7f;
 
         internal static void ResetPhysics()
         {
@@ -30,7 +25,7 @@ namespace UnityEngine
             queriesHitTriggers = true; autoSimulation = true;
             defaultSolverIterations = 6; defaultSolverVelocityIterations = 1;
             s_IgnoredPairs.Clear(); Array.Clear(s_IgnoredLayers, 0, s_IgnoredLayers.Length);
-            ContactModifyEvent = null; ContactModifyEventCCD = null;
+            ContactModifyEvent = null;
         }
 
         static (int, int) Pair(Collider a, Collider b) { int x = a.GetInstanceID(), y = b.GetInstanceID(); return x < y ? (x, y) : (y, x); }
@@ -42,7 +37,6 @@ namespace UnityEngine
         public static bool GetIgnoreCollision(Collider collider1, Collider collider2) => collider1 != null && collider2 != null && s_IgnoredPairs.Contains(Pair(collider1, collider2));
         public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true) { s_IgnoredLayers[layer1 * 32 + layer2] = ignore; s_IgnoredLayers[layer2 * 32 + layer1] = ignore; }
         public static bool GetIgnoreLayerCollision(int layer1, int layer2) => s_IgnoredLayers[layer1 * 32 + layer2];
-        public static void SyncTransforms() { }
 
         // The host's fixed step: all bodies step from their current poses, then the poses are applied parents first.
         public static void Simulate(float step)
@@ -114,10 +108,6 @@ namespace UnityEngine
             => Fill(Cast(ray, maxDistance, layerMask, queryTriggerInteraction), results);
         public static int RaycastNonAlloc(Vector3 origin, Vector3 direction, RaycastHit[] results, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
             => RaycastNonAlloc(new Ray(origin, direction), results, maxDistance, layerMask, queryTriggerInteraction);
-        public static bool Linecast(Vector3 start, Vector3 end, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => Raycast(start, end - start, (end - start).magnitude, layerMask, queryTriggerInteraction);
-        public static bool Linecast(Vector3 start, Vector3 end, out RaycastHit hitInfo, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => Raycast(start, end - start, out hitInfo, (end - start).magnitude, layerMask, queryTriggerInteraction);
 
         // Sweeps: a ray against each bounds grown by the swept shape's half-size.
         static IEnumerable<RaycastHit> Sweep(Vector3 origin, Vector3 halfExtents, Vector3 direction, float maxDistance, int layerMask, QueryTriggerInteraction q)
@@ -145,12 +135,6 @@ namespace UnityEngine
             => Fill(Sweep(origin, Vector3.one * radius, direction, maxDistance, layerMask, queryTriggerInteraction), results);
         public static int SphereCastNonAlloc(Ray ray, float radius, RaycastHit[] results, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
             => SphereCastNonAlloc(ray.origin, radius, ray.direction, results, maxDistance, layerMask, queryTriggerInteraction);
-        public static bool BoxCast(Vector3 center, Vector3 halfExtents, Vector3 direction, out RaycastHit hitInfo, Quaternion orientation, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => Nearest(Sweep(center, RotatedExtents(halfExtents, orientation), direction, maxDistance, layerMask, queryTriggerInteraction), out hitInfo);
-        public static bool BoxCast(Vector3 center, Vector3 halfExtents, Vector3 direction, Quaternion orientation = default, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => BoxCast(center, halfExtents, direction, out _, orientation, maxDistance, layerMask, queryTriggerInteraction);
-        public static bool CapsuleCast(Vector3 point1, Vector3 point2, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => Nearest(Sweep((point1 + point2) * 0.5f, Abs(point1 - point2) * 0.5f + Vector3.one * radius, direction, maxDistance, layerMask, queryTriggerInteraction), out hitInfo);
         static bool Nearest(IEnumerable<RaycastHit> hits, out RaycastHit hitInfo)
         {
             hitInfo = default; bool any = false;
@@ -197,14 +181,10 @@ namespace UnityEngine
             => OverlapBoxAll(center, halfExtents, orientation, layerMask, queryTriggerInteraction).ToArray();
         public static int OverlapBoxNonAlloc(Vector3 center, Vector3 halfExtents, Collider[] results, Quaternion orientation = default, int mask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
             => Fill(OverlapBoxAll(center, halfExtents, orientation, mask, queryTriggerInteraction), results);
-        public static bool CheckBox(Vector3 center, Vector3 halfExtents, Quaternion orientation = default, int layermask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => OverlapBoxAll(center, halfExtents, orientation, layermask, queryTriggerInteraction).Any();
         public static Collider[] OverlapCapsule(Vector3 point0, Vector3 point1, float radius, int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
             => OverlapCapsuleAll(point0, point1, radius, layerMask, queryTriggerInteraction).ToArray();
         public static int OverlapCapsuleNonAlloc(Vector3 point0, Vector3 point1, float radius, Collider[] results, int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
             => Fill(OverlapCapsuleAll(point0, point1, radius, layerMask, queryTriggerInteraction), results);
-        public static bool CheckCapsule(Vector3 start, Vector3 end, float radius, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => OverlapCapsuleAll(start, end, radius, layerMask, queryTriggerInteraction).Any();
 
         public static Vector3 ClosestPoint(Vector3 point, Collider collider, Vector3 position, Quaternion rotation) => collider.ClosestPoint(point);
     }
@@ -215,8 +195,6 @@ namespace UnityEngine
     public static partial class Physics
     {
         public static event System.Action<PhysicsScene, Unity.Collections.NativeArray<ModifiableContactPair>> ContactModifyEvent;
-        public static event System.Action<PhysicsScene, Unity.Collections.NativeArray<ModifiableContactPair>> ContactModifyEventCCD;
-        public static PhysicsScene defaultPhysicsScene => default;
 
         internal static void RaiseContactModify(ModifiableContactPair[] pairs)
         {

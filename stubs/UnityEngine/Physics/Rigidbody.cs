@@ -8,7 +8,6 @@ namespace UnityEngine
     public enum ForceMode { Force = 0, Acceleration = 5, Impulse = 1, VelocityChange = 2 }
     public enum RigidbodyInterpolation { None, Interpolate, Extrapolate }
     public enum CollisionDetectionMode { Discrete, Continuous, ContinuousDynamic, ContinuousSpeculative }
-    public enum RigidbodySleepMode { NeverSleep, StartAwake, StartAsleep }
     [Flags]
     public enum RigidbodyConstraints
     {
@@ -28,32 +27,22 @@ namespace UnityEngine
         public float mass { get => m_Mass; set => m_Mass = Mathf.Max(value, 1e-7f); }
         public float drag { get; set; }
         public float angularDrag { get; set; } = 0.05f;
-        public float linearDamping { get => drag; set => drag = value; }
-        public float angularDamping { get => angularDrag; set => angularDrag = value; }
         public bool isKinematic { get; set; }
         public bool useGravity { get; set; } = true;
         public bool detectCollisions { get; set; } = true;
-        public bool freezeRotation { get => (constraints & RigidbodyConstraints.FreezeRotation) == RigidbodyConstraints.FreezeRotation; set => constraints = value ? constraints | RigidbodyConstraints.FreezeRotation : constraints & ~RigidbodyConstraints.FreezeRotation; }
         public RigidbodyConstraints constraints { get; set; }
         public RigidbodyInterpolation interpolation { get; set; }
         public CollisionDetectionMode collisionDetectionMode { get; set; }
         public float maxAngularVelocity { get; set; } = 7f;
-        public float maxDepenetrationVelocity { get; set; } = 1e32f;
-        public float maxLinearVelocity { get; set; } = 1e16f;
         public int solverIterations { get; set; } = Physics.defaultSolverIterations;
         public int solverVelocityIterations { get; set; } = Physics.defaultSolverVelocityIterations;
-        public float sleepThreshold { get; set; } = 0.005f;
-        public Quaternion inertiaTensorRotation { get; set; } = Quaternion.identity;
 
         public Vector3 velocity { get => m_Velocity; set { m_Velocity = value; m_Sleeping = false; } }
-        public Vector3 linearVelocity { get => velocity; set => velocity = value; }
         public Vector3 angularVelocity { get => m_AngularVelocity; set { m_AngularVelocity = value; m_Sleeping = false; } }
 
         public Vector3 centerOfMass { get => m_CenterOfMass ?? AutoCenter(); set => m_CenterOfMass = value; }
         public Vector3 worldCenterOfMass => transform.TransformPoint(centerOfMass);
-        public void ResetCenterOfMass() => m_CenterOfMass = null;
         public Vector3 inertiaTensor { get => m_InertiaTensor ?? AutoInertia(); set => m_InertiaTensor = value; }
-        public void ResetInertiaTensor() => m_InertiaTensor = null;
 
         public Vector3 position { get => transform.position; set => transform.position = value; }
         public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
@@ -109,14 +98,6 @@ namespace UnityEngine
             AddForceAtPosition(d.normalized * explosionForce * scale, center, mode);
         }
         public Vector3 GetPointVelocity(Vector3 worldPoint) => m_Velocity + Vector3.Cross(m_AngularVelocity, worldPoint - worldCenterOfMass);
-        public Vector3 GetRelativePointVelocity(Vector3 relativePoint) => GetPointVelocity(transform.TransformPoint(relativePoint));
-        public Vector3 ClosestPointOnBounds(Vector3 position)
-        {
-            var b = Physics.BoundsOf(this);
-            return b.HasValue ? b.Value.ClosestPoint(position) : transform.position;
-        }
-        public void SetDensity(float density) { }
-
         Vector3 AutoCenter()
         {
             var b = Physics.BoundsOf(this);
@@ -130,7 +111,7 @@ namespace UnityEngine
         }
         Vector3 ApplyInverseInertia(Vector3 worldTorque)
         {
-            var q = rotation * inertiaTensorRotation;
+            var q = rotation;
             var local = Quaternion.Inverse(q) * worldTorque;
             var i = inertiaTensor;
             local = new Vector3(i.x > 0 ? local.x / i.x : 0, i.y > 0 ? local.y / i.y : 0, i.z > 0 ? local.z / i.z : 0);
