@@ -55,6 +55,5 @@ namespace UnityEngine
         public bool IsInvoking() => EngineHost.s_Invokes.Any(i => i.owner == this);
         public bool IsInvoking(string methodName) => EngineHost.s_Invokes.Any(i => i.owner == this && i.method == methodName);
 
-        public static void print(object message) => Debug.Log(message);
     }
 }
