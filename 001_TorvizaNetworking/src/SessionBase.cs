@@ -343,6 +343,7 @@ namespace Torviza.Networking
 
                 while (disconnectElapsed <= DisconnectSignalDuration)
                 {
+                    SendToAll(NetworkChannel.Internal.Disconnect, signal);
                     disconnectElapsed += 60 / 1000f;
                     await Task.Delay(60); // temp hack so editor doesn't hang on End()
                 }
@@ -355,7 +356,7 @@ namespace Torviza.Networking
             return true;
         }
 
-        private async void End()
+        internal async void End()
         {
             await EndAsync();
             return;
