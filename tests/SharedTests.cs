@@ -1099,5 +1099,84 @@ namespace Tests
             player.Voice.Stop();
             Assert.False(source.isPlaying);
         }
+
+        [Fact]
+        public void ARecordedRunPlaysBackAsTheTimeAttackGhost()
+        {
+            Environment.SetEnvironmentVariable("STANDIN_IS_EDITOR", "1");
+            try
+            {
+                Start("Boot", "Level_3");
+                Levels();
+                Audio(out _, out _);
+                RegisterPlayerPrefabs();
+                Directory.CreateDirectory("Assets/Resources/Replays");
+                File.Delete(Path.Combine(Application.persistentDataPath, "SBM_SaveData.sav"));
+                ResetSaveSystem();
+                var level = LevelSystem.GetStoryLevel(3);
+                SaveSystem.Story.Badges.Unlock(level.CompletionBadge);
+                SaveSystem.Story.Badges.Unlock(level.CarrotBadge);
+                PlayerRoster.RegisterLocalPlayer(1, 0);
+                bool withGhost = false;
+                EngineHost.RegisterScene("Level_3", () =>
+                {
+                    SpawnPoint(0);
+                    NewGameManager<TestGameManager>(c => { c.RoundAutostartsAfterReset = true; c.RoundStartDelay = 0.1f; c.TimerEnabledOnRoundStart = true; });
+                    if (withGhost) Ghost();
+                });
+
+                SceneSystem.LoadScene("Level_3");
+                Frames(1);
+                var recorder = Player.GetByNumber(1).gameObject.AddComponent<TimeAttackGhostRecorder>();
+                recorder.RecordingEnabled = true;
+                Seconds(0.6f);
+                ((TestGameManager)GameManager.Instance).End();
+                var bytes = File.ReadAllBytes("Assets/Resources/Replays/TimeAttack_3.bytes");
+                int frames = bytes.Length / (13 * 40);
+                Assert.Equal(0, bytes.Length % (13 * 40));
+                Assert.InRange(frames, 20, 30);
+                // the chest is the first block: its last frame is where the run ended
+                int last = (frames - 1) * 40;
+                var end = new Vector3(BitConverter.ToSingle(bytes, last), BitConverter.ToSingle(bytes, last + 4), BitConverter.ToSingle(bytes, last + 8));
+                Assert.True(end.y < -0.2f);
+
+                EngineHost.RegisterResource("Replays/TimeAttack_3", new TextAsset(bytes));
+                withGhost = true;
+                SceneSystem.LoadScene("Level_3");
+                Frames(2);
+                var ghost = TimeAttackGhost.Instance;
+                var renderer = ghost.GetComponentInChildren<SkinnedMeshRenderer>();
+                Assert.False(renderer.enabled);
+                Seconds(0.2f);
+                Assert.True(renderer.enabled);
+                Seconds(1f);
+                Assert.Equal(end, ghost.T_Chest.transform.position);
+                Assert.False(renderer.enabled);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("STANDIN_IS_EDITOR", null);
+            }
+        }
+
+        /// <summary>The ghost as a level scene holds it: a player model whose 13 parts replay recorded transforms.</summary>
+        private static TimeAttackGhost Ghost()
+        {
+            var go = new GameObject("TimeAttackGhost");
+            go.SetActive(false);
+            var ghost = go.AddComponent<TimeAttackGhost>();
+            var model = go.AddComponent<SkinnedMeshRenderer>();
+            model.materials = new[] { new Material((Shader)null) };
+            model.enabled = false;
+            Set(ghost, "meshRenderer", model);
+            foreach (var part in new[] { "T_Chest", "T_Head", "T_Ears", "T_Arm_Upper_L", "T_Arm_Upper_R", "T_Arm_Lower_L", "T_Arm_Lower_R", "T_Hips", "T_Tail", "T_Thigh_L", "T_Thigh_R", "T_Shin_L", "T_Shin_R" })
+            {
+                var child = new GameObject(part);
+                child.transform.SetParent(go.transform, false);
+                Set(ghost, part, child.AddComponent<Torviza.Utilities.TransformRecordPlayer>());
+            }
+            go.SetActive(true);
+            return ghost;
+        }
     }
 }
