@@ -1178,5 +1178,53 @@ namespace Tests
             go.SetActive(true);
             return ghost;
         }
+
+        [Fact]
+        public void EditorDebugComponentsRegisterPlayersBleedThemAndReportNulls()
+        {
+            Environment.SetEnvironmentVariable("STANDIN_IS_EDITOR", "1");
+            try
+            {
+                Start();
+                SpawnPoint(-1);
+                SpawnPoint(1);
+                var gm = Round(c => c.RoundAutostartsAfterReset = true);
+                var go = new GameObject("Debug");
+                go.SetActive(false);
+                var register = go.AddComponent<DebugRegisterPlayerOnStart>();
+                Set(register, "registerP1", true);
+                Set(register, "registerP3", true);
+                Set(register, "playerTeams", new[] { Team.Blue, Team.Red, Team.Red, Team.Blue });
+                go.SetActive(true);
+                Frames(3);
+                Assert.Equal(new[] { 1, 3 }, PlayerRoster.Profiles.Select(p => p.PlayerNumber));
+                Assert.Equal(Team.Blue, PlayerRoster.GetProfile(1).Team);
+                Assert.NotNull(Player.GetByNumber(3));
+
+                Seconds(0.2f);
+                var head = Player.GetByNumber(1).Head;
+                var bleeder = new GameObject("Bleeder").AddComponent<SBM.Shared.Tests.PlayerBleedTest>();
+                Set(bleeder, "count", 5);
+                Set(bleeder, "speed", 2f);
+                bleeder.transform.position = head.transform.position;
+                Frames(2);
+                Assert.Equal(5, head.Body.GetComponentInChildren<Blood>().GetComponent<ParticleSystem>().particleCount);
+
+                var logs = new List<string>();
+                Application.logMessageReceived += Log;
+                void Log(string message, string stack, LogType type) { if (type == LogType.Exception) logs.Add(message); }
+                var check = new GameObject("Check").AddComponent<SBM.Shared.Utilities.CloudDiagnosticsHelper.Tests.CloudDiagnosticsHelperTest>();
+                Set(check, "throwExc", true);
+                Set(check, "checkB", true);
+                Frames(1);
+                Application.logMessageReceived -= Log;
+                Assert.Single(logs);
+                Assert.Contains("nullCheckB is NULL (at line 25) - ISSUE #999", logs[0]);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("STANDIN_IS_EDITOR", null);
+            }
+        }
     }
 }
