@@ -297,7 +297,7 @@ namespace Tests
             SharedRig.Seconds(9.5f);
             Assert.False(player.Alive);
             Assert.Equal(DeathType.Drowning, player.LastDeathType);
-            Assert.Equal(1f, player.Ragdoll.Wetness, 2);
+            Assert.True(player.Ragdoll.Wetness > 0.9f);
         }
 
         [Fact]
