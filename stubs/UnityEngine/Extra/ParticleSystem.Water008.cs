@@ -124,6 +124,7 @@ namespace UnityEngine
             public float remainingLifetime { get; set; }
 
             public float GetCurrentSize(ParticleSystem system) => startSize;
+            public Vector3 GetCurrentSize3D(ParticleSystem system) => new Vector3(startSize, startSize, startSize);
         }
     }
 }
