@@ -57,10 +57,6 @@ namespace Tests
             var config = ScriptableObject.CreateInstance<WaterConfig>();
             config.TimeBetweenRandomWaves = 1000;
             config.MinVerticalSpeedForSplashImpactSound = float.MaxValue;
-            var one = new AnimationCurve(new Keyframe(0, 1), new Keyframe(100, 1));
-            config.ImpactSpeedVsParticleEmissionCount = new AnimationCurve();
-            config.ImpactSpeedVsParticleEmissionSpeedMin = config.ImpactSpeedVsParticleEmissionSpeedMax = one;
-            config.ImpactSpeedVsParticleEmissionSizeMin = config.ImpactSpeedVsParticleEmissionSizeMax = one;
             return config;
         }
 
@@ -247,10 +243,7 @@ namespace Tests
             var wettable = new GameObject("Wettable");
             wettable.transform.position = new Vector3(5, 0, 0);
             wettable.AddComponent<BoxCollider>();
-            wettable.SetActive(false);
             var wet = wettable.AddComponent<WettableMaterial>();
-            Set(wet, "wettableColliders", new Collider[0]); // as deserialized: none set in the inspector
-            wettable.SetActive(true);
 
             var hose = new GameObject("Hose");
             var ps = hose.AddComponent<ParticleSystem>();
