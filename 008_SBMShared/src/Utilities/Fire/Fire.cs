@@ -97,6 +97,11 @@ namespace SBM.Shared.Utilities.Fire
         public static int GetFireCountOn(BurnableCollider burnableCollider)
         {
             int count = 0;
+            if (burnableCollider == null)
+            {
+                return count;
+            }
+
             foreach (var fire in Fires)
             {
                 if (fire.State == FireState.Active && fire.attachedTo == burnableCollider)
