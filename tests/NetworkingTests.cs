@@ -8,6 +8,7 @@ using System.Text;
 using System.Threading.Tasks;
 using Tests.Networking;
 using Torviza.Networking;
+using Torviza.Networking.Debugging.DebugGUI;
 using Torviza.Networking.Steam;
 using Torviza.Networking.Tests;
 using UnityEngine;
@@ -42,13 +43,17 @@ namespace Tests
             return task.Result;
         }
 
+        private static bool booted;
+
         // A Steam service of its own, in a shared folder of its own.
         private static SteamService StartSteam()
         {
             string dir = Path.Combine(Path.GetTempPath(), "standin-steam-test-" + Guid.NewGuid().ToString("N"));
             Environment.SetEnvironmentVariable("STANDIN_STEAM_SHARED_DIR", dir);
             EngineHost.Reset();
-            EngineHost.Boot();
+            // One play session a process: the lobby helper subscribes to Steam's callbacks at boot.
+            if (!booted) EngineHost.Boot();
+            booted = true;
             return new GameObject("Network").AddComponent<SteamService>();
         }
 
@@ -57,6 +62,7 @@ namespace Tests
         {
             if (SessionBase.Instance != null) UnityEngine.Object.DestroyImmediate(SessionBase.Instance);
             UnityEngine.Object.DestroyImmediate(service.gameObject);
+            Directory.Delete(Environment.GetEnvironmentVariable("STANDIN_STEAM_SHARED_DIR"), true);
         }
 
         [Fact]
@@ -307,6 +313,8 @@ namespace Tests
         [Fact]
         public void HostedSessionIsListedByItsDataAndGoneWhenEnded()
         {
+            // This user is the second dev user.
+            Environment.SetEnvironmentVariable("STANDIN_STEAM_ID", "76561198958996101");
             var service = StartSteam();
             var log = CaptureLog();
             int started = 0, ended = 0;
@@ -335,9 +343,9 @@ namespace Tests
                 Peer.RunUntil(() => log.Any(l => l.StartsWith("Fetched session list")), 5);
                 Assert.Contains("Fetched session list (1 found)", log);
 
-                // Not one of the dev users, so all four are invited.
+                // The other three dev users are invited.
                 ContextMenu(SessionBase.Instance, "Invite all");
-                Assert.Equal(4, log.Count(l => l.StartsWith("SteamLobby: Invited user")));
+                Assert.Equal(3, log.Count(l => l.StartsWith("SteamLobby: Invited user")));
 
                 SessionBase.Instance.SetAccessType(SessionAccess.Locked);
                 Assert.Null(Await(Network.Service.FetchSessionList(Region.Near, false)));
@@ -350,27 +358,44 @@ namespace Tests
             }
             finally
             {
+                Environment.SetEnvironmentVariable("STANDIN_STEAM_ID", null);
                 Network.Session.OnStart -= onStart;
                 Network.Session.OnEnd -= onEnd;
                 StopSteam(service);
             }
         }
 
-        // Hosts a public session and starts the peer, which finds it and joins it from its command line.
-        private static Process StartPeer(string mode, NetworkChannel channel)
+        // Hosts a session and starts the peer, which joins a public one from its command line, a private one when invited.
+        private static Process StartPeer(string mode, NetworkChannel channel, SessionAccess access = SessionAccess.Public)
         {
-            Assert.True(Await(Network.Session.HostAsync(2, SessionAccess.Public)));
+            Assert.True(Await(Network.Session.HostAsync(2, access)));
             SessionBase.Instance.SetPublicData("TestRun", 77);
             var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, UseShellExecute = false };
             start.Environment.Remove("STANDIN_STEAM_ID");
-            foreach (var arg in new[] { Peer.Program, mode, ((byte)channel).ToString(), "77", "+connect_lobby", Network.Session.Id.ToString() })
+            foreach (var arg in new[] { Peer.Program, mode, ((byte)channel).ToString(), "77" })
                 start.ArgumentList.Add(arg);
+            if (access == SessionAccess.Public)
+                foreach (var arg in new[] { "+connect_lobby", Network.Session.Id.ToString() })
+                    start.ArgumentList.Add(arg);
             var peer = Process.Start(start);
             peerOutput.Clear();
             peer.OutputDataReceived += (o, e) => { lock (peerOutput) peerOutput.AppendLine(e.Data); };
             peer.BeginOutputReadLine();
+            if (access != SessionAccess.Public)
+            {
+                var friends = new List<NetworkUserId>();
+                Assert.True(Peer.RunUntil(() => { Network.Service.GetFriends(friends); return friends.Count == 1; }, 10));
+                Network.Session.Invite(friends[0]);
+            }
             Assert.True(Peer.RunUntil(() => Network.Session.MemberCount == 2, 20), "the peer didn't join");
             return peer;
+        }
+
+        private static void Press(params KeyCode[] keys)
+        {
+            foreach (var key in keys) Input.SetKey(key, true);
+            EngineHost.Frame();
+            foreach (var key in keys) Input.SetKey(key, false);
         }
 
         private static readonly StringBuilder peerOutput = new StringBuilder();
@@ -386,6 +411,7 @@ namespace Tests
         public void TwoProcessesHostFindJoinExchangePingAndLeave()
         {
             var service = StartSteam();
+            var log = CaptureLog();
             NetworkUserId left = default;
             DisconnectReason reason = DisconnectReason.Session;
             Action<NetworkUserId, DisconnectReason> onLeft = (id, r) => (left, reason) = (id, r);
@@ -406,6 +432,7 @@ namespace Tests
                 int received = 0;
                 SessionBase.Instance.SubscribeToReceiveEvent<TestMessage>(peerId, channel, (s, t, d) => received = ((TestMessage)d).Value, false);
                 Network.Session.Invite(peerId);
+                Press(KeyCode.F1, KeyCode.Period);
                 var message = ScriptableObject.CreateInstance<TestMessage>();
                 message.Value = 1;
                 Assert.True(Peer.RunUntil(() =>
@@ -415,9 +442,14 @@ namespace Tests
                 }, 15), "no message or ping from the peer");
                 Assert.Equal("NETWORK USER: " + Network.Service.GetUsernameById(peerId), plot.title);
                 Assert.True(Get<List<Graph>>(plot, "graphs")[0].ValueCount > 0);
+                Assert.Contains(DebugGUI.Graphs.Values, g => g.Label.StartsWith("Ping (ms)") && g.Values.Count > 0);
+                Press(KeyCode.Alpha6, KeyCode.Alpha8, KeyCode.P);
+                Assert.False(Get<bool>(graph, "showPlots"));
 
                 Assert.True(Peer.RunUntil(() => left == peerId, 15), "the peer didn't leave");
                 Assert.Equal(DisconnectReason.ManualDisconnection, reason);
+                // The peer's disconnect signal arrives before it leaves the lobby.
+                Assert.DoesNotContain(log, l => l.EndsWith("left Steam lobby."));
                 string said = Output(peer);
                 Assert.True(peer.ExitCode == 0, said);
                 Assert.Contains("FOUND " + lobby, said);
@@ -433,19 +465,20 @@ namespace Tests
         }
 
         [Fact]
-        public void KickedPeerEndsItsSession()
+        public void InvitedPeerJoinsAPrivateSessionAndEndsItWhenKicked()
         {
             var service = StartSteam();
             Process peer = null;
             try
             {
-                peer = StartPeer("stay", NetworkChannel.Internal.None);
+                peer = StartPeer("stay", NetworkChannel.Internal.None, SessionAccess.InviteOnly);
                 var peerId = Network.Session.GetMemberId(1);
                 Assert.True(Peer.RunUntil(() => Network.Session.GetMemberPing(peerId) > 0, 10));
                 SessionBase.Instance.KickMember(peerId, "test");
                 bool gone = Peer.RunUntil(() => Network.Session.MemberCount == 1, 15);
                 string said = Output(peer);
                 Assert.True(gone, said);
+                Assert.Contains("FOUND \n", said.Replace("\r", ""));
                 Assert.Contains("Lobby owner kicked member", said);
                 Assert.Contains("ENDED", said);
             }
