@@ -1226,5 +1226,39 @@ namespace Tests
                 Environment.SetEnvironmentVariable("STANDIN_IS_EDITOR", null);
             }
         }
+
+        [Fact]
+        public void KicksPushTheGivenBodyAndDisturbedSurfacesSprayPooledParticles()
+        {
+            Start();
+            var segment = new GameObject("Segment");
+            var rb = segment.AddComponent<Rigidbody>();
+            rb.useGravity = false;
+            var push = segment.AddComponent<AddForceOnKicked>();
+            push.Force = 4f;
+            var kicker = new GameObject("Kicker");
+            ((IKickable)push).OnKicked(kicker, segment.transform.position, Vector3.down, Vector3.up, 0.5f);
+            Frames(1);
+            Assert.Equal(new Vector3(0, -2, 0), rb.velocity);
+
+            var dust = new GameObject("Dust");
+            dust.SetActive(false);
+            dust.AddComponent<ParticleSystem>();
+            var sand = new GameObject("Sand");
+            sand.SetActive(false);
+            var disturbed = sand.AddComponent<SpawnParticlesOnDisturbed>();
+            Set(disturbed, "particlesPrefab", dust);
+            Set(disturbed, "poolSize", 2);
+            sand.SetActive(true);
+            Frames(1);
+            disturbed.Disturb(new Vector3(1, 0, 0), Vector3.up);
+            disturbed.Disturb(new Vector3(2, 0, 0), Vector3.up);
+            var playing = UnityEngine.Object.FindObjectsOfType<ParticleSystem>().Where(p => p.isPlaying).ToList();
+            Assert.Single(playing);
+            Assert.Equal(new Vector3(1, 0, 0), playing[0].transform.position);
+            Seconds(0.2f);
+            disturbed.Disturb(new Vector3(3, 0, 0), Vector3.up);
+            Assert.Equal(2, UnityEngine.Object.FindObjectsOfType<ParticleSystem>().Count(p => p.isPlaying));
+        }
     }
 }
