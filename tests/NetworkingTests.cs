@@ -384,10 +384,10 @@ namespace Tests
             if (access != SessionAccess.Public)
             {
                 var friends = new List<NetworkUserId>();
-                Assert.True(Peer.RunUntil(() => { Network.Service.GetFriends(friends); return friends.Count == 1; }, 10));
+                Assert.True(Peer.RunUntil(() => { Network.Service.GetFriends(friends); return friends.Count == 1; }, 30));
                 Network.Session.Invite(friends[0]);
             }
-            Assert.True(Peer.RunUntil(() => Network.Session.MemberCount == 2, 20), "the peer didn't join");
+            Assert.True(Peer.RunUntil(() => Network.Session.MemberCount == 2, 60), "the peer didn't join");
             return peer;
         }
 

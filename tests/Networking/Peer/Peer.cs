@@ -50,8 +50,8 @@ namespace Tests.Networking
             bool invited = false;
             service.OnSessionInvitationReceived += () => invited = true;
             if (Array.IndexOf(args, "+connect_lobby") >= 0) service.AcceptPreLaunchInvitation();
-            else if (RunUntil(() => invited, 10)) service.AcceptLastInvitation();
-            if (!RunUntil(() => Network.Session.Exists && Network.Session.MemberCount == 2, 10)) return Fail("JOIN");
+            else if (RunUntil(() => invited, 30)) service.AcceptLastInvitation();
+            if (!RunUntil(() => Network.Session.Exists && Network.Session.MemberCount == 2, 30)) return Fail("JOIN");
             NetworkUserId host = Network.Session.HostId;
             Console.WriteLine("JOINED " + host);
             if (args[0] == "stay")

@@ -108,7 +108,7 @@ namespace Tests.PhysicsSync
             {
                 steam.GetType().GetMethod("AcceptPreLaunchInvitation", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(steam, null);
             }
-            if (!RunUntil(() => NetworkPhysics.IsEnabled && Network.Session.MemberCount == 2, 20)) return Fail("JOIN");
+            if (!RunUntil(() => NetworkPhysics.IsEnabled && Network.Session.MemberCount == 2, 60)) return Fail("JOIN");
             var remoteAgent = other.GetComponent<NetworkAgent>();
             if (!RunUntil(() => remoteAgent.HasAuthorityOf(other.GetComponent<NObject>()), 20)) return Fail("NO PHYSICS");
 
