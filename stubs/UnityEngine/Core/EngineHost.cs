@@ -30,8 +30,13 @@ namespace UnityEngine
         internal static bool s_InFrame;
 
         public static bool QuitRequested { get; internal set; }
+        // Set by Debug.Break (the editor's pause button); the loop keeps running.
+        public static bool Paused { get; set; }
+        // Edit mode, as in the editor outside play mode: Application.isPlaying is false.
+        public static bool EditMode { get; set; }
 
-        // Destroys everything immediately and clears scenes, resources, time, coroutines, registrations and the quit flag.
+        // Destroys everything immediately and clears scenes, resources, time, coroutines, registrations and the quit flag;
+        // installs the main-thread SynchronizationContext on the calling thread (the loop's thread from then on).
         public static void Reset()
         {
             foreach (var o in s_Objects.ToArray())
@@ -40,12 +45,14 @@ namespace UnityEngine
             s_Objects.Clear(); s_Components.Clear(); s_Coroutines.Clear(); s_Invokes.Clear();
             s_PendingDestroy.Clear(); s_PendingOps.Clear(); s_Resources.Clear();
             s_Context.Clear();
+            SynchronizationContext.SetSynchronizationContext(s_Context);
             SceneManager.ResetScenes();
             Time.ResetTime();
             Physics.ResetPhysics();
             LayerMask.ResetLayers();
             PlayerPrefs.Forget();
-            QuitRequested = false;
+            Application.ResetEvents();
+            QuitRequested = false; Paused = false; EditMode = false;
         }
 
         public static void SetBuildScenes(params string[] names) => SceneManager.s_BuildScenes = names.ToList();
@@ -64,9 +71,7 @@ namespace UnityEngine
 
         public static void Boot()
         {
-            var prev = SynchronizationContext.Current;
             SynchronizationContext.SetSynchronizationContext(s_Context);
-            try
             {
                 LoadPluginAssemblies();
                 var methods = AppDomain.CurrentDomain.GetAssemblies().Where(ReferencesEngine)
@@ -87,7 +92,6 @@ namespace UnityEngine
                 if (SceneManager.s_BuildScenes.Count > 0) SceneManager.LoadNow(SceneManager.s_BuildScenes[0], LoadSceneMode.Single);
                 Run(RuntimeInitializeLoadType.AfterSceneLoad);
             }
-            finally { SynchronizationContext.SetSynchronizationContext(prev); }
         }
 
         static bool ReferencesEngine(Assembly a) => a.GetReferencedAssemblies().Any(n => n.Name == "UnityEngine");
@@ -114,7 +118,6 @@ namespace UnityEngine
 
         public static void Frame(float deltaTime)
         {
-            var prev = SynchronizationContext.Current;
             SynchronizationContext.SetSynchronizationContext(s_Context);
             s_InFrame = true;
             try
@@ -146,7 +149,6 @@ namespace UnityEngine
             finally
             {
                 s_InFrame = false;
-                SynchronizationContext.SetSynchronizationContext(prev);
             }
         }
 
@@ -387,5 +389,14 @@ namespace UnityEngine
             QuitRequested = true;
             SendToAll("OnApplicationQuit");
         }
+    }
+}
+
+namespace UnityEngine
+{
+    public static partial class EngineHost
+    {
+        // The physics engine's part, played by the run: hands contacts to Physics.ContactModifyEvent.
+        public static void ModifyContacts(params ModifiableContactPair[] pairs) => Physics.RaiseContactModify(pairs);
     }
 }
