@@ -31,7 +31,11 @@ namespace SBM.Shared
         Drowning,
         BrokenNeck,
         Explosion,
-        Burning
+        Burning,
+        InstantDeath,
+        Wormhole,
+        WormholeAndGoal,
+        WormholeDuringGoal
     }
 
 
@@ -81,6 +85,7 @@ namespace SBM.Shared
         Ending,
         Ended,
         None,
+        Restarting,
     }
 
 

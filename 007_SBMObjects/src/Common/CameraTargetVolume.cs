@@ -116,12 +116,12 @@ namespace SBM.Objects.Common
             //  in one area
             if (!this.cameraTarget.TrackingChangePending)
             {
-                this.cameraTarget.SetTrackingEnabledAfterTime(trackingEnabled: false, time: this.disableTime);
+                this.cameraTarget.SetTrackingEnabledAfterTime(enabled: false, time: this.disableTime);
 
                 // re-enable all absorbed camera targets
                 for (int i = 0; i < this.absorbedCameraTargets.Count; i++)
                 {
-                    this.absorbedCameraTargets[i].SetTrackingEnabledAfterTime(trackingEnabled: true, time: this.disableTime);
+                    this.absorbedCameraTargets[i].SetTrackingEnabledAfterTime(enabled: true, time: this.disableTime);
                 }
 
                 // clear absorbed targets, we want them to be territorial for now

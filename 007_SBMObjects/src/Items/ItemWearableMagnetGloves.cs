@@ -1,5 +1,4 @@
 using Torviza.Networking.Physics;
-using SBM.Client;
 using SBM.Objects.Common;
 using SBM.Shared;
 using SBM.Shared.Cameras;

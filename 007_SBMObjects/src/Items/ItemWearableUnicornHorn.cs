@@ -1,5 +1,4 @@
 using Torviza.Utilities;
-using SBM.Objects.Characters;
 using UnityEngine;
 
 namespace SBM.Objects.Items

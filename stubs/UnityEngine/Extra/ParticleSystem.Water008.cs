@@ -115,7 +115,7 @@ namespace UnityEngine
             public bool applyShapeToPosition { get; set; }
         }
 
-        public struct Particle
+        public partial struct Particle
         {
             public Vector3 position { get; set; }
             public Vector3 velocity { get; set; }

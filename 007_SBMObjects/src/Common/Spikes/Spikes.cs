@@ -80,7 +80,7 @@ namespace SBM.Objects.Common.Spikes
                 {
                     if (bodyPart.IsCritical)
                     {
-                        player.Kill(DeathType.Impaled);
+                        player.Kill(DeathType.Impalement);
                         impaledCollider = player.Ragdoll.GetBodyPartCollider(bodyPart.PartType);
                         player.VibrateController(0.2f, 0.6f);
                     }

@@ -95,12 +95,12 @@ namespace SBM.Objects.GameModes.Basketball
                 // successful ball placement, increment the score
                 switch (this.team)
                 {
-                    case Team.A:
+                    case Team.Red:
                         this.ScoreParticles_A.SetActive(false);
                         this.ScoreParticles_A.SetActive(true);
                         break;
 
-                    case Team.B:
+                    case Team.Blue:
                         this.ScoreParticles_B.SetActive(false);
                         this.ScoreParticles_B.SetActive(true);
                         break;

@@ -47,8 +47,8 @@ namespace SBM.Objects.GameModes.Basketball
 
         private void OnBallDespawned()
         {
-            int rScore = this.GetTeamScore(Team.B);
-            int lScore = this.GetTeamScore(Team.A);
+            int rScore = this.GetTeamScore(Team.Blue);
+            int lScore = this.GetTeamScore(Team.Red);
 
             bool endRound = rScore == this.config.ScoreLimit || lScore == this.config.ScoreLimit;
 

@@ -26,9 +26,9 @@ namespace SBM.Objects.GameModes.Story
             get
             {
                 if (PlayerRoster.Profiles.Count > 1)
-                    return GameModeType.StoryCoop;
+                    return GameModeType.CoopStory;
                 else
-                    return GameModeType.StorySolo;
+                    return GameModeType.Story;
             }
         }
 
@@ -115,17 +115,17 @@ namespace SBM.Objects.GameModes.Story
             
             switch (deathType)
             {
-                case DeathType.Combat: delay = 2f; break;
+                case DeathType.BrokenNeck: delay = 2f; break;
                 case DeathType.InstantDeath: delay = 3f; break;
                 case DeathType.Wormhole: delay = 2f; break;
-                case DeathType.OOB: delay = 3f; break;
+                case DeathType.Falling: delay = 3f; break;
                 case DeathType.WormholeAndGoal: delay = 3f; break;
                 case DeathType.WormholeDuringGoal: delay = 3f; break;
             }
 
             if (Player.DeadPlayerCount + playersInWormhole == Player.Count)
             {
-                ResetRound(delayTime: delay);
+                ResetRound(delay: delay);
             }
             else
             {
@@ -135,7 +135,7 @@ namespace SBM.Objects.GameModes.Story
 
         protected override void OnPlayerFirstInput(Player player)
         {
-            if (RoundState == RoundState.WaitingForFirstInput)
+            if (RoundState == RoundState.Reset)
                 StartRound(-1);
         }
 
@@ -191,7 +191,7 @@ namespace SBM.Objects.GameModes.Story
                 badges.Unlock(carrotBadge);
                 levelComplete = true;
                 
-                TrackBadgeUnlock(BadgeType.CarrotCollection);
+                TrackBadgeUnlock(BadgeType.Carrot);
             }
             
             if (!badges.IsUnlocked(timeAttackBadge) && Timer.Milliseconds < currentLevel.TimeAttackMs)

@@ -200,7 +200,7 @@ namespace SBM.Objects.Menu.Ragdoll
         public void PlayVoiceSound()
         {
             aSource.pitch = voiceConfig.GetRandomPitch();
-            AudioClip clip = voiceConfig.GetRandomClip(VoiceType.Material);
+            AudioClip clip = voiceConfig.GetRandomClip(VoiceType.NooooScreamLong);
             aSource.PlayOneShot(clip);
         }
 

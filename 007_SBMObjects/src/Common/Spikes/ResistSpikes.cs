@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace SBM.Objects.Common.Spikes
+{
+    public class ResistSpikes : MonoBehaviour
+    {
+    }
+}
