@@ -15,7 +15,7 @@ namespace SBM.UI.Components
     {
         [Header("Countdown")]
         [SerializeField] private AnimationCurve CountdownScaleVsTime;
-        [SerializeField] private Localization.LocalizedString locString_CountdownZero;
+        [SerializeField] private UnityEngine.Localization.LocalizedString locString_CountdownZero;
 
 
         private Text text;

@@ -40,7 +40,7 @@ namespace SBM.UI.Components
 
 		private void OnEnable()
 		{
-			var build = new Badge(50, BadgeType.Temporary);
+			var build = new Badge(50, BadgeType.Completion);
 			// Completion state is read once per enable, so a badge unlocked while this stays
 			// enabled is not seen until it is re-enabled.
 			playerHasCompletedLevelBefore	= SaveSystem.Story.Badges.IsUnlocked(build);

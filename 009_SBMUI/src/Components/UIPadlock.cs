@@ -75,7 +75,7 @@ public class UIPadlock : MonoBehaviour
     {
         Vector2 startScale = rt.localScale;
         uiScaleAnim.enabled = false;
-        AudioSystem.PlaySoundEffect(SoundEffect.Click_Invalid);
+        AudioSystem.PlaySoundEffect(SoundEffect.Invalid);
 
         float elapsed = 0f;
         float duration = BulgeAnim.Duration();

@@ -9,11 +9,11 @@ namespace SBM.UI.Components
 /// </summary>
 public class UISoundEffects : MonoBehaviour
 {
-	public void PlaySound_Submit() => AudioSystem.PlaySoundEffect(SoundEffect.Click_Submit);
-	public void PlaySound_Cancel() => AudioSystem.PlaySoundEffect(SoundEffect.Click_Cancel);
-	public void PlaySound_Invalid() => AudioSystem.PlaySoundEffect(SoundEffect.Click_Invalid);
-	public void PlaySound_Move() => AudioSystem.PlaySoundEffect(SoundEffect.Click_Move);
+	public void PlaySound_Submit() => AudioSystem.PlaySoundEffect(SoundEffect.Submit);
+	public void PlaySound_Cancel() => AudioSystem.PlaySoundEffect(SoundEffect.Cancel);
+	public void PlaySound_Invalid() => AudioSystem.PlaySoundEffect(SoundEffect.Invalid);
+	public void PlaySound_Move() => AudioSystem.PlaySoundEffect(SoundEffect.Move);
 	public void PlaySound_BadgeAward() => AudioSystem.PlaySoundEffect(SoundEffect.BadgeAward);
-	public void PlaySound_SBMScream() => AudioSystem.PlaySoundEffect(SoundEffect.SBM_Scream);
+	public void PlaySound_SBMScream() => AudioSystem.PlaySoundEffect(SoundEffect.SBMScream);
 }
 }

@@ -1,3 +1,4 @@
+using SBM.Shared;
 using SBM.Shared.Networking;
 using UnityEngine;
 using UnityEngine.Localization;

@@ -18,7 +18,7 @@ namespace SBM.UI.Components.Networking
 
 		private void Update()
 		{
-			bool preGame = Shared.GameManager.Instance.RoundState == Shared.RoundState.PreGame;
+			bool preGame = Shared.GameManager.Instance.RoundState == Shared.RoundState.Starting;
 			bool inSession = NetworkSystem.IsInSession && !NetworkSystem.SceneIsSyncedWithRemoteUsers;
 
 			if (preGame && inSession)

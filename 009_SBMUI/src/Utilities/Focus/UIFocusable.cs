@@ -108,21 +108,21 @@ namespace SBM.UI.Utilities.Focus
             bool right;
             if (AcceptInputFromP1Only)
             {
-                submit = InputSystem.GetInput(InputType.Submit, InputValueType.State, 0) > 0f;
-                cancel = InputSystem.GetInput(InputType.Cancel, InputValueType.State, 0) > 0f;
-                up = InputSystem.GetInput(InputType.NavUp, InputValueType.State, 0) > 0f;
-                down = InputSystem.GetInput(InputType.NavDown, InputValueType.State, 0) > 0f;
-                left = InputSystem.GetInput(InputType.NavLeft, InputValueType.State, 0) > 0f;
-                right = InputSystem.GetInput(InputType.NavRight, InputValueType.State, 0) > 0f;
+                submit = InputSystem.GetInput(InputType.MenuSubmit, InputValueType.ButtonDown, 0) > 0f;
+                cancel = InputSystem.GetInput(InputType.MenuCancel, InputValueType.ButtonDown, 0) > 0f;
+                up = InputSystem.GetInput(InputType.MenuUp, InputValueType.ButtonDown, 0) > 0f;
+                down = InputSystem.GetInput(InputType.MenuDown, InputValueType.ButtonDown, 0) > 0f;
+                left = InputSystem.GetInput(InputType.MenuLeft, InputValueType.ButtonDown, 0) > 0f;
+                right = InputSystem.GetInput(InputType.MenuRight, InputValueType.ButtonDown, 0) > 0f;
             }
             else
             {
-                submit = InputSystem.GetInputFromAny(InputType.Submit, InputValueType.State) > 0f;
-                cancel = InputSystem.GetInputFromAny(InputType.Cancel, InputValueType.State) > 0f;
-                up = InputSystem.GetInputFromAny(InputType.NavUp, InputValueType.State) > 0f;
-                down = InputSystem.GetInputFromAny(InputType.NavDown, InputValueType.State) > 0f;
-                left = InputSystem.GetInputFromAny(InputType.NavLeft, InputValueType.State) > 0f;
-                right = InputSystem.GetInputFromAny(InputType.NavRight, InputValueType.State) > 0f;
+                submit = InputSystem.GetInputFromAny(InputType.MenuSubmit, InputValueType.ButtonDown) > 0f;
+                cancel = InputSystem.GetInputFromAny(InputType.MenuCancel, InputValueType.ButtonDown) > 0f;
+                up = InputSystem.GetInputFromAny(InputType.MenuUp, InputValueType.ButtonDown) > 0f;
+                down = InputSystem.GetInputFromAny(InputType.MenuDown, InputValueType.ButtonDown) > 0f;
+                left = InputSystem.GetInputFromAny(InputType.MenuLeft, InputValueType.ButtonDown) > 0f;
+                right = InputSystem.GetInputFromAny(InputType.MenuRight, InputValueType.ButtonDown) > 0f;
             }
 
             if      (submit) OnInput(UIInput.Submit);
@@ -146,13 +146,13 @@ namespace SBM.UI.Utilities.Focus
                         if (submitSuccesful)
                         {
                             Log("Submit (success)", this);
-                            AudioSystem.PlaySoundEffect(SoundEffect.UIFocusSubmitSuccess);
+                            AudioSystem.PlaySoundEffect(SoundEffect.Submit);
                             onSubmitSuccess?.Invoke();
                         }
                         else
                         {
                             Log("Submit (failed)", this);
-                            AudioSystem.PlaySoundEffect(SoundEffect.UIFocusNavFailed);
+                            AudioSystem.PlaySoundEffect(SoundEffect.Invalid);
                             onSubmitFailed?.Invoke();
                         }
                         onSubmit?.Invoke(submitSuccesful);
@@ -173,7 +173,7 @@ namespace SBM.UI.Utilities.Focus
                         }
                         
                         Log("Cancel", this);
-                        AudioSystem.PlaySoundEffect(SoundEffect.UIFocusCancel);
+                        AudioSystem.PlaySoundEffect(SoundEffect.Cancel);
                         onCancel?.Invoke();
                     }
                     break;
@@ -230,13 +230,13 @@ namespace SBM.UI.Utilities.Focus
             if (target != null && target.navigationEnabled)
             {
                 Log("Navigating to: " + target.name, this);
-                AudioSystem.PlaySoundEffect(SoundEffect.UIFocusNavSuccess);
+                AudioSystem.PlaySoundEffect(SoundEffect.Move);
                 successEvent?.Invoke();
                 target.Focus();
             }
             else
             {
-                AudioSystem.PlaySoundEffect(SoundEffect.UIFocusNavFailed);
+                AudioSystem.PlaySoundEffect(SoundEffect.Invalid);
                 failEvent?.Invoke();
             }
         }
