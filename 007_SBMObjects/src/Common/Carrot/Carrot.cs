@@ -80,12 +80,9 @@ namespace SBM.Objects.Common.Carrot
             float massFactor = (PickedUpMass / WorldMass);
             rb.mass = isPickedUp ? PickedUpMass : WorldMass;
 
-            if(isPickedUp)
+            for (int i = 0; i < springTrapForceModifiers.Length; i++)
             {
-                for (int i = 0; i < springTrapForceModifiers.Length; i++)
-                {
-                    springTrapForceModifiers[i].Modifier = massFactor;
-                }
+                springTrapForceModifiers[i].Modifier = isPickedUp ? massFactor : 1;
             }
             
             // Free in the world the multipliers are 4.25 and 2. Held with the default masses they

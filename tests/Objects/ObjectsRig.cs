@@ -1,0 +1,97 @@
+using System;
+using SBM.Objects.Common.Carrot;
+using SBM.Objects.Common.SpringTrap;
+using SBM.Objects.Items;
+using SBM.Shared;
+using SBM.Shared.Utilities.Water;
+using Torviza.Networking.Physics.Objects;
+using UnityEngine;
+using static Tests.Shared.SharedRig;
+
+namespace Tests.Objects
+{
+    public class ObjectsGameManager : GameManager
+    {
+    }
+
+    /// <summary>The host's part for the 007 tests: prefabs and level objects built from the game's real components.</summary>
+    internal static class ObjectsRig
+    {
+        public static GameObject Prefab(string path, GameObject root)
+        {
+            EngineHost.RegisterResource(path, root);
+            return root;
+        }
+
+        public static AnimationCurve Curve(float t0, float v0, float t1, float v1) =>
+            new AnimationCurve(new Keyframe(t0, v0), new Keyframe(t1, v1));
+
+        public static GameObject Child(Transform parent, string name, Vector3 localPosition = default)
+        {
+            var go = new GameObject(name);
+            go.transform.SetParent(parent, false);
+            go.transform.localPosition = localPosition;
+            return go;
+        }
+
+        /// <summary>One local player in a round run by <typeparamref name="T"/>, with the level built before the manager wakes.</summary>
+        public static T Round<T>(Action<GameManagerConfig> configure, Action<T> setup = null, int players = 1) where T : GameManager
+        {
+            RegisterPlayerPrefabs();
+            for (int i = 1; i <= players; i++)
+            {
+                SpawnPoint(i * 0.5f);
+                PlayerRoster.RegisterLocalPlayer(i, i - 1);
+            }
+            var gm = NewGameManager(configure, setup);
+            Frames(3);
+            return gm;
+        }
+
+        public static GameObject Jetpack(float fuel)
+        {
+            var go = new GameObject("ItemWearable_Jetpack");
+            go.SetActive(false);
+            Child(go.transform, "Model").AddComponent<MeshRenderer>().materials = new[] { new Material(Shader.Find("Standard")) };
+            go.AddComponent<AudioSource>().clip = Clip("Jetpack");
+            var jetpack = go.AddComponent<ItemWearableJetpack>();
+            jetpack.WearingBodyPart = BodyPartType.Chest;
+            var exhaust = Child(go.transform, "Exhaust", new Vector3(0, -3, 0));
+            exhaust.transform.localRotation = Quaternion.LookRotation(Vector3.down);
+            exhaust.AddComponent<WaterSubmersionChecker>();
+            Set(jetpack, "ExhaustPoint", exhaust);
+            Set(jetpack, "DistanceToExhaust_Vs_BlowBackForce", Curve(0, 20, 1, 0));
+            foreach (var ps in new[] { "Particles_Fire_R", "Particles_Fire_L", "Particles_Smoke_R", "Particles_Smoke_L", "Particles_Bubbles_L", "Particles_Bubbles_R" })
+                Set(jetpack, ps, Particles(ps, go.transform));
+            Set(jetpack, "FireLight", Child(go.transform, "Light").AddComponent<Light>());
+            var despawn = new GameObject("JetpackDespawnParticles");
+            despawn.SetActive(false);
+            despawn.AddComponent<ParticleSystem>();
+            Set(jetpack, "Prefab_DespawnParticles", Prefab("Tests/JetpackDespawn", despawn));
+            Set(jetpack, "Despawn_TimeVsScale", Curve(0, 1, 0.2f, 0));
+            Set(jetpack, "SE_Despawn", Clip("JetpackDespawn"));
+            Set(jetpack, "FuelRemaining_seconds", fuel);
+            return Prefab("Prefabs/Items/ItemWearable_Jetpack", go);
+        }
+
+        public static Carrot Carrot(Vector3 position, bool prefab = false)
+        {
+            var go = new GameObject("Carrot");
+            go.SetActive(false);
+            go.transform.position = position;
+            go.AddComponent<BoxCollider>().size = new Vector3(0.2f, 0.6f, 0.2f);
+            var rb = go.AddComponent<Rigidbody>();
+            rb.useGravity = false;
+            go.AddComponent<NObject>();
+            go.AddComponent<SpringTrapForceModifier>();
+            Child(go.transform, "Water").AddComponent<WaterBuoyancyModifier>();
+            var grab = Child(go.transform, "Grab");
+            grab.AddComponent<SphereCollider>().isTrigger = true;
+            var carrot = go.AddComponent<Carrot>();
+            Set(carrot, "grabModifiers", new[] { grab.AddComponent<GrabModifier>() });
+            if (prefab) Prefab("Tests/Carrot", go);
+            else go.SetActive(true);
+            return carrot;
+        }
+    }
+}
