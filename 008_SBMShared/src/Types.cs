@@ -35,7 +35,8 @@ namespace SBM.Shared
         InstantDeath,
         Wormhole,
         WormholeAndGoal,
-        WormholeDuringGoal
+        WormholeDuringGoal,
+        Crushed
     }
 
 

@@ -145,27 +145,27 @@ namespace SBM.Objects.World5
 
                  switch (bodyPart.PartType)
                 {
-                    case BodyPartType.LeftLowerLeg:
-                    case BodyPartType.LeftUpperLeg:
-                        if (player.GetBodyPartForce(BodyPartType.LeftLowerLeg) >= legBreakCrushForce ||
-                            player.GetBodyPartForce(BodyPartType.LeftUpperLeg) >= legBreakCrushForce)
+                    case BodyPartType.ShinL:
+                    case BodyPartType.ThighL:
+                        if (player.GetBodyPartForce(BodyPartType.ShinL) >= legBreakCrushForce ||
+                            player.GetBodyPartForce(BodyPartType.ThighL) >= legBreakCrushForce)
                                 player.Legs.BreakLeftLeg();
 
                         break;
-                    case BodyPartType.RightLowerLeg:
-                    case BodyPartType.RightUpperLeg:
-                        if (player.GetBodyPartForce(BodyPartType.RightLowerLeg) >= legBreakCrushForce ||
-                            player.GetBodyPartForce(BodyPartType.RightUpperLeg) >= legBreakCrushForce)
+                    case BodyPartType.ShinR:
+                    case BodyPartType.ThighR:
+                        if (player.GetBodyPartForce(BodyPartType.ShinR) >= legBreakCrushForce ||
+                            player.GetBodyPartForce(BodyPartType.ThighR) >= legBreakCrushForce)
                                 player.Legs.BreakRightLeg();
 
                         break;
-                    case BodyPartType.Neck:
-                        if (player.GetBodyPartForce(BodyPartType.Neck) >= neckBreakCrushForce)
+                    case BodyPartType.Head:
+                        if (player.GetBodyPartForce(BodyPartType.Head) >= neckBreakCrushForce)
                             player.Kill(DeathType.Crushed);
 
                         break;
-                    case BodyPartType.Back:
-                        if (player.GetBodyPartForce(BodyPartType.Back) >= backBreakCrushForce)
+                    case BodyPartType.Chest:
+                        if (player.GetBodyPartForce(BodyPartType.Chest) >= backBreakCrushForce)
                             player.Kill(DeathType.Crushed);
 
                         break;

@@ -56,7 +56,7 @@ namespace SBM.Objects.World3.Boulder
 
         private void OnGameManagerRoundStateSet(RoundState state)
         {
-            spawningEnabled = !preventSpawningUntilRoundStarts || state == SBM.Shared.RoundState.BEGINNING_ROUND;
+            spawningEnabled = !preventSpawningUntilRoundStarts || state == SBM.Shared.RoundState.Started;
         }
 
         void Update()

@@ -57,7 +57,7 @@ namespace SBM.Objects.World4.SeaMine
                         {
                             if (bodyPart.Body is Player player)
                             {
-                                player.Kill(DeathType.Slice);
+                                player.Kill(DeathType.Impalement);
                             }
                         }
                     }
