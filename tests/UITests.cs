@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using SBM.Shared;
+using SBM.Shared.Input;
+using SBM.Shared.UI.Assets;
 using SBM.Shared.Level;
 using SBM.Shared.Save;
 using SBM.UI.Components;
@@ -12,7 +14,9 @@ using SBM.UI.Scaler;
 using SBM.UI.Utilities.Focus;
 using SBM.UI.Utilities.Transitioner;
 using Torviza.Networking;
+using Torviza.Settings;
 using UnityEngine;
+using UnityEngine.Localization.Settings;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
@@ -193,6 +197,201 @@ namespace Tests
             Frames(1);
             Assert.Equal(1f, Time.timeScale);
             Assert.True(Physics.autoSimulation);
+        }
+
+        [Fact]
+        public void DeviceInputRaisesTheEventForEachAcceptedDeviceOnceTheFadeIsDone()
+        {
+            EngineHost.Reset();
+            Boot("Test");
+            Keys();
+            var canvas = Canvas();
+            var fader = Fader(canvas);
+            var go = Inactive("Responder", canvas);
+            var responder = Add<UIInputDeviceResponder>(go, ("ignoredDeviceIndexes", new[] { 2 }), ("inputType", InputType.Jump), ("inputValueType", InputValueType.ButtonDown));
+            go.SetActive(true);
+            var devices = new List<(string, int)>();
+            Count(responder, "onInputFromDevice", devices);
+
+            Tap(KeyCode.Space);
+            Assert.Empty(devices);
+            Until(() => !fader.IsFading);
+            Tap(KeyCode.Space);
+            Assert.Equal(new[] { 0, 1, 3 }, devices.Select(d => d.Item2));
+
+            devices.Clear();
+            Set(responder, "onlyAcceptFromRegisteredPlayers", true);
+            PlayerRoster.RegisterLocalPlayer(2, 3);
+            Tap(KeyCode.Space);
+            Assert.Equal(new[] { 3 }, devices.Select(d => d.Item2));
+        }
+
+        [Fact]
+        public void TheLanguageSettingCyclesThroughTheLocales()
+        {
+            EngineHost.Reset();
+            Boot("Test");
+            var locales = Locales(("en", English), ("fr", new Dictionary<string, string> { ["Go"] = "PARTEZ !" }), ("de", new Dictionary<string, string>()));
+            var language = Awake<UILanguageSetting>("Language");
+            language.Decrement();
+            Assert.Same(locales[2], LocalizationSettings.SelectedLocale);
+            language.Increment();
+            language.Increment();
+            Assert.Same(locales[1], LocalizationSettings.SelectedLocale);
+            Assert.Equal("PARTEZ !", Loc("Go").GetLocalizedString());
+        }
+
+        private static UILoadEndingCutscene Ending(ScreenFader fader, List<string> calls)
+        {
+            var go = Inactive("Ending", fader.transform.parent);
+            var ending = Add<UILoadEndingCutscene>(go, ("endingCutsceneSceneName", "Ending"), ("predelay", 0.1f), ("screenFader", fader));
+            Count(ending, "onFadeOutStart", calls);
+            Count(ending, "onFadeOutEnd", calls);
+            go.SetActive(true);
+            return ending;
+        }
+
+        [Fact]
+        public void TheEndingCutscenePlaysUntilTheLastLevelHasBeenCompleted()
+        {
+            EngineHost.Reset();
+            Boot("Level_50", "Ending");
+            Audio(out _);
+            Levels();
+            var badge = new Badge(50, BadgeType.Completion);
+            SaveSystem.Story.Badges.RemoveBadge(badge);
+            var calls = new List<string>();
+            var fader = Fader(Canvas());
+            var ending = Ending(fader, calls);
+            SaveSystem.Story.Badges.Unlock(badge);
+            Frames(1);
+            Until(() => !fader.IsFading);
+            ending.LoadCutsceneIfFirstTimeLevelComplete();
+            Assert.Equal(new[] { "onFadeOutStart" }, calls);
+            Seconds(0.12f);
+            Assert.Equal(new[] { "onFadeOutStart", "onFadeOutEnd" }, calls);
+            Until(() => SceneManager.GetActiveScene().name == "Ending");
+
+            calls.Clear();
+            Ending(Fader(Canvas()), calls).LoadCutsceneIfFirstTimeLevelComplete();
+            Seconds(0.2f);
+            Assert.Empty(calls);
+        }
+
+        [Fact]
+        public void MusicAndSoundButtonsPlayThroughTheAudioSystem()
+        {
+            EngineHost.Reset();
+            Boot("Test");
+            var effects = Audio(out var music);
+            music.clip = Clip("Song");
+            var go = new GameObject("Buttons");
+            var control = go.AddComponent<UIMusicControl>();
+            control.PlayMusic();
+            Assert.True(music.isPlaying);
+            control.StopMusic();
+            Assert.False(music.isPlaying);
+
+            var sounds = go.AddComponent<UISoundEffects>();
+            var played = new List<string>();
+            foreach (var play in new Action[] { sounds.PlaySound_Submit, sounds.PlaySound_Cancel, sounds.PlaySound_Move, sounds.PlaySound_Invalid, sounds.PlaySound_BadgeAward, sounds.PlaySound_SBMScream })
+            {
+                play();
+                played.Add(effects.clip.name);
+            }
+            Assert.Equal(new[] { "SE_UI_Submit", "SE_UI_Cancel", "SE_UI_Navigation", "SE_UI_Invalid", "SE_Badge_Award" }, played.Take(5));
+            Assert.StartsWith("clipsNoooScreamLong", played[5]);
+        }
+
+        private static SpriteGroupAsset PlayerIcons()
+        {
+            var icons = ScriptableObject.CreateInstance<SpriteGroupAsset>();
+            Set(icons, "textures", Enumerable.Range(1, 4).Select(i => new Sprite { name = "P" + i }).ToArray());
+            EngineHost.RegisterResource("UI/PlayerIcons", icons);
+            return icons;
+        }
+
+        private static UIPlayerIcon Icon(Transform parent, int number)
+        {
+            var go = Inactive("Icon", parent);
+            go.AddComponent<Image>();
+            var icon = Add<UIPlayerIcon>(go, ("playerNumber", number));
+            go.SetActive(true);
+            return icon;
+        }
+
+        [Fact]
+        public void ThePadlockSwingsBulgesAndShowsTheWorldsRequirement()
+        {
+            EngineHost.Reset();
+            Boot("Test");
+            var effects = Audio(out _);
+            Levels();
+            PlayerIcons();
+            var go = Inactive("Padlock", Canvas());
+            var shadow = go.AddComponent<Shadow>();
+            var scale = go.AddComponent<UIScaleAnim>();
+            var padlock = go.AddComponent<UIPadlock>();
+            var text = Awake<Text>("Count", go.transform);
+            var icon = Icon(go.transform, 1);
+            go.SetActive(true);
+
+            Frames(10);
+            Assert.Equal(35f * Mathf.Sin(0.8f), go.transform.localEulerAngles.z, 2);
+            Assert.Equal(4f * Mathf.Sin(0.8f), shadow.effectDistance.x, 3);
+            Assert.Equal(-4f, shadow.effectDistance.y);
+
+            padlock.SetupForWorldIndex(2);
+            Assert.Equal("34", text.text);
+            Assert.False(icon.gameObject.activeSelf);
+
+            padlock.DoBulgeAnim();
+            Frames(1);
+            Assert.False(scale.enabled);
+            Assert.Equal("SE_UI_Invalid", effects.clip.name);
+            Frames(14);
+            Assert.InRange(go.transform.localScale.x, 1.25f, 1.31f);
+            Seconds(0.3f);
+            Assert.True(scale.enabled);
+            Assert.Equal(1f, go.transform.localScale.x, 3);
+        }
+
+        [Fact]
+        public void PlayerNamesIconsAndQueriesFollowTheRoster()
+        {
+            EngineHost.Reset();
+            Boot("Test");
+            Locales(("en", English));
+            var icons = PlayerIcons();
+            var canvas = Canvas();
+            PlayerRoster.RegisterLocalPlayer(2, 0);
+
+            var nameObject = Inactive("Name", canvas);
+            var text = nameObject.AddComponent<Text>();
+            var name = Add<UIPlayerName>(nameObject, ("playerNumber", 2), ("text", text), ("locString_PlayerX", Loc("PlayerX")), ("locString_PlayerX_replaceStr", "{n}"));
+            nameObject.SetActive(true);
+            Assert.Equal("Player 2", text.text);
+            name.OverrideText("Bunny");
+            Assert.Equal("Bunny", text.text);
+
+            var icon = Icon(canvas, 3);
+            Frames(1);
+            Assert.Same(icons.Get(2), icon.GetComponent<Image>().sprite);
+            icon.PlayerNumber = 9;
+            Assert.Same(icons.Get(3), icon.GetComponent<Image>().sprite);
+
+            var calls = new List<string>();
+            var queryObject = Inactive("Query", canvas);
+            var query = Add<UIPlayerNumberQuery>(queryObject, ("queryOnEnable", true), ("queryOnPlayerRosterEvents", true), ("playerNumber", 3));
+            Count(query, "onPlayerNumberIsRegistered", calls);
+            Count(query, "onPlayerNumberIsNotRegistered", calls);
+            queryObject.SetActive(true);
+            PlayerRoster.RegisterLocalPlayer(3, 1);
+            queryObject.SetActive(false);
+            PlayerRoster.Deregister(3);
+            Assert.Equal(new[] { "onPlayerNumberIsNotRegistered", "onPlayerNumberIsRegistered" }, calls);
+            queryObject.SetActive(true);
+            Assert.Equal("onPlayerNumberIsNotRegistered", calls.Last());
         }
     }
 }
