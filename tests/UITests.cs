@@ -393,5 +393,215 @@ namespace Tests
             queryObject.SetActive(true);
             Assert.Equal("onPlayerNumberIsNotRegistered", calls.Last());
         }
+
+        [Fact]
+        public void DecorationsRotateScrollAndCycleOnUnscaledTime()
+        {
+            EngineHost.Reset();
+            Boot("Test");
+            Time.timeScale = 0f;
+            var canvas = Canvas();
+            var rotatorObject = Inactive("Rotator", canvas);
+            rotatorObject.transform.localEulerAngles = new Vector3(0f, 0f, 10f);
+            Add<UIRotator>(rotatorObject, ("AngleVsTime", new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 90f))));
+            rotatorObject.SetActive(true);
+            var scroll = Inactive("Scroll", canvas);
+            var image = scroll.AddComponent<RawImage>();
+            var scroller = Add<RawImageUVScroll>(scroll, ("targetScrollSpeed", new Vector2(1f, 0f)), ("timeToReachTargetSpeed", 0.2f), ("scrollEnabled", true));
+            scroll.SetActive(true);
+            var cycler = Awake<TextOverTime>("Cycler", canvas, ("texts", new List<string> { "a", "b" }));
+            var text = cycler.GetComponent<Text>();
+
+            Frames(1);
+            Assert.Equal("a", text.text);
+            Frames(24);
+            Assert.Equal(55f, rotatorObject.transform.localEulerAngles.z, 1);
+            Assert.Equal("b", text.text);
+            Assert.Equal(0.41f, image.uvRect.x, 3);
+            Frames(30);
+            Assert.InRange(rotatorObject.transform.localEulerAngles.z, 10f, 13f);
+            scroller.SetScrollEnabled(false);
+            Frames(10);
+            var stopped = image.uvRect.x;
+            Frames(5);
+            Assert.Equal(stopped, image.uvRect.x);
+            cycler.SetStrings("x");
+            Frames(1);
+            Assert.Equal("x", text.text);
+            Time.timeScale = 1f;
+        }
+
+        [Fact]
+        public void ThePrivacyPageOpensOnceAfterASuccessfulFetch()
+        {
+            EngineHost.Reset();
+            Boot("Test");
+            PlayerPrefs.DeleteKey("HasAcknowledgedAnalyticsDataPrivacyURL");
+            var logs = new List<string>();
+            Application.logMessageReceived += (message, stack, type) => logs.Add(message);
+            var privacy = new GameObject("Privacy").AddComponent<UIShowDataPrivacyURL>();
+
+            Environment.SetEnvironmentVariable("STANDIN_DATA_PRIVACY_URL", null);
+            privacy.OpenDataPrivacyUrl();
+            Assert.StartsWith("Failed to get data privacy page URL", logs.Single());
+            Assert.False(PlayerPrefs.HasKey("HasAcknowledgedAnalyticsDataPrivacyURL"));
+
+            Environment.SetEnvironmentVariable("STANDIN_DATA_PRIVACY_URL", "https://privacy.test/");
+            privacy.OpenDataPrivacyUrl();
+            privacy.OpenDataPrivacyUrl();
+            Environment.SetEnvironmentVariable("STANDIN_DATA_PRIVACY_URL", null);
+            Assert.Equal(1, PlayerPrefs.GetInt("HasAcknowledgedAnalyticsDataPrivacyURL"));
+            Assert.Equal(1, logs.Count(l => l == "OpenURL: https://privacy.test/"));
+        }
+
+        [Fact]
+        public void TheSpacingLerperLaysOutActiveChildrenByNameAndEasesOnChange()
+        {
+            EngineHost.Reset();
+            Boot("Test");
+            var row = Inactive("Row", Canvas());
+            var children = new[] { "C", "A", "B" }.Select(n => Inactive(n, row.transform)).ToArray();
+            foreach (var child in children) child.SetActive(true);
+            Add<UISpacingLerper>(row, ("spacing", 50f), ("lerpRate", 10f), ("sortBy", UISpacingLerper.Order.Name));
+            row.SetActive(true);
+            Assert.Equal(new[] { "A", "B", "C" }, row.transform.Cast<Transform>().Select(t => t.name));
+            Assert.Equal(new[] { 50f, 0f, -50f }, row.transform.Cast<Transform>().Select(t => t.localPosition.x));
+
+            children[2].SetActive(false);
+            Frames(1);
+            var a = row.transform.Find("A");
+            Assert.InRange(a.localPosition.x, 25.1f, 49f);
+            Frames(100);
+            Assert.Equal(25f, a.localPosition.x, 2);
+            Assert.Equal(-25f, row.transform.Find("C").localPosition.x, 2);
+
+            var activator = Inactive("Activator", row.transform);
+            Add<UIChildTransformActivator>(activator, ("childrenActive", true));
+            Inactive("Off", activator.transform);
+            activator.SetActive(true);
+            Assert.True(activator.transform.GetChild(0).gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void BadgesShowTheirStateAndTheSavedCount()
+        {
+            EngineHost.Reset();
+            Boot("Test");
+            Levels();
+            var canvas = Canvas();
+            var go = Inactive("Badge", canvas);
+            var images = new[] { "Empty", "Badge", "Overlay" }.Select(n => Awake<Image>(n, go.transform)).ToArray();
+            var badge = Add<UIBadge>(go, ("Image_EmptySlot", images[0]), ("Image_Badge", images[1]), ("Image_Overlay", images[2]));
+            go.SetActive(true);
+            badge.SetDisplayed(true);
+            Assert.Equal(new[] { false, true, true }, images.Select(i => i.enabled));
+            badge.SetDisplayed(false);
+            Assert.Equal(new[] { true, false, false }, images.Select(i => i.enabled));
+
+            SaveSystem.Story.Badges.Unlock(LevelSystem.GetStoryLevel(3).CarrotBadge);
+            var countObject = Inactive("Count", canvas);
+            var text = countObject.AddComponent<Text>();
+            countObject.AddComponent<UITextBadgeCount>();
+            countObject.SetActive(true);
+            Assert.Equal(SaveSystem.Story.Badges.Count.ToString(), text.text);
+
+            var remote = Inactive("Remote", canvas);
+            var remoteText = remote.AddComponent<Text>();
+            remoteText.text = "-";
+            remote.AddComponent<UIRemotePlayerBadgeCount>();
+            remote.SetActive(true);
+            Assert.Equal("-", remoteText.text);
+        }
+
+        private static UIUserSetting Row(Transform parent, SettingsType type, params (string, object)[] fields)
+        {
+            var go = Inactive("Row", parent);
+            var value = Awake<Text>("Value", go.transform);
+            var buttons = new[] { "Decrement", "Increment" }.Select(n => Awake<UIFocusable>(n, go.transform)).ToArray();
+            var row = Add<UIUserSetting>(go, ("settingValue", value), ("buttonDecrement", buttons[0]), ("buttonIncrement", buttons[1]), ("settingsType", type));
+            foreach (var (field, v) in fields) Set(row, field, v);
+            go.SetActive(true);
+            return row;
+        }
+
+        private static string[] Row(UIUserSetting row) => new[]
+        {
+            row.GetComponentInChildren<Text>(true).text,
+            row.transform.Find("Decrement").GetComponent<UIFocusable>().SubmitAllowed + "/" + row.transform.Find("Increment").GetComponent<UIFocusable>().SubmitAllowed,
+        };
+
+        [Fact]
+        public void ASettingsRowStepsItsSettingAndGatesItsButtons()
+        {
+            EngineHost.Reset();
+            Boot("Test");
+            var canvas = Canvas();
+            Settings.Graphics.VSync.Set(1);
+            Settings.Graphics.FrameLimit.Set(-1);
+            var vsync = Row(canvas, SettingsType.Graphics, ("graphicsSettingType", GraphicsSetting.VSync));
+            var frameLimit = Row(canvas, SettingsType.Graphics, ("graphicsSettingType", GraphicsSetting.FrameLimit));
+            Assert.Equal(new[] { "On", "True/True" }, Row(vsync));
+            Assert.Equal("False/False", Row(frameLimit)[1]);
+            vsync.Increment();
+            Assert.Equal(new[] { "Half", "True/False" }, Row(vsync));
+            vsync.Decrement();
+            vsync.Decrement();
+            Assert.Equal(new[] { "Off", "False/True" }, Row(vsync));
+            frameLimit.Refresh();
+            Assert.Equal("True/False", Row(frameLimit)[1]);
+            Settings.Graphics.VSync.Set(1);
+
+            PlayerPrefs.DeleteKey("Settings.UITestToggle");
+            var texts = new[] { "Off", "On" }.Select(n => Awake<Text>(n, canvas)).ToArray();
+            var toggle = Row(canvas, SettingsType.Custom, ("customSettingType", CustomSettingValueType.Bool), ("customSettingName", "Toggle"),
+                ("customSettingKey", "UITestToggle"), ("customSettingDefaultValue_Bool", true), ("seperateTextPerValue", true), ("textsForEachValue", texts));
+            Assert.Equal(new[] { false, true }, texts.Select(t => t.gameObject.activeSelf));
+            toggle.Decrement();
+            Assert.Equal(new[] { true, false }, texts.Select(t => t.gameObject.activeSelf));
+            Assert.False(((Setting<bool>)Settings.Custom.Get("UITestToggle")).GetValue());
+        }
+
+        [Fact]
+        public void TextThemeAndWorldColoursStyleTheGraphics()
+        {
+            EngineHost.Reset();
+            Boot("Menu", "Level_12");
+            Levels();
+            SceneSystem.LoadScene("Level_12");
+            Frames(1);
+            var canvas = Canvas();
+            var colored = Inactive("Colored", canvas);
+            var image = colored.AddComponent<Image>();
+            colored.AddComponent<UIWorldColored>();
+            colored.SetActive(true);
+            Assert.Equal(new Color(0.1f, 0.5f, 1f), image.color);
+            var targeted = Inactive("Targeted", canvas);
+            var targetImage = targeted.AddComponent<Image>();
+            var target = targeted.AddComponent<SBM.UI.Utilities.Color.UIColorTarget>();
+            targeted.AddComponent<UIWorldColored>();
+            targeted.SetActive(true);
+            Frames(1);
+            Assert.Equal(new Color(0.1f, 0.5f, 1f), targetImage.color);
+
+            var label = Inactive("Label", canvas);
+            var text = label.AddComponent<Text>();
+            text.fontSize = 20;
+            text.color = Color.red;
+            label.AddComponent<Shadow>();
+            label.AddComponent<Outline>();
+            label.AddComponent<Outline>();
+            label.AddComponent<UI_SBMTheme_Text>();
+            label.SetActive(true);
+            var effects = label.GetComponents<Shadow>();
+            Assert.Equal(2, effects.Length);
+            var outline = effects.OfType<Outline>().Single();
+            var shadow = effects.Single(e => !(e is Outline));
+            Assert.Equal(0.3f, outline.effectDistance.x, 4);
+            Assert.Equal(0.3f, outline.effectDistance.y, 4);
+            Assert.Equal(0.6f, shadow.effectDistance.x, 4);
+            Assert.Equal(-0.6f, shadow.effectDistance.y, 4);
+            Assert.Equal(Color.black, shadow.effectColor);
+            Assert.Equal(Color.white, text.color);
+        }
     }
 }
