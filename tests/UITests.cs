@@ -6,6 +6,7 @@ using SBM.Shared;
 using SBM.Shared.Input;
 using SBM.Shared.UI.Assets;
 using SBM.Shared.Level;
+using SBM.Shared.Networking;
 using SBM.Shared.Save;
 using SBM.UI.Components;
 using SBM.UI.Components.Networking;
@@ -602,6 +603,110 @@ namespace Tests
             Assert.Equal(-0.6f, shadow.effectDistance.y, 4);
             Assert.Equal(Color.black, shadow.effectColor);
             Assert.Equal(Color.white, text.color);
+        }
+
+        private static UITransitioner Banner(Transform parent, out Text text)
+        {
+            var go = Inactive("Banner", parent);
+            text = go.AddComponent<Text>();
+            var transitioner = go.AddComponent<UITransitioner>();
+            go.SetActive(true);
+            transitioner.Show();
+            return transitioner;
+        }
+
+        [Fact]
+        public void OutsideASessionTheNetworkWidgetsShowTheOfflineState()
+        {
+            EngineHost.Reset();
+            Boot("Test");
+            Locales(("en", English));
+            var canvas = Canvas();
+            var calls = new List<string>();
+            var counts = new List<(string, int)>();
+
+            var shown = Awake<UIShowWhenInNetworkSession>("Shown", canvas);
+            var button = Awake<UIFocusable>("Button", canvas);
+            button.gameObject.AddComponent<UIFocusablePreventInputWhenNotNetworkHost>();
+            button.InputEnabled = false;
+
+            var session = Awake<UINetworkSessionQuery>("Session", canvas);
+            Count(session, "ifSessionExists", calls);
+            Count(session, "ifSessionDoesNotExist", calls);
+            session.QuerySessionExists();
+
+            var cases = new[] { UINetworkRemoteUserCountQuery.Compare.EqualTo, UINetworkRemoteUserCountQuery.Compare.GreaterThan }
+                .Select(c => new UINetworkRemoteUserCountQuery.CountQuery { CountIs = c, Response = new UINetworkRemoteUserCountQuery.CountEvent() }).ToArray();
+            cases[0].Response.AddListener(n => counts.Add(("== 0", n)));
+            cases[1].Response.AddListener(n => counts.Add(("> 0", n)));
+            var countQuery = Awake<UINetworkRemoteUserCountQuery>("Count", canvas, ("cases", cases));
+            Count(countQuery, "onQuery", counts);
+            Count(countQuery, "onNoCaseMatched", counts);
+            countQuery.Query();
+
+            var pingObject = Inactive("Ping", canvas);
+            pingObject.AddComponent<Text>().text = "12 ms";
+            Add<UINetworkPing>(pingObject, ("pingRefreshTime", 0.1f));
+            pingObject.SetActive(true);
+
+            var timingOut = Banner(canvas, out var timingOutText);
+            Awake<UINetworkTimingOutText>("TimingOut", canvas, ("text", timingOutText), ("transitioner", timingOut));
+            RegisterPlayerPrefabs();
+            NewGameManager<TestGameManager>(c => c.RoundStartDelay = 1f);
+            var waiting = Inactive("Waiting", canvas);
+            Banner(waiting.transform, out _);
+            waiting.AddComponent<UINetworkWaitingForPlayersText>();
+            waiting.SetActive(true);
+
+            Seconds(0.5f);
+            Assert.False(shown.gameObject.activeSelf);
+            Assert.True(button.InputEnabled);
+            Assert.Equal(new[] { "ifSessionDoesNotExist" }, calls);
+            Assert.Equal(new[] { ("== 0", 0), ("onQuery", 0) }, counts);
+            Assert.Equal("", pingObject.GetComponent<Text>().text);
+            Assert.False(timingOut.gameObject.activeSelf);
+            Assert.False(waiting.transform.GetChild(0).gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void NetworkEventsReachTheInspectorEventsAndTheDisconnectToasts()
+        {
+            EngineHost.Reset();
+            Boot("Test");
+            Locales(("en", English));
+            var canvas = Canvas();
+            var calls = new List<string>();
+            var counts = new List<(string, int)>();
+            var responder = Awake<UINetworkEventResponder>("Responder", canvas);
+            foreach (var e in new[] { "onSessionStarted", "onSessionEnded", "onHostLeft", "onConnectionToHostTimedOut" }) Count(responder, e, calls);
+            foreach (var e in new[] { "onRemotePlayerTimedOut", "onRemotePlayerManuallyDisconnected", "onRemoteUserCountChanged" }) Count(responder, e, counts);
+            var userCount = Awake<UINetworkUserCountResponder>("UserCount", canvas);
+            Count(userCount, "doThis", calls);
+
+            var prefab = Inactive("Toast");
+            prefab.AddComponent<Text>();
+            prefab.AddComponent<UITransitioner>();
+            var toasts = Awake<UINetworkPlayerDisconnectedText>("Toasts", canvas, ("textPrefab", prefab.GetComponent<Text>()), ("timeBeforeTextTransitionsOut", 0.1f),
+                ("locString_PlayerTimedOut", Loc("TimedOut")), ("locString_PlayerTimedOut_ReplaceStr", "{name}"),
+                ("locString_PlayerDisconnected", Loc("Left")), ("locString_PlayerDisconnected_ReplaceStr", "{name}"));
+
+            Raise("OnSessionStarted");
+            Raise("OnUserDisconnected", new NetworkUserId(7), new NetworkUserInfo(1, false, true), DisconnectReason.TimedOut);
+            Raise("OnSessionEnded");
+            Assert.Equal(new[] { "onSessionStarted", "onHostLeft", "onConnectionToHostTimedOut", "doThis", "onSessionEnded" }, calls);
+            Assert.Equal(new[] { "onRemotePlayerTimedOut", "onRemoteUserCountChanged" }, counts.Select(c => c.Item1));
+            var toast = toasts.transform.GetChild(0);
+            Assert.Equal(" timed out", toast.GetComponent<Text>().text);
+            Assert.True(toast.gameObject.activeSelf);
+            Seconds(0.5f);
+            Assert.True(toast.GetComponent<UITransitioner>().IsTransitioningOut);
+            Seconds(0.5f);
+            Assert.Equal(0, toasts.transform.childCount);
+
+            responder.gameObject.SetActive(false);
+            Raise("OnUserDisconnected", new NetworkUserId(8), new NetworkUserInfo(2, false, false), DisconnectReason.ManualDisconnection);
+            Assert.Equal(" left", toasts.transform.GetChild(0).GetComponent<Text>().text);
+            Assert.Equal(2, counts.Count);
         }
     }
 }
