@@ -31,7 +31,12 @@ namespace SBM.Shared
         Drowning,
         BrokenNeck,
         Explosion,
-        Burning
+        Burning,
+        InstantDeath,
+        Wormhole,
+        WormholeAndGoal,
+        WormholeDuringGoal,
+        Crushed
     }
 
 
@@ -81,6 +86,7 @@ namespace SBM.Shared
         Ending,
         Ended,
         None,
+        Restarting,
     }
 
 
