@@ -228,7 +228,7 @@ namespace SBM.Debug
         }
         static void awardBadge(int levelNumber, BadgeType badgeType)
         {
-            if (levelNumber < 0 || levelNumber > LevelSystem.StoryLevelCount)
+            if (levelNumber < 1 || levelNumber > LevelSystem.StoryLevelCount)
                 return;
 
             var level = LevelSystem.GetStoryLevel(levelNumber);
@@ -242,15 +242,15 @@ namespace SBM.Debug
         }
         static void awardBadgeCompletion(int levelNumber)
         {
-            awardBadge(levelNumber, BadgeType.Completed);
+            awardBadge(levelNumber, BadgeType.Completion);
         }
         static void awardBadgeCarrot(int levelNumber)
         {
-            awardBadge(levelNumber, BadgeType.AllCarrotsCollected);
+            awardBadge(levelNumber, BadgeType.Carrot);
         }
         static void awardBadgeTimeAttack(int levelNumber)
         {
-            awardBadge(levelNumber, BadgeType.Achieved60SecondsOrFasterBonusTimeLimit);
+            awardBadge(levelNumber, BadgeType.TimeAttack);
         }
         static void awardBadgesForLevel(int levelNumber)
         {
@@ -260,7 +260,7 @@ namespace SBM.Debug
         }
         static void removeBadge(int levelNumber, BadgeType badgeType)
         {
-            if (levelNumber < 0 || levelNumber > LevelSystem.StoryLevelCount)
+            if (levelNumber < 1 || levelNumber > LevelSystem.StoryLevelCount)
                 return;
 
             var level = LevelSystem.GetStoryLevel(levelNumber);
@@ -275,16 +275,16 @@ namespace SBM.Debug
         }
         static void removeBadgeCompletion(int levelNumber)
         {
-            removeBadge(levelNumber, BadgeType.Completed);
-            removeBadge(levelNumber, BadgeType.CompletedWithTimeLimit);
+            removeBadge(levelNumber, BadgeType.Completion);
+            removeBadge(levelNumber, BadgeType.CoopCompletion);
         }
         static void removeBadgeTimeAttack(int levelNumber)
         {
-            removeBadge(levelNumber, BadgeType.Achieved60SecondsOrFasterBonusTimeLimit);
+            removeBadge(levelNumber, BadgeType.TimeAttack);
         }
         static void removeBadgeCarrot(int levelNumber)
         {
-            removeBadge(levelNumber, BadgeType.AllCarrotsCollected);
+            removeBadge(levelNumber, BadgeType.Carrot);
         }
         static void removeBadgesForLevel(int levelNumber)
         {
@@ -297,17 +297,17 @@ namespace SBM.Debug
             SaveSystem.Story.Badges.Unlock(new Badge()
             {
                 Level = LevelSystem.CurrentLevel as StoryLevel,
-                Type = BadgeType.Completed,
+                Type = BadgeType.Completion,
             });
             SaveSystem.Story.Badges.Unlock(new Badge()
             {
                 Level = LevelSystem.CurrentLevel as StoryLevel,
-                Type = BadgeType.AllCarrotsCollected,
+                Type = BadgeType.Carrot,
             });
             SaveSystem.Story.Badges.Unlock(new Badge()
             {
                 Level = LevelSystem.CurrentLevel as StoryLevel,
-                Type = BadgeType.Achieved60SecondsOrFasterBonusTimeLimit,
+                Type = BadgeType.TimeAttack,
             });
             SaveSystem.Save();
         }
@@ -324,20 +324,20 @@ namespace SBM.Debug
                     SaveSystem.Story.Badges.RemoveBadge(new Badge(level + 1, (BadgeType)badgeType));
 
             var levelNumber = 1;
-            for (var awardedBadges = 0; awardedBadges < count; awardedBadges++)
+            for (var awardedBadges = 0; awardedBadges < count;)
             {
-                SaveSystem.Story.Badges.Unlock(new Badge(levelNumber, BadgeType.Completed));
-                SaveSystem.Story.Badges.Unlock(new Badge(levelNumber, BadgeType.CompletedWithTimeLimit));
+                SaveSystem.Story.Badges.Unlock(new Badge(levelNumber, BadgeType.Completion));
+                SaveSystem.Story.Badges.Unlock(new Badge(levelNumber, BadgeType.CoopCompletion));
                 awardedBadges++;
-                if (awardedBadges > count) break;
+                if (awardedBadges >= count) break;
 
-                SaveSystem.Story.Badges.Unlock(new Badge(levelNumber, BadgeType.AllCarrotsCollected));
+                SaveSystem.Story.Badges.Unlock(new Badge(levelNumber, BadgeType.Carrot));
                 awardedBadges++;
-                if (awardedBadges > count) break;
+                if (awardedBadges >= count) break;
 
-                SaveSystem.Story.Badges.Unlock(new Badge(levelNumber, BadgeType.Achieved60SecondsOrFasterBonusTimeLimit));
+                SaveSystem.Story.Badges.Unlock(new Badge(levelNumber, BadgeType.TimeAttack));
                 awardedBadges++;
-                if (awardedBadges > count) break;
+                if (awardedBadges >= count) break;
 
                 levelNumber++;
             }
@@ -606,7 +606,7 @@ namespace SBM.Debug
                 return;
             }
 
-            var playerCollider = playerToIgnite.GetBodyPartCollider(BodyPartType.Pelvis);
+            var playerCollider = playerToIgnite.GetBodyPartCollider(BodyPartType.Hips);
             Fire.BurnCollider(playerCollider, playerCollider.transform.position, 10000, 0.1f);
         }
 
