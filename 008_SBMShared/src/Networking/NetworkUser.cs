@@ -84,6 +84,11 @@ namespace SBM.Shared.Networking
             }
         }
 
+        /// <summary>
+        /// The game mode the user plays, from its game data.
+        /// </summary>
+        public GameModeType GameMode => Data.Game != null ? Data.Game.Mode : GameModeType.None;
+
         public Badges Badges
         {
             get
