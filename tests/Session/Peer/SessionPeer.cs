@@ -1,0 +1,115 @@
+// The two processes of the session test, one game each: "host" hosts a session, registers its player and, once the
+// other user is ready, loads the level and scores; "join" joins from "+connect_lobby <id>", asks the host for player 2
+// and waits to see the host's scene, round and score. Each has its own save with its own badge, and prints what it saw.
+// Arguments: host | join +connect_lobby <lobby id>
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using SBM.Shared;
+using SBM.Shared.Level;
+using SBM.Shared.Networking;
+using SBM.Shared.Save;
+using Torviza.Networking;
+using UnityEngine;
+using static Tests.Shared.SharedRig;
+
+namespace Tests.Session
+{
+    public static class SessionPeer
+    {
+        public class ScoringGameManager : GameManager
+        {
+            public void Score(Team team, int score) => SetTeamScore(team, score);
+        }
+
+        public static bool RunUntil(Func<bool> done, float seconds)
+        {
+            var clock = Stopwatch.StartNew();
+            while (!done())
+            {
+                if (clock.Elapsed.TotalSeconds > seconds) return false;
+                EngineHost.Frame();
+                Thread.Sleep(5);
+            }
+            return true;
+        }
+
+#if SESSION_PEER
+        public static int Main(string[] args)
+        {
+            bool host = args[0] == "host";
+            Environment.SetEnvironmentVariable("STANDIN_PERSISTENT_DATA_PATH",
+                Path.Combine(Path.GetTempPath(), "standin-session-" + Guid.NewGuid().ToString("N")));
+            EngineHost.Reset();
+            EngineHost.SetBuildScenes("Boot", "Level");
+            EngineHost.RegisterScene("Level", () =>
+            {
+                SpawnPoint(-2);
+                SpawnPoint(2);
+                NewGameManager<ScoringGameManager>(c => { c.RoundAutostartsAfterReset = true; c.RoundStartDelay = 0.3f; c.TeamsEnabled = true; });
+            });
+            EngineHost.Boot();
+            Audio(out _, out _);
+            RegisterPlayerPrefabs();
+            var network = new GameObject("Network");
+            network.AddComponent(typeof(Network).Assembly.GetType("Torviza.Networking.Steam.SteamService"));
+            UnityEngine.Object.DontDestroyOnLoad(network);
+            SaveSystem.Story.Badges.Unlock(LevelSystem.GetStoryLevel(host ? 3 : 7).CompletionBadge);
+
+            if (host)
+            {
+                NetworkSystem.HostSession(2, SessionAccess.Public);
+                if (!RunUntil(() => NetworkSystem.IsHost, 10)) return Fail("HOST");
+                NetworkSystem.RequestPlayerRegistration(1, 0, 0);
+                Console.WriteLine("LOBBY " + Network.Session.Id);
+                if (!RunUntil(() => NetworkSystem.IsReadyForCoop, 20)) return Fail("NO PEER");
+                SceneSystem.LoadScene("Level");
+                if (!RunUntil(() => GameManager.Exists && GameManager.Instance.RoundState == RoundState.Started, 20)) return Fail("NO ROUND");
+                ((ScoringGameManager)GameManager.Instance).Score(Team.Red, 2);
+                if (!RunUntil(() => PlayerRoster.Profiles.Count == 2, 20)) return Fail("NO REQUEST");
+            }
+            else
+            {
+                NetworkSystem.AcceptPreLaunchInvitation();
+                if (!RunUntil(() => NetworkSystem.IsConnectedToHost, 20)) return Fail("JOIN");
+                NetworkSystem.RequestPlayerRegistration(2, 0, 1);
+                if (!RunUntil(() => GameManager.Exists && GameManager.Instance.GetTeamScore(Team.Red) == 2 && PlayerRoster.Profiles.Count == 2, 30)) return Fail("NO SCORE");
+                Console.WriteLine("ROUND " + GameManager.Instance.RoundState);
+                Console.WriteLine("SCORE " + GameManager.Instance.GetTeamScore(Team.Red));
+            }
+
+            Console.WriteLine("SCENE " + SceneSystem.CurrentScene.name);
+            Console.WriteLine("ROSTER " + string.Join(" ", PlayerRoster.Profiles.Select(p => p.PlayerNumber + (p.IsLocal ? "L" : "R") + p.InputDeviceIndex)));
+            var remote = NetworkSystem.GetUserBadges(NetworkSystem.GetRemoteUserId(0));
+            Console.WriteLine("BADGES " + string.Join(" ", Enumerable.Range(1, LevelSystem.StoryLevelCount)
+                .Where(n => remote.IsUnlocked(LevelSystem.GetStoryLevel(n).CompletionBadge))));
+            if (host) RunUntil(() => NetworkSystem.RemoteUserCount == 0, 30);
+            else
+            {
+                NetworkSystem.EndSession();
+                RunUntil(() => !NetworkSystem.IsInSession, 5);
+            }
+            Console.WriteLine("ENDED " + PlayerRoster.Profiles.Count);
+            return 0;
+        }
+
+        private static int Fail(string what)
+        {
+            Console.WriteLine("FAILED " + what);
+            return 1;
+        }
+#endif
+
+        // The peer's program, built beside the tests by SessionPeer.csproj.
+        public static string Program
+        {
+            get
+            {
+                var dir = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
+                return Path.Combine(dir.Parent.Parent.FullName, "sessionpeer", dir.Parent.Name, dir.Name, "SessionPeer.dll");
+            }
+        }
+    }
+}
