@@ -89,7 +89,7 @@ namespace Tests
             RegisterPlayerPrefabs();
             PlayerRoster.RegisterLocalPlayer(1, 0);
             var player = Player.Generate(1);
-            Frames(1);
+            Seconds(0.3f);
             player.PhysicsInput = new PlayerPhysicsInput { ExecutionTickNumber = 9, RollAmount = -1f, Grabbing = true };
             player.RecordPrePhysicsInput();
             player.Legs.BreakRightLeg();
