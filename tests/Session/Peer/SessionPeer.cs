@@ -56,6 +56,8 @@ namespace Tests.Session
             var network = new GameObject("Network");
             network.AddComponent(typeof(Network).Assembly.GetType("Torviza.Networking.Steam.SteamService"));
             UnityEngine.Object.DontDestroyOnLoad(network);
+            // Frames run faster than real time here, so a busy peer would time out: timeouts are off, as the debug console sets them.
+            NetworkSystem.TimeoutEnabled = false;
             SaveSystem.Story.Badges.Unlock(LevelSystem.GetStoryLevel(host ? 3 : 7).CompletionBadge);
 
             if (host)
