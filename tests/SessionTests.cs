@@ -162,6 +162,29 @@ namespace Tests
         }
 
         [Fact]
+        public void HostGrantsOnlyWhatAMemberAsksForItsOwnPlayers()
+        {
+            Start();
+            NetworkUserId member = new NetworkUserId(5), third = new NetworkUserId(6);
+            // At the member: player 3 is its own; it asks for 2, and to move 3 to blue and let it go.
+            PlayerRoster.RegisterLocalPlayer(3, 0);
+            var asked = ScriptableObject.CreateInstance<PlayerRosterData>();
+            asked.RequestRegisterPlayer(2, 1, 1);
+            asked.RequestPlayerTeamChange(3, Team.Blue);
+            asked.RequestDeregisterPlayer(3);
+            PlayerRoster.Clear();
+
+            // At the host, 3 has gone to a third user meanwhile.
+            PlayerRoster.Register(new PlayerRoster.Profile(3, 0, 0, Team.Red, third));
+            typeof(SBM.Shared.Networking.NetworkSystem).GetMethod("ApplyChangeRequests", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)
+                .Invoke(null, new object[] { member, RoundTrip(asked, ScriptableObject.CreateInstance<PlayerRosterData>()) });
+            var granted = PlayerRoster.GetProfile(2);
+            Assert.Equal((member, 1, 1, Team.Blue), (granted.NetworkUserId, granted.LocalPlayerIndex, granted.InputDeviceIndex, granted.Team));
+            var kept = PlayerRoster.GetProfile(3);
+            Assert.Equal((third, Team.Red), (kept.NetworkUserId, kept.Team));
+        }
+
+        [Fact]
         public void BadgeDataOnlyAddsBadgesAndUIDataTellsOfChanges()
         {
             Start();
