@@ -1099,5 +1099,166 @@ namespace Tests
             player.Voice.Stop();
             Assert.False(source.isPlaying);
         }
+
+        [Fact]
+        public void ARecordedRunPlaysBackAsTheTimeAttackGhost()
+        {
+            Environment.SetEnvironmentVariable("STANDIN_IS_EDITOR", "1");
+            try
+            {
+                Start("Boot", "Level_3");
+                Levels();
+                Audio(out _, out _);
+                RegisterPlayerPrefabs();
+                Directory.CreateDirectory("Assets/Resources/Replays");
+                File.Delete(Path.Combine(Application.persistentDataPath, "SBM_SaveData.sav"));
+                ResetSaveSystem();
+                var level = LevelSystem.GetStoryLevel(3);
+                SaveSystem.Story.Badges.Unlock(level.CompletionBadge);
+                SaveSystem.Story.Badges.Unlock(level.CarrotBadge);
+                PlayerRoster.RegisterLocalPlayer(1, 0);
+                bool withGhost = false;
+                EngineHost.RegisterScene("Level_3", () =>
+                {
+                    SpawnPoint(0);
+                    NewGameManager<TestGameManager>(c => { c.RoundAutostartsAfterReset = true; c.RoundStartDelay = 0.1f; c.TimerEnabledOnRoundStart = true; });
+                    if (withGhost) Ghost();
+                });
+
+                SceneSystem.LoadScene("Level_3");
+                Frames(1);
+                var recorder = Player.GetByNumber(1).gameObject.AddComponent<TimeAttackGhostRecorder>();
+                recorder.RecordingEnabled = true;
+                Seconds(0.6f);
+                ((TestGameManager)GameManager.Instance).End();
+                var bytes = File.ReadAllBytes("Assets/Resources/Replays/TimeAttack_3.bytes");
+                int frames = bytes.Length / (13 * 40);
+                Assert.Equal(0, bytes.Length % (13 * 40));
+                Assert.InRange(frames, 20, 30);
+                // the chest is the first block: its last frame is where the run ended
+                int last = (frames - 1) * 40;
+                var end = new Vector3(BitConverter.ToSingle(bytes, last), BitConverter.ToSingle(bytes, last + 4), BitConverter.ToSingle(bytes, last + 8));
+                Assert.True(end.y < -0.2f);
+
+                EngineHost.RegisterResource("Replays/TimeAttack_3", new TextAsset(bytes));
+                withGhost = true;
+                SceneSystem.LoadScene("Level_3");
+                Frames(2);
+                var ghost = TimeAttackGhost.Instance;
+                var renderer = ghost.GetComponentInChildren<SkinnedMeshRenderer>();
+                Assert.False(renderer.enabled);
+                Seconds(0.2f);
+                Assert.True(renderer.enabled);
+                Seconds(1f);
+                Assert.Equal(end, ghost.T_Chest.transform.position);
+                Assert.False(renderer.enabled);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("STANDIN_IS_EDITOR", null);
+            }
+        }
+
+        /// <summary>The ghost as a level scene holds it: a player model whose 13 parts replay recorded transforms.</summary>
+        private static TimeAttackGhost Ghost()
+        {
+            var go = new GameObject("TimeAttackGhost");
+            go.SetActive(false);
+            var ghost = go.AddComponent<TimeAttackGhost>();
+            var model = go.AddComponent<SkinnedMeshRenderer>();
+            model.materials = new[] { new Material((Shader)null) };
+            model.enabled = false;
+            Set(ghost, "meshRenderer", model);
+            foreach (var part in new[] { "T_Chest", "T_Head", "T_Ears", "T_Arm_Upper_L", "T_Arm_Upper_R", "T_Arm_Lower_L", "T_Arm_Lower_R", "T_Hips", "T_Tail", "T_Thigh_L", "T_Thigh_R", "T_Shin_L", "T_Shin_R" })
+            {
+                var child = new GameObject(part);
+                child.transform.SetParent(go.transform, false);
+                Set(ghost, part, child.AddComponent<Torviza.Utilities.TransformRecordPlayer>());
+            }
+            go.SetActive(true);
+            return ghost;
+        }
+
+        [Fact]
+        public void EditorDebugComponentsRegisterPlayersBleedThemAndReportNulls()
+        {
+            Environment.SetEnvironmentVariable("STANDIN_IS_EDITOR", "1");
+            try
+            {
+                Start();
+                SpawnPoint(-1);
+                SpawnPoint(1);
+                var gm = Round(c => c.RoundAutostartsAfterReset = true);
+                var go = new GameObject("Debug");
+                go.SetActive(false);
+                var register = go.AddComponent<DebugRegisterPlayerOnStart>();
+                Set(register, "registerP1", true);
+                Set(register, "registerP3", true);
+                Set(register, "playerTeams", new[] { Team.Blue, Team.Red, Team.Red, Team.Blue });
+                go.SetActive(true);
+                Frames(3);
+                Assert.Equal(new[] { 1, 3 }, PlayerRoster.Profiles.Select(p => p.PlayerNumber));
+                Assert.Equal(Team.Blue, PlayerRoster.GetProfile(1).Team);
+                Assert.NotNull(Player.GetByNumber(3));
+
+                Seconds(0.2f);
+                var head = Player.GetByNumber(1).Head;
+                var bleeder = new GameObject("Bleeder").AddComponent<SBM.Shared.Tests.PlayerBleedTest>();
+                Set(bleeder, "count", 5);
+                Set(bleeder, "speed", 2f);
+                bleeder.transform.position = head.transform.position;
+                Frames(2);
+                Assert.Equal(5, head.Body.GetComponentInChildren<Blood>().GetComponent<ParticleSystem>().particleCount);
+
+                var logs = new List<string>();
+                Application.logMessageReceived += Log;
+                void Log(string message, string stack, LogType type) { if (type == LogType.Exception) logs.Add(message); }
+                var check = new GameObject("Check").AddComponent<SBM.Shared.Utilities.CloudDiagnosticsHelper.Tests.CloudDiagnosticsHelperTest>();
+                Set(check, "throwExc", true);
+                Set(check, "checkB", true);
+                Frames(1);
+                Application.logMessageReceived -= Log;
+                Assert.Single(logs);
+                Assert.Contains("nullCheckB is NULL (at line 25) - ISSUE #999", logs[0]);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("STANDIN_IS_EDITOR", null);
+            }
+        }
+
+        [Fact]
+        public void KicksPushTheGivenBodyAndDisturbedSurfacesSprayPooledParticles()
+        {
+            Start();
+            var segment = new GameObject("Segment");
+            var rb = segment.AddComponent<Rigidbody>();
+            rb.useGravity = false;
+            var push = segment.AddComponent<AddForceOnKicked>();
+            push.Force = 4f;
+            var kicker = new GameObject("Kicker");
+            ((IKickable)push).OnKicked(kicker, segment.transform.position, Vector3.down, Vector3.up, 0.5f);
+            Frames(1);
+            Assert.Equal(new Vector3(0, -2, 0), rb.velocity);
+
+            var dust = new GameObject("Dust");
+            dust.SetActive(false);
+            dust.AddComponent<ParticleSystem>();
+            var sand = new GameObject("Sand");
+            sand.SetActive(false);
+            var disturbed = sand.AddComponent<SpawnParticlesOnDisturbed>();
+            Set(disturbed, "particlesPrefab", dust);
+            Set(disturbed, "poolSize", 2);
+            sand.SetActive(true);
+            Frames(1);
+            disturbed.Disturb(new Vector3(1, 0, 0), Vector3.up);
+            disturbed.Disturb(new Vector3(2, 0, 0), Vector3.up);
+            var playing = UnityEngine.Object.FindObjectsOfType<ParticleSystem>().Where(p => p.isPlaying).ToList();
+            Assert.Single(playing);
+            Assert.Equal(new Vector3(1, 0, 0), playing[0].transform.position);
+            Seconds(0.2f);
+            disturbed.Disturb(new Vector3(3, 0, 0), Vector3.up);
+            Assert.Equal(2, UnityEngine.Object.FindObjectsOfType<ParticleSystem>().Count(p => p.isPlaying));
+        }
     }
 }

@@ -17,6 +17,7 @@ namespace UnityEngine.SceneManagement
         static readonly List<int> s_Loaded = new List<int>();
         static int s_Active, s_NextHandle;
         static (string name, LoadSceneMode mode)? s_Pending;
+        static bool s_Loading;
 
         public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
         public static event UnityAction<Scene> sceneUnloaded;
@@ -45,7 +46,6 @@ namespace UnityEngine.SceneManagement
         }
 
         public static int sceneCount => s_Loaded.Count;
-        public static int loadedSceneCount => s_Loaded.Count;
         public static int sceneCountInBuildSettings => s_BuildScenes.Count;
         public static Scene GetActiveScene() => new Scene(s_Active);
         public static bool SetActiveScene(Scene scene)
@@ -59,20 +59,18 @@ namespace UnityEngine.SceneManagement
         public static Scene GetSceneAt(int index) => new Scene(s_Loaded[index]);
         public static Scene GetSceneByName(string name) => new Scene(s_Loaded.FirstOrDefault(h => s_Scenes[h].name == name || s_Scenes[h].path == name));
         public static Scene GetSceneByBuildIndex(int buildIndex) => new Scene(s_Loaded.FirstOrDefault(h => s_Scenes[h].buildIndex == buildIndex));
-        public static Scene GetSceneByPath(string scenePath) => new Scene(s_Loaded.FirstOrDefault(h => s_Scenes[h].path == scenePath));
 
         static string NameOf(int buildIndex) => buildIndex >= 0 && buildIndex < s_BuildScenes.Count ? s_BuildScenes[buildIndex] : null;
 
-        // Inside a frame the load happens at the frame's end, as in Unity; outside a frame (a run's setup) it happens now.
+        // Inside a frame or a load, the load happens at the frame's end, as in Unity; outside (a run's setup) it happens now.
         public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
         public static void LoadScene(int sceneBuildIndex) => LoadScene(NameOf(sceneBuildIndex) ?? "#" + sceneBuildIndex, LoadSceneMode.Single);
         public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode) => LoadScene(NameOf(sceneBuildIndex) ?? "#" + sceneBuildIndex, mode);
         public static void LoadScene(string sceneName, LoadSceneMode mode)
         {
-            if (EngineHost.s_InFrame) s_Pending = (sceneName, mode);
+            if (EngineHost.s_InFrame || s_Loading) s_Pending = (sceneName, mode);
             else LoadNow(sceneName, mode);
         }
-        public static Scene LoadScene(string sceneName, LoadSceneParameters parameters) { LoadScene(sceneName, parameters.loadSceneMode); return GetSceneByName(sceneName); }
 
         public static AsyncOperation LoadSceneAsync(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
         public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) => LoadSceneAsync(NameOf(sceneBuildIndex) ?? "#" + sceneBuildIndex, LoadSceneMode.Single);
@@ -84,17 +82,6 @@ namespace UnityEngine.SceneManagement
             EngineHost.s_PendingOps.Add(op);
             return op;
         }
-        public static AsyncOperation UnloadSceneAsync(string sceneName) => UnloadSceneAsync(GetSceneByName(sceneName));
-        public static AsyncOperation UnloadSceneAsync(int sceneBuildIndex) => UnloadSceneAsync(GetSceneByBuildIndex(sceneBuildIndex));
-        public static AsyncOperation UnloadSceneAsync(Scene scene)
-        {
-            if (!scene.IsValid() || !s_Loaded.Contains(scene.m_Handle)) return null;
-            var op = new AsyncOperation { m_Work = () => Unload(scene.m_Handle) };
-            EngineHost.s_PendingOps.Add(op);
-            return op;
-        }
-        public static Scene CreateScene(string sceneName) => new Scene(NewScene(sceneName, -1));
-        public static void MoveGameObjectToScene(GameObject go, Scene scene) { if (go.transform.parent == null) go.MoveToScene(scene.m_Handle); }
 
         static bool Exists(string name) => s_BuildScenes.Contains(name) || s_Builders.ContainsKey(name);
         static void Error(string name) => Debug.LogError("Scene '" + name + "' couldn't be loaded because it has not been added to the build settings or the AssetBundle has not been loaded.");
@@ -107,6 +94,13 @@ namespace UnityEngine.SceneManagement
         internal static void LoadNow(string name, LoadSceneMode mode)
         {
             if (!Exists(name)) { Error(name); return; }
+            s_Loading = true;
+            try { Load(name, mode); }
+            finally { s_Loading = false; }
+        }
+
+        static void Load(string name, LoadSceneMode mode)
+        {
             if (mode == LoadSceneMode.Single)
                 foreach (var h in s_Loaded.ToArray()) Unload(h);
             int handle = NewScene(name, s_BuildScenes.IndexOf(name));
@@ -114,7 +108,7 @@ namespace UnityEngine.SceneManagement
             var scene = new Scene(handle);
             int previous = s_Active;
             s_Active = handle;
-            if (s_Builders.TryGetValue(name, out var build)) build();
+            if (s_Builders.TryGetValue(name, out var build)) EngineHost.BuildScene(build);
             if (mode == LoadSceneMode.Additive) s_Active = s_Loaded.Contains(previous) ? previous : handle;
             Time.LevelLoaded();
             if (mode == LoadSceneMode.Single) activeSceneChanged?.Invoke(old, scene);
@@ -130,11 +124,5 @@ namespace UnityEngine.SceneManagement
             sceneUnloaded?.Invoke(new Scene(handle));
             if (s_Active == handle) s_Active = s_Loaded.Count > 0 ? s_Loaded[0] : handle;
         }
-    }
-
-    public partial struct LoadSceneParameters
-    {
-        public LoadSceneMode loadSceneMode;
-        public LoadSceneParameters(LoadSceneMode mode) { loadSceneMode = mode; }
     }
 }
