@@ -72,6 +72,10 @@ namespace Tests
                 // Once apart, each keeps only its own players.
                 Assert.Equal("ENDED 1", Said(host, "ENDED "));
                 Assert.Equal("ENDED 1", Said(peer, "ENDED "));
+                // The events the game's UI listens to.
+                Assert.Superset(new HashSet<string> { "hosted", "ready", "ManualDisconnection" }, Said(host, "EVENTS ").Split(' ').ToHashSet());
+                Assert.Superset(new HashSet<string> { "joined", "readyHost", "hostScene1", "ManualDisconnection" }, Said(peer, "EVENTS ").Split(' ').ToHashSet());
+                Assert.DoesNotContain("joined", Said(host, "EVENTS "));
             }
             finally
             {

@@ -60,6 +60,13 @@ namespace Tests.Session
             NetworkSystem.TimeoutEnabled = false;
             SaveSystem.Story.Badges.Unlock(LevelSystem.GetStoryLevel(host ? 3 : 7).CompletionBadge);
 
+            var events = new System.Collections.Generic.List<string>();
+            NetworkSystem.OnSessionHosted += () => events.Add("hosted");
+            NetworkSystem.OnSessionJoined += () => events.Add("joined");
+            NetworkSystem.OnUserConnectionReady += (id, info) => events.Add(info.IsHost ? "readyHost" : "ready");
+            NetworkSystem.OnRemoteUserSceneStateConflict += (id, info, state) => events.Add((info.IsHost ? "hostScene" : "scene") + state.TargetSceneIndex);
+            NetworkSystem.OnUserDisconnected += (id, info, reason) => events.Add(reason.ToString());
+
             if (host)
             {
                 NetworkSystem.HostSession(2, SessionAccess.Public);
@@ -94,6 +101,7 @@ namespace Tests.Session
                 RunUntil(() => !NetworkSystem.IsInSession, 5);
             }
             Console.WriteLine("ENDED " + PlayerRoster.Profiles.Count);
+            Console.WriteLine("EVENTS " + string.Join(" ", events.Distinct()));
             return 0;
         }
 
