@@ -67,12 +67,13 @@ namespace Tests
                 Assert.Equal("SCENE Level", Said(peer, "SCENE "));
                 Assert.Equal("ROUND Started", Said(peer, "ROUND "));
                 Assert.Equal("SCORE 2", Said(peer, "SCORE "));
+                Assert.Equal("DEATH Drowning", Said(peer, "DEATH "));
                 Assert.Equal("BADGES 7", Said(host, "BADGES "));
                 Assert.Equal("BADGES 3", Said(peer, "BADGES "));
                 // Once apart, each keeps only its own players.
                 Assert.Equal("ENDED 1", Said(host, "ENDED "));
                 Assert.Equal("ENDED 1", Said(peer, "ENDED "));
-                // The events the game's UI listens to.
+                // The events that the game's UI listens to.
                 Assert.Superset(new HashSet<string> { "hosted", "ready", "ManualDisconnection" }, Said(host, "EVENTS ").Split(' ').ToHashSet());
                 Assert.Superset(new HashSet<string> { "joined", "readyHost", "hostScene1", "ManualDisconnection" }, Said(peer, "EVENTS ").Split(' ').ToHashSet());
                 Assert.DoesNotContain("joined", Said(host, "EVENTS "));

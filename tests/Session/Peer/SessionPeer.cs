@@ -1,6 +1,6 @@
 // The two processes of the session test, one game each: "host" hosts a session, registers its player and, once the
-// other user is ready, loads the level and scores; "join" joins from "+connect_lobby <id>", asks the host for player 2
-// and waits to see the host's scene, round and score. Each has its own save with its own badge, and prints what it saw.
+// other user is ready, loads the level, scores and drowns; "join" joins from "+connect_lobby <id>", asks the host for player 2
+// and waits to see the host's scene, round, score and death. Each has its own save with its own badge, and prints what it saw.
 // Arguments: host | join +connect_lobby <lobby id>
 using System;
 using System.Diagnostics;
@@ -77,6 +77,7 @@ namespace Tests.Session
                 SceneSystem.LoadScene("Level");
                 if (!RunUntil(() => GameManager.Exists && GameManager.Instance.RoundState == RoundState.Started, 20)) return Fail("NO ROUND");
                 ((ScoringGameManager)GameManager.Instance).Score(Team.Red, 2);
+                Player.GetByNumber(1).Kill(DeathType.Drowning);
                 if (!RunUntil(() => PlayerRoster.Profiles.Count == 2, 20)) return Fail("NO REQUEST");
             }
             else
@@ -84,7 +85,9 @@ namespace Tests.Session
                 NetworkSystem.AcceptPreLaunchInvitation();
                 if (!RunUntil(() => NetworkSystem.IsConnectedToHost, 20)) return Fail("JOIN");
                 NetworkSystem.RequestPlayerRegistration(2, 0, 1);
-                if (!RunUntil(() => GameManager.Exists && GameManager.Instance.GetTeamScore(Team.Red) == 2 && PlayerRoster.Profiles.Count == 2, 30)) return Fail("NO SCORE");
+                if (!RunUntil(() => GameManager.Exists && GameManager.Instance.GetTeamScore(Team.Red) == 2 && PlayerRoster.Profiles.Count == 2
+                    && Player.GetByNumber(1) != null && !Player.GetByNumber(1).Alive, 30)) return Fail("NO SCORE");
+                Console.WriteLine("DEATH " + Player.GetByNumber(1).LastDeathType);
                 Console.WriteLine("ROUND " + GameManager.Instance.RoundState);
                 Console.WriteLine("SCORE " + GameManager.Instance.GetTeamScore(Team.Red));
             }
