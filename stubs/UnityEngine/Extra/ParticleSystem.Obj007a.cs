@@ -28,7 +28,6 @@ namespace UnityEngine
 
         public partial struct Particle
         {
-            public Vector3 GetCurrentSize3D(ParticleSystem system) => Vector3.one * GetCurrentSize(system);
         }
     }
 }
