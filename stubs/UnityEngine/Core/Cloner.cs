@@ -142,6 +142,8 @@ namespace UnityEngine
             if (map.TryGetValue(v, out var done)) return done;
             if (v is Array a)
             {
+                var element = t.GetElementType();
+                if (element.IsPrimitive || element.IsEnum) return map[v] = a.Clone();
                 var copy = Array.CreateInstance(t.GetElementType(), a.Length);
                 map[v] = copy;
                 for (int i = 0; i < a.Length; i++) copy.SetValue(CloneValue(a.GetValue(i), map, depth + 1), i);
