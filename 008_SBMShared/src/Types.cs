@@ -31,7 +31,11 @@ namespace SBM.Shared
         Drowning,
         BrokenNeck,
         Explosion,
-        Burning
+        Burning,
+        InstantDeath,
+        Wormhole,
+        WormholeAndGoal,
+        WormholeDuringGoal
     }
 
 
@@ -80,6 +84,8 @@ namespace SBM.Shared
         Started,
         Ending,
         Ended,
+        None,
+        Restarting,
     }
 
 
