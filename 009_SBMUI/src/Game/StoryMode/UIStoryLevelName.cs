@@ -12,7 +12,7 @@ namespace SBM.UI.Game.StoryMode
         [SerializeField] private Text text;
 
         [Header("Localization")]
-        [SerializeField] private Localization.LocalizedString locString_LevelNumber;
+        [SerializeField] private UnityEngine.Localization.LocalizedString locString_LevelNumber;
         [SerializeField] private string locStringToReplace;
 
         [Header("Config")]

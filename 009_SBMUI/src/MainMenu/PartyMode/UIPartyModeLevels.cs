@@ -5,7 +5,6 @@ using SBM.Shared;
 using SBM.Shared.Input;
 using SBM.Shared.Networking;
 using SBM.Shared.UI;
-using SBM.Shared.Game.Collectibles;
 using SBM.UI.Utilities.Focus;
 using SBM.UI.Components;
 

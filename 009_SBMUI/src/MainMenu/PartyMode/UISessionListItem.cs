@@ -4,7 +4,6 @@ using UnityEngine.UI;
 using SBM.Shared;
 using SBM.Shared.Networking;
 using SBM.UI.Utilities.Focus;
-using SBM.Shared.Persistence;
 using SBM.Shared.UI;
 
 namespace SBM.UI.MainMenu.PartyMode

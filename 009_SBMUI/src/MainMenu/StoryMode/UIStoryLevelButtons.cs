@@ -1,7 +1,6 @@
 using UnityEngine;
 using SBM.UI.Utilities.Focus;
 using SBM.Shared;
-using SBM.UI.MainMenu.StoryMode.Level;
 using SBM.Shared.Save;
 using SBM.Shared.Networking;
 using SBM.Shared.Level;

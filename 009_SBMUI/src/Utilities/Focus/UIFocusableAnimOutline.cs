@@ -13,12 +13,12 @@ namespace SBM.UI.Utilities.Focus
         [Serializable]
         public class OutlineProperties
         {
-            public Color EffectColor;
+            public UnityEngine.Color EffectColor;
             public Vector2 EffectDistance;
 
             public OutlineProperties()
             {
-                EffectColor = Color.black;
+                EffectColor = UnityEngine.Color.black;
                 EffectDistance = new Vector2(1, 1);
             }
         }
