@@ -6,7 +6,7 @@ namespace Torviza.Utilities
     public sealed class Mathfx
     {
 		[System.Serializable]
-		public enum Interpolation { Hermite = 0, Sinerp, Coserp, Berp, Clerp };
+		public enum Interpolation { Hermite = 0, Sinerp, Coserp, Berp, Clerp, SmootherStep };
 
 		/// <summary>
 		/// Rises over the first half of t and falls over the second, with t clamped to [0,1]. For
@@ -64,6 +64,9 @@ namespace Torviza.Utilities
             	case Interpolation.Clerp:
             		result = Mathfx.Clerp(a, b, t);
             		break;
+            	case Interpolation.SmootherStep:
+            		result = Mathf.Lerp(a, b, t * t * t * (t * (6f * t - 15f) + 10f));
+            		break;
             }
 
             return result;
@@ -87,6 +90,9 @@ namespace Torviza.Utilities
             		break;
             	case Interpolation.Clerp:
             		result = Mathfx.Clerp(a, b, t);
+            		break;
+            	case Interpolation.SmootherStep:
+            		result = new Vector3(Interpolate(interpType, a.x, b.x, t), Interpolate(interpType, a.y, b.y, t), Interpolate(interpType, a.z, b.z, t));
             		break;
             }
 

@@ -82,19 +82,19 @@ namespace SBM.UI.Game
     {
       switch (state)
       {
-        case RoundState.None:
+        case RoundState.Reset:
           onRoundReset?.Invoke();
           break;
         case RoundState.Starting:
           onRoundStarting?.Invoke();
           break;
-        case RoundState.Live:
+        case RoundState.Started:
           onRoundStart?.Invoke();
           break;
         case RoundState.Ending:
           onRoundEnding?.Invoke();
           break;
-        case RoundState.Finished:
+        case RoundState.Ended:
           onRoundEnd?.Invoke();
           break;
       }

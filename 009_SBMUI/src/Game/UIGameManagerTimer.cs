@@ -30,13 +30,13 @@ namespace SBM.UI.Game
         {
             switch (state)
             {
-                case RoundState.Setup:
+                case RoundState.Reset:
                     transitioner.Hide();
                     break;
-                case RoundState.Fighting:
+                case RoundState.Started:
                     transitioner.TransitionInFrom(Direction.Top);
                     break;
-                case RoundState.Win:
+                case RoundState.Ending:
                     transitioner.TransitionOutTo(Direction.Top);
                     break;
             }

@@ -51,8 +51,8 @@ namespace SBM.UI.Game
             string str = "";
             switch (currentGameModeType)
             {
-                case GameModeType.StoryMode:
-                case GameModeType.StoryModePractice:
+                case GameModeType.Story:
+                case GameModeType.CoopStory:
                     str = locString_GameMode_Story.GetLocalizedString();
                     break;
                 case GameModeType.Deathmatch:

@@ -13,7 +13,7 @@ namespace SBM.UI.Game
         {
             set
             {
-                if(GameManager.Instance.RoundState != RoundState.Fighting)
+                if(GameManager.Instance.RoundState != RoundState.Started)
                 {
                     return;
                 }

@@ -87,7 +87,7 @@ namespace SBM.UI.Game
         {
             GameManager gm = GameManager.Instance;
 
-            if (gm.RoundState == RoundState.Win)
+            if (gm.RoundState == RoundState.Ending)
             {
                 if (!winnerHasBeenSet)
                 {

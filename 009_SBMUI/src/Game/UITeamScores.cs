@@ -61,7 +61,7 @@ namespace SBM.UI.Game
 
         void OnRoundStateSet(RoundState state)
         {
-            if (state == RoundState.Setup)
+            if (state == RoundState.Reset)
             {
                 Refresh();
             }

@@ -100,10 +100,10 @@ namespace SBM.UI.MainMenu
             // last check if still in session and session is still going to work
             if (NetworkSystem.IsInSession && NetworkSystem.IsConnectedToHost)
             {
-                switch (NetworkSystem.Host.GameMode)
+                switch (NetworkSystem.Host.Data.Game.Mode)
                 {
                     case GameModeType.Story:
-                    case GameModeType.TimeAttack:
+                    case GameModeType.CoopStory:
                         onConnectedToStoryModeGame?.Invoke();
                         break;
 

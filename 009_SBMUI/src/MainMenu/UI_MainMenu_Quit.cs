@@ -25,7 +25,7 @@ namespace SBM.UI.MainMenu
 
         IEnumerator QuitGameSequence()
         {
-            AudioSystem.PlaySoundEffect(SoundEffect.UiExit);
+            AudioSystem.PlaySoundEffect(SoundEffect.Cancel);
             AudioSystem.FadeOutMusicVolume();
             transform.root.GetComponentInChildren<ScreenFader>(true).FadeOut();
             yield return new WaitForSeconds(QuitTime);

@@ -181,7 +181,7 @@ namespace SBM.UI.Scaler
 
                 float alpha = elapsed / duration;
 
-                rt.localScale = Mathfx.Pulse(Mathfx.Interpolation.SmootherStep, Mathfx.Interpolation.SmoothStep, startScale, endScale, alpha);
+                rt.localScale = Mathfx.Pulse(Mathfx.Interpolation.SmootherStep, Mathfx.Interpolation.Hermite, startScale, endScale, alpha);
 
                 yield return new WaitForEndOfFrame();
             }

@@ -58,7 +58,7 @@ namespace SBM.UI.MainMenu.PartyMode
           if (PlayerRoster.GetByInputDeviceIndex(i) == null)
           {
             // If the start button was pressed on this device:
-            if (InputSystem.GetAnyInputFromDevice(i, InputValueType.Unity_Button_Down))
+            if (InputSystem.GetAnyInputFromDevice(i, InputValueType.ButtonDown))
             {
               // If in a network session, this needs to be handled the host:
               if (NetworkSystem.IsInSession && !NetworkSystem.IsHost)
@@ -83,14 +83,14 @@ namespace SBM.UI.MainMenu.PartyMode
               }
             }
 
-            if (InputSystem.GetInputFromAny(SBM.Shared.Input.InputType.Unity_UI_Cancel, InputValueType.Unity_Button_Down) > 0)
+            if (InputSystem.GetInputFromAny(SBM.Shared.Input.InputType.MenuCancel, InputValueType.ButtonDown) > 0)
             {
               if (waitingForHostApproval)
               {
                 // Don't allow the cancel button here (not ideal)
                 return;
               }
-              AudioSystem.PlaySoundEffect(SoundEffect.MenuBack);
+              AudioSystem.PlaySoundEffect(SoundEffect.Cancel);
               EndBindingPlayerToInputDevice();
             }
           }
@@ -102,7 +102,7 @@ namespace SBM.UI.MainMenu.PartyMode
     {
       if (rEvent == PlayerRoster.Event.Registered)
       {
-        AudioSystem.PlaySoundEffect(SoundEffect.MenuChoose);
+        AudioSystem.PlaySoundEffect(SoundEffect.Submit);
         if (bindingPlayerToInputDevice && targetPlayerNumber == profile.PlayerNumber)
         {
           EndBindingPlayerToInputDevice();

@@ -89,10 +89,10 @@ namespace SBM.UI.MainMenu.PartyMode
           switch (profile.Team)
           {
             case Team.Red:
-              teamColor = UITheme.Color_Team_Red;
+              teamColor = Shared.UI.UITheme.Color_Team_Red;
               break;
             case Team.Blue:
-              teamColor = UITheme.Color_Team_Blue;
+              teamColor = Shared.UI.UITheme.Color_Team_Blue;
               break;
           }
 
@@ -123,7 +123,7 @@ namespace SBM.UI.MainMenu.PartyMode
       {
         if (profile.Team == team)
         {
-          AudioSystem.PlaySoundEffect(SoundEffect.MenuError);
+          AudioSystem.PlaySoundEffect(SoundEffect.Invalid);
           yield break;
         }
 
@@ -153,7 +153,7 @@ namespace SBM.UI.MainMenu.PartyMode
         {
           if (PlayerRoster.GetTeamSize(profile.Team) <= 1)
           {
-            AudioSystem.PlaySoundEffect(SoundEffect.MenuError);
+            AudioSystem.PlaySoundEffect(SoundEffect.Invalid);
             yield break;
           }
         }
@@ -161,7 +161,7 @@ namespace SBM.UI.MainMenu.PartyMode
         if (isHost)
         {
           profile.Team = team;
-          AudioSystem.PlaySoundEffect(SoundEffect.MenuBlip);
+          AudioSystem.PlaySoundEffect(SoundEffect.Move);
         }
         else
         {
@@ -171,7 +171,7 @@ namespace SBM.UI.MainMenu.PartyMode
           {
             if (profile.Team == team)
             {
-              AudioSystem.PlaySoundEffect(SoundEffect.MenuBlip);
+              AudioSystem.PlaySoundEffect(SoundEffect.Move);
               yield break;
             }
 

@@ -84,13 +84,13 @@ namespace SBM.UI.MainMenu.Settings
                 {
                     InputSystem.EndActionRemap();
                     Debug.Log("REMAPPING CANCELLED!");
-                    AudioSystem.PlaySoundEffect(SoundEffect.ui_cancel);
+                    AudioSystem.PlaySoundEffect(SoundEffect.Cancel);
                 }
 
                 if (InputSystem.AssigningJoystick)
                 {
                     InputSystem.CancelJoystickAssignment();
-                    AudioSystem.PlaySoundEffect(SoundEffect.ui_cancel);
+                    AudioSystem.PlaySoundEffect(SoundEffect.Cancel);
                     text_Instructions.gameObject.SetActive(false);
                 }
             }
@@ -112,7 +112,7 @@ namespace SBM.UI.MainMenu.Settings
         {
             RefreshJoystickThings();
             text_Instructions.gameObject.SetActive(false);
-            AudioSystem.PlaySoundEffect(SoundEffect.ui_button);
+            AudioSystem.PlaySoundEffect(SoundEffect.Submit);
         }
 
         private void OnJoystickVibrationSettingChanged(bool vibration, string a)

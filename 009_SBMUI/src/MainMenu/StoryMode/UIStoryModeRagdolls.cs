@@ -125,7 +125,7 @@ namespace SBM.UI.MainMenu.StoryMode
                 || states[ragdollIndex] == RagdollState.LerpingIn)
                 return;
 
-            bool isMultiplayer = SBM.Shared.GameMode.Current == SBM.Shared.GameModeType.Coop;
+            bool isMultiplayer = SBM.Shared.GameMode.Current == SBM.Shared.GameModeType.CoopStory;
             float targetXPos = isMultiplayer ? CoopLerpTargets_X[ragdollIndex] : SinglePlayerLerpTarget_X;
 
             if (cLerpRagdolls[ragdollIndex] != null)
@@ -175,7 +175,7 @@ namespace SBM.UI.MainMenu.StoryMode
             ragdoll.gameObject.SetActive(true);
             ragdoll.DanceController.JumpingEnabled = false;
             ragdoll.DanceController.DancingEnabled = false;
-            ragdoll.DanceController.SetDanceMove(DanceType.BreakDance);
+            ragdoll.DanceController.SetDanceMove(DanceType.Panic);
 
             float elapsed = 0;
             float duration = VerticalHeightVsLerpTime.Duration();
@@ -241,7 +241,7 @@ namespace SBM.UI.MainMenu.StoryMode
         #region public functions
         public void LerpInRagdolls()
         {
-            bool isMultiplayer = SBM.Shared.GameMode.Current == SBM.Shared.GameModeType.Coop;
+            bool isMultiplayer = SBM.Shared.GameMode.Current == SBM.Shared.GameModeType.CoopStory;
             int maxPlayers = isMultiplayer ? 2 : 1;
 
             for (int i = 0; i < maxPlayers; i++)
@@ -295,7 +295,7 @@ namespace SBM.UI.MainMenu.StoryMode
             isTransitioningOutToSelectedLevel = true;
             SceneSystem.TargetSceneIndex = SceneHelper.BuildIndexFromName($"Level_{levelNumber}");
 
-            int players = GameMode.Current == GameModeType.Coop ? 2 : 1;
+            int players = GameMode.Current == GameModeType.CoopStory ? 2 : 1;
             LerpInRagdolls();
 
             yield return new WaitUntil(() => AllRagdollsAre(RagdollState.LerpedIn, false));
@@ -303,7 +303,7 @@ namespace SBM.UI.MainMenu.StoryMode
             for (int i = 0; i < players; i++)
             {
                 ragdolls[i].gameObject.SetActive(true);
-                ragdolls[i].DanceController.SetDanceMove(DanceType.Basic);
+                ragdolls[i].DanceController.SetDanceMove(DanceType.Main);
             }
 
             for (int i = 0; i < players; i++)
@@ -343,7 +343,7 @@ namespace SBM.UI.MainMenu.StoryMode
             yield return new WaitUntil(() => !ragdollIsRotatingToFaceForward[0] && !ragdollIsRotatingToFaceForward[1]);
 
             for (int i = 0; i < players; i++)
-                ragdolls[i].DanceController.SetDanceMove(DanceType.Basic);
+                ragdolls[i].DanceController.SetDanceMove(DanceType.Main);
 
             yield return new WaitForSeconds(0.4f);
 
@@ -372,7 +372,7 @@ namespace SBM.UI.MainMenu.StoryMode
             yield return new WaitUntil(() => !wormhole.IsClosing && !wormhole.ClosePending);
 
             //begin the fade-out and wait for it to finish
-            screenFader.FadeOutToScene($"Level_{SceneSystem.TargetSceneIndex}");
+            screenFader.FadeOutToScene($"Level_{levelNumber}");
             yield return new WaitWhile(() => screenFader == null || screenFader.FadingOutToScene);
 
             isTransitioningOutToSelectedLevel = false;

@@ -36,9 +36,9 @@ namespace SBM.UI.Utilities.Transitioner
         [SerializeField]
         private bool            hideBeforeFirstTransition = false;
         [SerializeField]
-        private Mathfx.Interpolation   transIn_Interpolation = Mathfx.Interpolation.Hermite;
+        private Mathfx.Interpolation   transIn_Interpolation = Mathfx.Interpolation.SmootherStep;
         [SerializeField]
-        private Mathfx.Interpolation   transOut_Interpolation = Mathfx.Interpolation.Hermite;
+        private Mathfx.Interpolation   transOut_Interpolation = Mathfx.Interpolation.SmootherStep;
 
         // -- Events ---
 
