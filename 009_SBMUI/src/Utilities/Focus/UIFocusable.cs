@@ -294,7 +294,7 @@ namespace SBM.UI.Utilities.Focus
                 return;
             }
 
-            ReleaseFocus();
+            ReleaseFocus(focusEnabled ? this : null);
             if (focusEnabled)
             {
                 FocusedObject = this;
@@ -320,15 +320,17 @@ namespace SBM.UI.Utilities.Focus
             }
         }
 
-        public void ReleaseFocus()
-        {
-            if (FocusedObject != null)
-            {
-                FocusedObject.onFocusChanged?.Invoke(false);
-                FocusedObject.onFocusLost?.Invoke();
-            }
+        public void ReleaseFocus() => ReleaseFocus(null);
 
-            FocusedObject = null;
+        private static void ReleaseFocus(UIFocusable next)
+        {
+            var released = FocusedObject;
+            FocusedObject = next;
+            if (released != null)
+            {
+                released.onFocusChanged?.Invoke(false);
+                released.onFocusLost?.Invoke();
+            }
         }
 
         public static void ReleaseFocusedObject()

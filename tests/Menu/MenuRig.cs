@@ -1,0 +1,84 @@
+using System;
+using System.Collections.Generic;
+using SBM.Shared.Audio;
+using SBM.UI.Utilities.Focus;
+using UnityEngine;
+using UnityEngine.Events;
+using static Tests.Shared.SharedRig;
+
+namespace Tests.Menu
+{
+    /// <summary>The host's part for the menu tests: menu keys, the audio system's UI sounds and UI objects.</summary>
+    internal static class MenuRig
+    {
+        public static AudioSource Effects;
+
+        /// <summary>Engine booted; the audio system and the input system with each player's menu keys.</summary>
+        public static void MenuStart(params string[] scenes)
+        {
+            Start(scenes);
+            Rewired.ReInput.Reset();
+            for (int i = 0; i < 4; i++)
+                Rewired.ReInput.players.GetPlayer(i).controllers.maps.AddDefaultMap("Menu", Rewired.ControllerType.Keyboard,
+                    ("Menu_Submit", "Return"), ("Menu_Cancel", "Backspace"), ("Menu_Up", "UpArrow"), ("Menu_Down", "DownArrow"), ("Menu_Left", "LeftArrow"), ("Menu_Right", "RightArrow"));
+            new GameObject("InputSystem").AddComponent<SBM.Shared.Input.InputSystem>();
+            var audio = Audio(out _, out _);
+            foreach (var se in new[] { "SE_UI_Submit", "SE_UI_Cancel", "SE_UI_Navigation", "SE_UI_Invalid" }) Set(audio, se, Clip(se));
+            Effects = Get<AudioSource>(audio, "soundEffects");
+        }
+
+        public static string LastSound => Effects.clip != null ? Effects.clip.name : null;
+
+        public static void Press(KeyCode key)
+        {
+            Frames(3); // the focusables' 50 ms input cooldown
+            Hold(key, 1);
+        }
+
+        public static GameObject UI(string name, Transform parent = null, bool active = true)
+        {
+            var go = new GameObject(name);
+            go.SetActive(active);
+            go.AddComponent<RectTransform>();
+            if (parent != null) go.transform.SetParent(parent, false);
+            return go;
+        }
+
+        public static T Add<T>(GameObject go, params (string field, object value)[] fields) where T : Component
+        {
+            bool was = go.activeSelf;
+            go.SetActive(false);
+            var c = go.AddComponent<T>();
+            foreach (var (f, v) in fields) Set(c, f, v);
+            go.SetActive(was);
+            return c;
+        }
+
+        public static UIFocusable Focusable(string name, Transform parent = null) => UI(name, parent).AddComponent<UIFocusable>();
+
+        /// <summary>Counts the calls of a component's UnityEvent field.</summary>
+        public static Func<int> Count(object target, string field)
+        {
+            int n = 0;
+            Get<UnityEvent>(target, field).AddListener(() => n++);
+            return () => n;
+        }
+
+        public static List<T> Record<T>(object target, string field)
+        {
+            var list = new List<T>();
+            Get<UnityEvent<T>>(target, field).AddListener(list.Add);
+            return list;
+        }
+
+        public static RectTransform Canvas()
+        {
+            var go = UI("Canvas");
+            go.AddComponent<Canvas>();
+            var rt = (RectTransform)go.transform;
+            rt.sizeDelta = new Vector2(1920, 1080);
+            rt.position = new Vector3(960, 540, 0);
+            return rt;
+        }
+    }
+}
