@@ -1,4 +1,14 @@
 using System.Collections.Generic;
+using System.Linq;
+using SBM.Shared;
+using SBM.UI.Components;
+using SBM.UI.Game;
+using SBM.UI.Game.StoryMode;
+using SBM.UI.MainMenu;
+using SBM.UI.MainMenu.PartyMode;
+using SBM.UI.MainMenu.StoryMode;
+using SBM.Shared.Level;
+using SBM.Shared.Save;
 using SBM.Shared.UI;
 using SBM.Shared.UI.Assets;
 using SBM.UI.Localization;
@@ -300,6 +310,397 @@ namespace Tests
             Frames(1);
             LocalizationSettings.SelectedLocale = null;
             locales.Clear();
+        }
+
+        private static TestGameManager Hud(out GameObject hud, System.Action<GameManagerConfig> configure, GameModeType mode = GameModeType.None, int players = 2)
+        {
+            MenuStart();
+            RegisterPlayerPrefabs();
+            for (int i = 1; i <= players; i++)
+            {
+                SpawnPoint(i);
+                PlayerRoster.RegisterLocalPlayer(i, i - 1);
+            }
+            var gm = NewGameManager<TestGameManager>(c => { c.RoundAutostartsAfterReset = true; c.RoundStartDelay = 0.2f; c.RoundEndDelay = 0.1f; configure(c); }, g => g.Mode = mode);
+            hud = UI("HUD", gm.transform);
+            hud.AddComponent<Canvas>();
+            return gm;
+        }
+
+        private static Text Label(string name, Transform parent, bool scaler = false)
+        {
+            var text = UI(name, parent).AddComponent<Text>();
+            if (scaler) Add<UIScaler>(text.gameObject, ("scaleWithMusic", false));
+            return text;
+        }
+
+        [Fact]
+        public void HudEventsQueriesAndInputGateFollowTheRound()
+        {
+            var gm = Hud(out var hud, c => { c.TimerEnabledOnRoundStart = true; c.LivesEnabled = true; c.MaxPlayerLives = 3; }, GameModeType.Deathmatch);
+            var ev = hud.AddComponent<UIGameManagerEvents>();
+            var log = new List<string>();
+            foreach (var e in new[] { "onRoundReset", "onRoundStarting", "onRoundStart", "onTimerStarted", "onRoundEnding", "onRoundEnd", "onGamePaused", "onGameResumed" })
+                Get<UnityEvent>(ev, e).AddListener(() => log.Add(e));
+            var deaths = Record<int>(ev, "onPlayerDeath");
+            var stateQuery = Add<UIGameManagerRoundStateQuery>(hud, ("onlyRespondWhenRoundStateIs", true), ("roundState", new[] { RoundState.Started }));
+            var answered = Record<RoundState>(stateQuery, "response");
+            var gate = hud.AddComponent<UIPlayersInputEnabler>();
+
+            Frames(2);
+            stateQuery.Query();
+            gate.PlayerInputEnabled = true;
+            Assert.False(Player.GetByNumber(1).Input.enabled);
+            Seconds(0.3f);
+            stateQuery.Query();
+            Assert.Equal(new[] { RoundState.Started }, answered);
+            gate.PlayerInputEnabled = false;
+            Assert.False(Player.GetByNumber(2).Input.enabled);
+            gate.PlayerInputEnabled = true;
+            Assert.True(Player.GetByNumber(2).Input.enabled);
+
+            var config = hud.AddComponent<UIGameManagerConfigQuery>();
+            var flags = new[] { "teamsEnabled", "livesEnabled", "timerEnabledOnRoundStart" }.Select(f => Record<bool>(config, f)).ToArray();
+            config.Query();
+            Assert.Equal(new[] { false, true, true }, flags.Select(f => f.Single()));
+            var modeQuery = new UIGameModeQuery.GameModeQuery { GameMode = GameModeType.Deathmatch, Response = new UnityEvent() };
+            int modeAnswers = 0;
+            modeQuery.Response.AddListener(() => modeAnswers++);
+            Add<UIGameModeQuery>(UI("ModeQuery", hud.transform), ("cases", new[] { modeQuery }), ("queryOnEnabled", true));
+            Assert.Equal(1, modeAnswers);
+
+            ev.SetGamePaused(true);
+            ev.SetGamePaused(false);
+            ev.SetPausingEnabled(false);
+            ev.SetGamePaused(true);
+            Assert.False(gm.IsPaused);
+            Player.GetByNumber(2).Kill(DeathType.Falling);
+            Assert.Equal(new[] { 2 }, deaths);
+            gm.End();
+            Seconds(0.2f);
+            ev.ResetGameRound();
+            Frames(2);
+            Assert.Equal(new[] { "onRoundReset", "onRoundStarting", "onTimerStarted", "onRoundStart", "onGamePaused", "onGameResumed", "onRoundEnding", "onRoundEnd", "onRoundReset" }, log.Take(9));
+        }
+
+        [Fact]
+        public void RosterQueriesAndTeamEventsAnswerRegistrations()
+        {
+            var gm = Hud(out var hud, c => c.TeamsEnabled = true);
+            Frames(3);
+            var rosterEvents = hud.AddComponent<UIPlayerRosterEvent>();
+            var registered = Record<int>(rosterEvents, "onPlayerRegistered");
+            var deregistered = Record<int>(rosterEvents, "onPlayerDeregistered");
+            var unbalanced = Count(hud.AddComponent<UITeamEvents>(), "onTeamsUnbalanced");
+            var many = new UIPlayerCountQuery.PlayerCountQuery { PlayerCountIs = UIPlayerCountQuery.Compare.GreaterThanOrEqualTo, Value = 3, Response = new PlayerCountEvent() };
+            var counted = new List<int>();
+            many.Response.AddListener(counted.Add);
+            var countQuery = Add<UIPlayerCountQuery>(UI("CountQuery", hud.transform), ("cases", new[] { many }), ("queryOnPlayerRosterEvent", true));
+            var unmatched = Record<int>(countQuery, "onNoCaseMatched");
+
+            PlayerRoster.RegisterLocalPlayer(3, 2);
+            PlayerRoster.Deregister(3);
+            Assert.Equal(new[] { 3 }, registered);
+            Assert.Equal(new[] { 3 }, deregistered);
+            Assert.Equal(new[] { 3 }, counted);
+            Assert.Equal(new[] { 2 }, unmatched);
+            Assert.Equal(0, unbalanced());
+            PlayerRoster.Deregister(2);
+            Assert.Equal(1, unbalanced());
+        }
+
+        [Fact]
+        public void TimersLivesAndTitleShowTheRound()
+        {
+            var gm = Hud(out var hud, c => { c.TimerEnabledOnRoundStart = true; c.LivesEnabled = true; c.MaxPlayerLives = 3; c.PlayerRespawnDelay = 1f; }, GameModeType.Basketball);
+            var timer = Label("Timer", hud.transform);
+            timer.gameObject.AddComponent<UITransitioner>();
+            timer.gameObject.AddComponent<UIGameManagerTimer>();
+            var story = Label("StoryTimer", hud.transform);
+            story.gameObject.AddComponent<UIStoryModeTimer>();
+            var lives = Label("Lives", hud.transform, scaler: true);
+            Add<UIPlayerLives>(lives.gameObject, ("playerNumber", 1));
+            var title = Label("Title", hud.transform);
+            Add<UIGameModeTitle>(title.gameObject, ("text", title), ("locString_GameMode_Basketball", new LocalizedString("Modes", "Basketball")));
+
+            Frames(2);
+            Assert.Equal("3", lives.text);
+            Assert.Equal("Basketball", title.text);
+            Seconds(1f);
+            Assert.True(timer.gameObject.GetComponent<UITransitioner>().IsTransitionedIn);
+            Assert.Equal(Torviza.Utilities.TimeConverter.GetStopwatchString(gm.TimerMilliseconds), timer.text);
+            Assert.NotEqual("00:00:00", story.text);
+
+            Player.GetByNumber(1).Kill(DeathType.Falling);
+            Frames(1);
+            Assert.Equal("2", lives.text);
+            Assert.NotEqual(1f, lives.transform.localScale.x);
+            var blinks = 0;
+            for (int i = 0; i < 30; i++) { Frames(1); if (!story.enabled) blinks++; }
+            Assert.InRange(blinks, 5, 25);
+            gm.End();
+            Seconds(0.6f);
+            Assert.False(timer.gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void TeamScoresAndTheWinnerPanelShowTheWinningTeam()
+        {
+            var gm = Hud(out var hud, c => { c.TeamsEnabled = true; c.ScoreLimit = 2; c.EndRoundOnScoreLimit = true; c.TeamWinsBy = GameManagerConfig.WinningTeamType.ScoreHitsLimit; });
+            var icons = Enumerable.Range(1, 4).Select(i => UI("Icon" + i, hud.transform).transform).ToArray();
+            var lerpers = new[] { UI("Left", hud.transform).AddComponent<UISpacingLerper>(), UI("Right", hud.transform).AddComponent<UISpacingLerper>() };
+            var texts = new[] { Label("LeftScore", hud.transform, scaler: true), Label("RightScore", hud.transform, scaler: true) };
+            var images = new[] { UI("LeftImage", hud.transform).AddComponent<Image>(), UI("RightImage", hud.transform).AddComponent<Image>() };
+            var hidden = UI("Hidden", hud.transform).transform;
+            Add<UITeamScores>(UI("Scores", hud.transform), ("leftTeamScoreText", texts[0]), ("rightTeamScoreText", texts[1]), ("leftTeamImage", images[0]),
+                ("rightTeamImage", images[1]), ("leftTeamPlayers", lerpers[0]), ("rightTeamPlayers", lerpers[1]), ("hiddenPlayersTransform", hidden), ("playerIcons", icons));
+            var winnerText = Label("Winner", hud.transform);
+            var winners = UI("Winners", hud.transform).AddComponent<UISpacingLerper>().transform;
+            var losers = UI("Losers", hud.transform).transform;
+            var players = Enumerable.Range(1, 4).Select(i => UI("Player" + i, hud.transform).transform).ToArray();
+            Add<UIRoundWinnerHandler>(UI("WinnerPanel", hud.transform), ("winnerText", winnerText), ("players", players), ("winners", winners), ("losers", losers),
+                ("locString_xTeamWins", new LocalizedString("UI", "{team} wins")), ("locString_xTeamWins_replaceStr", "{team}"),
+                ("locString_teamRed", new LocalizedString("UI", "Red")), ("locString_teamBlue", new LocalizedString("UI", "Blue")));
+            Frames(3);
+
+            int blueSide = gm.LeftTeam == Team.Blue ? 0 : 1;
+            Assert.Equal(SBM.Shared.UI.UITheme.Color_Team_Blue, images[blueSide].color);
+            Assert.Same(lerpers[blueSide].transform, icons[1].parent);
+            Assert.Same(lerpers[1 - blueSide].transform, icons[0].parent);
+            Assert.Same(hidden, icons[3].parent);
+            gm.Score(Team.Blue, 1);
+            Assert.Equal("1", texts[blueSide].text);
+            Frames(3);
+            Assert.True(texts[blueSide].transform.localScale.x > 1.05f);
+
+            gm.Score(Team.Blue, 2);
+            Seconds(0.2f);
+            var blue = ColorUtility.ToHtmlStringRGB(SBM.Shared.UI.UITheme.Color_Team_Blue);
+            Assert.Equal($"<color=#{blue}>Blue</color> wins", winnerText.text);
+            Assert.Same(winners, players[1].parent);
+            Assert.Same(losers, players[0].parent);
+        }
+
+        private static LevelSystem Levels()
+        {
+            var go = UI("LevelSystem", active: false);
+            var levels = go.AddComponent<LevelSystem>();
+            var worlds = new World[5];
+            int[] requirements = { 0, 15, 34, 57, 80 };
+            for (int i = 0; i < worlds.Length; i++)
+            {
+                worlds[i] = new World();
+                Set(worlds[i], "index", i);
+                Set(worlds[i], "badgeUnlockRequirement", requirements[i]);
+            }
+            Set(levels, "Worlds", worlds);
+            Object.DontDestroyOnLoad(go);
+            go.SetActive(true);
+            return levels;
+        }
+
+        private static ScreenFader Fader(Transform parent)
+        {
+            var go = UI("Fader", parent);
+            go.AddComponent<Canvas>();
+            go.AddComponent<Image>();
+            return go.AddComponent<ScreenFader>();
+        }
+
+        private static void FreshSave()
+        {
+            System.IO.File.Delete(System.IO.Path.Combine(Application.persistentDataPath, "SBM_SaveData.sav"));
+            typeof(SaveSystem).GetField("initialized", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, false);
+        }
+
+        [Fact]
+        public void StoryResultsShowTheLevelTimesBadgesAndNextLevel()
+        {
+            MenuStart("Menu", "Level_1", "Level_2", "Level_3");
+            Levels();
+            FreshSave();
+            SceneSystem.LoadScene("Level_2");
+            Frames(2);
+            var root = Canvas();
+            var fader = Fader(root);
+            var name = Label("Name", root);
+            Add<UIStoryLevelName>(name.gameObject, ("text", name), ("locString_LevelNumber", new LocalizedString("UI", "Level #")), ("locStringToReplace", "#"));
+            var requirement = Label("Requirement", root);
+            requirement.gameObject.AddComponent<UINextLevelBadgeRequirement>();
+            var details = new[] { Label("Target", root), Label("Record", root), Label("Diff", root) };
+            var newRecord = UI("NewRecord", root).AddComponent<UITransitioner>();
+            var times = Add<UIStoryTimeDetails>(UI("Times", root), ("timeAttackTarget", details[0]), ("timeRecord", details[1]), ("newRecord", newRecord), ("newRecordDiff", details[2]));
+            var badgeSlots = new[] { UI("Completion", root).AddComponent<UITransitioner>(), UI("Carrot", root).AddComponent<UITransitioner>(), UI("TimeAttack", root).AddComponent<UITransitioner>() };
+            var level = LevelSystem.GetStoryLevel(2);
+            SaveSystem.Story.Badges.Unlock(level.CarrotBadge);
+            var badges = Add<UIStoryBadges>(UI("Badges", root), ("badgeCompletion", badgeSlots[0]), ("badgeCarrot", badgeSlots[1]), ("badgeTimeAttack", badgeSlots[2]));
+            var query = UI("Next", root).AddComponent<UIStoryNextLevelQuery>();
+            var lockedLocally = Count(query, "ifNextLevelIsLockedByLocalPlayer");
+            var unlocked = Count(query, "ifNextLevelIsUnlocked");
+            Frames(1);
+
+            Assert.Equal("Level 2", name.text);
+            Assert.Equal("2", requirement.text);
+            Assert.Equal(Torviza.Utilities.TimeConverter.GetStopwatchString(4800), details[0].text);
+            Assert.Equal("--:--:--", details[1].text);
+            Assert.Equal(new[] { false, true, false }, badgeSlots.Select(b => b.gameObject.activeSelf));
+            SaveSystem.Story.SetTimeRecord(level, 3000);
+            times.Refresh();
+            SaveSystem.Story.SetTimeRecord(level, 2500);
+            times.Refresh();
+            Assert.Equal("-" + Torviza.Utilities.TimeConverter.GetStopwatchString(500), details[2].text);
+            Assert.True(newRecord.IsTransitioningIn);
+
+            query.Query();
+            SaveSystem.Story.Badges.Unlock(level.CompletionBadge);
+            badges.DoUnlockAnims();
+            Assert.True(badgeSlots[0].IsTransitioningIn);
+            query.Query();
+            Assert.Equal((1, 1), (lockedLocally(), unlocked()));
+            query.GoToNextLevel();
+            Assert.Equal(3, SceneSystem.TargetSceneIndex);
+        }
+
+        [Fact]
+        public void QuitFadesOutAndEndsTheProgramAfterThreeSeconds()
+        {
+            MenuStart();
+            var root = Canvas();
+            var fader = Fader(root);
+            var quit = UI("Quit", root).AddComponent<UI_MainMenu_Quit>();
+            Frames(1);
+            quit.QuitGame();
+            Assert.Equal("SE_UI_Cancel", LastSound);
+            Assert.True(fader.IsFading);
+            Seconds(2.9f);
+            Assert.False(EngineHost.QuitRequested);
+            Seconds(0.2f);
+            Assert.True(EngineHost.QuitRequested);
+        }
+
+        [Fact]
+        public void JoinInviteAndErrorPanelsFailWithoutANetworkService()
+        {
+            MenuStart();
+            var root = Canvas();
+            var status = new[] { Label("Connecting", root), Label("Connected", root), Label("Error", root) };
+            var connector = Add<UINetworkGameConnector>(UI("Connector", root), ("timeoutMax", 0.5f), ("statusText_Connecting", status[0]), ("statusText_Connected", status[1]), ("statusText_Error", status[2]));
+            var failed = Count(connector, "onConnectionFailed");
+            connector.BeginConnection();
+            Seconds(2.4f);
+            Assert.Equal(0, failed());
+            Assert.True(status[0].gameObject.activeSelf);
+            Seconds(0.7f);
+            Assert.Equal(1, failed());
+
+            var error = UI("Error", root);
+            var message = Label("Message", error.transform);
+            message.gameObject.AddComponent<UITransitioner>();
+            var networkError = error.AddComponent<UINetworkError>();
+            networkError.ShowErrorMessage("Host left");
+            Assert.Equal("Host left", message.text);
+            Assert.True(message.GetComponent<UITransitioner>().IsTransitioningIn);
+
+            var invite = UI("Invite", root);
+            invite.AddComponent<UIFocusable>();
+            var inviteTexts = new[] { "textStatus_Connecting", "textStatus_Error_CantConnectToNetworkService", "textStatus_WaitingForFriend", "textStatus_Player2Joining", "textStatus_Player2Joined", "textStatus_Starting", "textStatus_InvitationCancelled" }
+                .Select(f => (f, (object)Label(f, invite.transform))).ToArray();
+            var icons = new[] { ("iconP1", (object)UI("P1", invite.transform).AddComponent<UITransitioner>()), ("iconP2", (object)UI("P2", invite.transform).AddComponent<UITransitioner>()) };
+            var inviter = Add<UIStoryNetworkInvite>(invite, inviteTexts.Concat(icons).ToArray());
+            inviter.BeginInvitation();
+            Frames(2);
+            Assert.True(((Text)inviteTexts[1].Item2).gameObject.activeSelf);
+            Assert.False(((Text)inviteTexts[0].Item2).gameObject.activeSelf);
+            Assert.False(invite.GetComponent<UIFocusable>().InputEnabled);
+            var cancelled = Count(inviter, "onInviteCancelled");
+            inviter.OnCancelButton();
+            Seconds(1.1f);
+            Assert.Equal(1, cancelled());
+            Assert.True(((Text)inviteTexts[6].Item2).gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void PlayerSetupBindsAPressedDeviceAndTeamSelectSwapsTheTeams()
+        {
+            MenuStart();
+            PlayerRoster.RegisterLocalPlayer(1, 0);
+            var root = Canvas();
+            var names = Enumerable.Range(1, 4).Select(i => { var t = Label("Name" + i, root); return Add<UIPlayerName>(t.gameObject, ("playerNumber", i)); }).ToArray();
+            var buttons = Enumerable.Range(1, 4).Select(i => { var f = Focusable("Button" + i, root); Label("Sign", f.transform); return f; }).ToArray();
+            var setup = Add<UIPartyModePlayerSetup>(UI("Setup", root), ("playerNames", names), ("addRemovePlayerButtons", buttons));
+            Frames(1);
+            Assert.False(buttons[0].gameObject.activeSelf);
+            Assert.Equal("+", buttons[1].GetComponentInChildren<Text>().text);
+
+            setup.OnAddRemovePlayerButton_Submit(2);
+            Assert.Equal("?", buttons[1].GetComponentInChildren<Text>().text);
+            Assert.False(buttons[1].InputEnabled);
+            Rewired.ReInput.players.GetPlayer(1).controllers.maps.AddDefaultMap("Start", Rewired.ControllerType.Keyboard, ("Pause", "Space"));
+            Press(KeyCode.Space);
+            Assert.Equal(1, PlayerRoster.GetProfile(2).InputDeviceIndex);
+            Assert.Equal("-", buttons[1].GetComponentInChildren<Text>().text);
+            Assert.True(buttons[1].InputEnabled);
+
+            var slots = Enumerable.Range(1, 4).Select(i => { var g = UI("Slot" + i, root); g.AddComponent<Image>(); return g.AddComponent<UIColorTarget>(); }).ToArray();
+            var red = UI("Red", root).AddComponent<UISpacingLerper>();
+            var blue = UI("Blue", root).AddComponent<UISpacingLerper>();
+            var selector = Add<UITeamSelector>(UI("Teams", root), ("noTeam", UI("NoTeam", root).transform), ("redTeam", red), ("blueTeam", blue), ("players", slots));
+            Frames(1);
+            Assert.Same(red.transform, slots[0].transform.parent);
+            Assert.False(slots[2].gameObject.activeSelf);
+            selector.SetBlueTeam_ForPlayerWithInputDeviceIndex(0);
+            Frames(1);
+            Assert.Equal((Team.Blue, Team.Red), (PlayerRoster.GetProfile(1).Team, PlayerRoster.GetProfile(2).Team));
+            Assert.Same(blue.transform, slots[0].transform.parent);
+            Assert.Equal("SE_UI_Navigation", LastSound);
+
+            setup.OnAddRemovePlayerButton_Submit(2);
+            Assert.False(PlayerRoster.PlayerIsRegistered(2));
+            Assert.False(slots[1].gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void WorldAndLevelSelectLockByBadgesAndStartTheLevel()
+        {
+            MenuStart("Menu", "Level_1", "Level_2");
+            Levels();
+            FreshSave();
+            var selector = UI("Worlds").AddComponent<UIWorldSelector>();
+            var selected = Record<int>(selector, "onWorldSelected");
+            var locked = Count(selector, "onSelectedWorldIsLockedLocally");
+            var open = Count(selector, "onSelectedWorldIsUnlocked");
+            selector.SetSelectedWorldIndex(1);
+            selector.SetSelectedWorldIndexByLevel(3);
+            Assert.Equal(new[] { 1, 0 }, selected);
+            Assert.Equal((1, 1), (locked(), open()));
+
+            var group = UI("Buttons", active: false);
+            var buttons = Enumerable.Range(0, 2).Select(i =>
+            {
+                var f = Focusable("Level" + i, group.transform);
+                var parts = new[] { "badges", "completionBadge", "carrotBadge", "timeAttackBadge", "levelLock" }.Select(p => (p, (object)UI(p, f.transform))).ToList();
+                parts.Add(("levelNumberText", Label("Number", f.transform)));
+                parts.Add(("levelUnlockRequirement", Label("Requirement", f.transform)));
+                parts.Add(("levelLockedPlayerIcon", UI("Icon", f.transform).AddComponent<SBM.UI.Components.PlayerIcon.UIPlayerIcon>()));
+                Add<UIStoryLevelButton>(f.gameObject, parts.ToArray());
+                return f;
+            }).ToArray();
+            group.AddComponent<UIFocusableGroup>().group = buttons;
+            var levelButtons = group.AddComponent<UIStoryLevelButtons>();
+            var toLevel = Record<int>(levelButtons, "onTransitionOutToLevel");
+            group.SetActive(true);
+            levelButtons.SetWorldIndex(0);
+            Assert.True(buttons[0].SubmitAllowed);
+            Assert.False(buttons[1].SubmitAllowed);
+            Assert.True(buttons[1].transform.Find("levelLock").gameObject.activeSelf);
+            Assert.Equal("1", buttons[1].transform.Find("Requirement").GetComponent<Text>().text);
+
+            levelButtons.OnLevelButtonSubmit(buttons[0].GetComponent<UIStoryLevelButton>());
+            levelButtons.OnLevelButtonSubmit(buttons[0].GetComponent<UIStoryLevelButton>());
+            Assert.Equal(new[] { 1 }, toLevel);
+            Assert.Equal(1, SceneSystem.TargetSceneIndex);
+            levelButtons.CancelTransitionToScene();
+            Assert.Equal(SceneSystem.CurrentSceneIndex, SceneSystem.TargetSceneIndex);
         }
     }
 }

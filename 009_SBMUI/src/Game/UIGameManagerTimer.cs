@@ -36,7 +36,7 @@ namespace SBM.UI.Game
                 case RoundState.Started:
                     transitioner.TransitionInFrom(Direction.Top);
                     break;
-                case RoundState.Ending:
+                case RoundState.Ended:
                     transitioner.TransitionOutTo(Direction.Top);
                     break;
             }

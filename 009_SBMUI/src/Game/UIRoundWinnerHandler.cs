@@ -87,7 +87,7 @@ namespace SBM.UI.Game
         {
             GameManager gm = GameManager.Instance;
 
-            if (gm.RoundState == RoundState.Ending)
+            if (gm.RoundState == RoundState.Ended)
             {
                 if (!winnerHasBeenSet)
                 {
