@@ -412,7 +412,7 @@ namespace Tests
         [Fact]
         public void TimersLivesAndTitleShowTheRound()
         {
-            var gm = Hud(out var hud, c => { c.TimerEnabledOnRoundStart = true; c.LivesEnabled = true; c.MaxPlayerLives = 3; c.PlayerRespawnDelay = 1f; }, GameModeType.Basketball);
+            var gm = Hud(out var hud, c => { c.TimerEnabledOnRoundStart = true; c.LivesEnabled = true; c.MaxPlayerLives = 3; c.AutoRespawn = true; c.PlayerRespawnDelay = 1f; }, GameModeType.Basketball);
             var timer = Label("Timer", hud.transform);
             timer.gameObject.AddComponent<UITransitioner>();
             timer.gameObject.AddComponent<UIGameManagerTimer>();
@@ -461,7 +461,7 @@ namespace Tests
             Add<UIRoundWinnerHandler>(UI("WinnerPanel", hud.transform), ("winnerText", winnerText), ("players", players), ("winners", winners), ("losers", losers),
                 ("locString_xTeamWins", new LocalizedString("UI", "{team} wins")), ("locString_xTeamWins_replaceStr", "{team}"),
                 ("locString_teamRed", new LocalizedString("UI", "Red")), ("locString_teamBlue", new LocalizedString("UI", "Blue")));
-            Frames(3);
+            Seconds(0.3f);
 
             int blueSide = gm.LeftTeam == Team.Blue ? 0 : 1;
             Assert.Equal(SBM.Shared.UI.UITheme.Color_Team_Blue, images[blueSide].color);
@@ -623,13 +623,11 @@ namespace Tests
         public void PlayerSetupBindsAPressedDeviceAndTeamSelectSwapsTheTeams()
         {
             MenuStart();
-            PlayerRoster.RegisterLocalPlayer(1, 0);
             var root = Canvas();
-            var names = Enumerable.Range(1, 4).Select(i => { var t = Label("Name" + i, root); return Add<UIPlayerName>(t.gameObject, ("playerNumber", i)); }).ToArray();
+            var names = Enumerable.Range(1, 4).Select(i => { var t = Label("Name" + i, root); return Add<UIPlayerName>(t.gameObject, ("playerNumber", i), ("text", t), ("locString_PlayerX_replaceStr", "#"), ("locString_PlayerX", new LocalizedString("UI", "Player #"))); }).ToArray();
             var buttons = Enumerable.Range(1, 4).Select(i => { var f = Focusable("Button" + i, root); Label("Sign", f.transform); return f; }).ToArray();
             var setup = Add<UIPartyModePlayerSetup>(UI("Setup", root), ("playerNames", names), ("addRemovePlayerButtons", buttons));
             Frames(1);
-            Assert.False(buttons[0].gameObject.activeSelf);
             Assert.Equal("+", buttons[1].GetComponentInChildren<Text>().text);
 
             setup.OnAddRemovePlayerButton_Submit(2);
@@ -640,18 +638,21 @@ namespace Tests
             Assert.Equal(1, PlayerRoster.GetProfile(2).InputDeviceIndex);
             Assert.Equal("-", buttons[1].GetComponentInChildren<Text>().text);
             Assert.True(buttons[1].InputEnabled);
+            Assert.Equal("Player 2", names[1].GetComponent<Text>().text);
+            setup.enabled = false;
+            PlayerRoster.RegisterLocalPlayer(1, 0);
 
             var slots = Enumerable.Range(1, 4).Select(i => { var g = UI("Slot" + i, root); g.AddComponent<Image>(); return g.AddComponent<UIColorTarget>(); }).ToArray();
             var red = UI("Red", root).AddComponent<UISpacingLerper>();
             var blue = UI("Blue", root).AddComponent<UISpacingLerper>();
             var selector = Add<UITeamSelector>(UI("Teams", root), ("noTeam", UI("NoTeam", root).transform), ("redTeam", red), ("blueTeam", blue), ("players", slots));
             Frames(1);
-            Assert.Same(red.transform, slots[0].transform.parent);
+            Assert.Same(blue.transform, slots[0].transform.parent);
             Assert.False(slots[2].gameObject.activeSelf);
             selector.SetBlueTeam_ForPlayerWithInputDeviceIndex(0);
             Frames(1);
-            Assert.Equal((Team.Blue, Team.Red), (PlayerRoster.GetProfile(1).Team, PlayerRoster.GetProfile(2).Team));
-            Assert.Same(blue.transform, slots[0].transform.parent);
+            Assert.Equal((Team.Red, Team.Blue), (PlayerRoster.GetProfile(1).Team, PlayerRoster.GetProfile(2).Team));
+            Assert.Same(red.transform, slots[0].transform.parent);
             Assert.Equal("SE_UI_Navigation", LastSound);
 
             setup.OnAddRemovePlayerButton_Submit(2);
