@@ -703,5 +703,25 @@ namespace Tests
             levelButtons.CancelTransitionToScene();
             Assert.Equal(SceneSystem.CurrentSceneIndex, SceneSystem.TargetSceneIndex);
         }
+
+        [Fact]
+        public void PartyLevelSelectFadesToTheModesSceneOfTheSelectedIndex()
+        {
+            MenuStart("Menu", "Deathmatch_1", "Deathmatch_2");
+            var root = Canvas();
+            Fader(root);
+            var mode = new PartyModeData.UIPartyGameModeData();
+            Set(mode, "gameMode", GameModeType.Deathmatch);
+            Set(mode, "levelIsLocked", new[] { false, false });
+            var data = ScriptableObject.CreateInstance<PartyModeData>();
+            Set(data, "gameModeDatas", new[] { mode });
+            GameMode.Current = GameModeType.Deathmatch;
+            var levels = Add<UIPartyModeLevels>(UI("Levels", root), ("partyModeData", data));
+            var picked = Record<int>(levels, "onLevelIndexSelected");
+            levels.SelectLevelIndex(1);
+            levels.TransitionOutToLevel();
+            Assert.Equal(1, picked.Last());
+            Assert.Equal(2, SceneSystem.TargetSceneIndex);
+        }
     }
 }
