@@ -71,7 +71,7 @@ namespace Tests
             MenuStart();
             var m = new[] { Focusable("M0"), Focusable("M1"), Focusable("M2") };
             var outside = Focusable("Outside");
-            var group = Add<UIFocusableGroup>(UI("Group"), ("group", m));
+            var group = Add<UIFocusableGroup>(Node("Group"), ("group", m));
             var changes = Record<bool>(group, "onGroupFocusChanged");
 
             m[1].Focus();
@@ -100,7 +100,7 @@ namespace Tests
                 ("outlineWhenFocused", new UIFocusableAnimOutline.OutlineProperties { EffectColor = Color.red, EffectDistance = new Vector2(4, 4) }));
             Add<UIFocusableAnimSizeDelta>(go, ("conditions", focused), ("duration", 0.1f));
             Add<UIFocusableAnimSwingRot>(go, ("conditions", focused), ("duration", 0.1f), ("rotRate", 1f), ("swingAngle", 10f));
-            var label = UI("Label", go.transform);
+            var label = Node("Label", go.transform);
             label.AddComponent<Image>();
             var target = label.AddComponent<UIColorTarget>();
             Add<UIFocusableColorShift>(label, ("conditions", new[] { focused[0], new Cond { Focusable = f, AnimateWhen = CondType.SubmitDisallowed } }), ("shiftFactor", 0.5f));
@@ -129,12 +129,12 @@ namespace Tests
         public void ColourTargetsEaseToTheShiftedTargetAndGroupsFanOut()
         {
             MenuStart();
-            var image = UI("A").AddComponent<Image>();
+            var image = Node("A").AddComponent<Image>();
             var a = image.gameObject.AddComponent<UIColorTarget>();
-            var hidden = UI("B", active: false);
+            var hidden = Node("B", active: false);
             hidden.AddComponent<Image>();
             var b = hidden.AddComponent<UIColorTarget>();
-            var group = Add<UIColorTargetGroup>(UI("Group"), ("group", new UIColorTargetable[] { a, b }));
+            var group = Add<UIColorTargetGroup>(Node("Group"), ("group", new UIColorTargetable[] { a, b }));
 
             a.SetColorImmediate(Color.black);
             a.ShiftFactor = 1f;
@@ -156,7 +156,7 @@ namespace Tests
         public void TransitionerSlidesInFromTheEdgeTakingFocusAndOutDeactivating()
         {
             MenuStart();
-            var panel = UI("Panel", Canvas());
+            var panel = Node("Panel", Canvas());
             ((RectTransform)panel.transform).sizeDelta = new Vector2(200, 100);
             var f = panel.AddComponent<UIFocusable>();
             var tr = panel.AddComponent<UITransitioner>();
@@ -190,16 +190,16 @@ namespace Tests
         {
             MenuStart();
             var canvas = Canvas();
-            var items = new[] { UI("Item0", canvas).AddComponent<UITransitioner>(), UI("Item1", canvas).AddComponent<UITransitioner>() };
+            var items = new[] { Node("Item0", canvas).AddComponent<UITransitioner>(), Node("Item1", canvas).AddComponent<UITransitioner>() };
             items[0].Show();
             items[1].Hide();
-            var carousel = Add<UITransitionerCarousel>(UI("Carousel"), ("transitioners", items));
+            var carousel = Add<UITransitionerCarousel>(Node("Carousel"), ("transitioners", items));
             carousel.SetIndex(1);
             Frames(21);
             Assert.False(items[0].gameObject.activeSelf);
             Assert.True(items[1].IsTransitionedIn);
 
-            var onStart = UI("OnStart", canvas);
+            var onStart = Node("OnStart", canvas);
             onStart.AddComponent<UITransitioner>();
             Add<UITransitionInOnStart>(onStart, ("direction", Direction.Top));
             Frames(1);
@@ -230,7 +230,7 @@ namespace Tests
             Set(response, "whenStateIs", a);
             Set(response, "doThis", onA);
             a.SetAsGlobalState();
-            var go = UI("Responder", active: false);
+            var go = Node("Responder", active: false);
             var responder = Add<UIStateResponder>(go, ("responses", new[] { response }), ("queryGlobalStateOnStart", true),
                 ("respondToLiveUpdates", true), ("useDefaultOnUnmatchedQuery", true));
             var defaults = Count(responder, "defaultResponse");
@@ -273,7 +273,7 @@ namespace Tests
         public void ScaleAnimLoopsItsCurvesOnTheStartingScale()
         {
             MenuStart();
-            var go = UI("Anim");
+            var go = Node("Anim");
             var curve = new AnimationCurve(new Keyframe(0, 0), new Keyframe(1, 1));
             Add<UIScaleAnim>(go, ("TimeVsScaleX", curve), ("TimeVsScaleY", new AnimationCurve(new Keyframe(0, 0), new Keyframe(1, 0.5f))));
             Frames(25);
@@ -297,7 +297,7 @@ namespace Tests
             var fonts = new[] { new Font { name = "Latin" }, new Font { name = "Kana" } };
             LocalizationSettings.RegisterAssetTable(en, "Fonts", new Dictionary<string, Object> { ["Main"] = fonts[0] });
             LocalizationSettings.RegisterAssetTable(ja, "Fonts", new Dictionary<string, Object> { ["Main"] = fonts[1] });
-            var go = UI("Text");
+            var go = Node("Text");
             var text = go.AddComponent<Text>();
             Add<LocalizedFontEvent>(go, ("localizedFont", new LocalizedFontEvent.LocalizedFont { TableReference = "Fonts", TableEntryReference = "Main" }));
 
@@ -322,14 +322,14 @@ namespace Tests
                 PlayerRoster.RegisterLocalPlayer(i, i - 1);
             }
             var gm = NewGameManager<TestGameManager>(c => { c.RoundAutostartsAfterReset = true; c.RoundStartDelay = 0.2f; c.RoundEndDelay = 0.1f; configure(c); }, g => g.Mode = mode);
-            hud = UI("HUD", gm.transform);
+            hud = Node("HUD", gm.transform);
             hud.AddComponent<Canvas>();
             return gm;
         }
 
         private static Text Label(string name, Transform parent, bool scaler = false)
         {
-            var text = UI(name, parent).AddComponent<Text>();
+            var text = Node(name, parent).AddComponent<Text>();
             if (scaler) Add<UIScaler>(text.gameObject, ("scaleWithMusic", false));
             return text;
         }
@@ -366,7 +366,7 @@ namespace Tests
             var modeQuery = new UIGameModeQuery.GameModeQuery { GameMode = GameModeType.Deathmatch, Response = new UnityEvent() };
             int modeAnswers = 0;
             modeQuery.Response.AddListener(() => modeAnswers++);
-            Add<UIGameModeQuery>(UI("ModeQuery", hud.transform), ("cases", new[] { modeQuery }), ("queryOnEnabled", true));
+            Add<UIGameModeQuery>(Node("ModeQuery", hud.transform), ("cases", new[] { modeQuery }), ("queryOnEnabled", true));
             Assert.Equal(1, modeAnswers);
 
             ev.SetGamePaused(true);
@@ -395,7 +395,7 @@ namespace Tests
             var many = new UIPlayerCountQuery.PlayerCountQuery { PlayerCountIs = UIPlayerCountQuery.Compare.GreaterThanOrEqualTo, Value = 3, Response = new PlayerCountEvent() };
             var counted = new List<int>();
             many.Response.AddListener(counted.Add);
-            var countQuery = Add<UIPlayerCountQuery>(UI("CountQuery", hud.transform), ("cases", new[] { many }), ("queryOnPlayerRosterEvent", true));
+            var countQuery = Add<UIPlayerCountQuery>(Node("CountQuery", hud.transform), ("cases", new[] { many }), ("queryOnPlayerRosterEvent", true));
             var unmatched = Record<int>(countQuery, "onNoCaseMatched");
 
             PlayerRoster.RegisterLocalPlayer(3, 2);
@@ -447,18 +447,18 @@ namespace Tests
         public void TeamScoresAndTheWinnerPanelShowTheWinningTeam()
         {
             var gm = Hud(out var hud, c => { c.TeamsEnabled = true; c.ScoreLimit = 2; c.EndRoundOnScoreLimit = true; c.TeamWinsBy = GameManagerConfig.WinningTeamType.ScoreHitsLimit; });
-            var icons = Enumerable.Range(1, 4).Select(i => UI("Icon" + i, hud.transform).transform).ToArray();
-            var lerpers = new[] { UI("Left", hud.transform).AddComponent<UISpacingLerper>(), UI("Right", hud.transform).AddComponent<UISpacingLerper>() };
+            var icons = Enumerable.Range(1, 4).Select(i => Node("Icon" + i, hud.transform).transform).ToArray();
+            var lerpers = new[] { Node("Left", hud.transform).AddComponent<UISpacingLerper>(), Node("Right", hud.transform).AddComponent<UISpacingLerper>() };
             var texts = new[] { Label("LeftScore", hud.transform, scaler: true), Label("RightScore", hud.transform, scaler: true) };
-            var images = new[] { UI("LeftImage", hud.transform).AddComponent<Image>(), UI("RightImage", hud.transform).AddComponent<Image>() };
-            var hidden = UI("Hidden", hud.transform).transform;
-            Add<UITeamScores>(UI("Scores", hud.transform), ("leftTeamScoreText", texts[0]), ("rightTeamScoreText", texts[1]), ("leftTeamImage", images[0]),
+            var images = new[] { Node("LeftImage", hud.transform).AddComponent<Image>(), Node("RightImage", hud.transform).AddComponent<Image>() };
+            var hidden = Node("Hidden", hud.transform).transform;
+            Add<UITeamScores>(Node("Scores", hud.transform), ("leftTeamScoreText", texts[0]), ("rightTeamScoreText", texts[1]), ("leftTeamImage", images[0]),
                 ("rightTeamImage", images[1]), ("leftTeamPlayers", lerpers[0]), ("rightTeamPlayers", lerpers[1]), ("hiddenPlayersTransform", hidden), ("playerIcons", icons));
             var winnerText = Label("Winner", hud.transform);
-            var winners = UI("Winners", hud.transform).AddComponent<UISpacingLerper>().transform;
-            var losers = UI("Losers", hud.transform).transform;
-            var players = Enumerable.Range(1, 4).Select(i => UI("Player" + i, hud.transform).transform).ToArray();
-            Add<UIRoundWinnerHandler>(UI("WinnerPanel", hud.transform), ("winnerText", winnerText), ("players", players), ("winners", winners), ("losers", losers),
+            var winners = Node("Winners", hud.transform).AddComponent<UISpacingLerper>().transform;
+            var losers = Node("Losers", hud.transform).transform;
+            var players = Enumerable.Range(1, 4).Select(i => Node("Player" + i, hud.transform).transform).ToArray();
+            Add<UIRoundWinnerHandler>(Node("WinnerPanel", hud.transform), ("winnerText", winnerText), ("players", players), ("winners", winners), ("losers", losers),
                 ("locString_xTeamWins", new LocalizedString("UI", "{team} wins")), ("locString_xTeamWins_replaceStr", "{team}"),
                 ("locString_teamRed", new LocalizedString("UI", "Red")), ("locString_teamBlue", new LocalizedString("UI", "Blue")));
             Seconds(0.3f);
@@ -483,7 +483,7 @@ namespace Tests
 
         private static LevelSystem Levels()
         {
-            var go = UI("LevelSystem", active: false);
+            var go = Node("LevelSystem", active: false);
             var levels = go.AddComponent<LevelSystem>();
             var worlds = new World[5];
             int[] requirements = { 0, 15, 34, 57, 80 };
@@ -501,7 +501,7 @@ namespace Tests
 
         private static ScreenFader Fader(Transform parent)
         {
-            var go = UI("Fader", parent);
+            var go = Node("Fader", parent);
             go.AddComponent<Canvas>();
             go.AddComponent<Image>();
             return go.AddComponent<ScreenFader>();
@@ -528,13 +528,13 @@ namespace Tests
             var requirement = Label("Requirement", root);
             requirement.gameObject.AddComponent<UINextLevelBadgeRequirement>();
             var details = new[] { Label("Target", root), Label("Record", root), Label("Diff", root) };
-            var newRecord = UI("NewRecord", root).AddComponent<UITransitioner>();
-            var times = Add<UIStoryTimeDetails>(UI("Times", root), ("timeAttackTarget", details[0]), ("timeRecord", details[1]), ("newRecord", newRecord), ("newRecordDiff", details[2]));
-            var badgeSlots = new[] { UI("Completion", root).AddComponent<UITransitioner>(), UI("Carrot", root).AddComponent<UITransitioner>(), UI("TimeAttack", root).AddComponent<UITransitioner>() };
+            var newRecord = Node("NewRecord", root).AddComponent<UITransitioner>();
+            var times = Add<UIStoryTimeDetails>(Node("Times", root), ("timeAttackTarget", details[0]), ("timeRecord", details[1]), ("newRecord", newRecord), ("newRecordDiff", details[2]));
+            var badgeSlots = new[] { Node("Completion", root).AddComponent<UITransitioner>(), Node("Carrot", root).AddComponent<UITransitioner>(), Node("TimeAttack", root).AddComponent<UITransitioner>() };
             var level = LevelSystem.GetStoryLevel(2);
             SaveSystem.Story.Badges.Unlock(level.CarrotBadge);
-            var badges = Add<UIStoryBadges>(UI("Badges", root), ("badgeCompletion", badgeSlots[0]), ("badgeCarrot", badgeSlots[1]), ("badgeTimeAttack", badgeSlots[2]));
-            var query = UI("Next", root).AddComponent<UIStoryNextLevelQuery>();
+            var badges = Add<UIStoryBadges>(Node("Badges", root), ("badgeCompletion", badgeSlots[0]), ("badgeCarrot", badgeSlots[1]), ("badgeTimeAttack", badgeSlots[2]));
+            var query = Node("Next", root).AddComponent<UIStoryNextLevelQuery>();
             var lockedLocally = Count(query, "ifNextLevelIsLockedByLocalPlayer");
             var unlocked = Count(query, "ifNextLevelIsUnlocked");
             Frames(1);
@@ -567,7 +567,7 @@ namespace Tests
             MenuStart();
             var root = Canvas();
             var fader = Fader(root);
-            var quit = UI("Quit", root).AddComponent<UI_MainMenu_Quit>();
+            var quit = Node("Quit", root).AddComponent<UI_MainMenu_Quit>();
             Frames(1);
             quit.QuitGame();
             Assert.Equal("SE_UI_Cancel", LastSound);
@@ -584,7 +584,7 @@ namespace Tests
             MenuStart();
             var root = Canvas();
             var status = new[] { Label("Connecting", root), Label("Connected", root), Label("Error", root) };
-            var connector = Add<UINetworkGameConnector>(UI("Connector", root), ("timeoutMax", 0.5f), ("statusText_Connecting", status[0]), ("statusText_Connected", status[1]), ("statusText_Error", status[2]));
+            var connector = Add<UINetworkGameConnector>(Node("Connector", root), ("timeoutMax", 0.5f), ("statusText_Connecting", status[0]), ("statusText_Connected", status[1]), ("statusText_Error", status[2]));
             var failed = Count(connector, "onConnectionFailed");
             connector.BeginConnection();
             Seconds(2.4f);
@@ -593,7 +593,7 @@ namespace Tests
             Seconds(0.7f);
             Assert.Equal(1, failed());
 
-            var error = UI("Error", root);
+            var error = Node("Error", root);
             var message = Label("Message", error.transform);
             message.gameObject.AddComponent<UITransitioner>();
             var networkError = error.AddComponent<UINetworkError>();
@@ -601,11 +601,11 @@ namespace Tests
             Assert.Equal("Host left", message.text);
             Assert.True(message.GetComponent<UITransitioner>().IsTransitioningIn);
 
-            var invite = UI("Invite", root);
+            var invite = Node("Invite", root);
             invite.AddComponent<UIFocusable>();
             var inviteTexts = new[] { "textStatus_Connecting", "textStatus_Error_CantConnectToNetworkService", "textStatus_WaitingForFriend", "textStatus_Player2Joining", "textStatus_Player2Joined", "textStatus_Starting", "textStatus_InvitationCancelled" }
                 .Select(f => (f, (object)Label(f, invite.transform))).ToArray();
-            var icons = new[] { ("iconP1", (object)UI("P1", invite.transform).AddComponent<UITransitioner>()), ("iconP2", (object)UI("P2", invite.transform).AddComponent<UITransitioner>()) };
+            var icons = new[] { ("iconP1", (object)Node("P1", invite.transform).AddComponent<UITransitioner>()), ("iconP2", (object)Node("P2", invite.transform).AddComponent<UITransitioner>()) };
             var inviter = Add<UIStoryNetworkInvite>(invite, inviteTexts.Concat(icons).ToArray());
             inviter.BeginInvitation();
             Frames(2);
@@ -626,7 +626,7 @@ namespace Tests
             var root = Canvas();
             var names = Enumerable.Range(1, 4).Select(i => { var t = Label("Name" + i, root); return Add<UIPlayerName>(t.gameObject, ("playerNumber", i), ("text", t), ("locString_PlayerX_replaceStr", "#"), ("locString_PlayerX", new LocalizedString("UI", "Player #"))); }).ToArray();
             var buttons = Enumerable.Range(1, 4).Select(i => { var f = Focusable("Button" + i, root); Label("Sign", f.transform); return f; }).ToArray();
-            var setup = Add<UIPartyModePlayerSetup>(UI("Setup", root), ("playerNames", names), ("addRemovePlayerButtons", buttons));
+            var setup = Add<UIPartyModePlayerSetup>(Node("Setup", root), ("playerNames", names), ("addRemovePlayerButtons", buttons));
             Frames(1);
             Assert.Equal("+", buttons[1].GetComponentInChildren<Text>().text);
 
@@ -642,10 +642,10 @@ namespace Tests
             setup.enabled = false;
             PlayerRoster.RegisterLocalPlayer(1, 0);
 
-            var slots = Enumerable.Range(1, 4).Select(i => { var g = UI("Slot" + i, root); g.AddComponent<Image>(); return g.AddComponent<UIColorTarget>(); }).ToArray();
-            var red = UI("Red", root).AddComponent<UISpacingLerper>();
-            var blue = UI("Blue", root).AddComponent<UISpacingLerper>();
-            var selector = Add<UITeamSelector>(UI("Teams", root), ("noTeam", UI("NoTeam", root).transform), ("redTeam", red), ("blueTeam", blue), ("players", slots));
+            var slots = Enumerable.Range(1, 4).Select(i => { var g = Node("Slot" + i, root); g.AddComponent<Image>(); return g.AddComponent<UIColorTarget>(); }).ToArray();
+            var red = Node("Red", root).AddComponent<UISpacingLerper>();
+            var blue = Node("Blue", root).AddComponent<UISpacingLerper>();
+            var selector = Add<UITeamSelector>(Node("Teams", root), ("noTeam", Node("NoTeam", root).transform), ("redTeam", red), ("blueTeam", blue), ("players", slots));
             Frames(1);
             Assert.Same(blue.transform, slots[0].transform.parent);
             Assert.False(slots[2].gameObject.activeSelf);
@@ -666,7 +666,7 @@ namespace Tests
             MenuStart("Menu", "Level_1", "Level_2");
             Levels();
             FreshSave();
-            var selector = UI("Worlds").AddComponent<UIWorldSelector>();
+            var selector = Node("Worlds").AddComponent<UIWorldSelector>();
             var selected = Record<int>(selector, "onWorldSelected");
             var locked = Count(selector, "onSelectedWorldIsLockedLocally");
             var open = Count(selector, "onSelectedWorldIsUnlocked");
@@ -675,14 +675,14 @@ namespace Tests
             Assert.Equal(new[] { 1, 0 }, selected);
             Assert.Equal((1, 1), (locked(), open()));
 
-            var group = UI("Buttons", active: false);
+            var group = Node("Buttons", active: false);
             var buttons = Enumerable.Range(0, 2).Select(i =>
             {
                 var f = Focusable("Level" + i, group.transform);
-                var parts = new[] { "badges", "completionBadge", "carrotBadge", "timeAttackBadge", "levelLock" }.Select(p => (p, (object)UI(p, f.transform))).ToList();
+                var parts = new[] { "badges", "completionBadge", "carrotBadge", "timeAttackBadge", "levelLock" }.Select(p => (p, (object)Node(p, f.transform))).ToList();
                 parts.Add(("levelNumberText", Label("Number", f.transform)));
                 parts.Add(("levelUnlockRequirement", Label("Requirement", f.transform)));
-                parts.Add(("levelLockedPlayerIcon", UI("Icon", f.transform).AddComponent<SBM.UI.Components.PlayerIcon.UIPlayerIcon>()));
+                parts.Add(("levelLockedPlayerIcon", Node("Icon", f.transform).AddComponent<SBM.UI.Components.PlayerIcon.UIPlayerIcon>()));
                 Add<UIStoryLevelButton>(f.gameObject, parts.ToArray());
                 return f;
             }).ToArray();
@@ -716,7 +716,7 @@ namespace Tests
             var data = ScriptableObject.CreateInstance<PartyModeData>();
             Set(data, "gameModeDatas", new[] { mode });
             GameMode.Current = GameModeType.Deathmatch;
-            var levels = Add<UIPartyModeLevels>(UI("Levels", root), ("partyModeData", data));
+            var levels = Add<UIPartyModeLevels>(Node("Levels", root), ("partyModeData", data));
             var picked = Record<int>(levels, "onLevelIndexSelected");
             levels.SelectLevelIndex(1);
             levels.TransitionOutToLevel();

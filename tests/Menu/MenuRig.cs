@@ -35,7 +35,7 @@ namespace Tests.Menu
             Hold(key, 1);
         }
 
-        public static GameObject UI(string name, Transform parent = null, bool active = true)
+        public static GameObject Node(string name, Transform parent = null, bool active = true)
         {
             var go = new GameObject(name);
             go.SetActive(active);
@@ -54,7 +54,7 @@ namespace Tests.Menu
             return c;
         }
 
-        public static UIFocusable Focusable(string name, Transform parent = null) => UI(name, parent).AddComponent<UIFocusable>();
+        public static UIFocusable Focusable(string name, Transform parent = null) => Node(name, parent).AddComponent<UIFocusable>();
 
         /// <summary>Counts the calls of a component's UnityEvent field.</summary>
         public static Func<int> Count(object target, string field)
@@ -73,7 +73,7 @@ namespace Tests.Menu
 
         public static RectTransform Canvas()
         {
-            var go = UI("Canvas");
+            var go = Node("Canvas");
             go.AddComponent<Canvas>();
             var rt = (RectTransform)go.transform;
             rt.sizeDelta = new Vector2(1920, 1080);
