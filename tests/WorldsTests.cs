@@ -1,0 +1,191 @@
+using System.Linq;
+using SBM.Objects.World1;
+using SBM.Objects.World2.IceSled;
+using SBM.Objects.World3;
+using SBM.Objects.World3.Boulder;
+using SBM.Objects.World4;
+using SBM.Shared;
+using SBM.Shared.Utilities;
+using UnityEngine;
+using Xunit;
+using static Tests.Shared.SharedRig;
+using static Tests.Worlds.WorldsRig;
+using Tree = SBM.Objects.World1.Tree;
+
+namespace Tests
+{
+    public class WorldsTests
+    {
+        [Fact]
+        public void TreeBushesIgnoreEachOtherAndTheTrunk()
+        {
+            EngineHost.Reset();
+            var tree = Inactive<Tree>("Tree");
+            var trunk = tree.gameObject.AddComponent<BoxCollider>();
+            var bushes = Enumerable.Range(0, 3).Select(_ => new GameObject("Bush").AddComponent<SphereCollider>()).Cast<Collider>().ToList();
+            tree.TreeTrunk = trunk;
+            tree.TreeBushes = bushes;
+            tree.gameObject.SetActive(true);
+            Frames(1);
+
+            Assert.True(UnityEngine.Physics.GetIgnoreCollision(bushes[0], bushes[2]));
+            Assert.True(UnityEngine.Physics.GetIgnoreCollision(bushes[1], trunk));
+            Assert.False(UnityEngine.Physics.GetIgnoreCollision(trunk, new GameObject().AddComponent<BoxCollider>()));
+        }
+
+        [Fact]
+        public void SpikesGuideLetsOnlyTheIceSledThrough()
+        {
+            EngineHost.Reset();
+            var guide = new GameObject("Guide");
+            var col = guide.AddComponent<BoxCollider>();
+            guide.AddComponent<IceSledSpikesGuide>();
+            var sled = new GameObject("Sled").AddComponent<BoxCollider>();
+            sled.gameObject.AddComponent<IceSled>();
+            var crate = new GameObject("Crate").AddComponent<BoxCollider>();
+
+            guide.SendMessage("OnCollisionEnter", new Collision(col, sled));
+            guide.SendMessage("OnCollisionEnter", new Collision(col, crate));
+            Assert.False(UnityEngine.Physics.GetIgnoreCollision(col, sled));
+            Assert.True(UnityEngine.Physics.GetIgnoreCollision(col, crate));
+        }
+
+        [Fact]
+        public void BouldersSpawnOnceTheRoundStartsUpToThePoolSizeAndTheDeactivatorHidesThem()
+        {
+            Start();
+            RegisterPlayerPrefabs();
+            var prefab = new GameObject("Boulder");
+            prefab.SetActive(false);
+            prefab.AddComponent<SphereCollider>();
+            prefab.AddComponent<Rigidbody>().useGravity = false;
+            prefab.AddComponent<Boulder>();
+            var spawner = Inactive<BoulderSpawner>("Spawner");
+            spawner.transform.position = new Vector3(5, 5, 0);
+            Set(spawner, "prefabSpawnedBoulder", prefab);
+            Set(spawner, "TimeBetweenSpawns", 0.5f);
+            Set(spawner, "MaxBoulders", 2);
+            Set(spawner, "BoulderSize", 2f);
+            Set(spawner, "InitialForce", new Vector3(3, 0, 0));
+            Set(spawner, "preventSpawningUntilRoundStarts", true);
+            spawner.gameObject.SetActive(true);
+            var gm = NewGameManager<TestGameManager>(c => c.RoundAutostartsAfterReset = true);
+            Frames(2);
+
+            var boulders = spawner.GetComponentsInChildren<Boulder>(true);
+            Assert.Equal(2, boulders.Length);
+            Assert.All(boulders, b => Assert.False(b.gameObject.activeSelf));
+
+            Seconds(6);
+            Assert.Equal(RoundState.Started, gm.RoundState);
+            Assert.All(boulders, b => Assert.True(b.gameObject.activeSelf));
+            Assert.Equal(2 * Vector3.one, boulders[0].transform.localScale);
+            Assert.Equal(3f, boulders[0].GetComponent<Rigidbody>().velocity.x, 3);
+
+            var deactivator = new GameObject("Deactivator").AddComponent<BoulderDeactivator>();
+            deactivator.SendMessage("OnTriggerEnter", boulders[0].GetComponent<Collider>());
+            Assert.False(boulders[0].gameObject.activeSelf);
+            Seconds(0.6f);
+            Assert.True(boulders[0].gameObject.activeSelf);
+            Assert.Equal(spawner.transform.position.y, boulders[0].transform.position.y, 3);
+
+            gm.ResetRound();
+            Seconds(0.2f);
+            Assert.All(boulders, b => Assert.False(b.gameObject.activeSelf));
+        }
+
+        [Fact]
+        public void StalactiteWobblesWhenSomethingMovesBelowThenFallsAndResetsHanging()
+        {
+            EngineHost.Reset();
+            var holder = new GameObject("Base");
+            holder.transform.position = new Vector3(0, 10, 0);
+            var go = new GameObject("Stalactite");
+            go.SetActive(false);
+            go.transform.SetParent(holder.transform, false);
+            go.AddComponent<CapsuleCollider>();
+            var rb = go.AddComponent<Rigidbody>();
+            rb.constraints = RigidbodyConstraints.FreezeAll;
+            go.AddComponent<AudioSource>();
+            go.AddComponent<Impaler>();
+            var stalactite = go.AddComponent<Stalagmite>();
+            Set(stalactite, "PrefallTimeVsZRot", new AnimationCurve(new Keyframe(0, 0), new Keyframe(0.2f, 10), new Keyframe(0.4f, 0)));
+            go.SetActive(true);
+
+            var walker = new GameObject("Walker");
+            walker.transform.position = new Vector3(0, 5, 0);
+            walker.AddComponent<BoxCollider>();
+            var walkerRb = walker.AddComponent<Rigidbody>();
+            walkerRb.useGravity = false;
+            Frames(5);
+            Assert.Same(holder.transform, go.transform.parent);
+
+            walkerRb.velocity = new Vector3(1, 0, 0);
+            Frames(1);
+            walkerRb.velocity = Vector3.zero;
+            Frames(9);
+            Assert.InRange(go.transform.localEulerAngles.z, 5f, 10.1f);
+            Assert.Same(holder.transform, go.transform.parent);
+            Frames(15);
+            Assert.Null(go.transform.parent);
+            Assert.Equal(RigidbodyConstraints.None, rb.constraints);
+
+            ResetWorld();
+            Assert.Same(holder.transform, go.transform.parent);
+            Assert.Equal(RigidbodyConstraints.FreezeAll, rb.constraints);
+
+            // a hit from a body drops it at once
+            stalactite.SendMessage("OnCollisionEnter", new Collision(go.GetComponent<Collider>(), walker.GetComponent<Collider>()));
+            Assert.Null(go.transform.parent);
+        }
+
+        [Fact]
+        public void BeachballBurstsWhenAPlayerHitsItAndPushesWhatIsNear()
+        {
+            EngineHost.Reset();
+            var go = new GameObject("Beachball");
+            go.SetActive(false);
+            var col = go.AddComponent<SphereCollider>();
+            var rb = go.AddComponent<Rigidbody>();
+            go.AddComponent<MeshRenderer>();
+            go.AddComponent<GrabModifier>();
+            var ball = go.AddComponent<Beachball>();
+            go.SetActive(true);
+            var near = new GameObject("Crate");
+            near.transform.position = new Vector3(1, 0, 0);
+            near.AddComponent<BoxCollider>();
+            var nearRb = near.AddComponent<Rigidbody>();
+            nearRb.useGravity = false;
+            rb.useGravity = false;
+
+            var crate = new GameObject("NotAPlayer");
+            crate.AddComponent<BoxCollider>();
+            crate.AddComponent<Rigidbody>();
+            go.SendMessage("OnCollisionEnter", new Collision(col, crate.GetComponent<Collider>()));
+            Assert.True(col.enabled);
+
+            var playerGo = new GameObject("Player");
+            playerGo.SetActive(false);
+            playerGo.AddComponent<Rigidbody>();
+            playerGo.AddComponent<Player>();
+            var playerCol = playerGo.AddComponent<BoxCollider>();
+            go.SendMessage("OnCollisionEnter", new Collision(col, playerCol));
+            Assert.False(col.enabled);
+            Assert.True(rb.isKinematic);
+            Assert.False(go.GetComponent<GrabModifier>().CanBeGrabbed);
+            Frames(1);
+            Assert.True(nearRb.velocity.x > 0);
+            Seconds(0.3f);
+            var block = new MaterialPropertyBlock();
+            go.GetComponent<MeshRenderer>().GetPropertyBlock(block);
+            Assert.Equal(1f, block.GetFloat("_BurstAmount"));
+
+            Object.DestroyImmediate(playerGo);
+            ResetWorld();
+            Assert.True(col.enabled);
+            Assert.False(rb.isKinematic);
+            go.GetComponent<MeshRenderer>().GetPropertyBlock(block);
+            Assert.Equal(0f, block.GetFloat("_BurstAmount"));
+        }
+    }
+}
