@@ -4,6 +4,9 @@ using SBM.Objects.World2.IceSled;
 using SBM.Objects.World3;
 using SBM.Objects.World3.Boulder;
 using SBM.Objects.World4;
+using SBM.Objects.World4.SeaMine;
+using SBM.Shared.Utilities.Water;
+using Torviza.Utilities;
 using SBM.Shared;
 using SBM.Shared.Utilities;
 using UnityEngine;
@@ -186,6 +189,85 @@ namespace Tests
             Assert.False(rb.isKinematic);
             go.GetComponent<MeshRenderer>().GetPropertyBlock(block);
             Assert.Equal(0f, block.GetFloat("_BurstAmount"));
+        }
+            [Fact]
+        public void SeaMineDetonatesOnAHitAndItsAnimationEventsBreakItApartPushAndEjectSpikes()
+        {
+            EngineHost.Reset();
+            var mine = BuildSeaMine(out var head, out var spike, out var cell);
+            var animator = mine.GetComponent<Animator>();
+            var crate = new GameObject("Crate");
+            crate.transform.position = new Vector3(1, 0, 0);
+            crate.AddComponent<BoxCollider>();
+            var crateRb = crate.AddComponent<Rigidbody>();
+            crateRb.useGravity = false;
+            crateRb.mass = 2;
+
+            // hits within a second of a reset are ignored
+            Frames(1);
+            head.SendMessage("OnCollisionEnter", new Collision(head.GetComponent<Collider>(), crate.GetComponent<Collider>()));
+            Assert.True(animator.GetCurrentAnimatorStateInfo(0).IsName("Idle"));
+            Seconds(1.1f);
+            head.SendMessage("OnCollisionEnter", new Collision(head.GetComponent<Collider>(), crate.GetComponent<Collider>()));
+            Assert.True(animator.GetCurrentAnimatorStateInfo(0).IsName("Detonate"));
+
+            mine.SendMessage("ActivateExplosionPhysicsModel");
+            mine.SendMessage("ApplyExplosionForce");
+            mine.SendMessage("EjectSpikes");
+            Frames(1);
+            Assert.False(head.gameObject.activeSelf);
+            Assert.True(spike.gameObject.activeSelf && cell.gameObject.activeSelf);
+            Assert.Null(head.GetComponent<ConfigurableJoint>());
+            // impulse = min(100 * (1 - 1/2), 10 * mass) = 20 on a body of mass 2
+            Assert.Equal(10f, crateRb.velocity.x, 2);
+            Assert.Equal(5f, spike.velocity.y, 2);
+
+            ResetWorld();
+            Frames(1);
+            Assert.True(head.gameObject.activeSelf);
+            Assert.False(spike.gameObject.activeSelf);
+            Assert.Equal(Vector3.zero, head.transform.localPosition);
+            Assert.NotNull(head.GetComponent<ConfigurableJoint>());
+        }
+
+        private static SeaMine BuildSeaMine(out Rigidbody head, out Rigidbody spike, out Rigidbody cell)
+        {
+            var root = new GameObject("SeaMine");
+            root.SetActive(false);
+            root.AddComponent<Animator>();
+            Rigidbody Part(string name, bool active)
+            {
+                var go = new GameObject(name);
+                go.transform.SetParent(root.transform, false);
+                go.SetActive(active);
+                go.AddComponent<SphereCollider>();
+                var rb = go.AddComponent<Rigidbody>();
+                rb.useGravity = false;
+                return rb;
+            }
+            var link = Part("ChainLink", true);
+            link.isKinematic = true;
+            head = Part("Head", true);
+            head.gameObject.AddComponent<WaterSubmersionChecker>();
+            head.gameObject.AddComponent<CollisionEventRedirector>();
+            head.gameObject.AddComponent<ConfigurableJoint>();
+            spike = Part("Spike", false);
+            Particles("Bubbles", spike.transform);
+            var spikeScript = spike.gameObject.AddComponent<SeaMineSpike>();
+            Set(spikeScript, "EjectionForce", 5f);
+            cell = Part("Cell", false);
+            var mine = root.AddComponent<SeaMine>();
+            Set(mine, "seaMineHead", head);
+            Set(mine, "chainLinks", new[] { link });
+            Set(mine, "seaMineSpikes", new[] { spike });
+            Set(mine, "fractureCells", new[] { cell });
+            Set(mine, "detonationEffects", new GameObject("Effects"));
+            Set(mine, "audioSource_explosion", root.AddComponent<AudioSource>());
+            Set(mine, "explosionForce", 100f);
+            Set(mine, "explosionRadius", 2f);
+            Set(mine, "maxForcePerRBMass", 10f);
+            root.SetActive(true);
+            return mine;
         }
     }
 }
