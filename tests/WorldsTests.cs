@@ -5,6 +5,7 @@ using SBM.Objects.World3;
 using SBM.Objects.World3.Boulder;
 using SBM.Objects.World4;
 using SBM.Objects.World4.SeaMine;
+using SBM.Objects.World5;
 using SBM.Shared.Utilities.Water;
 using Torviza.Utilities;
 using SBM.Shared;
@@ -228,6 +229,75 @@ namespace Tests
             Assert.False(spike.gameObject.activeSelf);
             Assert.Equal(Vector3.zero, head.transform.localPosition);
             Assert.NotNull(head.GetComponent<ConfigurableJoint>());
+        }
+
+        [Fact]
+        public void MasherFollowsItsCurveAndCrushesAHeadWhileAnEjectedSpikeImpalesOne()
+        {
+            Start();
+            SpawnPoint(0);
+            SpawnPoint(5);
+            PlayerRoster.RegisterLocalPlayer(1, 0);
+            PlayerRoster.RegisterLocalPlayer(2, 1);
+            RegisterPlayerPrefabs();
+            NewGameManager<TestGameManager>(c => c.RoundAutostartsAfterReset = true);
+            Frames(3);
+            Seconds(0.3f);
+            var crushed = Player.GetByNumber(1);
+            var impaled = Player.GetByNumber(2);
+            Set(impaled.Head, "isCritical", true);
+
+            var root = new GameObject("Masher");
+            root.SetActive(false);
+            var spikes = new GameObject("Spikes");
+            spikes.SetActive(false);
+            spikes.transform.SetParent(root.transform);
+            spikes.AddComponent<SBM.Objects.Common.Spikes.Spikes>();
+            var end = new GameObject("End").AddComponent<Rigidbody>();
+            end.transform.SetParent(root.transform);
+            var joint = end.gameObject.AddComponent<ConfigurableJoint>();
+            var masher = root.AddComponent<Masher>();
+            Set(masher, "MasherEnd", end);
+            Set(masher, "MasherJoint", joint);
+            Set(masher, "NormalizedLengthVsTime", new AnimationCurve(new Keyframe(0, 0, 1, 1), new Keyframe(1, 1, 1, 1)));
+            var audio = root.AddComponent<AudioSource>();
+            audio.clip = Clip("Mash");
+            Set(masher, "masherAudioSource", audio);
+            Set(masher, "masherLaunchSoundStartTime", 0.5f);
+            Set(masher, "squishBoundsTransform", crushed.Head.transform);
+            Set(masher, "squishBoundsSize", new Vector3(0.3f, 0.3f, 0.3f));
+            Set(masher, "masherKillSpeed", 100f);
+            Set(masher, "legBreakCrushForce", float.MaxValue);
+            Set(masher, "backBreakCrushForce", float.MaxValue);
+            root.SetActive(true);
+
+            Frames(3);
+            Assert.True(crushed.Alive);
+            Assert.Equal((0.06f - 0.5f) * 2f, joint.targetPosition.y, 3);
+            Assert.False(audio.isPlaying);
+            Frames(25);
+            Assert.True(audio.isPlaying);
+            Assert.False(crushed.Alive);
+            Assert.Equal(DeathType.Crushed, crushed.LastDeathType);
+
+            // a sea mine spike within 0.2 s of its ejection
+            var spike = new GameObject("Spike");
+            spike.SetActive(false);
+            spike.AddComponent<Rigidbody>().useGravity = false;
+            var spikeCol = spike.AddComponent<CapsuleCollider>();
+            Particles("Bubbles", spike.transform);
+            var seaMineSpike = spike.AddComponent<SeaMineSpike>();
+            spike.SetActive(true);
+            seaMineSpike.Eject();
+            Seconds(0.3f);
+            spike.SendMessage("OnCollisionEnter", new Collision(spikeCol, impaled.Head.Collider));
+            Assert.True(impaled.Alive);
+            spike.SetActive(false);
+            spike.SetActive(true);
+            seaMineSpike.Eject();
+            spike.SendMessage("OnCollisionEnter", new Collision(spikeCol, impaled.Head.Collider));
+            Assert.False(impaled.Alive);
+            Assert.Equal(DeathType.Impalement, impaled.LastDeathType);
         }
 
         private static SeaMine BuildSeaMine(out Rigidbody head, out Rigidbody spike, out Rigidbody cell)
