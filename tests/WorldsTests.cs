@@ -6,6 +6,7 @@ using SBM.Objects.World3.Boulder;
 using SBM.Objects.World4;
 using SBM.Objects.World4.SeaMine;
 using SBM.Objects.World5;
+using SBM.Objects.World5.HotdogKart;
 using SBM.Shared.Utilities.Water;
 using Torviza.Utilities;
 using SBM.Shared;
@@ -298,6 +299,92 @@ namespace Tests
             spike.SendMessage("OnCollisionEnter", new Collision(spikeCol, impaled.Head.Collider));
             Assert.False(impaled.Alive);
             Assert.Equal(DeathType.Impalement, impaled.LastDeathType);
+        }
+
+        [Fact]
+        public void ConveyorBeltDrivesContactsAndTheHotdogKartWheelsThatRideIt()
+        {
+            EngineHost.Reset();
+            var belt = BuildConveyorBelt(speed: 2f, out var beltCollider);
+            Frames(1);
+            Assert.Equal(1, ConveyorBelt.CountInScene);
+            Assert.True(ConveyorBelt.ExistsWithinBounds(new Bounds(new Vector3(1.5f, 0, 0), Vector3.one), out var found));
+            Assert.Same(belt, found);
+            Assert.False(ConveyorBelt.ExistsWithinBounds(new Bounds(new Vector3(10, 0, 0), Vector3.one), out _));
+            Assert.Equal(2f, belt.GetBeltVelocityAtPoint(new Vector3(1.5f, 0.5f, 0)).x, 3);
+            Assert.Equal(-2f, belt.GetBeltVelocityAtPoint(new Vector3(1.5f, -0.5f, 0)).x, 3);
+
+            // a box on the top of the belt is carried along it
+            var box = new GameObject("Box").AddComponent<BoxCollider>();
+            var boxContact = new ModifiableContact(new Vector3(1.5f, 0.5f, 0), Vector3.up);
+
+            // the kart's wheel on the belt gets the wheel friction and spins with the belt
+            var kartGo = new GameObject("Kart");
+            kartGo.SetActive(false);
+            kartGo.AddComponent<Rigidbody>();
+            var wheel = new HotdogKart.Wheel { Collider = Wheel(kartGo.transform), Model = new GameObject("Model").AddComponent<MeshRenderer>() };
+            var bun = new GameObject("Bun").AddComponent<MeshCollider>();
+            var kart = kartGo.AddComponent<HotdogKart>();
+            Set(kart, "wheels", new[] { wheel });
+            Set(kart, "wheelFrictionOnConveyorBelt", 2f);
+            Set(kart, "ungroundedWheelSlowRate", 100f);
+            Set(kart, "bunSideColliders", new[] { bun });
+            kartGo.SetActive(true);
+            var wheelContact = new ModifiableContact(new Vector3(1, 0.5f, 0), Vector3.up);
+            EngineHost.ModifyContacts(new ModifiableContactPair(beltCollider, box, boxContact), new ModifiableContactPair(wheel.Collider, beltCollider, wheelContact));
+            Assert.Equal(2f, boxContact.targetVelocity.x, 3);
+            Assert.Equal(2f, wheelContact.dynamicFriction);
+
+            kartGo.SendMessage("OnCollisionStay", new Collision(wheel.Collider, beltCollider));
+            Assert.True(wheel.IsGrounded);
+            float spin = 2f / (2 * Mathf.PI * 0.5f) * 360f;
+            Assert.Equal(spin, Mathf.Abs(wheel.AngularSpeed), 2);
+            Frames(1);
+            Assert.Equal(Mathf.Abs(wheel.AngularSpeed), spin - 100f * 0.02f, 2);
+            Assert.NotEqual(0f, wheel.Model.transform.localEulerAngles.z);
+
+            // a sausage that touches the kart passes through the bun sides
+            var sausage = new GameObject("Sausage").AddComponent<CapsuleCollider>();
+            sausage.gameObject.AddComponent<HotdogSausageSegment>();
+            sausage.SendMessage("OnCollisionEnter", new Collision(sausage, wheel.Collider));
+            Assert.True(UnityEngine.Physics.GetIgnoreCollision(bun, sausage));
+
+            Object.Destroy(belt.gameObject);
+            Frames(1);
+            Assert.Equal(0, ConveyorBelt.CountInScene);
+        }
+
+        private static MeshCollider Wheel(Transform parent)
+        {
+            var mesh = new Mesh { vertices = new[] { new Vector3(-0.5f, -0.5f, -0.1f), new Vector3(0.5f, 0.5f, 0.1f) } };
+            mesh.RecalculateBounds();
+            var col = new GameObject("Wheel").AddComponent<MeshCollider>();
+            col.sharedMesh = mesh;
+            col.transform.SetParent(parent, false);
+            col.transform.position = new Vector3(1, 1, 0);
+            return col;
+        }
+
+        private static ConveyorBelt BuildConveyorBelt(float speed, out MeshCollider beltCollider)
+        {
+            var go = new GameObject("ConveyorBelt");
+            go.SetActive(false);
+            new GameObject("Spline").AddComponent<SplineMesh.Spline>().transform.SetParent(go.transform, false);
+            var mesh = new Mesh { vertices = new[] { new Vector3(0, -0.5f, -0.5f), new Vector3(3, 0.5f, 0.5f) } };
+            mesh.RecalculateBounds();
+            beltCollider = new GameObject("Belt").AddComponent<MeshCollider>();
+            beltCollider.sharedMesh = mesh;
+            beltCollider.transform.SetParent(go.transform, false);
+            var renderer = beltCollider.gameObject.AddComponent<SkinnedMeshRenderer>();
+            renderer.sharedMaterial = new Material((Shader)null);
+            var belt = go.AddComponent<ConveyorBelt>();
+            Set(belt, "speed", speed);
+            Set(belt, "meshCollider", beltCollider);
+            Set(belt, "meshRenderer", renderer);
+            Set(belt, "LeftCog", new GameObject("CogL").transform);
+            Set(belt, "RightCog", new GameObject("CogR").transform);
+            go.SetActive(true);
+            return belt;
         }
 
         private static SeaMine BuildSeaMine(out Rigidbody head, out Rigidbody spike, out Rigidbody cell)
