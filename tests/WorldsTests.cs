@@ -3,6 +3,7 @@ using SBM.Objects.World1;
 using SBM.Objects.World2.IceSled;
 using SBM.Objects.World3;
 using SBM.Objects.World3.Boulder;
+using SBM.Objects.World3.Minecart;
 using SBM.Objects.World4;
 using SBM.Objects.World4.SeaMine;
 using SBM.Objects.World5;
@@ -385,6 +386,58 @@ namespace Tests
             Set(belt, "RightCog", new GameObject("CogR").transform);
             go.SetActive(true);
             return belt;
+        }
+
+        [Fact]
+        public void MinecartJointLocksOntoTheRailBelowAndLetsGoWhenItLeaves()
+        {
+            EngineHost.Reset();
+            var railGo = new GameObject("Rail");
+            var spline = railGo.AddComponent<SplineMesh.Spline>();
+            spline.AddNode(new SplineMesh.SplineNode(Vector3.zero, new Vector3(1, 0, 0)));
+            spline.AddNode(new SplineMesh.SplineNode(new Vector3(4, 0, 0), new Vector3(5, 0, 0)));
+            var mesh = new Mesh { vertices = new[] { new Vector3(-0.1f, -0.1f, -0.5f), new Vector3(4.1f, 0, 0.5f) } };
+            mesh.RecalculateBounds();
+            railGo.AddComponent<MeshCollider>().sharedMesh = mesh;
+            railGo.AddComponent<MinecartRail>();
+
+            var cart = new GameObject("Cart");
+            cart.transform.position = new Vector3(2.5f, 1, 0);
+            var jointGo = new GameObject("RailJoint");
+            jointGo.SetActive(false);
+            jointGo.transform.SetParent(cart.transform, false);
+            jointGo.AddComponent<Rigidbody>().useGravity = false;
+            var joint = jointGo.AddComponent<ConfigurableJoint>();
+            MinecartWheel Wheel(string name)
+            {
+                var w = new GameObject(name);
+                w.transform.SetParent(cart.transform, false);
+                new GameObject("Collider").AddComponent<SphereCollider>().transform.SetParent(w.transform, false);
+                return w.AddComponent<MinecartWheel>();
+            }
+            var left = Wheel("WheelL");
+            var railJoint = jointGo.AddComponent<MinecartRailJoint>();
+            Set(railJoint, "wheel_L", left);
+            Set(railJoint, "wheel_R", Wheel("WheelR"));
+            Set(railJoint, "heightOffset", 0.5f);
+            Set(railJoint, "railCheckDistanceMax", 2f);
+            Set(railJoint, "railCheckAngleRange", 30f);
+            jointGo.SetActive(true);
+            Frames(2);
+
+            Assert.True(railJoint.IsConnectedToRail);
+            Assert.Equal(ConfigurableJointMotion.Locked, joint.yMotion);
+            Assert.Equal(2.5f, joint.connectedAnchor.x, 1);
+            Assert.Equal(0.5f, joint.connectedAnchor.y, 3);
+            Assert.Equal(1f, joint.axis.x, 3);
+            var wheelCollider = left.Colliders[0];
+            Assert.True(UnityEngine.Physics.GetIgnoreCollision(wheelCollider, railGo.GetComponent<Collider>()));
+
+            cart.transform.position = new Vector3(2.5f, 5, 0);
+            Frames(1);
+            Assert.False(railJoint.IsConnectedToRail);
+            Assert.Equal(ConfigurableJointMotion.Free, joint.yMotion);
+            Assert.False(UnityEngine.Physics.GetIgnoreCollision(wheelCollider, railGo.GetComponent<Collider>()));
         }
 
         private static SeaMine BuildSeaMine(out Rigidbody head, out Rigidbody spike, out Rigidbody cell)
