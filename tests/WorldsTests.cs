@@ -8,6 +8,7 @@ using SBM.Objects.World4;
 using SBM.Objects.World4.SeaMine;
 using SBM.Objects.World5;
 using SBM.Objects.World5.HotdogKart;
+using SBM.Objects.World5.Rope;
 using SBM.Shared.Utilities.Water;
 using Torviza.Utilities;
 using SBM.Shared;
@@ -438,6 +439,51 @@ namespace Tests
             Assert.False(railJoint.IsConnectedToRail);
             Assert.Equal(ConfigurableJointMotion.Free, joint.yMotion);
             Assert.False(UnityEngine.Physics.GetIgnoreCollision(wheelCollider, railGo.GetComponent<Collider>()));
+        }
+
+        [Fact]
+        public void RopeBuiltInTheEditorHangsItsSwingAndFeedsItsSegmentsToTheTube()
+        {
+            EngineHost.Reset();
+            var go = new GameObject("Rope");
+            go.SetActive(false);
+            go.AddComponent<Rigidbody>().isKinematic = true;
+            go.AddComponent<MeshRenderer>();
+            go.AddComponent<MeshFilter>();
+            var tube = go.AddComponent<TubeRenderer>();
+            var maker = go.AddComponent<SplineMaker>();
+            var rope = go.AddComponent<Rope>();
+            rope.Segments = 3;
+            rope.SegmentHeight = 0.5f;
+            rope.LengthVsMass = new AnimationCurve(new Keyframe(0, 2));
+            rope.LengthVsMaxBendAngle = new AnimationCurve(new Keyframe(0, 20));
+            var pendulum = new GameObject("Pendulum");
+            pendulum.AddComponent<ConfigurableJoint>();
+            var swing = go.AddComponent<RopeSwing>();
+            Set(swing, "RopeSwingPendulum", pendulum);
+            Set(swing, "PendulumOffset", 0.1f);
+
+            System.Environment.SetEnvironmentVariable("STANDIN_IS_EDITOR", "1");
+            rope.EDITOR_RegenerateRope();
+            System.Environment.SetEnvironmentVariable("STANDIN_IS_EDITOR", null);
+            var segments = go.GetComponentsInChildren<RopeSegment>(true).ToList();
+            Assert.Equal(3, segments.Count);
+            var joint = segments[2].GetComponent<ConfigurableJoint>();
+            Assert.Same(segments[1].GetComponent<Rigidbody>(), joint.connectedBody);
+            Assert.Equal(20f, joint.angularZLimit.limit);
+            Assert.Equal(ConfigurableJointMotion.Free, segments[0].GetComponent<ConfigurableJoint>().angularZMotion);
+            Assert.Equal(20f, segments[1].GetComponent<AddForceOnKicked>().Force);
+            Assert.Equal(0.1f, tube.radius);
+
+            go.SetActive(true);
+            Frames(1);
+            Assert.Same(segments[2].GetComponent<Rigidbody>(), pendulum.GetComponent<ConfigurableJoint>().connectedBody);
+            Assert.Equal(-1f - 0.6f - 0.5f, pendulum.transform.position.y, 3);
+            segments[2].transform.localPosition = new Vector3(1, -1, 0);
+            Frames(1);
+            Assert.Same(maker.points, tube.points);
+            Assert.Equal(new Vector3(1, -1.5f, 0), maker.anchorPoints[3]);
+            Assert.Equal(new Vector3(1, -1.5f, 0), tube.points[tube.points.Length - 1]);
         }
 
         private static SeaMine BuildSeaMine(out Rigidbody head, out Rigidbody spike, out Rigidbody cell)
