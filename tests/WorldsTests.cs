@@ -9,6 +9,7 @@ using SBM.Objects.World4.SeaMine;
 using SBM.Objects.World5;
 using SBM.Objects.World5.HotdogKart;
 using SBM.Objects.World5.Rope;
+using SBM.Objects.World5.Crowd;
 using SBM.Shared.Utilities.Water;
 using Torviza.Utilities;
 using SBM.Shared;
@@ -484,6 +485,92 @@ namespace Tests
             Assert.Same(maker.points, tube.points);
             Assert.Equal(new Vector3(1, -1.5f, 0), maker.anchorPoints[3]);
             Assert.Equal(new Vector3(1, -1.5f, 0), tube.points[tube.points.Length - 1]);
+        }
+
+        [Fact]
+        public void LoopedAmbienceFollowsItsCurvesAndRestartsOnReset()
+        {
+            EngineHost.Reset();
+            var curve = new AnimationCurve(new Keyframe(0, 0, 100, 100), new Keyframe(0.5f, 50, 100, 100));
+            var chest = Inactive<TreasureChest>("Chest");
+            var lid = new GameObject("Lid");
+            Set(chest, "TreasureChestLid", lid);
+            Set(chest, "LidRotVsTime", curve);
+            chest.gameObject.SetActive(true);
+            var ring = Inactive<RingOfFire>("RingOfFire");
+            var light = new GameObject("Fire").AddComponent<Light>();
+            Set(ring, "FireLights", new[] { light });
+            Set(ring, "TimeVsFireLightIntensity", curve);
+            ring.gameObject.SetActive(true);
+
+            Frames(10);
+            Assert.Equal(20f, lid.transform.localEulerAngles.x, 2);
+            Assert.Equal(20f, light.intensity, 2);
+            Frames(20);
+            Assert.InRange(lid.transform.localEulerAngles.x, 7.9f, 10.1f);
+            Assert.InRange(light.intensity, 7.9f, 10.1f);
+            ResetWorld();
+            Frames(1);
+            Assert.Equal(2f, lid.transform.localEulerAngles.x, 2);
+        }
+
+        [Fact]
+        public void CrowdFillsWithVariedMembersAndTheManagerSetsTheExcitement()
+        {
+            EngineHost.Reset();
+            var material = new Material((Shader)null);
+            var single = new GameObject("CrowdSingle");
+            single.AddComponent<MeshRenderer>();
+            var crowd = Inactive<Crowd>("Crowd");
+            Set(crowd, "Prefab_CrowdSingle", single);
+            Set(crowd, "CrowdSize", 3);
+            Set(crowd, "CrowdMaterial", material);
+            crowd.CrowdColors = new[] { Color.red };
+            crowd.gameObject.SetActive(true);
+            var manager = Inactive<CrowdManager>("CrowdManager");
+            Set(manager, "CrowdMaterial", material);
+            Set(manager, "CrowdColors", new[] { Color.blue });
+            manager.CrowdExcitementFactor = 3f;
+            manager.gameObject.SetActive(true);
+            Frames(1);
+
+            Assert.Equal(3, crowd.transform.childCount);
+            var block = new MaterialPropertyBlock();
+            crowd.transform.GetChild(2).GetComponent<Renderer>().GetPropertyBlock(block);
+            Assert.Equal(Color.red, block.GetColor("_Color"));
+            Assert.InRange(block.GetFloat("_JumpHeight"), 0.1f, 1f);
+            Assert.Equal(new Vector3(2, 0, 0), crowd.transform.GetChild(2).localPosition);
+            Assert.Equal(3f, material.GetFloat(Shader.PropertyToID("_ExcitementFactor")));
+
+            manager.RegenerateAllCrowds();
+            Assert.Equal(3, crowd.transform.childCount);
+            crowd.transform.GetChild(0).GetComponent<Renderer>().GetPropertyBlock(block);
+            Assert.Equal(Color.blue, block.GetColor("_Color"));
+        }
+
+        [Fact]
+        public void FlipBlockTurnsItsJointTargetByWorldTimeSteps()
+        {
+            Start();
+            RegisterPlayerPrefabs();
+            var gm = NewGameManager<TestGameManager>(c => c.RoundAutostartsAfterReset = true);
+            var block = Inactive<FlipBlock>("FlipBlock");
+            var joint = block.gameObject.AddComponent<ConfigurableJoint>();
+            Set(block, "timeBetweenFlips", 0.5f);
+            Set(block, "timeOffset", 0.25f);
+            Set(block, "degreesPerFlip", 90f);
+            Set(block, "flipSpringForce", 7f);
+            Set(block, "direction", FlipBlock.FlipDirection.Left);
+            block.gameObject.SetActive(true);
+            Seconds(5);
+
+            int flips = (int)((gm.WorldTime + 0.25f) / 0.5f);
+            Assert.True(flips > 0);
+            Assert.Equal(Quaternion.Euler(0, 0, -90f * flips).eulerAngles.z, joint.targetRotation.eulerAngles.z, 1);
+            Assert.Equal(7f, joint.angularYZDrive.positionSpring);
+            block.transform.rotation = Quaternion.Euler(0, 0, 30);
+            ResetWorld();
+            Assert.Equal(Quaternion.identity, block.transform.rotation);
         }
 
         private static SeaMine BuildSeaMine(out Rigidbody head, out Rigidbody spike, out Rigidbody cell)
