@@ -10,6 +10,7 @@ using SBM.Objects.World5;
 using SBM.Objects.World5.HotdogKart;
 using SBM.Objects.World5.Rope;
 using SBM.Objects.World5.Crowd;
+using SBM.Objects.World5.Bumper;
 using SBM.Shared.Utilities.Water;
 using Torviza.Utilities;
 using SBM.Shared;
@@ -571,6 +572,73 @@ namespace Tests
             block.transform.rotation = Quaternion.Euler(0, 0, 30);
             ResetWorld();
             Assert.Equal(Quaternion.identity, block.transform.rotation);
+        }
+
+        [Fact]
+        public void PistonPlatformDrivesItsJointByTheCurveWithParticlesInTheirWindow()
+        {
+            EngineHost.Reset();
+            var piston = Inactive<PistonPlatform>("Piston");
+            piston.transform.position = new Vector3(0, 2, 0);
+            var rod = new GameObject("Rod").AddComponent<Rigidbody>();
+            rod.transform.SetParent(piston.transform, false);
+            var joint = rod.gameObject.AddComponent<ConfigurableJoint>();
+            var audio = piston.gameObject.AddComponent<AudioSource>();
+            audio.clip = Clip("Launch");
+            var particles = Particles("Steam", piston.transform);
+            Set(piston, "piston", rod);
+            Set(piston, "particles", particles);
+            Set(piston, "audioSource", audio);
+            Set(piston, "pistonMaxTravel", 2f);
+            Set(piston, "pistonSpring", 50f);
+            Set(piston, "useTargetSpring", true);
+            Set(piston, "movement", true);
+            Set(piston, "normalizedLengthVsTime", new AnimationCurve(new Keyframe(0, 0, 1, 1), new Keyframe(1, 1, 1, 1)));
+            Set(piston, "launchSoundStartTime", 0.5f);
+            Set(piston, "particlesOnTimeNormalized", 0.2f);
+            Set(piston, "particlesOffTimeNormalized", 0.4f);
+            piston.gameObject.SetActive(true);
+
+            Frames(5);
+            Assert.Equal(-(0.1f - 0.5f) * 2f, joint.targetPosition.y, 3);
+            Assert.Equal(new Vector3(0, 3, 0), joint.connectedAnchor);
+            Assert.Equal(50f, joint.yDrive.positionSpring);
+            Assert.False(particles.emission.enabled);
+            Frames(10);
+            Assert.True(particles.emission.enabled);
+            Assert.False(audio.isPlaying);
+            Frames(15);
+            Assert.True(audio.isPlaying);
+            Assert.False(particles.emission.enabled);
+
+            ResetWorld();
+            Assert.False(audio.isPlaying);
+            Assert.Equal(1f, joint.targetPosition.y, 3);
+        }
+
+        [Fact]
+        public void JumboBumperSpinnerHidesItsSpikesFromItselfAndSpinsOnAFreeJoint()
+        {
+            EngineHost.Reset();
+            var spinner = Inactive<BumperSpinnerJumbo>("Spinner");
+            var self = spinner.gameObject.AddComponent<BoxCollider>();
+            spinner.gameObject.AddComponent<Rigidbody>().centerOfMass = Vector3.one;
+            var spikes = new GameObject("Spikes");
+            spikes.transform.SetParent(spinner.transform);
+            var spikeCollider = spikes.AddComponent<BoxCollider>();
+            spikes.AddComponent<SBM.Objects.Common.Spikes.Spikes>();
+            var anchor = new GameObject("Anchor").AddComponent<Rigidbody>();
+            Set(spinner, "IsJointed", true);
+            Set(spinner, "ConnectedBody", anchor);
+            spinner.gameObject.SetActive(true);
+
+            Assert.False(spikes.activeSelf);
+            Assert.True(UnityEngine.Physics.GetIgnoreCollision(self, spikeCollider));
+            Assert.Equal(Vector3.zero, spinner.GetComponent<Rigidbody>().centerOfMass);
+            var joint = spinner.GetComponent<ConfigurableJoint>();
+            Assert.Same(anchor, joint.connectedBody);
+            Assert.Equal(ConfigurableJointMotion.Free, joint.angularZMotion);
+            Assert.Equal(ConfigurableJointMotion.Locked, joint.angularXMotion);
         }
 
         private static SeaMine BuildSeaMine(out Rigidbody head, out Rigidbody spike, out Rigidbody cell)
