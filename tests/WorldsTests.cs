@@ -641,6 +641,50 @@ namespace Tests
             Assert.Equal(ConfigurableJointMotion.Locked, joint.angularXMotion);
         }
 
+        [Fact]
+        public void SeeSawTakesItsMassAndSpringsFromItsWidthIgnoresStaticsAtThePivotAndResetsItsPose()
+        {
+            EngineHost.Reset();
+            var seeSaw = Inactive<SeeSaw>("SeeSaw");
+            var rb = seeSaw.gameObject.AddComponent<Rigidbody>();
+            var joint = seeSaw.gameObject.AddComponent<ConfigurableJoint>();
+            seeSaw.gameObject.AddComponent<RestPoseRecorder>();
+            var pivot = new GameObject("Pivot");
+            pivot.transform.SetParent(seeSaw.transform, false);
+            var pivotCollider = pivot.AddComponent<SphereCollider>();
+            var platform = new GameObject("Platform");
+            platform.transform.SetParent(seeSaw.transform, false);
+            for (int i = -1; i <= 1; i++) platform.AddComponent<BoxCollider>().center = new Vector3(i, 0, 0);
+            Set(seeSaw, "platform", platform);
+            Set(seeSaw, "pivot", pivot);
+            Set(seeSaw, "platformSize", new Vector3(4, 0.2f, 1));
+            Set(seeSaw, "angularCenteringSpringFactor", 0.5f);
+            Set(seeSaw, "linearCenteringSpringFactor", 2f);
+            Set(seeSaw, "linearCenteringSpringLimit", 0.1f);
+            Set(seeSaw, "useMotor", true);
+            Set(seeSaw, "motorSpeed", 3f);
+            seeSaw.gameObject.SetActive(true);
+
+            Assert.Equal(2f, rb.mass);
+            Assert.Equal(0.5f * 2f * 30f, joint.angularYZDrive.positionSpring);
+            Assert.Equal(2f * 30f, joint.linearLimitSpring.spring);
+            Assert.Equal(ConfigurableJointMotion.Limited, joint.yMotion);
+            Assert.Equal(-3f, joint.targetAngularVelocity.z);
+
+            var ground = new GameObject("Ground") { isStatic = true }.AddComponent<BoxCollider>();
+            var crate = new GameObject("Crate").AddComponent<BoxCollider>();
+            seeSaw.SendMessage("OnCollisionEnter", new Collision(pivotCollider, ground));
+            seeSaw.SendMessage("OnCollisionEnter", new Collision(pivotCollider, crate));
+            Assert.True(UnityEngine.Physics.GetIgnoreCollision(pivotCollider, ground));
+            Assert.False(UnityEngine.Physics.GetIgnoreCollision(pivotCollider, crate));
+
+            seeSaw.transform.position = new Vector3(0, 3, 0);
+            rb.velocity = Vector3.one;
+            ResetWorld();
+            Assert.Equal(Vector3.zero, seeSaw.transform.position);
+            Assert.Equal(Vector3.zero, rb.velocity);
+        }
+
         private static SeaMine BuildSeaMine(out Rigidbody head, out Rigidbody spike, out Rigidbody cell)
         {
             var root = new GameObject("SeaMine");
