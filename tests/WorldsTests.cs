@@ -685,6 +685,35 @@ namespace Tests
             Assert.Equal(Vector3.zero, rb.velocity);
         }
 
+        [Fact]
+        public void FloppyRodSetsItsBaseSpringAndAnchorAndFloppyObstaclesRestoreTheirPose()
+        {
+            EngineHost.Reset();
+            var rod = Inactive<FloppyRod>("FloppyRod");
+            var rodRb = rod.gameObject.AddComponent<Rigidbody>();
+            rod.gameObject.AddComponent<RestPoseRecorder>();
+            var joint = rod.gameObject.AddComponent<ConfigurableJoint>();
+            Set(rod, "baseType", FloppyRod.FloppyRodBaseType.HalfDome);
+            Set(rod, "baseSpringStrength", 40f);
+            Set(rod, "baseAnchorHalfDome", 0.3f);
+            Set(rod, "baseJoint", joint);
+            rod.gameObject.SetActive(true);
+            Assert.Equal(40f, joint.angularYZDrive.positionSpring);
+            Assert.Equal(new Vector3(0.3f, 0, 0), joint.anchor);
+
+            var obstacle = Inactive<FloppyObstacle>("FloppyObstacle");
+            obstacle.gameObject.AddComponent<RestPoseRecorder>();
+            var arm = new GameObject("Arm").AddComponent<Rigidbody>();
+            arm.transform.SetParent(obstacle.transform, false);
+            arm.transform.localPosition = new Vector3(1, 0, 0);
+            obstacle.gameObject.SetActive(true);
+            arm.transform.localPosition = new Vector3(5, 5, 0);
+            rodRb.transform.position = new Vector3(0, 2, 0);
+            ResetWorld();
+            Assert.Equal(new Vector3(1, 0, 0), arm.transform.localPosition);
+            Assert.Equal(Vector3.zero, rodRb.transform.position);
+        }
+
         private static SeaMine BuildSeaMine(out Rigidbody head, out Rigidbody spike, out Rigidbody cell)
         {
             var root = new GameObject("SeaMine");
