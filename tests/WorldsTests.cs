@@ -714,6 +714,39 @@ namespace Tests
             Assert.Equal(Vector3.zero, rodRb.transform.position);
         }
 
+        [Fact]
+        public void BumperBarDrivesItsShaftJointByItsCurvesAndResetsToTheStartPose()
+        {
+            EngineHost.Reset();
+            var bar = Inactive<BumperBar>("BumperBar");
+            var upper = new GameObject("ShaftUpper");
+            upper.transform.SetParent(bar.transform, false);
+            var lower = new GameObject("ShaftLower");
+            lower.transform.SetParent(bar.transform, false);
+            lower.AddComponent<Rigidbody>().useGravity = false;
+            var joint = lower.AddComponent<ConfigurableJoint>();
+            Set(bar, "ShaftUpper", upper);
+            Set(bar, "ShaftLower", lower);
+            Set(bar, "Freespinning", false);
+            Set(bar, "FreeExtending", false);
+            Set(bar, "TargetAngleVsTime", new AnimationCurve(new Keyframe(0, 0, 90, 90), new Keyframe(1, 90, 90, 90)));
+            Set(bar, "ExtensionVsTime", new AnimationCurve(new Keyframe(0, 0, 1, 1), new Keyframe(1, 1, 1, 1)));
+            bar.gameObject.SetActive(true);
+
+            Frames(25);
+            Assert.Equal(45f, joint.targetRotation.eulerAngles.z, 1);
+            Assert.Equal(0f, joint.targetPosition.y, 2);
+            Assert.Equal(400f, joint.angularYZDrive.positionSpring);
+            Assert.Equal(400f, joint.yDrive.positionSpring);
+
+            Set(bar, "TimeOffsetRotation", 0.5f);
+            ResetWorld();
+            // 45 degrees at the shortest length, 3
+            Assert.Equal(-3f * Mathf.Cos(135f * Mathf.Deg2Rad), lower.transform.localPosition.x, 3);
+            Assert.Equal(3f * Mathf.Sin(135f * Mathf.Deg2Rad), lower.transform.localPosition.y, 3);
+            Assert.Equal(135f, lower.transform.localEulerAngles.z, 1);
+        }
+
         private static SeaMine BuildSeaMine(out Rigidbody head, out Rigidbody spike, out Rigidbody cell)
         {
             var root = new GameObject("SeaMine");
