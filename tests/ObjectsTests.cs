@@ -293,6 +293,7 @@ namespace Tests
             var player = Player.GetByNumber(1);
             var head = player.PlayerHead.GetComponent<BodyPart>();
             Set(head, "isCritical", true);
+            Seconds(0.3f);
 
             var resist = head.gameObject.AddComponent<ResistSpikes>();
             spikes.SendMessage("OnTriggerEnter", head.Collider);

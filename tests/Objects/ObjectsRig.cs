@@ -38,6 +38,12 @@ namespace Tests.Objects
         public static T Round<T>(Action<GameManagerConfig> configure, Action<T> setup = null, int players = 1) where T : GameManager
         {
             RegisterPlayerPrefabs();
+            var audio = new GameObject("AudioSystem");
+            audio.SetActive(false);
+            var system = audio.AddComponent<SBM.Shared.Audio.AudioSystem>();
+            Set(system, "musicSource", audio.AddComponent<AudioSource>());
+            Set(system, "soundEffects", Child(audio.transform, "Effects").AddComponent<AudioSource>());
+            audio.SetActive(true);
             for (int i = 1; i <= players; i++)
             {
                 SpawnPoint(i * 0.5f);

@@ -45,9 +45,7 @@ namespace SBM.Objects.Common.Carrot
 
             //Remove duplicates or null values (where they were destroyed)
             SpawnedCarrots = SpawnedCarrots.Distinct().ToList();
-            // Destroyed objects compare equal to null, but Remove drops at most one of them per
-            // frame.
-            SpawnedCarrots.Remove(null);
+            SpawnedCarrots.RemoveAll(c => c == null);
 
             elapsed += Time.deltaTime;
             // Loops the curve over its last key's time. The curve needs at least one key.
