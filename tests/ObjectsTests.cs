@@ -5,6 +5,7 @@ using System.Reflection;
 using SBM.Objects.Common;
 using SBM.Objects.Common.Carrot;
 using SBM.Objects.Common.Spikes;
+using SBM.Objects.Common.Wormhole;
 using SBM.Objects.Common.SpringTrap;
 using SBM.Objects.GameModes.Basketball;
 using SBM.Objects.GameModes.CarrotGrab;
@@ -339,6 +340,54 @@ namespace Tests
             trap.SendMessage("OnCollisionEnter", Hit());
             Frames(1);
             Assert.Equal(25f, rb.velocity.y, 3);
+        }
+
+        private class SuckInProbe : MonoBehaviour, IWormholeSuckable
+        {
+            public int Starts, Ends;
+            public void OnSuckInStart() => Starts++;
+            public void OnSuckInEnd() => Ends++;
+        }
+
+        [Fact]
+        public void WormholeOpensPullsBodiesInSucksTheirModelsAndClosesAfterwards()
+        {
+            Start();
+            EngineHost.SetLayerName(8, "Hidden");
+            var wormhole = Wormhole();
+            var body = new GameObject("Body");
+            body.transform.position = new Vector3(2, 0, 0);
+            body.AddComponent<SphereCollider>().radius = 0.2f;
+            body.AddComponent<Rigidbody>().useGravity = false;
+            var probe = body.AddComponent<SuckInProbe>();
+            var model = Child(body.transform, "Model");
+            model.AddComponent<MeshFilter>().sharedMesh = new Mesh();
+            var renderer = model.AddComponent<MeshRenderer>();
+            var suckable = model.AddComponent<WormholeSuckable>();
+            Assert.True(wormhole.IsOpening);
+
+            Seconds(0.3f);
+            Assert.True(wormhole.IsOpen);
+            Assert.True(body.GetComponent<Rigidbody>().velocity.x < -0.5f);
+
+            wormhole.SendMessage("OnTriggerEnter", body.GetComponent<Collider>());
+            wormhole.Close();
+            Assert.Equal(1, probe.Starts);
+            Assert.True(wormhole.IsSuckingIn);
+            Assert.Equal(8, body.layer);
+            Assert.False(renderer.enabled);
+            Seconds(0.3f);
+            Assert.Equal(1, probe.Ends);
+            Assert.True(wormhole.HasSuckedInObj(suckable));
+            Assert.True(wormhole.IsClosing);
+            Seconds(1.5f);
+            Assert.True(wormhole.IsClosed);
+
+            WorldResetHandler.ScanForResettables();
+            WorldResetHandler.ResetWorld();
+            Assert.True(wormhole.IsOpen);
+            Assert.Equal(0, body.layer);
+            Assert.True(renderer.enabled);
         }
 
         [Fact]

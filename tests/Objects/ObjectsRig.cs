@@ -1,5 +1,8 @@
 using System;
+using Deform;
 using SBM.Objects.Common.Carrot;
+using SBM.Objects.Common.Wormhole;
+using SBM.Shared.Cameras;
 using SBM.Objects.Common.SpringTrap;
 using SBM.Objects.Items;
 using SBM.Shared;
@@ -44,6 +47,7 @@ namespace Tests.Objects
             Set(system, "musicSource", audio.AddComponent<AudioSource>());
             Set(system, "soundEffects", Child(audio.transform, "Effects").AddComponent<AudioSource>());
             audio.SetActive(true);
+            system.enabled = false;
             for (int i = 1; i <= players; i++)
             {
                 SpawnPoint(i * 0.5f);
@@ -78,6 +82,33 @@ namespace Tests.Objects
             Set(jetpack, "SE_Despawn", Clip("JetpackDespawn"));
             Set(jetpack, "FuelRemaining_seconds", fuel);
             return Prefab("Prefabs/Items/ItemWearable_Jetpack", go);
+        }
+
+        public static Wormhole Wormhole()
+        {
+            var go = new GameObject("Wormhole");
+            go.SetActive(false);
+            go.AddComponent<SphereCollider>().isTrigger = true;
+            go.AddComponent<AudioSource>();
+            Child(go.transform, "Deformer").AddComponent<SquashAndStretchDeformer>();
+            var wormhole = go.AddComponent<Wormhole>();
+            Set(wormhole, "model", Child(go.transform, "Model").AddComponent<MeshRenderer>());
+            Set(wormhole, "rotationTransform", Child(go.transform, "Rotation").transform);
+            Set(wormhole, "ScaleTransform", Child(go.transform, "Scale").transform);
+            Set(wormhole, "ps_suckInParticles", Particles("SuckIn", go.transform));
+            Set(wormhole, "ps_closing", Particles("Closing", go.transform));
+            Set(wormhole, "psff_frontAttractor_Idle", Child(go.transform, "AttractIdle").AddComponent<ParticleSystemForceField>());
+            Set(wormhole, "psff_frontAttractor_Closing", Child(go.transform, "AttractClosing").AddComponent<ParticleSystemForceField>());
+            Set(wormhole, "particleKiller", Child(go.transform, "Killer").AddComponent<BoxCollider>());
+            Set(wormhole, "light", Child(go.transform, "Light").AddComponent<Light>());
+            Set(wormhole, "cameraTarget", Child(go.transform, "CameraTarget").AddComponent<CameraTarget>());
+            Set(wormhole, "attractorForceVsDistance", Curve(0, 10, 3, 10));
+            foreach (var curve in new[] { "OpenAnim_Scale", "OpenAnim_LightIntensity", "suckInDepthAnim", "LightIntensityAnim_Idle", "SquashStretchIdleAnim_TimeVsFactor" })
+                Set(wormhole, curve, Curve(0, 0, 0.2f, 1));
+            foreach (var curve in new[] { "ScaleCloseAnim_TimeVsScale", "SquashStretchCloseAnim_TimeVsFactor", "LightIntensityAnim_Sparkle" })
+                Set(wormhole, curve, Curve(0, 1, 0.2f, 0));
+            go.SetActive(true);
+            return wormhole;
         }
 
         public static Carrot Carrot(Vector3 position, bool prefab = false)
