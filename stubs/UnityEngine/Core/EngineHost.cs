@@ -1,8 +1,10 @@
 // Stand-in only, not a Unity API: the host loop that plays the Unity player's part for the example and the tests.
-// Reset() clears the engine; SetBuildScenes/RegisterScene/RegisterResource give it the content that the editor would
-// have built; Boot() runs the [RuntimeInitializeOnLoadMethod]s and loads build scene 0; Frame() runs one frame:
+// Reset() clears the engine; SetBuildScenes/RegisterScene/RegisterResource/SetLayerName give it what the editor
+// would have built; Boot() runs the [RuntimeInitializeOnLoadMethod]s and loads build scene 0; Frame() runs one frame:
 // fixed steps (FixedUpdate, rigidbodies moved, WaitForFixedUpdate), Start, Update, Invoke, coroutines, async
-// continuations, LateUpdate, WaitForEndOfFrame, deferred destroys and scene loads.
+// continuations, LateUpdate, WaitForEndOfFrame, deferred destroys and scene loads. Contacts are the run's to give:
+// SendMessage("OnCollisionEnter", new Collision(...)) and ModifyContacts(...). QuitRequested is set by
+// Application.Quit, Paused by Debug.Break; EditMode makes Application.isPlaying false.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -28,8 +30,13 @@ namespace UnityEngine
         static long s_Seq;
         static bool s_OrderDirty;
         internal static bool s_InFrame;
+        static int s_Suspended;
 
         public static bool QuitRequested { get; internal set; }
+        // Set by Debug.Break (the editor's pause button); the loop keeps running.
+        public static bool Paused { get; set; }
+        // Edit mode, as in the editor outside play mode: Application.isPlaying is false.
+        public static bool EditMode { get; set; }
 
         // Destroys everything immediately and clears scenes, resources, time, coroutines, registrations and the quit flag;
         // installs the main-thread SynchronizationContext on the calling thread (the loop's thread from then on).
@@ -47,7 +54,8 @@ namespace UnityEngine
             Physics.ResetPhysics();
             LayerMask.ResetLayers();
             PlayerPrefs.Forget();
-            QuitRequested = false;
+            Application.ResetEvents();
+            QuitRequested = false; Paused = false; EditMode = false;
         }
 
         public static void SetBuildScenes(params string[] names) => SceneManager.s_BuildScenes = names.ToList();
@@ -123,7 +131,7 @@ namespace UnityEngine
                 {
                     RunStarts();
                     Call("FixedUpdate");
-                    Physics.Simulate(Time.fixedDeltaTime);
+                    if (Physics.autoSimulation) Physics.Simulate(Time.fixedDeltaTime);
                     ResumeCoroutines(Coroutine.Wait.Fixed);
                 }
                 Time.EndFixedSteps();
@@ -238,7 +246,7 @@ namespace UnityEngine
                 go.ReplaceTransform(t);
                 Attach(go, t);
                 Cloner.ApplyDefaults(t);
-                if (go.activeInHierarchy && !go.m_IsAsset) Wake(t);
+                if (go.activeInHierarchy && !go.m_IsAsset && s_Suspended == 0) Wake(t);
                 return t;
             }
             if (type == null || !typeof(Component).IsAssignableFrom(type) || type.IsAbstract || typeof(Transform).IsAssignableFrom(type))
@@ -257,7 +265,7 @@ namespace UnityEngine
             var c = (Component)Activator.CreateInstance(type, true);
             Attach(go, c);
             Cloner.ApplyDefaults(c);
-            if (go.activeInHierarchy && !go.m_IsAsset) Wake(c);
+            if (go.activeInHierarchy && !go.m_IsAsset && s_Suspended == 0) Wake(c);
             return c;
         }
 
@@ -302,7 +310,7 @@ namespace UnityEngine
 
         internal static void Activate(GameObject go)
         {
-            if (go.m_IsAsset) return;
+            if (go.m_IsAsset || s_Suspended > 0) return;
             foreach (var g in ActiveChain(go).ToArray())
                 foreach (var c in g.m_Components.ToArray())
                     if (!c.m_Destroyed && g.activeInHierarchy) Wake(c);
@@ -318,7 +326,16 @@ namespace UnityEngine
             }
         }
 
-        internal static void Activate(Component c) { if (c.m_GameObject.activeInHierarchy && !c.m_GameObject.m_IsAsset) Wake(c); }
+        // A scene's content is built whole, then woken, as a loaded scene is: Awake and OnEnable after the builder returns.
+        internal static void BuildScene(Action build)
+        {
+            s_Suspended++;
+            try { build(); }
+            finally { s_Suspended--; }
+            if (s_Suspended == 0)
+                foreach (var go in LiveGameObjects().ToArray())
+                    if (go.transform.m_Parent == null && go.activeInHierarchy) Activate(go);
+        }
 
         internal static void EnabledChanged(Behaviour b)
         {
@@ -326,11 +343,16 @@ namespace UnityEngine
             if (b.m_Enabled) Wake(b); else Sleep(b);
         }
 
-        internal static void ParentChanged(Transform t, Transform old, bool wasActive)
+        internal static void SendToSubtree(Transform t, string message)
         {
             foreach (var d in t.SelfAndDescendants().ToArray())
                 foreach (var c in d.gameObject.m_Components.ToArray())
-                    if (c is MonoBehaviour && c.IsLive) Messages.Invoke(c, "OnTransformParentChanged");
+                    if (c is MonoBehaviour && c.IsLive) Messages.Invoke(c, message);
+        }
+
+        internal static void ParentChanged(Transform t, Transform old, bool wasActive)
+        {
+            SendToSubtree(t, "OnTransformParentChanged");
             foreach (var p in new[] { old, t.m_Parent })
                 if (p != null)
                     foreach (var c in p.gameObject.m_Components.ToArray())
