@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using SBM.Objects.Common;
@@ -10,10 +11,14 @@ using SBM.Objects.Common.SpringTrap;
 using SBM.Objects.GameModes.Basketball;
 using SBM.Objects.GameModes.CarrotGrab;
 using SBM.Objects.GameModes.Deathmatch;
+using SBM.Objects.GameModes.Story;
 using SBM.Objects.Items;
 using SBM.Shared;
 using SBM.Shared.Cameras;
 using SBM.Shared.Interfaces;
+using SBM.Shared.Level;
+using SBM.Shared.Save;
+using SBM.Shared.Utilities;
 using UnityEngine;
 using Xunit;
 using Tests.Objects;
@@ -388,6 +393,48 @@ namespace Tests
             Assert.True(wormhole.IsOpen);
             Assert.Equal(0, body.layer);
             Assert.True(renderer.enabled);
+        }
+
+        [Fact]
+        public void StoryStartsOnFirstInputAndTheWormholeCompletesTheLevelWithItsBadgesAndRecord()
+        {
+            EngineHost.Reset();
+            PlayerRoster.Clear();
+            EngineHost.SetBuildScenes("Level_1");
+            EngineHost.RegisterScene("Level_1", () =>
+            {
+                var go = new GameObject("LevelSystem");
+                go.SetActive(false);
+                var worlds = new[] { new World() };
+                Set(go.AddComponent<LevelSystem>(), "Worlds", worlds);
+                go.SetActive(true);
+            });
+            EngineHost.Boot();
+            File.Delete(Path.Combine(Application.persistentDataPath, "SBM_SaveData.sav"));
+            typeof(SaveSystem).GetField("initialized", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
+            Keys();
+            EngineHost.SetLayerName(8, "Hidden");
+            var wormhole = Wormhole();
+            Carrot(new Vector3(-3, 0, 0));
+            var gm = Round<GameManagerStory>(c => { c.TimerEnabledOnRoundStart = true; c.TimerCountType = TimerCount.Up; });
+            var player = Player.GetByNumber(1);
+            player.transform.Find("Model").gameObject.AddComponent<WormholeSuckable>();
+            Seconds(0.5f);
+            Assert.Equal(RoundState.Reset, gm.RoundState);
+
+            Tap(KeyCode.D);
+            Frames(2);
+            Assert.Equal(RoundState.Started, gm.RoundState);
+            Seconds(1f);
+            wormhole.SendMessage("OnTriggerEnter", player.Chest.Collider);
+            Frames(2);
+            Assert.Equal(RoundState.Ended, gm.RoundState);
+            Seconds(2f);
+            var level = LevelSystem.CurrentStoryLevel;
+            Assert.Equal("Level_1", level.Name);
+            Assert.True(SaveSystem.Story.Badges.IsUnlocked(level.CompletionBadge));
+            Assert.False(SaveSystem.Story.Badges.IsUnlocked(level.CarrotBadge));
+            Assert.InRange(SaveSystem.Story.GetTimeRecord(level), 900, 1500);
         }
 
         [Fact]
