@@ -438,6 +438,42 @@ namespace Tests
         }
 
         [Fact]
+        public void CloudSpawnerFillsTheSkyBetweenItsBoundsAndWrapsDriftingClouds()
+        {
+            Start();
+            EngineHost.SetLayerName(9, "RenderClouds");
+            var cloud = new GameObject("Cloud");
+            cloud.SetActive(false);
+            Prefab("Tests/Cloud", cloud);
+            var go = new GameObject("CloudSpawner");
+            go.SetActive(false);
+            var spawner = go.AddComponent<SBM.Objects.Common.Cloud.CloudSpawner>();
+            var start = Child(go.transform, "Start", new Vector3(-10, 0, 0)).AddComponent<BoxCollider>();
+            var end = Child(go.transform, "End", new Vector3(10, 0, 0)).AddComponent<BoxCollider>();
+            start.size = end.size = new Vector3(2, 2, 2);
+            Set(spawner, "CloudPrefabs", new List<GameObject> { cloud });
+            Set(spawner, "StartBounds", start);
+            Set(spawner, "EndBounds", end);
+            Set(spawner, "MaxClouds", 5);
+            spawner.CloudMoveSpeed = 10f;
+            go.SetActive(true);
+            Frames(1);
+
+            var clouds = Get<List<GameObject>>(spawner, "SpawnedClouds");
+            Assert.Equal(5, clouds.Count);
+            Assert.All(clouds, c => Assert.Equal(9, c.layer));
+            var x = clouds.Select(c => c.transform.position.x).ToArray();
+            Frames(1);
+            for (int i = 0; i < 5; i++)
+            {
+                float now = clouds[i].transform.position.x;
+                Assert.True(Mathf.Abs(now - (x[i] + 0.2f)) < 1e-3f || now == -10f);
+            }
+            Seconds(3f);
+            Assert.All(clouds, c => Assert.InRange(c.transform.position.x, -10f, 10f));
+        }
+
+        [Fact]
         public void EasterPeriodIsAWeekEitherSideOfTheTabledDate()
         {
             var days = typeof(SBM.Objects.Common.Easter.Easter).GetMethod("CalculateDaysUntilEaster", BindingFlags.NonPublic | BindingFlags.Static);
