@@ -474,6 +474,52 @@ namespace Tests
         }
 
         [Fact]
+        public void MagnetGlovesPullMagneticBodiesWhileGrabIsHeldInsteadOfGrabbing()
+        {
+            Start();
+            Keys();
+            Round<ObjectsGameManager>(c => c.RoundAutostartsAfterReset = true);
+            var player = Player.GetByNumber(1);
+            var go = new GameObject("MagnetGloves");
+            go.SetActive(false);
+            go.AddComponent<AudioSource>();
+            var gloves = go.AddComponent<ItemWearableMagnetGloves>();
+            gloves.OffsetPosition = new Vector3(0, 0, 0.5f);
+            foreach (var side in new[] { "R", "L" })
+            {
+                var glove = Child(go.transform, "Glove" + side);
+                var beam = Child(glove.transform, "Beam" + side).AddComponent<MeshRenderer>();
+                beam.materials = new[] { new Material(Shader.Find("Standard")) };
+                Set(gloves, "MagnetGlove_" + side, glove);
+                Set(gloves, "MagnetBeam_" + side, beam);
+            }
+            Set(gloves, "DistanceVsPullForce", Curve(0, 10, 10, 10));
+            go.SetActive(true);
+            var arm = player.GetBodyPartCollider(BodyPartType.ArmUpperR).transform;
+            var target = new GameObject("Magnetic");
+            target.transform.position = arm.position + new Vector3(0, 0, 3);
+            target.AddComponent<BoxCollider>().size = new Vector3(4, 4, 1);
+            var rb = target.AddComponent<Rigidbody>();
+            rb.useGravity = false;
+            target.AddComponent<Magnetic>();
+
+            gloves.ItemOwner = player;
+            Assert.Equal(arm, Get<GameObject>(gloves, "MagnetGlove_R").transform.parent);
+            Frames(2);
+            Assert.False(player.Arms.GrabbingEnabled);
+            Assert.Equal(Vector3.zero, rb.velocity);
+
+            Input.SetKey(KeyCode.G, true);
+            Frames(3);
+            Assert.True(gloves.IsActivated);
+            Assert.True(rb.velocity.z < -0.1f);
+            Input.SetKey(KeyCode.G, false);
+            UnityEngine.Object.Destroy(go);
+            Frames(1);
+            Assert.True(player.Arms.GrabbingEnabled);
+        }
+
+        [Fact]
         public void EasterPeriodIsAWeekEitherSideOfTheTabledDate()
         {
             var days = typeof(SBM.Objects.Common.Easter.Easter).GetMethod("CalculateDaysUntilEaster", BindingFlags.NonPublic | BindingFlags.Static);
