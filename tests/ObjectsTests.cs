@@ -520,6 +520,37 @@ namespace Tests
         }
 
         [Fact]
+        public void MenuWormholeSpinsLoopsItsAmbienceUntilToldToCloseAndReportsItsAnimatorState()
+        {
+            Start();
+            var go = new GameObject("MenuWormhole");
+            go.SetActive(false);
+            var animator = go.AddComponent<Animator>();
+            var source = go.AddComponent<AudioSource>();
+            var menuWormhole = go.AddComponent<SBM.Objects.Menu.MenuWormhole>();
+            var armature = Child(go.transform, "Armature").transform;
+            var ambient = Clip("Ambient");
+            Set(menuWormhole, "Armature", armature);
+            Set(menuWormhole, "SE_WormholeAmbient", ambient);
+            Set(menuWormhole, "SE_WormholeClose", Clip("Close"));
+            go.SetActive(true);
+            animator.Play("SuckingIn");
+            Time.timeScale = 0f;
+            Frames(1);
+            Time.timeScale = 1f;
+
+            Assert.True(menuWormhole.IsSuckingIn);
+            Assert.False(menuWormhole.IsIdle);
+            Assert.Same(ambient, source.clip);
+            Assert.True(source.loop && source.isPlaying);
+            Assert.True(Quaternion.Angle(Quaternion.identity, armature.rotation) > 1f);
+            menuWormhole.PlayCloseSound = true;
+            Frames(1);
+            Assert.Equal("Close", source.clip.name);
+            Assert.False(source.loop);
+        }
+
+        [Fact]
         public void EasterPeriodIsAWeekEitherSideOfTheTabledDate()
         {
             var days = typeof(SBM.Objects.Common.Easter.Easter).GetMethod("CalculateDaysUntilEaster", BindingFlags.NonPublic | BindingFlags.Static);
