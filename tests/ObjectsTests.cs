@@ -551,6 +551,35 @@ namespace Tests
         }
 
         [Fact]
+        public void RagdollDancerStandsOnEnableFadesItsVoiceAndFreezesOnDisable()
+        {
+            Start();
+            var go = new GameObject("RagdollDancer");
+            go.SetActive(false);
+            var source = go.AddComponent<AudioSource>();
+            var dancer = go.AddComponent<SBM.Objects.Menu.Ragdoll.RagdollDancer>();
+            var head = Child(go.transform, "Head", new Vector3(0, 1, 0)).AddComponent<Rigidbody>();
+            var arm = Child(go.transform, "Arm", new Vector3(0.3f, 0.5f, 0)).AddComponent<Rigidbody>();
+            arm.isKinematic = true;
+            Set(dancer, "head", head);
+            Set(dancer, "RagdollHead", head.gameObject);
+            Set(dancer, "FreezableRBs", new List<Rigidbody> { arm });
+            Set(dancer, "voiceConfig", VoiceConfig());
+            go.SetActive(true);
+            Assert.True(head.isKinematic);
+            Assert.False(arm.isKinematic);
+
+            dancer.PlayVoiceSound();
+            dancer.FadeVoiceVolume(1f, 0f, 0.5f);
+            Seconds(0.3f);
+            Assert.InRange(source.volume, 0.1f, 0.9f);
+            Seconds(0.3f);
+            Assert.Equal(0f, source.volume);
+            go.SetActive(false);
+            Assert.True(arm.isKinematic);
+        }
+
+        [Fact]
         public void EasterPeriodIsAWeekEitherSideOfTheTabledDate()
         {
             var days = typeof(SBM.Objects.Common.Easter.Easter).GetMethod("CalculateDaysUntilEaster", BindingFlags.NonPublic | BindingFlags.Static);
