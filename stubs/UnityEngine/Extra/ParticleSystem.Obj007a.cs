@@ -1,4 +1,4 @@
-// Stand-in for Unity's ParticleSystem: stopping with children and a stop behaviour, the collision module's radius scale, a particle's 3D size.
+// Stand-in for Unity's ParticleSystem: stopping with children and a stop behaviour, the collision module's radius scale.
 namespace UnityEngine
 {
     public sealed partial class ParticleSystem
@@ -24,11 +24,6 @@ namespace UnityEngine
             internal CollisionModule(ParticleSystem system) { this.system = system; }
 
             public float radiusScale { get => system.collisionRadiusScale; set => system.collisionRadiusScale = value; }
-        }
-
-        public partial struct Particle
-        {
-            public Vector3 GetCurrentSize3D(ParticleSystem system) => Vector3.one * GetCurrentSize(system);
         }
     }
 }

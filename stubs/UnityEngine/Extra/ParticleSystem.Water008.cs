@@ -115,7 +115,7 @@ namespace UnityEngine
             public bool applyShapeToPosition { get; set; }
         }
 
-        public partial struct Particle
+        public struct Particle
         {
             public Vector3 position { get; set; }
             public Vector3 velocity { get; set; }
