@@ -1,18 +1,24 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using SBM.Objects.Common;
 using SBM.Objects.Common.Carrot;
 using SBM.Objects.Common.Spikes;
+using SBM.Objects.Common.Wormhole;
 using SBM.Objects.Common.SpringTrap;
 using SBM.Objects.GameModes.Basketball;
 using SBM.Objects.GameModes.CarrotGrab;
 using SBM.Objects.GameModes.Deathmatch;
+using SBM.Objects.GameModes.Story;
 using SBM.Objects.Items;
 using SBM.Shared;
 using SBM.Shared.Cameras;
 using SBM.Shared.Interfaces;
+using SBM.Shared.Level;
+using SBM.Shared.Save;
+using SBM.Shared.Utilities;
 using UnityEngine;
 using Xunit;
 using Tests.Objects;
@@ -293,6 +299,7 @@ namespace Tests
             var player = Player.GetByNumber(1);
             var head = player.PlayerHead.GetComponent<BodyPart>();
             Set(head, "isCritical", true);
+            Seconds(0.3f);
 
             var resist = head.gameObject.AddComponent<ResistSpikes>();
             spikes.SendMessage("OnTriggerEnter", head.Collider);
@@ -338,6 +345,238 @@ namespace Tests
             trap.SendMessage("OnCollisionEnter", Hit());
             Frames(1);
             Assert.Equal(25f, rb.velocity.y, 3);
+        }
+
+        private class SuckInProbe : MonoBehaviour, IWormholeSuckable
+        {
+            public int Starts, Ends;
+            public void OnSuckInStart() => Starts++;
+            public void OnSuckInEnd() => Ends++;
+        }
+
+        [Fact]
+        public void WormholeOpensPullsBodiesInSucksTheirModelsAndClosesAfterwards()
+        {
+            Start();
+            EngineHost.SetLayerName(8, "Hidden");
+            var wormhole = Wormhole();
+            var body = new GameObject("Body");
+            body.transform.position = new Vector3(2, 0, 0);
+            body.AddComponent<SphereCollider>().radius = 0.2f;
+            body.AddComponent<Rigidbody>().useGravity = false;
+            var probe = body.AddComponent<SuckInProbe>();
+            var model = Child(body.transform, "Model");
+            model.AddComponent<MeshFilter>().sharedMesh = new Mesh();
+            var renderer = model.AddComponent<MeshRenderer>();
+            var suckable = model.AddComponent<WormholeSuckable>();
+            Assert.True(wormhole.IsOpening);
+
+            Seconds(0.3f);
+            Assert.True(wormhole.IsOpen);
+            Assert.True(body.GetComponent<Rigidbody>().velocity.x < -0.5f);
+
+            wormhole.SendMessage("OnTriggerEnter", body.GetComponent<Collider>());
+            wormhole.Close();
+            Assert.Equal(1, probe.Starts);
+            Assert.True(wormhole.IsSuckingIn);
+            Assert.Equal(8, body.layer);
+            Assert.False(renderer.enabled);
+            Seconds(0.3f);
+            Assert.Equal(1, probe.Ends);
+            Assert.True(wormhole.HasSuckedInObj(suckable));
+            Assert.True(wormhole.IsClosing);
+            Seconds(1.5f);
+            Assert.True(wormhole.IsClosed);
+
+            WorldResetHandler.ScanForResettables();
+            WorldResetHandler.ResetWorld();
+            Assert.True(wormhole.IsOpen);
+            Assert.Equal(0, body.layer);
+            Assert.True(renderer.enabled);
+        }
+
+        [Fact]
+        public void StoryStartsOnFirstInputAndTheWormholeCompletesTheLevelWithItsBadgesAndRecord()
+        {
+            EngineHost.Reset();
+            PlayerRoster.Clear();
+            EngineHost.SetBuildScenes("Level_1");
+            EngineHost.RegisterScene("Level_1", () =>
+            {
+                var go = new GameObject("LevelSystem");
+                go.SetActive(false);
+                var worlds = new[] { new World() };
+                Set(go.AddComponent<LevelSystem>(), "Worlds", worlds);
+                go.SetActive(true);
+            });
+            EngineHost.Boot();
+            File.Delete(Path.Combine(Application.persistentDataPath, "SBM_SaveData.sav"));
+            typeof(SaveSystem).GetField("initialized", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
+            Keys();
+            EngineHost.SetLayerName(8, "Hidden");
+            var wormhole = Wormhole();
+            Carrot(new Vector3(-3, 0, 0));
+            var gm = Round<GameManagerStory>(c => { c.TimerEnabledOnRoundStart = true; c.TimerCountType = TimerCount.Up; });
+            var player = Player.GetByNumber(1);
+            player.transform.Find("Model").gameObject.AddComponent<WormholeSuckable>();
+            Seconds(0.5f);
+            Assert.Equal(RoundState.Reset, gm.RoundState);
+
+            Tap(KeyCode.D);
+            Frames(2);
+            Assert.Equal(RoundState.Started, gm.RoundState);
+            Seconds(1f);
+            wormhole.SendMessage("OnTriggerEnter", player.Chest.Collider);
+            Frames(2);
+            Assert.Equal(RoundState.Ended, gm.RoundState);
+            Seconds(2f);
+            var level = LevelSystem.CurrentStoryLevel;
+            Assert.Equal("Level_1", level.Name);
+            Assert.True(SaveSystem.Story.Badges.IsUnlocked(level.CompletionBadge));
+            Assert.False(SaveSystem.Story.Badges.IsUnlocked(level.CarrotBadge));
+            Assert.InRange(SaveSystem.Story.GetTimeRecord(level), 900, 1500);
+        }
+
+        [Fact]
+        public void CloudSpawnerFillsTheSkyBetweenItsBoundsAndWrapsDriftingClouds()
+        {
+            Start();
+            EngineHost.SetLayerName(9, "RenderClouds");
+            var cloud = new GameObject("Cloud");
+            cloud.SetActive(false);
+            Prefab("Tests/Cloud", cloud);
+            var go = new GameObject("CloudSpawner");
+            go.SetActive(false);
+            var spawner = go.AddComponent<SBM.Objects.Common.Cloud.CloudSpawner>();
+            var start = Child(go.transform, "Start", new Vector3(-10, 0, 0)).AddComponent<BoxCollider>();
+            var end = Child(go.transform, "End", new Vector3(10, 0, 0)).AddComponent<BoxCollider>();
+            start.size = end.size = new Vector3(2, 2, 2);
+            Set(spawner, "CloudPrefabs", new List<GameObject> { cloud });
+            Set(spawner, "StartBounds", start);
+            Set(spawner, "EndBounds", end);
+            Set(spawner, "MaxClouds", 5);
+            spawner.CloudMoveSpeed = 10f;
+            go.SetActive(true);
+            Frames(1);
+
+            var clouds = Get<List<GameObject>>(spawner, "SpawnedClouds");
+            Assert.Equal(5, clouds.Count);
+            Assert.All(clouds, c => Assert.Equal(9, c.layer));
+            var x = clouds.Select(c => c.transform.position.x).ToArray();
+            Frames(1);
+            for (int i = 0; i < 5; i++)
+            {
+                float now = clouds[i].transform.position.x;
+                Assert.True(Mathf.Abs(now - (x[i] + 0.2f)) < 1e-3f || now == -10f);
+            }
+            Seconds(3f);
+            Assert.All(clouds, c => Assert.InRange(c.transform.position.x, -10f, 10f));
+        }
+
+        [Fact]
+        public void MagnetGlovesPullMagneticBodiesWhileGrabIsHeldInsteadOfGrabbing()
+        {
+            Start();
+            Keys();
+            Round<ObjectsGameManager>(c => c.RoundAutostartsAfterReset = true);
+            var player = Player.GetByNumber(1);
+            var go = new GameObject("MagnetGloves");
+            go.SetActive(false);
+            go.AddComponent<AudioSource>();
+            var gloves = go.AddComponent<ItemWearableMagnetGloves>();
+            gloves.OffsetPosition = new Vector3(0, 0, 0.5f);
+            foreach (var side in new[] { "R", "L" })
+            {
+                var glove = Child(go.transform, "Glove" + side);
+                var beam = Child(glove.transform, "Beam" + side).AddComponent<MeshRenderer>();
+                beam.materials = new[] { new Material(Shader.Find("Standard")) };
+                Set(gloves, "MagnetGlove_" + side, glove);
+                Set(gloves, "MagnetBeam_" + side, beam);
+            }
+            Set(gloves, "DistanceVsPullForce", Curve(0, 10, 10, 10));
+            go.SetActive(true);
+            var arm = player.GetBodyPartCollider(BodyPartType.ArmUpperR).transform;
+            var target = new GameObject("Magnetic");
+            target.transform.position = arm.position + new Vector3(0, 0, 3);
+            target.AddComponent<BoxCollider>().size = new Vector3(4, 4, 1);
+            var rb = target.AddComponent<Rigidbody>();
+            rb.useGravity = false;
+            target.AddComponent<Magnetic>();
+
+            gloves.ItemOwner = player;
+            Assert.Equal(arm, Get<GameObject>(gloves, "MagnetGlove_R").transform.parent);
+            Frames(2);
+            Assert.False(player.Arms.GrabbingEnabled);
+            Assert.Equal(Vector3.zero, rb.velocity);
+
+            Input.SetKey(KeyCode.G, true);
+            Frames(3);
+            Assert.True(gloves.IsActivated);
+            Assert.True(rb.velocity.z < -0.1f);
+            Input.SetKey(KeyCode.G, false);
+            UnityEngine.Object.Destroy(go);
+            Frames(1);
+            Assert.True(player.Arms.GrabbingEnabled);
+        }
+
+        [Fact]
+        public void MenuWormholeSpinsLoopsItsAmbienceUntilToldToCloseAndReportsItsAnimatorState()
+        {
+            Start();
+            var go = new GameObject("MenuWormhole");
+            go.SetActive(false);
+            var animator = go.AddComponent<Animator>();
+            var source = go.AddComponent<AudioSource>();
+            var menuWormhole = go.AddComponent<SBM.Objects.Menu.MenuWormhole>();
+            var armature = Child(go.transform, "Armature").transform;
+            var ambient = Clip("Ambient");
+            Set(menuWormhole, "Armature", armature);
+            Set(menuWormhole, "SE_WormholeAmbient", ambient);
+            Set(menuWormhole, "SE_WormholeClose", Clip("Close"));
+            go.SetActive(true);
+            animator.Play("SuckingIn");
+            Time.timeScale = 0f;
+            Frames(1);
+            Time.timeScale = 1f;
+
+            Assert.True(menuWormhole.IsSuckingIn);
+            Assert.False(menuWormhole.IsIdle);
+            Assert.Same(ambient, source.clip);
+            Assert.True(source.loop && source.isPlaying);
+            Assert.True(Quaternion.Angle(Quaternion.identity, armature.rotation) > 1f);
+            menuWormhole.PlayCloseSound = true;
+            Frames(1);
+            Assert.Equal("Close", source.clip.name);
+            Assert.False(source.loop);
+        }
+
+        [Fact]
+        public void RagdollDancerStandsOnEnableFadesItsVoiceAndFreezesOnDisable()
+        {
+            Start();
+            var go = new GameObject("RagdollDancer");
+            go.SetActive(false);
+            var source = go.AddComponent<AudioSource>();
+            var dancer = go.AddComponent<SBM.Objects.Menu.Ragdoll.RagdollDancer>();
+            var head = Child(go.transform, "Head", new Vector3(0, 1, 0)).AddComponent<Rigidbody>();
+            var arm = Child(go.transform, "Arm", new Vector3(0.3f, 0.5f, 0)).AddComponent<Rigidbody>();
+            arm.isKinematic = true;
+            Set(dancer, "head", head);
+            Set(dancer, "RagdollHead", head.gameObject);
+            Set(dancer, "FreezableRBs", new List<Rigidbody> { arm });
+            Set(dancer, "voiceConfig", VoiceConfig());
+            go.SetActive(true);
+            Assert.True(head.isKinematic);
+            Assert.False(arm.isKinematic);
+
+            dancer.PlayVoiceSound();
+            dancer.FadeVoiceVolume(1f, 0f, 0.5f);
+            Seconds(0.3f);
+            Assert.InRange(source.volume, 0.1f, 0.9f);
+            Seconds(0.3f);
+            Assert.Equal(0f, source.volume);
+            go.SetActive(false);
+            Assert.True(arm.isKinematic);
         }
 
         [Fact]

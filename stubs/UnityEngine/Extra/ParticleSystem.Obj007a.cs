@@ -1,4 +1,4 @@
-// Stand-in for Unity's ParticleSystem: stopping with children and a stop behaviour, the collision module's radius scale, a particle's 3D size.
+// Stand-in for Unity's ParticleSystem: stopping with children and a stop behaviour, the collision module's radius scale.
 namespace UnityEngine
 {
     public sealed partial class ParticleSystem
@@ -24,10 +24,6 @@ namespace UnityEngine
             internal CollisionModule(ParticleSystem system) { this.system = system; }
 
             public float radiusScale { get => system.collisionRadiusScale; set => system.collisionRadiusScale = value; }
-        }
-
-        public partial struct Particle
-        {
         }
     }
 }
