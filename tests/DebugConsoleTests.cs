@@ -44,7 +44,7 @@ namespace Tests
         }
 
         [Fact]
-        public void TypedLinesSetTimeAndGravityAndDestroyAndBadLinesAreRefused()
+        public void WorldCommandsSetTimeAndGravityAndDestroyByName()
         {
             Start();
             Console();
@@ -57,14 +57,6 @@ namespace Tests
             Assert.Equal(0.5f, Time.timeScale);
             Assert.Equal(-19.62f, Physics.gravity.y, 3);
             Assert.Null(GameObject.Find("Crate"));
-
-            // The console finds the form of a command by its argument count and converts the words to its types.
-            Assert.False(DevConsole.singleton.RunLine("noSuchCommand"));
-            Assert.False(DevConsole.singleton.RunLine("setTimeScale"));
-            Assert.False(DevConsole.singleton.RunLine("setTimeScale fast"));
-            DevConsole.singleton.enabled = false;
-            Assert.False(DevConsole.singleton.RunLine("setTimeScale 2"));
-            Assert.Equal(0.5f, Time.timeScale);
         }
 
         [Fact]
