@@ -283,6 +283,33 @@ namespace Tests
         }
 
         [Fact]
+        public void FreezeLocalTransformHoldsItsPoseOnlyInTheEditor()
+        {
+            EngineHost.Reset();
+            var frozen = new GameObject("frozen").AddComponent<FreezeLocalTransform>().transform;
+            frozen.localPosition = new Vector3(1, 0, 0);
+            frozen.GetComponent<FreezeLocalTransform>().enabled = false;
+            frozen.GetComponent<FreezeLocalTransform>().enabled = true;
+
+            frozen.localPosition = new Vector3(4, 0, 0);
+            EngineHost.Frame(Step);
+            AssertNear(new Vector3(4, 0, 0), frozen.localPosition);
+
+            Environment.SetEnvironmentVariable("STANDIN_IS_EDITOR", "1");
+            try
+            {
+                EngineHost.EditMode = true;
+                EngineHost.Frame(Step);
+                AssertNear(new Vector3(1, 0, 0), frozen.localPosition);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("STANDIN_IS_EDITOR", null);
+                EngineHost.EditMode = false;
+            }
+        }
+
+        [Fact]
         public void MotionFollowsItsCurves()
         {
             EngineHost.Reset();
