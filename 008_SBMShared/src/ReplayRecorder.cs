@@ -115,8 +115,8 @@ namespace SBM.Shared
         private bool loopPlayback;
 
         public static bool Exists => instance != null;
-        public static bool RecordEnabled { get => Instance.recordEnabled; set => Instance.recordEnabled = value; }
-        public static bool LoopPlayback { get => Instance.loopPlayback; set => Instance.loopPlayback = value; }
+        public static bool RecordEnabled { set => Instance.recordEnabled = value; }
+        public static bool LoopPlayback { set => Instance.loopPlayback = value; }
         public static CameraReplayConfig CameraConfig { get => Instance.cameraConfig; set => Instance.cameraConfig = value; }
 
         private static ReplayRecorder Instance => instance != null ? instance : new GameObject(nameof(ReplayRecorder)).AddComponent<ReplayRecorder>();
