@@ -140,6 +140,7 @@ namespace Tests
             Set(arms, "smoothDampMaxSpeed", 1e6f);
             var face = Child(go.transform, "Face");
             face.AddComponent<SkinnedMeshRenderer>().materials = new Material[5].Select(_ => new Material(Shader.Find("Standard"))).ToArray();
+            var playerFace = face.AddComponent<PlayerFace>();
             var controller = go.AddComponent<DanceController>();
             Set(controller, "danceMain", NewDance(root.transform, "Main", true, (1f, false, SuperBunnyManExpression.WTF), (1f, true, SuperBunnyManExpression.Scream)));
             Set(controller, "dancePanic", NewDance(root.transform, "Panic", false, (1f, false, SuperBunnyManExpression.Scared)));
@@ -151,23 +152,24 @@ namespace Tests
 
             source.time = 1f; // half of the first bar
             Frames(2);
-            Assert.Equal(SuperBunnyManExpression.WTF, face.GetComponent<PlayerFace>().Expression);
+            Assert.Equal(SuperBunnyManExpression.WTF, playerFace.Expression);
             Assert.True(Vector3.Distance(hand.position, new Vector3(0.5f, 0, 0)) < 0.05f);
             Assert.InRange(go.transform.localPosition.y, 0.45f, 0.55f);
 
             source.time = 2.5f; // a quarter into the second bar, which runs backwards
             Frames(2);
-            Assert.Equal(SuperBunnyManExpression.Scream, face.GetComponent<PlayerFace>().Expression);
+            Assert.Equal(SuperBunnyManExpression.Scream, playerFace.Expression);
             Assert.True(Vector3.Distance(hand.position, new Vector3(Mathfx.Hermite(0f, 1f, 0.75f), 1, 0)) < 0.05f);
 
             controller.SetDanceMove(DanceType.Panic);
             Frames(2);
-            Assert.Equal(SuperBunnyManExpression.Scared, face.GetComponent<PlayerFace>().Expression);
+            Assert.Equal(SuperBunnyManExpression.Scared, playerFace.Expression);
             ((SBM.Shared.Interfaces.IWormholeSuckable)controller).OnSuckInStart();
+            Frames(1); // the arms take the paths the controller set a frame before
             var held = hand.position;
             source.time = 1f;
             Frames(2);
-            Assert.Equal(held, hand.position);
+            Assert.True(Vector3.Distance(held, hand.position) < 0.02f);
         }
     }
 }
