@@ -63,12 +63,12 @@ namespace Tests
             var head = Child(go.transform, "Head", new Vector3(0, 1, 0));
             var movement = go.AddComponent<RagdollHeadMovement>();
             Set(movement, "RagdollHead", head);
-            Set(movement, "MinHeadLookTargetPos", new Vector3(1, 0, -2));
-            Set(movement, "MaxHeadLookTargetPos", new Vector3(1, 0, -2));
+            Set(movement, "MinHeadLookTargetPos", new Vector3(2, 0, -2));
+            Set(movement, "MaxHeadLookTargetPos", new Vector3(2, 0, -2));
             go.SetActive(true);
             Seconds(0.5f);
-            // x along up, z along -forward: the target is (0, 1, 2), straight ahead of the head.
-            Assert.True(Vector3.Angle(head.transform.forward, Vector3.forward) < 1f);
+            // x along up, z along -forward: the target is (0, 2, 2), up and ahead of the head at (0, 1, 0).
+            Assert.True(Vector3.Angle(head.transform.forward, new Vector3(0, 1, 2)) < 1f);
         }
 
         [Fact]
