@@ -46,8 +46,10 @@ namespace Tests
             var ps = Particles("Sparks");
             ps.gameObject.AddComponent<StopParticleSystemOnWorldReset>();
             ps.Play();
+            ps.Emit(3);
             Frames(5);
             Assert.True(ps.isPlaying);
+            Assert.True(ps.particleCount > 0);
             WorldResetHandler.ScanForResettables();
             WorldResetHandler.ResetWorld();
             Assert.False(ps.isPlaying);
