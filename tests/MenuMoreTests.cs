@@ -1,0 +1,65 @@
+using SBM.Objects.Common.Wormhole;
+using SBM.Shared;
+using SBM.Shared.Networking;
+using SBM.UI.Components;
+using SBM.UI.Components.Networking;
+using SBM.UI.Game.StoryMode;
+using Torviza.Networking;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using static Tests.Menu.MenuRig;
+using static Tests.Objects.ObjectsRig;
+using static Tests.Shared.SharedRig;
+
+namespace Tests
+{
+    public class MenuMoreTests
+    {
+        private static ScreenFader Fader(Transform parent)
+        {
+            var go = Node("Fader", parent);
+            go.AddComponent<Canvas>();
+            go.AddComponent<Image>();
+            return go.AddComponent<ScreenFader>();
+        }
+
+        [Fact]
+        public void CarrotSuckedIntoTheWormholeRaisesTheCarrotEvent()
+        {
+            Start();
+            var wormhole = Wormhole();
+            var carrot = Carrot(new Vector3(1, 0, 0));
+            var model = new GameObject("Model");
+            model.transform.SetParent(carrot.transform, false);
+            model.AddComponent<MeshFilter>().sharedMesh = new Mesh();
+            model.AddComponent<MeshRenderer>();
+            model.AddComponent<WormholeSuckable>();
+            var ui = new GameObject("CarrotEvent").AddComponent<UICarrotEvent>();
+            var sucked = Count(ui, "OnCarrotSuckedIntoWormhole");
+            Seconds(0.3f);
+
+            wormhole.SendMessage("OnTriggerEnter", carrot.GetComponent<Collider>());
+            Assert.Equal(1, sucked());
+        }
+
+        [Fact]
+        public void StorySceneStateResponseFollowsARemoteUserOnlyToALaterScene()
+        {
+            MenuStart("Menu", "Level_1", "Level_2", "Level_3");
+            SceneSystem.LoadScene("Level_2");
+            Frames(2);
+            var root = Canvas();
+            var fader = Fader(root);
+            var response = Add<UIStorySceneStateResponse>(Node("Response", root), ("screenFader", fader));
+            var responder = Node("Responder", root).AddComponent<UINetworkEventResponder>();
+            Get<SceneStateEvent>(responder, "onSceneStateDoesNotMatchRemoteUser").AddListener(response.OnSceneStateDoesNotMatchRemoteUser);
+            Frames(1);
+
+            UI.UIRig.Raise("OnRemoteUserSceneStateConflict", new NetworkUserId(7), new NetworkUserInfo(1, false, true), new SceneState { CurrentSceneIndex = 1, TargetSceneIndex = 1 });
+            Assert.False(fader.FadingOutToScene);
+            UI.UIRig.Raise("OnRemoteUserSceneStateConflict", new NetworkUserId(7), new NetworkUserInfo(1, false, true), new SceneState { CurrentSceneIndex = 2, TargetSceneIndex = 3 });
+            Assert.True(fader.FadingOutToScene);
+        }
+    }
+}
