@@ -4,6 +4,7 @@ using SBM.Shared.Networking;
 using SBM.UI.Components;
 using SBM.UI.Components.Networking;
 using SBM.UI.Game.StoryMode;
+using SBM.UI.MainMenu.StoryMode;
 using Torviza.Networking;
 using UnityEngine;
 using UnityEngine.UI;
@@ -60,6 +61,33 @@ namespace Tests
             Assert.False(fader.FadingOutToScene);
             UI.UIRig.Raise("OnRemoteUserSceneStateConflict", new NetworkUserId(7), new NetworkUserInfo(1, false, true), new SceneState { CurrentSceneIndex = 2, TargetSceneIndex = 3 });
             Assert.True(fader.FadingOutToScene);
+        }
+
+        [Fact]
+        public void WorldModelsSlideInToTheChosenWorldAndOutWithTheirCamera()
+        {
+            MenuStart();
+            var go = new GameObject("WorldCamera");
+            var camera = go.AddComponent<Camera>();
+            var models = new GameObject("Models").transform;
+            var scale = new GameObject("World1").AddComponent<Torviza.Utilities.ScaleVsTime>();
+            scale.transform.SetParent(go.transform, false);
+            var ui = Add<UIStoryWorldModels>(go, ("worldModels", models));
+            ui.Hide();
+            Assert.False(camera.enabled);
+
+            ui.LerpIn();
+            ui.SetTargetWorldIndex(2);
+            ui.EnableScaleAnimations(false);
+            Seconds(0.7f);
+            Assert.True(camera.enabled);
+            Assert.Equal(-10f, models.localPosition.x, 3);
+            Assert.Equal(-0.65f, models.localPosition.y, 3);
+            Assert.False(scale.enabled);
+            ui.LerpOut();
+            Seconds(0.7f);
+            Assert.Equal(4.35f, models.localPosition.y, 3);
+            Assert.False(camera.enabled);
         }
     }
 }
