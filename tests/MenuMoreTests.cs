@@ -5,8 +5,12 @@ using SBM.UI.Components;
 using SBM.UI.Components.Networking;
 using SBM.UI.Game.StoryMode;
 using SBM.UI.MainMenu.StoryMode;
+using SBM.UI.MainMenu.Settings;
+using SBM.Shared.Input;
+using SBM.UI.Utilities.Focus;
 using Torviza.Networking;
 using UnityEngine;
+using Object = UnityEngine.Object;
 using UnityEngine.UI;
 using Xunit;
 using static Tests.Menu.MenuRig;
@@ -88,6 +92,56 @@ namespace Tests
             Seconds(0.7f);
             Assert.Equal(4.35f, models.localPosition.y, 3);
             Assert.False(camera.enabled);
+        }
+
+        [Fact]
+        public void ControlsSettingsRemapTheSelectedPlayersKeysAndToggleVibration()
+        {
+            MenuStart();
+            for (int i = 0; i < 4; i++)
+                Rewired.ReInput.players.GetPlayer(i).controllers.maps.AddDefaultMap("Game", Rewired.ControllerType.Keyboard, ("Jump", i == 0 ? "Space" : "W"), ("Restart", "R"));
+            PlayerPrefs.DeleteAll();
+            Object.FindObjectOfType<InputSystem>().gameObject.AddComponent<Rewired.Data.UserDataStore_PlayerPrefs>();
+            var root = Canvas();
+            var go = Node("Controls", root);
+            go.SetActive(false);
+            UIInputActionRemapper Remapper(string action)
+            {
+                var r = Add<UIInputActionRemapper>(Node(action, go.transform), ("actionName", action), ("controllerType", InputDeviceType.Keyboard));
+                r.gameObject.AddComponent<UIFocusable>();
+                Node("Label", r.transform).AddComponent<Text>();
+                return r;
+            }
+            Text Label(string name) => Node(name, root).AddComponent<Text>();
+            var jump = Remapper("Jump");
+            var restart = Remapper("Restart");
+            var on = Label("On");
+            var instructions = Label("Instructions");
+            var ui = Add<UISettingsControls>(go, ("texts_PlayerIndex", new[] { Label("P1"), Label("P2"), Label("P3"), Label("P4") }), ("text_AssignedJoystick", Label("Joystick")),
+                ("text_Instructions", instructions), ("text_ControllerVibration_ON", on), ("text_ControllerVibration_OFF", Label("Off")),
+                ("remapper_kb_restart", restart), ("button_PrevPlayer", Focusable("Prev", root)), ("button_NextPlayer", Focusable("Next", root)));
+            go.SetActive(true);
+            jump.Focusable.Focus();
+            Frames(6);
+            Assert.Equal(("Space", "R"), (jump.Text, restart.Text));
+
+            ui.NextPlayer();
+            Assert.Equal(("W", "R"), (jump.Text, restart.Text));
+            Assert.False(restart.Focusable.SubmitAllowed);
+            ui.BeginActionRemap(jump);
+            Assert.Equal("???", jump.Text);
+            Assert.True(instructions.gameObject.activeSelf);
+            Frames(1);
+            Tap(KeyCode.J);
+            Assert.Equal("J", jump.Text);
+            Assert.False(instructions.gameObject.activeSelf);
+            Assert.Equal("J", InputSystem.GetActionMapAssignment(1, InputDeviceType.Keyboard, "Jump"));
+
+            bool vibration = on.gameObject.activeSelf;
+            ui.ToggleVibration();
+            Assert.Equal(!vibration, on.gameObject.activeSelf);
+            ui.ToggleVibration();
+            PlayerPrefs.DeleteAll();
         }
     }
 }
