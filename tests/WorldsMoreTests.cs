@@ -1,0 +1,96 @@
+using System;
+using System.Reflection;
+using SBM.Objects.World4;
+using SBM.Objects.World4.PalmTree;
+using SBM.Objects.World5;
+using SBM.Shared;
+using SBM.Shared.Utilities.Water;
+using Torviza.Utilities;
+using UnityEngine;
+using Xunit;
+using static Tests.Shared.SharedRig;
+using static Tests.Worlds.WorldsRig;
+
+namespace Tests
+{
+    public class WorldsMoreTests
+    {
+        // The water rig of WaterFireTests: the mesh is built in the editor (OnValidate) before the water wakes.
+        private static Water MakeWater(float width, float height)
+        {
+            var go = new GameObject("Water");
+            go.SetActive(false);
+            go.AddComponent<MeshFilter>();
+            go.AddComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null);
+            go.AddComponent<BoxCollider>().isTrigger = true;
+            go.AddComponent<BoxCollider>();
+            go.AddComponent<BoxCollider>();
+            new GameObject("Splash").AddComponent<ParticleSystem>().transform.SetParent(go.transform, false);
+            var water = go.AddComponent<Water>();
+            var config = ScriptableObject.CreateInstance<WaterConfig>();
+            config.TimeBetweenRandomWaves = 1000;
+            config.MinVerticalSpeedForSplashImpactSound = float.MaxValue;
+            Set(water, "config", config);
+            Set(water, "width", width);
+            Set(water, "height", height);
+            Set(water, "RegenerateOnValidate", true);
+            Environment.SetEnvironmentVariable("STANDIN_IS_EDITOR", "1");
+            EngineHost.EditMode = true;
+            water.GetType().GetMethod("OnValidate", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(water, null);
+            EngineHost.EditMode = false;
+            Environment.SetEnvironmentVariable("STANDIN_IS_EDITOR", null);
+            go.SetActive(true);
+            return water;
+        }
+
+        [Fact]
+        public void BarrelRaftFollowsTheWaterSurfaceAndLetsGoAfterLeavingIt()
+        {
+            EngineHost.Reset();
+            MakeWater(4, 2);
+            var raft = Inactive<BarrelRaft>("Raft");
+            raft.transform.position = new Vector3(2, 1.9f, 0);
+            raft.gameObject.AddComponent<BoxCollider>().size = new Vector3(1, 0.5f, 1);
+            raft.gameObject.AddComponent<Rigidbody>().isKinematic = true;
+            var joint = raft.gameObject.AddComponent<ConfigurableJoint>();
+            Set(raft, "waterHeightOffset", 0.1f);
+            Set(raft, "waterSurfaceYSpring", 50f);
+            Set(raft, "waterSurfaceAngYZSpring", 20f);
+            Set(raft, "timeToBreakSurface", 0.1f);
+            raft.gameObject.SetActive(true);
+            Frames(3);
+
+            Assert.Equal(1.9f - 2f - 0.1f, joint.targetPosition.y, 3);
+            Assert.Equal(50f, joint.yDrive.positionSpring);
+            Assert.Equal(20f, joint.angularYZDrive.positionSpring);
+
+            raft.transform.position = new Vector3(2, 10, 0);
+            Frames(8);
+            Assert.Equal(0f, joint.yDrive.positionSpring);
+            Assert.Equal(0f, joint.angularYZDrive.positionSpring);
+        }
+
+        [Fact]
+        public void TrackingSpotlightFollowsPlayerOneOnlyInRange()
+        {
+            Start();
+            Audio(out _, out _);
+            RegisterPlayerPrefabs();
+            PlayerRoster.RegisterLocalPlayer(1, 0);
+            var player = Player.Generate(1);
+            var light = new GameObject("Spot").AddComponent<Light>();
+            light.range = 20;
+            light.transform.position = new Vector3(0, 10, 0);
+            light.gameObject.AddComponent<TrackingSpotlight>();
+            Frames(2);
+
+            Assert.True(light.enabled);
+            var toPlayer = (player.transform.position - light.transform.position).normalized;
+            Assert.True(Vector3.Dot(light.transform.forward, toPlayer) > 0.99f);
+
+            light.transform.position = new Vector3(0, 100, 0);
+            Frames(1);
+            Assert.False(light.enabled);
+        }
+    }
+}
