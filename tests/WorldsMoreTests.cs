@@ -47,24 +47,26 @@ namespace Tests
         public void BarrelRaftFollowsTheWaterSurfaceAndLetsGoAfterLeavingIt()
         {
             EngineHost.Reset();
-            MakeWater(4, 2);
+            var water = MakeWater(4, 2);
             var raft = Inactive<BarrelRaft>("Raft");
             raft.transform.position = new Vector3(2, 1.9f, 0);
             raft.gameObject.AddComponent<BoxCollider>().size = new Vector3(1, 0.5f, 1);
-            raft.gameObject.AddComponent<Rigidbody>().isKinematic = true;
+            raft.gameObject.AddComponent<Rigidbody>().useGravity = false;
             var joint = raft.gameObject.AddComponent<ConfigurableJoint>();
             Set(raft, "waterHeightOffset", 0.1f);
             Set(raft, "waterSurfaceYSpring", 50f);
             Set(raft, "waterSurfaceAngYZSpring", 20f);
             Set(raft, "timeToBreakSurface", 0.1f);
             raft.gameObject.SetActive(true);
+            water.SendMessage("OnTriggerEnter", raft.GetComponent<Collider>());
             Frames(3);
 
             Assert.Equal(1.9f - 2f - 0.1f, joint.targetPosition.y, 3);
             Assert.Equal(50f, joint.yDrive.positionSpring);
             Assert.Equal(20f, joint.angularYZDrive.positionSpring);
 
-            raft.transform.position = new Vector3(2, 10, 0);
+            raft.transform.position = new Vector3(2, 2.6f, 0);
+            raft.GetComponent<Rigidbody>().constraints = RigidbodyConstraints.FreezeAll;
             Frames(8);
             Assert.Equal(0f, joint.yDrive.positionSpring);
             Assert.Equal(0f, joint.angularYZDrive.positionSpring);
