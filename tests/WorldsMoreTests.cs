@@ -94,5 +94,48 @@ namespace Tests
             Frames(1);
             Assert.False(light.enabled);
         }
+
+        [Fact]
+        public void PalmTreeSwaysInTheWindAndItsLeafBreaksOffOnlyAfterASecondAndHangsAgainOnReset()
+        {
+            EngineHost.Reset();
+            var tree = new GameObject("PalmTree");
+            tree.SetActive(false);
+            tree.AddComponent<RestPoseRecorder>();
+            var top = new GameObject("TrunkTop");
+            top.transform.SetParent(tree.transform, false);
+            top.transform.localPosition = new Vector3(0, 5, 0);
+            var topRb = top.AddComponent<Rigidbody>();
+            topRb.useGravity = false;
+            var leaf = new GameObject("Leaf");
+            leaf.transform.SetParent(top.transform, false);
+            leaf.transform.localPosition = new Vector3(1, 0, 0);
+            leaf.AddComponent<Rigidbody>().useGravity = false;
+            leaf.AddComponent<Torviza.Networking.Physics.Objects.NObject>();
+            var sound = leaf.AddComponent<AudioSource>();
+            sound.clip = Clip("LeafBreak");
+            leaf.AddComponent<PalmTreeLeaf>();
+            Set(tree.AddComponent<PalmTree>(), "trunkRigidbodies", new[] { topRb });
+            tree.SetActive(true);
+            ResetWorld();
+
+            var joint = leaf.GetComponent<ConfigurableJoint>();
+            Assert.Same(topRb, joint.connectedBody);
+            Assert.Equal(ConfigurableJointMotion.Limited, joint.angularZMotion);
+            Frames(10);
+            Assert.Equal(float.PositiveInfinity, joint.breakTorque);
+            Assert.True(topRb.velocity.x > 0);
+            Seconds(1);
+            Assert.Equal(100f, joint.breakTorque);
+
+            UnityEngine.Object.DestroyImmediate(joint);
+            Frames(1);
+            Assert.Null(leaf.transform.parent);
+            Assert.True(sound.isPlaying);
+
+            ResetWorld();
+            Assert.Same(top.transform, leaf.transform.parent);
+            Assert.NotNull(leaf.GetComponent<ConfigurableJoint>());
+        }
     }
 }
