@@ -137,5 +137,30 @@ namespace Tests
             Assert.Same(top.transform, leaf.transform.parent);
             Assert.NotNull(leaf.GetComponent<ConfigurableJoint>());
         }
+
+        [Fact]
+        public void SeaweedBonesSwayOnTheirSineAndTheCrowdBobsOnItsLoopedCurve()
+        {
+            EngineHost.Reset();
+            var weed = Inactive<Seaweed>("Seaweed");
+            var bone = new GameObject("Bone").transform;
+            Set(weed, "Bones", new[] { bone });
+            Set(weed, "SwayPeriod", 2f);
+            Set(weed, "BonesSwayPeriodOffset", new[] { 0.5f });
+            Set(weed, "BonesSwayAmplitude", new[] { 10f });
+            weed.gameObject.SetActive(true);
+            var crowd = Inactive<W5_Crowd>("Crowd");
+            crowd.transform.localPosition = new Vector3(3, 1, 0);
+            Set(crowd, "upDownAnim", new AnimationCurve(new Keyframe(0, 0, 1, 1), new Keyframe(1, 1, 1, 1)));
+            Set(crowd, "normalizedStartTime", 0.25f);
+            crowd.gameObject.SetActive(true);
+
+            Frames(10);
+            Assert.Equal(10f * Mathf.Sin(2f * 0.2f + 0.5f), bone.localEulerAngles.z, 2);
+            Assert.Equal(1.45f, crowd.transform.localPosition.y, 2);
+            Frames(30);
+            Assert.Equal(1.05f, crowd.transform.localPosition.y, 2);
+            Assert.Equal(3f, crowd.transform.localPosition.x);
+        }
     }
 }
