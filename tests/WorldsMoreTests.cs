@@ -162,5 +162,27 @@ namespace Tests
             Assert.Equal(1.05f, crowd.transform.localPosition.y, 2);
             Assert.Equal(3f, crowd.transform.localPosition.x);
         }
+
+        [Fact]
+        public void StiffRodRegeneratedInTheEditorPlacesItsPadAndSetsMassAndKickForceFromItsLength()
+        {
+            EngineHost.Reset();
+            var rod = Inactive<StiffRod>("StiffRod");
+            var rb = rod.gameObject.AddComponent<Rigidbody>();
+            var kick = rod.gameObject.AddComponent<SBM.Shared.Utilities.AddForceOnKicked>();
+            var pad = new GameObject("Pad").AddComponent<MeshSliceAndStretch>();
+            pad.transform.SetParent(rod.transform, false);
+            Set(rod, "Pad", pad);
+            Set(rod, "length", 3f);
+            Set(rod, "regenerateNow", true);
+            rod.gameObject.SetActive(true);
+            rod.GetType().GetMethod("OnValidate", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(rod, null);
+
+            Assert.Equal(3f, pad.Size.y);
+            Assert.Equal(-2f, pad.transform.localPosition.y, 3);
+            Assert.Equal(1.2f, rb.mass, 3);
+            Assert.Equal(12f, kick.Force, 3);
+            Assert.False(Get<bool>(rod, "regenerateNow"));
+        }
     }
 }
