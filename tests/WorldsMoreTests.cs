@@ -184,5 +184,35 @@ namespace Tests
             Assert.Equal(12f, kick.Force, 3);
             Assert.False(Get<bool>(rod, "regenerateNow"));
         }
+
+        [Fact]
+        public void WaterTankRegeneratedInTheEditorSizesItsTankAndTheWaterInside()
+        {
+            EngineHost.Reset();
+            var water = MakeWater(1, 1);
+            var tank = Inactive<WaterTank>("WaterTank");
+            var glass = new GameObject("Tank");
+            glass.AddComponent<MeshFilter>();
+            glass.AddComponent<MeshCollider>();
+            var stretch = glass.AddComponent<MeshSliceAndStretch>();
+            glass.transform.SetParent(tank.transform, false);
+            water.transform.SetParent(tank.transform, false);
+            Set(tank, "tank", stretch);
+            Set(tank, "water", water);
+            Set(tank, "tankSize", new Vector2(6, 4));
+            Set(tank, "tankMargins", new Vector2(1, 0.5f));
+            Set(tank, "waterEdgeInset", 0.25f);
+            Set(tank, "waterTopInset", -0.5f);
+            Set(tank, "regenerateNow", true);
+            tank.gameObject.SetActive(true);
+            tank.GetType().GetMethod("OnValidate", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(tank, null);
+
+            Assert.Equal(new Vector3(5, 3.5f, 1.15f), stretch.Size);
+            Assert.Equal(new Vector3(3, 2, 0), glass.transform.localPosition);
+            Assert.Equal(4.5f, water.Width, 3);
+            Assert.Equal(3f, water.Height, 3);
+            Assert.Equal(new Vector3(0.75f, 0.25f, 0), water.transform.localPosition);
+            Assert.Equal(1.05f, water.transform.localScale.z, 3);
+        }
     }
 }
