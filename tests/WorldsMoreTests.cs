@@ -214,5 +214,32 @@ namespace Tests
             Assert.Equal(new Vector3(0.75f, 0.25f, 0), water.transform.localPosition);
             Assert.Equal(1.05f, water.transform.localScale.z, 3);
         }
+
+        [Fact]
+        public void HopBarsSelectedInTheEditorStretchEachBarFromItsStartToItsEnd()
+        {
+            EngineHost.Reset();
+            var bars = Inactive<HopBars>("HopBars");
+            Transform Point(string name, Vector3 at)
+            {
+                var t = new GameObject(name).transform;
+                t.position = at;
+                Set(bars, name, t);
+                return t;
+            }
+            var front = Point("Bar_Front", Vector3.zero);
+            Point("BarFront_Start", new Vector3(1, 0, 0));
+            Point("BarFront_End", new Vector3(4, 4, 0));
+            var rear = Point("Bar_Rear", Vector3.zero);
+            Point("BarRear_Start", new Vector3(0, 0, 1));
+            Point("BarRear_End", new Vector3(0, 2, 1));
+            bars.GetType().GetMethod("OnDrawGizmosSelected", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(bars, null);
+
+            Assert.Equal(new Vector3(1, 0, 0), front.position);
+            Assert.Equal(5f, front.localScale.y, 3);
+            Assert.True(Vector3.Dot(front.up, new Vector3(0.6f, 0.8f, 0)) > 0.999f);
+            Assert.Equal(2f, rear.localScale.y, 3);
+            Assert.True(Vector3.Dot(rear.up, Vector3.up) > 0.999f);
+        }
     }
 }
