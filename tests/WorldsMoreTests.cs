@@ -241,5 +241,29 @@ namespace Tests
             Assert.Equal(2f, rear.localScale.y, 3);
             Assert.True(Vector3.Dot(rear.up, Vector3.up) > 0.999f);
         }
+
+        [Fact]
+        public void ScaffoldPanelDestroyerRemovesOnlyThePanelsInsideItsBox()
+        {
+            EngineHost.Reset();
+            GameObject Panel(Vector3 at)
+            {
+                var go = new GameObject("Panel");
+                go.transform.position = at;
+                go.AddComponent<BoxCollider>();
+                go.AddComponent<SBM.Objects.World5.Scaffolding.ScaffoldPanel>();
+                return go;
+            }
+            var inside = Panel(new Vector3(0, 0, 0));
+            var outside = Panel(new Vector3(10, 0, 0));
+            var crate = new GameObject("Crate").AddComponent<BoxCollider>();
+            var destroyer = new GameObject("Destroyer").AddComponent<SBM.Objects.World5.Scaffolding.ScaffoldPanelDestroyer>();
+            destroyer.transform.localScale = new Vector3(4, 4, 4);
+
+            Assert.Equal(1, destroyer.DestroyContainedPanels());
+            Assert.True(inside == null);
+            Assert.False(outside == null);
+            Assert.False(crate == null);
+        }
     }
 }
