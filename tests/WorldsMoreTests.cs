@@ -265,5 +265,18 @@ namespace Tests
             Assert.False(outside == null);
             Assert.False(crate == null);
         }
+
+        [Fact]
+        public void ForwardPipeRemoverFindsOnlyPipesThatReachIntoItsBox()
+        {
+            EngineHost.Reset();
+            var remover = new GameObject("Remover").AddComponent<SBM.Objects.World5.Scaffolding.ScaffoldForwardPipeRemover>();
+            remover.transform.position = new Vector3(0, 0, 5);
+            remover.transform.localScale = new Vector3(2, 2, 2);
+
+            Assert.True(remover.LineIntersectsBounds(Vector3.zero, new Vector3(0, 0, 10)));
+            Assert.False(remover.LineIntersectsBounds(Vector3.zero, new Vector3(0, 0, 3)));
+            Assert.False(remover.LineIntersectsBounds(new Vector3(5, 0, 0), new Vector3(5, 0, 10)));
+        }
     }
 }
