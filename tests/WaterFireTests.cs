@@ -13,51 +13,13 @@ namespace Tests
 {
     public class WaterFireTests
     {
-        // Inspector values and editor calls are the host's part: set and called by reflection.
+        // Inspector values are the host's part: set by reflection.
         private static void Set(object target, string field, object value) =>
             target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
-
-        private static void Call(object target, string method) =>
-            target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(target, null);
 
         private static void FixedFrames(int count)
         {
             for (int i = 0; i < count; i++) EngineHost.Frame();
-        }
-
-        // A Water as a scene holds it: mesh built in the editor (OnValidate), a trigger and two side colliders,
-        // and a splash particle system below it. Its left bottom corner is at the origin.
-        private static Water MakeWater(WaterConfig config, float width = 4, float height = 2, Vector3 position = default)
-        {
-            var go = new GameObject("Water");
-            go.SetActive(false);
-            go.transform.position = position;
-            go.AddComponent<MeshFilter>();
-            go.AddComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null);
-            go.AddComponent<BoxCollider>().isTrigger = true;
-            go.AddComponent<BoxCollider>();
-            go.AddComponent<BoxCollider>();
-            new GameObject("Splash").AddComponent<ParticleSystem>().transform.SetParent(go.transform, false);
-            var water = go.AddComponent<Water>();
-            Set(water, "config", config);
-            Set(water, "width", width);
-            Set(water, "height", height);
-            Set(water, "RegenerateOnValidate", true);
-            Environment.SetEnvironmentVariable("STANDIN_IS_EDITOR", "1");
-            EngineHost.EditMode = true;
-            Call(water, "OnValidate");
-            EngineHost.EditMode = false;
-            Environment.SetEnvironmentVariable("STANDIN_IS_EDITOR", null);
-            go.SetActive(true);
-            return water;
-        }
-
-        private static WaterConfig QuietConfig()
-        {
-            var config = ScriptableObject.CreateInstance<WaterConfig>();
-            config.TimeBetweenRandomWaves = 1000;
-            config.MinVerticalSpeedForSplashImpactSound = float.MaxValue;
-            return config;
         }
 
         private static Rigidbody MakeBox(Vector3 position)
@@ -72,7 +34,7 @@ namespace Tests
         public void MeshIsBuiltAsSurfaceAndSinkStrip()
         {
             EngineHost.Reset();
-            var water = MakeWater(QuietConfig(), width: 2, height: 1);
+            var water = SharedRig.MakeWater(2, 1);
             var mesh = water.GetComponent<MeshFilter>().sharedMesh;
 
             // 2 units at 4 segments a unit: 9 points a row; front face bottom and top, then sink front and back.
@@ -89,10 +51,10 @@ namespace Tests
         public void RandomWavesMoveTheSurfaceAndSettle()
         {
             EngineHost.Reset();
-            var config = QuietConfig();
+            var config = SharedRig.QuietConfig();
             config.TimeBetweenRandomWaves = 0;
             config.MinVelocity = config.MaxVelocity = 0.05f;
-            var water = MakeWater(config);
+            var water = SharedRig.MakeWater(config: config);
             var mesh = water.GetComponent<MeshFilter>().sharedMesh;
 
             FixedFrames(5);
@@ -108,9 +70,9 @@ namespace Tests
         public void SubmergedPartOfABoxPushesItUpAndSplashes()
         {
             EngineHost.Reset();
-            var config = QuietConfig();
+            var config = SharedRig.QuietConfig();
             config.ImpactSpeedVsParticleEmissionCount = new AnimationCurve(new Keyframe(0, 10), new Keyframe(100, 10));
-            var water = MakeWater(config);
+            var water = SharedRig.MakeWater(config: config);
             var box = MakeBox(new Vector3(2, 2, 0));
             var free = MakeBox(new Vector3(20, 2, 0));
             box.velocity = free.velocity = Vector3.down;
@@ -152,7 +114,7 @@ namespace Tests
         public void SubmersionCheckerGivesDepthUnderTheSurface()
         {
             EngineHost.Reset();
-            MakeWater(QuietConfig());
+            SharedRig.MakeWater();
             var under = new GameObject("Under").AddComponent<WaterSubmersionChecker>();
             under.transform.position = new Vector3(1, 0.5f, 0);
             var above = new GameObject("Above").AddComponent<WaterSubmersionChecker>();
@@ -277,7 +239,7 @@ namespace Tests
         public void PlayerUnderWaterGetsWetCannotCatchFireAndDrowns()
         {
             var player = FrozenPlayer();
-            MakeWater(QuietConfig(), width: 4, height: 3, position: new Vector3(-2, -1, 0));
+            SharedRig.MakeWater(4, 3, new Vector3(-2, -1, 0));
             SharedRig.Set(player, "inflammableDurationUponExitedWater", 1f);
 
             SharedRig.Seconds(1);

@@ -15,34 +15,6 @@ namespace Tests
 {
     public class WorldsMoreTests
     {
-        // The water rig of WaterFireTests: the mesh is built in the editor (OnValidate) before the water wakes.
-        private static Water MakeWater(float width, float height)
-        {
-            var go = new GameObject("Water");
-            go.SetActive(false);
-            go.AddComponent<MeshFilter>();
-            go.AddComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null);
-            go.AddComponent<BoxCollider>().isTrigger = true;
-            go.AddComponent<BoxCollider>();
-            go.AddComponent<BoxCollider>();
-            new GameObject("Splash").AddComponent<ParticleSystem>().transform.SetParent(go.transform, false);
-            var water = go.AddComponent<Water>();
-            var config = ScriptableObject.CreateInstance<WaterConfig>();
-            config.TimeBetweenRandomWaves = 1000;
-            config.MinVerticalSpeedForSplashImpactSound = float.MaxValue;
-            Set(water, "config", config);
-            Set(water, "width", width);
-            Set(water, "height", height);
-            Set(water, "RegenerateOnValidate", true);
-            Environment.SetEnvironmentVariable("STANDIN_IS_EDITOR", "1");
-            EngineHost.EditMode = true;
-            water.GetType().GetMethod("OnValidate", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(water, null);
-            EngineHost.EditMode = false;
-            Environment.SetEnvironmentVariable("STANDIN_IS_EDITOR", null);
-            go.SetActive(true);
-            return water;
-        }
-
         [Fact]
         public void BarrelRaftFollowsTheWaterSurfaceAndLetsGoAfterLeavingIt()
         {
