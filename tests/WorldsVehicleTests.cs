@@ -1,6 +1,7 @@
 using SBM.Objects.Items;
 using SBM.Objects.Common.Carrot;
 using SBM.Objects.World4;
+using SBM.Objects.World5.DirtBike;
 using SBM.Shared;
 using SBM.Shared.Cameras;
 using SBM.Shared.Utilities.Water;
@@ -156,6 +157,65 @@ namespace Tests
             Assert.True(free.box > 0.01f);
             Assert.Equal(4.25f * free.box, free.carrot, 3);
             Assert.Equal(free.carrot, held.carrot, 3);
+        }
+    
+
+        [Fact]
+        public void DirtBikeGrabbedRunsItsRearWheelFreeInTheAirAndDrivesOffWhatItTouches()
+        {
+            Start();
+            Keys();
+            Round<ObjectsGameManager>(c => c.RoundAutostartsAfterReset = true);
+            var player = Player.GetByNumber(1);
+            var go = new GameObject("DirtBike");
+            go.SetActive(false);
+            go.transform.position = player.ArmLowerL.transform.position;
+            go.AddComponent<BoxCollider>();
+            var rb = go.AddComponent<Rigidbody>();
+            var bike = go.AddComponent<DirtBike>();
+            Collider Part(string name, Vector3 at) => Child(go.transform, name, at).AddComponent<BoxCollider>();
+            Collider seat = Part("Seat", new Vector3(-1.2f, 1.2f, 0)), rider = Part("Rider", new Vector3(0, 2, 0));
+            Set(bike, "seatCollider", seat);
+            Set(bike, "tankCollider", Part("Tank", new Vector3(1.2f, 1.2f, 0)));
+            Set(bike, "riderColliders", new[] { rider });
+            var swingArm = Child(go.transform, "SwingArm", new Vector3(-2, 0, 0)).AddComponent<Rigidbody>();
+            Set(bike, "swingArm", swingArm);
+            var wheelGo = Child(go.transform, "RearWheel", new Vector3(-3, 0, 0));
+            wheelGo.AddComponent<SphereCollider>().radius = 1;
+            var wheel = wheelGo.AddComponent<Rigidbody>();
+            wheelGo.AddComponent<GrabModifier>();
+            Set(bike, "wheelRear", wheelGo.AddComponent<DirtBikeRearWheel>());
+            var camTarget = Child(go.transform, "CameraTarget").AddComponent<CameraTarget>();
+            rb.useGravity = swingArm.useGravity = wheel.useGravity = false;
+            go.SetActive(true);
+
+            Input.SetKey(KeyCode.G, true);
+            Frames(4);
+            Assert.True(player.Arms.IsGrabbing(rb));
+            Assert.True(camTarget.TrackingEnabled);
+            Assert.True(wheel.angularVelocity.z < -0.05f);
+            Assert.Equal(Vector3.zero, swingArm.velocity);
+
+            var ground = new GameObject("Ground");
+            ground.transform.position = wheelGo.transform.position + new Vector3(0, -1, 0);
+            ground.AddComponent<BoxCollider>().size = new Vector3(3, 1, 1);
+            var groundRb = ground.AddComponent<Rigidbody>();
+            groundRb.useGravity = false;
+            Frames(2);
+            Assert.True(swingArm.velocity.x > 0.1f);
+            Assert.True(groundRb.velocity.x < -0.01f);
+
+            go.SendMessage("OnCollisionEnter", new Collision(ground.GetComponent<Collider>()));
+            go.SendMessage("OnCollisionEnter", new Collision(player.Hips.Collider));
+            Assert.True(Physics.GetIgnoreCollision(rider, ground.GetComponent<Collider>()));
+            Assert.True(Physics.GetIgnoreCollision(seat, player.ShinL.Collider));
+            Assert.False(Physics.GetIgnoreCollision(rider, player.Hips.Collider));
+
+            Input.SetKey(KeyCode.G, false);
+            Frames(2);
+            var v = swingArm.velocity;
+            Frames(2);
+            Assert.Equal(v, swingArm.velocity);
         }
     }
 }
