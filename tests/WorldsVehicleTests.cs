@@ -1,10 +1,12 @@
 using SBM.Objects.Items;
 using SBM.Objects.Common.Carrot;
 using SBM.Objects.World4;
+using SBM.Objects.World5;
 using SBM.Objects.World5.DirtBike;
 using SBM.Shared;
 using SBM.Shared.Cameras;
 using SBM.Shared.Utilities.Water;
+using SplineMesh;
 using Tests.Objects;
 using Torviza.Networking.Physics.Objects;
 using UnityEngine;
@@ -216,6 +218,55 @@ namespace Tests
             var v = swingArm.velocity;
             Frames(2);
             Assert.Equal(v, swingArm.velocity);
+        }
+    
+
+        [Fact]
+        public void ConveyorBeltSlidesAStaticGrabAlongItsTopUntilTheGrabPullsTooHard()
+        {
+            Start();
+            Keys();
+            Round<ObjectsGameManager>(c => c.RoundAutostartsAfterReset = true);
+            var player = Player.GetByNumber(1);
+            foreach (var part in player.GetComponentsInChildren<Rigidbody>())
+            {
+                part.useGravity = false;
+                part.velocity = Vector3.zero;
+            }
+            Vector3 Hand(BodyPart arm) => arm.transform.position - arm.transform.right * 0.25f;
+            var hands = Vector3.Lerp(Hand(player.ArmLowerL), Hand(player.ArmLowerR), 0.5f);
+            var go = new GameObject("ConveyorBelt");
+            go.SetActive(false);
+            go.transform.position = new Vector3(hands.x - 1.5f, hands.y - 0.5f, 0);
+            var belt = go.AddComponent<ConveyorBelt>();
+            Set(belt, "speed", 2f);
+            Set(belt, "grabJointBreakForce", 50f);
+            var collider = go.AddComponent<MeshCollider>();
+            collider.sharedMesh = new Mesh { bounds = new Bounds(new Vector3(1.5f, 0, 0), new Vector3(3, 1.2f, 1)) };
+            Set(belt, "meshCollider", collider);
+            var skin = go.AddComponent<SkinnedMeshRenderer>();
+            skin.materials = new[] { new Material((Shader)null) };
+            Set(belt, "meshRenderer", skin);
+            Set(belt, "LeftCog", Child(go.transform, "LeftCog").transform);
+            Set(belt, "RightCog", Child(go.transform, "RightCog").transform);
+            Child(go.transform, "Spline").AddComponent<Spline>();
+            go.SetActive(true);
+
+            Input.SetKey(KeyCode.G, true);
+            Frames(3);
+            Assert.True(player.Arms.IsGrabbingAnything());
+            Assert.False(player.Arms.GetGrabbedRigidbody(out _));
+            var from = player.Arms.GetGrabPoint();
+            Frames(5);
+            var to = player.Arms.GetGrabPoint();
+            Assert.InRange(to.x - from.x, 0.18f, 0.22f);
+            Assert.Equal(hands.y, to.y, 2);
+
+            var joint = player.GetComponent<ConfigurableJoint>();
+            joint.currentForce = new Vector3(60, 0, 0);
+            Frames(1);
+            Assert.True(joint == null);
+            Input.SetKey(KeyCode.G, false);
         }
     }
 }
