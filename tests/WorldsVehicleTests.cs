@@ -34,8 +34,9 @@ namespace Tests
             go.AddComponent<WaterSubmersionChecker>();
             go.AddComponent<AudioSource>();
             var jetski = go.AddComponent<Jetski>();
-            Set(jetski, "JetForceTransform", Child(go.transform, "Jet").transform);
-            Get<Transform>(jetski, "JetForceTransform").localRotation = Quaternion.LookRotation(Vector3.right);
+            var jet = Child(go.transform, "Jet").transform;
+            jet.localRotation = Quaternion.LookRotation(Vector3.right);
+            Set(jetski, "JetForceTransform", jet);
             Set(jetski, "COM", Child(go.transform, "COM").transform);
             var camTarget = Child(go.transform, "CameraTarget").AddComponent<CameraTarget>();
             Set(jetski, "CamTarget", camTarget);
@@ -73,7 +74,6 @@ namespace Tests
             Seconds(1.5f);
             Assert.False(camTarget.TrackingEnabled);
         }
-    
 
         [Fact]
         public void JetpackUnderWaterBlowsBubblesAndPushesByItsUnderwaterShare()
@@ -110,7 +110,6 @@ namespace Tests
             Assert.True(Get<ParticleSystem>(jetpack, "Particles_Smoke_L").emission.enabled);
             Input.SetKey(KeyCode.Space, false);
         }
-    
 
         [Fact]
         public void CarrotFloatsHarderThanABoxAndKeepsItsLiftPerMassWhenHeld()
@@ -160,7 +159,6 @@ namespace Tests
             Assert.Equal(4.25f * free.box, free.carrot, 3);
             Assert.Equal(free.carrot, held.carrot, 3);
         }
-    
 
         [Fact]
         public void DirtBikeGrabbedRunsItsRearWheelFreeInTheAirAndDrivesOffWhatItTouches()
@@ -219,7 +217,6 @@ namespace Tests
             Frames(2);
             Assert.Equal(v, swingArm.velocity);
         }
-    
 
         [Fact]
         public void ConveyorBeltSlidesAStaticGrabAlongItsTopUntilTheGrabPullsTooHard()
