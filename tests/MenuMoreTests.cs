@@ -100,8 +100,6 @@ namespace Tests
             MenuStart();
             for (int i = 0; i < 4; i++)
                 Rewired.ReInput.players.GetPlayer(i).controllers.maps.AddDefaultMap("Game", Rewired.ControllerType.Keyboard, ("Jump", i == 0 ? "Space" : "W"), ("Restart", "R"));
-            PlayerPrefs.DeleteAll();
-            Object.FindObjectOfType<InputSystem>().gameObject.AddComponent<Rewired.Data.UserDataStore_PlayerPrefs>();
             var root = Canvas();
             var go = Node("Controls", root);
             go.SetActive(false);

@@ -13,7 +13,7 @@ namespace Tests.Menu
     {
         public static AudioSource Effects;
 
-        /// <summary>Engine booted; the audio system and the input system with each player's menu keys.</summary>
+        /// <summary>Engine booted, nothing saved; the audio system and the input system with each player's menu keys and its bindings store.</summary>
         public static void MenuStart(params string[] scenes)
         {
             Start(scenes);
@@ -21,7 +21,10 @@ namespace Tests.Menu
             for (int i = 0; i < 4; i++)
                 Rewired.ReInput.players.GetPlayer(i).controllers.maps.AddDefaultMap("Menu", Rewired.ControllerType.Keyboard,
                     ("Menu_Submit", "Return"), ("Menu_Cancel", "Backspace"), ("Menu_Up", "UpArrow"), ("Menu_Down", "DownArrow"), ("Menu_Left", "LeftArrow"), ("Menu_Right", "RightArrow"));
-            new GameObject("InputSystem").AddComponent<SBM.Shared.Input.InputSystem>();
+            PlayerPrefs.DeleteAll();
+            var input = new GameObject("InputSystem");
+            input.AddComponent<SBM.Shared.Input.InputSystem>();
+            input.AddComponent<Rewired.Data.UserDataStore_PlayerPrefs>();
             var audio = Audio(out _, out _);
             foreach (var se in new[] { "SE_UI_Submit", "SE_UI_Cancel", "SE_UI_Navigation", "SE_UI_Invalid" }) Set(audio, se, Clip(se));
             Effects = Get<AudioSource>(audio, "soundEffects");
@@ -33,6 +36,17 @@ namespace Tests.Menu
         {
             Frames(3); // the focusables' 50 ms input cooldown
             Hold(key, 1);
+        }
+
+        /// <summary>Runs frames until the condition holds; the fader times its fades on the clock.</summary>
+        public static void Until(Func<bool> condition, int frames = 500)
+        {
+            for (int i = 0; i < frames && !condition(); i++)
+            {
+                EngineHost.Frame(Step);
+                System.Threading.Thread.Sleep(1);
+            }
+            Xunit.Assert.True(condition());
         }
 
         public static GameObject Node(string name, Transform parent = null, bool active = true)
