@@ -25,6 +25,7 @@ namespace Tests
             MenuStart(scenes);
             EngineHost.SetLayerName(8, "Hidden");
             var fade = Node("Fader", Canvas());
+            fade.AddComponent<Canvas>();
             fade.AddComponent<Image>();
             fader = Add<ScreenFader>(fade, ("fadeDuration", 0.05f));
             wormhole = Wormhole();
@@ -92,6 +93,7 @@ namespace Tests
             Assert.Equal(new Vector3(0.1f, 0, 0), ragdoll[0].transform.localPosition);
             Assert.False(ragdoll[1].gameObject.activeSelf);
             Assert.True(ragdoll[0].Torso.isKinematic);
+            Assert.True(Quaternion.Angle(Quaternion.Euler(330, 0, 270), ragdoll[0].transform.localRotation) > 5f); // swaying
 
             Until(() => !ragdoll[0].Torso.isKinematic);
             Assert.True(wormhole.IsOpen);
