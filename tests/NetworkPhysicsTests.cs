@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using Tests.PhysicsSync;
@@ -382,47 +380,13 @@ namespace Tests
         [Fact]
         public void TwoProcessesSeeEachOthersBodiesWhereTheirAuthorityMovedThem()
         {
-            string dir = Path.Combine(Path.GetTempPath(), "standin-physics-" + Guid.NewGuid().ToString("N"));
-            var lines = new Dictionary<Process, List<string>>();
-            Process Run(params string[] args)
-            {
-                var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, UseShellExecute = false };
-                start.Environment["STANDIN_STEAM_SHARED_DIR"] = dir;
-                start.Environment.Remove("STANDIN_STEAM_ID");
-                foreach (var arg in args.Prepend(Program)) start.ArgumentList.Add(arg);
-                var process = Process.Start(start);
-                var said = lines[process] = new List<string>();
-                process.OutputDataReceived += (o, e) => { lock (said) said.Add(e.Data ?? ""); };
-                process.BeginOutputReadLine();
-                return process;
-            }
-            string Said(Process p, string prefix) { lock (lines[p]) return lines[p].FirstOrDefault(l => l.StartsWith(prefix)); }
-            Process host = null, peer = null;
-            try
-            {
-                host = Run("host");
-                var clock = Stopwatch.StartNew();
-                while (Said(host, "LOBBY ") == null && !host.HasExited && clock.Elapsed.TotalSeconds < 20) System.Threading.Thread.Sleep(20);
-                Assert.True(Said(host, "LOBBY ") != null, string.Join("\n", lines[host]));
-                peer = Run("join", "+connect_lobby", Said(host, "LOBBY ").Substring(6));
-                Assert.True(host.WaitForExit(60000) && peer.WaitForExit(60000), "the processes didn't finish");
-                host.WaitForExit();
-                peer.WaitForExit();
-                string all = string.Join("\n", lines[host]) + "\n--\n" + string.Join("\n", lines[peer]);
-                Assert.True(host.ExitCode == 0 && peer.ExitCode == 0, all);
-
-                Assert.True(Parse(Said(host, "OWN "), 1).x > -1f, all);
-                AssertNear(Parse(Said(host, "OWN "), 1), Parse(Said(peer, "OTHER "), 1));
-                AssertNear(HostDrive, Parse(Said(peer, "OTHER "), 4));
-                AssertNear(Parse(Said(peer, "OWN "), 1), Parse(Said(host, "OTHER "), 1));
-                AssertNear(PeerDrive, Parse(Said(host, "OTHER "), 4));
-            }
-            finally
-            {
-                foreach (var p in new[] { host, peer })
-                    if (p != null && !p.HasExited) p.Kill();
-                if (Directory.Exists(dir)) Directory.Delete(dir, true);
-            }
+            using var peers = new Peers();
+            Assert.True(peers.HostAndJoin(Program, 60000, out var host, out var peer), peers.All);
+            Assert.True(Parse(peers.Said(host, "OWN "), 1).x > -1f, peers.All);
+            AssertNear(Parse(peers.Said(host, "OWN "), 1), Parse(peers.Said(peer, "OTHER "), 1));
+            AssertNear(HostDrive, Parse(peers.Said(peer, "OTHER "), 4));
+            AssertNear(Parse(peers.Said(peer, "OWN "), 1), Parse(peers.Said(host, "OTHER "), 1));
+            AssertNear(PeerDrive, Parse(peers.Said(host, "OTHER "), 4));
         }
     }
 }

@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Text;
 using System.Threading.Tasks;
 using Tests.Networking;
 using Torviza.Networking;
@@ -39,7 +38,7 @@ namespace Tests
 
         private static T Await<T>(Task<T> task)
         {
-            Assert.True(Peer.RunUntil(() => task.IsCompleted, 10), "task timed out");
+            Assert.True(PeerKit.RunUntil(() => task.IsCompleted, 10), "task timed out");
             return task.Result;
         }
 
@@ -340,7 +339,7 @@ namespace Tests
 
                 var fetch = new GameObject("Fetch").AddComponent<SessionListFetchTest>();
                 Set(fetch, "fetchNow", true);
-                Peer.RunUntil(() => log.Any(l => l.StartsWith("Fetched session list")), 5);
+                PeerKit.RunUntil(() => log.Any(l => l.StartsWith("Fetched session list")), 5);
                 Assert.Contains("Fetched session list (1 found)", log);
 
                 // The other three dev users are invited.
@@ -352,7 +351,7 @@ namespace Tests
                 SessionBase.Instance.SetAccessType(SessionAccess.Public);
 
                 Assert.True(Await(Network.Session.EndAsync()));
-                Peer.RunUntil(() => !Network.Session.Exists, 2);
+                PeerKit.RunUntil(() => !Network.Session.Exists, 2);
                 Assert.Equal(1, ended);
                 Assert.Null(Await(Network.Service.FetchSessionList(Region.Near, false)));
             }
@@ -370,24 +369,17 @@ namespace Tests
         {
             Assert.True(Await(Network.Session.HostAsync(2, access)));
             SessionBase.Instance.SetPublicData("TestRun", 77);
-            var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, UseShellExecute = false };
-            start.Environment.Remove("STANDIN_STEAM_ID");
-            foreach (var arg in new[] { Peer.Program, mode, ((byte)channel).ToString(), "77" })
-                start.ArgumentList.Add(arg);
-            if (access == SessionAccess.Public)
-                foreach (var arg in new[] { "+connect_lobby", Network.Session.Id.ToString() })
-                    start.ArgumentList.Add(arg);
-            var peer = Process.Start(start);
-            peerOutput.Clear();
-            peer.OutputDataReceived += (o, e) => { lock (peerOutput) peerOutput.AppendLine(e.Data); };
-            peer.BeginOutputReadLine();
+            var args = new List<string> { mode, ((byte)channel).ToString(), "77" };
+            if (access == SessionAccess.Public) args.AddRange(new[] { "+connect_lobby", Network.Session.Id.ToString() });
+            peers = new Peers(Environment.GetEnvironmentVariable("STANDIN_STEAM_SHARED_DIR"));
+            var peer = peers.Run(Peer.Program, args.ToArray());
             if (access != SessionAccess.Public)
             {
                 var friends = new List<NetworkUserId>();
-                Assert.True(Peer.RunUntil(() => { Network.Service.GetFriends(friends); return friends.Count == 1; }, 30));
+                Assert.True(PeerKit.RunUntil(() => { Network.Service.GetFriends(friends); return friends.Count == 1; }, 30));
                 Network.Session.Invite(friends[0]);
             }
-            Assert.True(Peer.RunUntil(() => Network.Session.MemberCount == 2, 60), "the peer didn't join");
+            Assert.True(PeerKit.RunUntil(() => Network.Session.MemberCount == 2, 60), "the peer didn't join");
             return peer;
         }
 
@@ -398,13 +390,13 @@ namespace Tests
             foreach (var key in keys) Input.SetKey(key, false);
         }
 
-        private static readonly StringBuilder peerOutput = new StringBuilder();
+        private static Peers peers;
 
         private static string Output(Process peer)
         {
             Assert.True(peer.WaitForExit(10000));
             peer.WaitForExit();
-            lock (peerOutput) return peerOutput.ToString();
+            return peers.Output(peer);
         }
 
         [Fact]
@@ -435,7 +427,7 @@ namespace Tests
                 Press(KeyCode.F1, KeyCode.Period);
                 var message = ScriptableObject.CreateInstance<TestMessage>();
                 message.Value = 1;
-                Assert.True(Peer.RunUntil(() =>
+                Assert.True(PeerKit.RunUntil(() =>
                 {
                     Network.Session.Send(peerId, channel, message);
                     return received == 2 && Network.Session.GetMemberPing(peerId) > 0;
@@ -446,7 +438,7 @@ namespace Tests
                 Press(KeyCode.Alpha6, KeyCode.Alpha8, KeyCode.P);
                 Assert.False(Get<bool>(graph, "showPlots"));
 
-                Assert.True(Peer.RunUntil(() => left == peerId, 15), "the peer didn't leave");
+                Assert.True(PeerKit.RunUntil(() => left == peerId, 15), "the peer didn't leave");
                 Assert.Equal(DisconnectReason.ManualDisconnection, reason);
                 // The peer's disconnect signal arrives before it leaves the lobby.
                 Assert.DoesNotContain(log, l => l.EndsWith("left Steam lobby."));
@@ -473,9 +465,9 @@ namespace Tests
             {
                 peer = StartPeer("stay", NetworkChannel.Internal.None, SessionAccess.InviteOnly);
                 var peerId = Network.Session.GetMemberId(1);
-                Assert.True(Peer.RunUntil(() => Network.Session.GetMemberPing(peerId) > 0, 10));
+                Assert.True(PeerKit.RunUntil(() => Network.Session.GetMemberPing(peerId) > 0, 10));
                 SessionBase.Instance.KickMember(peerId, "test");
-                bool gone = Peer.RunUntil(() => Network.Session.MemberCount == 1, 15);
+                bool gone = PeerKit.RunUntil(() => Network.Session.MemberCount == 1, 15);
                 string said = Output(peer);
                 Assert.True(gone, said);
                 Assert.Contains("FOUND \n", said.Replace("\r", ""));

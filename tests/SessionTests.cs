@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
-using System.IO;
 using System.Linq;
 using SBM.Shared;
 using SBM.Shared.Level;
@@ -32,58 +30,24 @@ namespace Tests
         [Fact]
         public void TwoGamesShareRosterSceneRoundScoreAndBadgesInASession()
         {
-            string dir = Path.Combine(Path.GetTempPath(), "standin-session-" + Guid.NewGuid().ToString("N"));
-            var lines = new Dictionary<Process, List<string>>();
-            Process Run(params string[] args)
-            {
-                var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, UseShellExecute = false };
-                start.Environment["STANDIN_STEAM_SHARED_DIR"] = dir;
-                start.Environment.Remove("STANDIN_STEAM_ID");
-                foreach (var arg in args.Prepend(SessionPeer.Program)) start.ArgumentList.Add(arg);
-                var process = Process.Start(start);
-                var said = lines[process] = new List<string>();
-                process.OutputDataReceived += (o, e) => { lock (said) said.Add(e.Data ?? ""); };
-                process.BeginOutputReadLine();
-                return process;
-            }
-            string Said(Process p, string prefix) { lock (lines[p]) return lines[p].FirstOrDefault(l => l.StartsWith(prefix)); }
-            Process host = null, peer = null;
-            try
-            {
-                host = Run("host");
-                var clock = Stopwatch.StartNew();
-                while (Said(host, "LOBBY ") == null && !host.HasExited && clock.Elapsed.TotalSeconds < 30) System.Threading.Thread.Sleep(20);
-                Assert.True(Said(host, "LOBBY ") != null, string.Join("\n", lines[host]));
-                peer = Run("join", "+connect_lobby", Said(host, "LOBBY ").Substring(6));
-                Assert.True(host.WaitForExit(90000) && peer.WaitForExit(90000), "the processes didn't finish");
-                host.WaitForExit();
-                peer.WaitForExit();
-                string all = string.Join("\n", lines[host]) + "\n--\n" + string.Join("\n", lines[peer]);
-                Assert.True(host.ExitCode == 0 && peer.ExitCode == 0, all);
-
-                // The host granted the peer's request for player 2 on the peer's device 1; both see the same roster.
-                Assert.Equal("ROSTER 1L0 2R1", Said(host, "ROSTER "));
-                Assert.Equal("ROSTER 1R0 2L1", Said(peer, "ROSTER "));
-                Assert.Equal("SCENE Level", Said(peer, "SCENE "));
-                Assert.Equal("ROUND Started", Said(peer, "ROUND "));
-                Assert.Equal("SCORE 2", Said(peer, "SCORE "));
-                Assert.Equal("DEATH Drowning", Said(peer, "DEATH "));
-                Assert.Equal("BADGES 7", Said(host, "BADGES "));
-                Assert.Equal("BADGES 3", Said(peer, "BADGES "));
-                // Once apart, each keeps only its own players.
-                Assert.Equal("ENDED 1", Said(host, "ENDED "));
-                Assert.Equal("ENDED 1", Said(peer, "ENDED "));
-                // The events that the game's UI listens to.
-                Assert.Superset(new HashSet<string> { "hosted", "ready", "ManualDisconnection" }, Said(host, "EVENTS ").Split(' ').ToHashSet());
-                Assert.Superset(new HashSet<string> { "joined", "readyHost", "hostScene1", "ManualDisconnection" }, Said(peer, "EVENTS ").Split(' ').ToHashSet());
-                Assert.DoesNotContain("joined", Said(host, "EVENTS "));
-            }
-            finally
-            {
-                foreach (var p in new[] { host, peer })
-                    if (p != null && !p.HasExited) p.Kill();
-                if (Directory.Exists(dir)) Directory.Delete(dir, true);
-            }
+            using var peers = new Peers();
+            Assert.True(peers.HostAndJoin(SessionPeer.Program, 90000, out var host, out var peer), peers.All);
+            // The host granted the peer's request for player 2 on the peer's device 1; both see the same roster.
+            Assert.Equal("ROSTER 1L0 2R1", peers.Said(host, "ROSTER "));
+            Assert.Equal("ROSTER 1R0 2L1", peers.Said(peer, "ROSTER "));
+            Assert.Equal("SCENE Level", peers.Said(peer, "SCENE "));
+            Assert.Equal("ROUND Started", peers.Said(peer, "ROUND "));
+            Assert.Equal("SCORE 2", peers.Said(peer, "SCORE "));
+            Assert.Equal("DEATH Drowning", peers.Said(peer, "DEATH "));
+            Assert.Equal("BADGES 7", peers.Said(host, "BADGES "));
+            Assert.Equal("BADGES 3", peers.Said(peer, "BADGES "));
+            // Once apart, each keeps only its own players.
+            Assert.Equal("ENDED 1", peers.Said(host, "ENDED "));
+            Assert.Equal("ENDED 1", peers.Said(peer, "ENDED "));
+            // The events that the game's UI listens to.
+            Assert.Superset(new HashSet<string> { "hosted", "ready", "ManualDisconnection" }, peers.Said(host, "EVENTS ").Split(' ').ToHashSet());
+            Assert.Superset(new HashSet<string> { "joined", "readyHost", "hostScene1", "ManualDisconnection" }, peers.Said(peer, "EVENTS ").Split(' ').ToHashSet());
+            Assert.DoesNotContain("joined", peers.Said(host, "EVENTS "));
         }
 
         [Fact]

@@ -3,12 +3,10 @@
 // channel given, waits for an invite and leaves; in "stay" mode it stays until its session ends (a kick).
 // Arguments: <mode> <channel> <TestRun value> [+connect_lobby <lobby id>]
 using System;
-using System.Diagnostics;
-using System.IO;
-using System.Threading;
 using Torviza.Networking;
 using Torviza.Networking.Steam;
 using UnityEngine;
+using static Tests.PeerKit;
 
 namespace Tests.Networking
 {
@@ -21,19 +19,6 @@ namespace Tests.Networking
 
     public static class Peer
     {
-        // Runs frames in real time until the condition holds; false on timeout.
-        public static bool RunUntil(Func<bool> done, float seconds)
-        {
-            var clock = Stopwatch.StartNew();
-            while (!done())
-            {
-                if (clock.Elapsed.TotalSeconds > seconds) return false;
-                EngineHost.Frame();
-                Thread.Sleep(5);
-            }
-            return true;
-        }
-
 #if NETWORKING_PEER
         public static int Main(string[] args)
         {
@@ -80,22 +65,8 @@ namespace Tests.Networking
             EngineHost.Frame();
             return 0;
         }
-
-        private static int Fail(string what)
-        {
-            Console.WriteLine("FAILED " + what);
-            return 1;
-        }
 #endif
 
-        // The peer's program, built beside the tests by Peer.csproj.
-        public static string Program
-        {
-            get
-            {
-                var dir = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
-                return Path.Combine(dir.Parent.Parent.FullName, "peer", dir.Parent.Name, dir.Name, "NetworkingPeer.dll");
-            }
-        }
+        public static string Program => PeerKit.Program("peer", "NetworkingPeer");
     }
 }

@@ -2,12 +2,9 @@
 // "+connect_lobby <id>" argument. Each drives its own agent's body, and prints where both bodies ended.
 // Arguments: host | join +connect_lobby <lobby id>
 using System;
-using System.Diagnostics;
 using System.Globalization;
-using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Threading;
 using Torviza.Networking;
 using Torviza.Networking.Physics;
 using Torviza.Networking.Physics.Authority;
@@ -15,6 +12,7 @@ using Torviza.Networking.Physics.Objects;
 using Torviza.Networking.Physics.Test;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using static Tests.PeerKit;
 
 namespace Tests.PhysicsSync
 {
@@ -60,19 +58,6 @@ namespace Tests.PhysicsSync
         }
 
         public static Rigidbody Rb(string name) => GameObject.Find(name).GetComponent<Rigidbody>();
-
-        // Runs frames in real time until the condition holds; false on timeout.
-        public static bool RunUntil(Func<bool> done, float seconds)
-        {
-            var clock = Stopwatch.StartNew();
-            while (!done())
-            {
-                if (clock.Elapsed.TotalSeconds > seconds) return false;
-                EngineHost.Frame();
-                Thread.Sleep(5);
-            }
-            return true;
-        }
 
         public static string Format(Vector3 v) => string.Join(" ", new[] { v.x, v.y, v.z }.Select(f => f.ToString("R", CultureInfo.InvariantCulture)));
 
@@ -135,22 +120,8 @@ namespace Tests.PhysicsSync
             EngineHost.Frame();
             return 0;
         }
-
-        private static int Fail(string what)
-        {
-            Console.WriteLine("FAILED " + what);
-            return 1;
-        }
 #endif
 
-        // The peer's program, built beside the tests by PhysicsPeer.csproj.
-        public static string Program
-        {
-            get
-            {
-                var dir = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
-                return Path.Combine(dir.Parent.Parent.FullName, "physicspeer", dir.Parent.Name, dir.Name, "NetworkPhysicsPeer.dll");
-            }
-        }
+        public static string Program => PeerKit.Program("physicspeer", "NetworkPhysicsPeer");
     }
 }

@@ -3,10 +3,8 @@
 // and waits to see the host's scene, round, score and death. Each has its own save with its own badge, and prints what it saw.
 // Arguments: host | join +connect_lobby <lobby id>
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using SBM.Shared;
 using SBM.Shared.Level;
 using SBM.Shared.Networking;
@@ -14,6 +12,7 @@ using SBM.Shared.Save;
 using Torviza.Networking;
 using UnityEngine;
 using static Tests.Shared.SharedRig;
+using static Tests.PeerKit;
 
 namespace Tests.Session
 {
@@ -24,17 +23,7 @@ namespace Tests.Session
             public void Score(Team team, int score) => SetTeamScore(team, score);
         }
 
-        public static bool RunUntil(Func<bool> done, float seconds)
-        {
-            var clock = Stopwatch.StartNew();
-            while (!done())
-            {
-                if (clock.Elapsed.TotalSeconds > seconds) return false;
-                EngineHost.Frame();
-                Thread.Sleep(5);
-            }
-            return true;
-        }
+        public static bool RunUntil(Func<bool> done, float seconds) => PeerKit.RunUntil(done, seconds);
 
 #if SESSION_PEER
         public static int Main(string[] args)
@@ -107,22 +96,8 @@ namespace Tests.Session
             Console.WriteLine("EVENTS " + string.Join(" ", events.Distinct()));
             return 0;
         }
-
-        private static int Fail(string what)
-        {
-            Console.WriteLine("FAILED " + what);
-            return 1;
-        }
 #endif
 
-        // The peer's program, built beside the tests by SessionPeer.csproj.
-        public static string Program
-        {
-            get
-            {
-                var dir = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
-                return Path.Combine(dir.Parent.Parent.FullName, "sessionpeer", dir.Parent.Name, dir.Name, "SessionPeer.dll");
-            }
-        }
+        public static string Program => PeerKit.Program("sessionpeer", "SessionPeer");
     }
 }
