@@ -1,10 +1,14 @@
 // The two processes of the session test, one game each: "host" hosts a session, registers its player and, once the
 // other user is ready, loads the level, scores and drowns; "join" joins from "+connect_lobby <id>", asks the host for player 2
 // and waits to see the host's scene, round, score and death. Each has its own save with its own badge, and prints what it saw.
-// Arguments: host | join +connect_lobby <lobby id>
+// "guest" joins and asks the same, then stays until the host ends the session, freezing (no frames, no packets) for three
+// seconds each time its input says "freeze".
+// Arguments: host | join +connect_lobby <lobby id> | guest +connect_lobby <lobby id>
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 using SBM.Shared;
 using SBM.Shared.Level;
 using SBM.Shared.Networking;
@@ -74,6 +78,17 @@ namespace Tests.Session
                 NetworkSystem.AcceptPreLaunchInvitation();
                 if (!RunUntil(() => NetworkSystem.IsConnectedToHost, 20)) return Fail("JOIN");
                 NetworkSystem.RequestPlayerRegistration(2, 0, 1);
+                if (args[0] == "guest")
+                {
+                    var told = Task.Run(Console.ReadLine);
+                    RunUntil(() =>
+                    {
+                        if (told.IsCompleted && told.Result == "freeze") { told = Task.Run(Console.ReadLine); Thread.Sleep(3000); }
+                        return !NetworkSystem.IsInSession;
+                    }, 120);
+                    Console.WriteLine("ENDED " + string.Join(" ", events.Distinct()));
+                    return 0;
+                }
                 if (!RunUntil(() => GameManager.Exists && GameManager.Instance.GetTeamScore(Team.Red) == 2 && PlayerRoster.Profiles.Count == 2
                     && Player.GetByNumber(1) != null && !Player.GetByNumber(1).Alive, 30)) return Fail("NO SCORE");
                 Console.WriteLine("DEATH " + Player.GetByNumber(1).LastDeathType);

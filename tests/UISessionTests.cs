@@ -1,0 +1,182 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.RegularExpressions;
+using SBM.Shared;
+using SBM.Shared.Networking;
+using SBM.Shared.UI.Assets;
+using SBM.UI.Components;
+using SBM.UI.Components.Networking;
+using SBM.UI.Components.PlayerIcon;
+using SBM.UI.MainMenu.PartyMode;
+using SBM.UI.Utilities.Focus;
+using SBM.UI.Utilities.Transitioner;
+using Tests.Session;
+using Torviza.Networking;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using static Tests.PeerKit;
+using static Tests.Shared.SharedRig;
+using static Tests.UI.UIRig;
+
+namespace Tests
+{
+    // The 009 widgets in a session with another game: this process is one Steam user, a SessionPeer the other.
+    public class UISessionTests
+    {
+        private static UITransitioner Banner(Transform parent, out Text text)
+        {
+            var go = Inactive("Banner", parent);
+            text = go.AddComponent<Text>();
+            var transitioner = go.AddComponent<UITransitioner>();
+            go.SetActive(true);
+            return transitioner;
+        }
+
+        private static T Widget<T, TGraphic>(Transform parent, params (string, object)[] fields) where T : Component where TGraphic : Graphic
+        {
+            var go = Inactive(typeof(T).Name, parent);
+            go.AddComponent<TGraphic>();
+            var widget = Add<T>(go, fields);
+            go.SetActive(true);
+            return widget;
+        }
+
+        private static NetworkSessionId[] Listed()
+        {
+            var list = Network.Service.FetchSessionList(Region.Near, false);
+            RunUntil(() => list.IsCompleted, 5);
+            return list.Result;
+        }
+
+        [Fact]
+        public void AGuestsNameIconPingTimeoutAndSceneShowOnTheHostsWidgetsAndTheSessionWidgetHostsInvitesLocksAndEnds()
+        {
+            var service = NetworkingTests.StartSteam();
+            var peers = new Peers(Environment.GetEnvironmentVariable("STANDIN_STEAM_SHARED_DIR"));
+            PlayerRoster.Clear();
+            EngineHost.SetBuildScenes("Boot", "Level");
+            UITransitioner waiting = null;
+            EngineHost.RegisterScene("Level", () =>
+            {
+                SpawnPoint(-2);
+                SpawnPoint(2);
+                NewGameManager<TestGameManager>(c => { c.RoundAutostartsAfterReset = true; c.RoundStartDelay = 0.3f; });
+                var go = Inactive("Waiting", Canvas());
+                waiting = Banner(go.transform, out _);
+                go.AddComponent<UINetworkWaitingForPlayersText>();
+                go.SetActive(true);
+            });
+            Audio(out _, out _);
+            RegisterPlayerPrefabs();
+            Locales(("en", new Dictionary<string, string> { ["TimingOut"] = "Reconnecting... {s}" }));
+            var icons = ScriptableObject.CreateInstance<SpriteGroupAsset>();
+            Set(icons, "textures", Enumerable.Range(1, 4).Select(i => new Sprite { name = "P" + i }).ToArray());
+            EngineHost.RegisterResource("UI/PlayerIcons", icons);
+            UnityEngine.Object.DontDestroyOnLoad(service.gameObject);
+            var canvas = Canvas();
+            UnityEngine.Object.DontDestroyOnLoad(canvas.gameObject);
+            var log = new List<string>();
+            Application.logMessageReceived += (condition, stack, type) => log.Add(condition);
+            NetworkSystem.TimeoutEnabled = false;
+            try
+            {
+                // Inviting outside a session hosts one first, with the access chosen, then opens the invite overlay.
+                var session = Awake<UINetworkSession>("Session", canvas, ("maxUsers", 2));
+                var calls = new List<string>();
+                Count(session, "onSessionHosted", calls);
+                session.SetAccess_Public();
+                session.InviteFriend();
+                Assert.True(RunUntil(() => log.Contains("SteamLobby: Opened Steam overlay to invite friend to lobby."), 10));
+                Assert.Equal(new[] { "onSessionHosted" }, calls);
+                Assert.Equal(new[] { Network.Session.Id }, Listed());
+                NetworkSystem.RequestPlayerRegistration(1, 0, 0);
+                var guest = peers.Run(SessionPeer.Program, "guest", "+connect_lobby", Network.Session.Id.ToString());
+                Assert.True(RunUntil(() => PlayerRoster.Profiles.Count == 2, 60), peers.All);
+
+                // The guest's name and player icon.
+                string name = "Player" + guest.Id;
+                Assert.Equal(name, Widget<UIRemotePlayerName, Text>(canvas).GetComponent<Text>().text);
+                Assert.Same(icons.Get(1), Widget<UIRemotePlayerIcon, Image>(canvas).GetComponent<Image>().sprite);
+                var label = Inactive("Label", canvas);
+                Add<UIPlayerName>(label, ("playerNumber", 2), ("text", label.AddComponent<Text>()), ("locString_PlayerX_replaceStr", "{n}"));
+                label.SetActive(true);
+                Assert.Equal(name, label.GetComponent<Text>().text);
+
+                // Its ping, coloured.
+                var ping = Widget<UINetworkPing, Text>(canvas, ("pingRefreshTime", 0.1f), ("showValueOnly", true)).GetComponent<Text>();
+                Assert.True(RunUntil(() => Regex.IsMatch(ping.text, "^<color=#[0-9A-F]{6}>[1-9][0-9]*</color> ms$"), 10), ping.text);
+
+                // The level waits for the guest to load it, with the banner shown meanwhile.
+                SceneSystem.LoadScene("Level");
+                Assert.True(RunUntil(() => waiting != null && (waiting.IsTransitioningIn || waiting.IsTransitionedIn), 10));
+                Assert.True(RunUntil(() => waiting.IsTransitionedOut && GameManager.Instance.RoundState == RoundState.Started, 20));
+
+                // The guest falls silent: the timeout banner counts the seconds left, and goes when it is back.
+                var timingOut = Banner(canvas, out var timingOutText);
+                Awake<UINetworkTimingOutText>("TimingOut", canvas, ("text", timingOutText), ("transitioner", timingOut),
+                    ("locString_ConnectionTimedOut", Loc("TimingOut")), ("locStringToReplace", "{s}"));
+                NetworkSystem.TimeoutEnabled = true;
+                guest.StandardInput.WriteLine("freeze");
+                Assert.True(RunUntil(() => timingOut.IsTransitioningIn || timingOut.IsTransitionedIn, 5));
+                Assert.Equal("Reconnecting... 14", timingOutText.text);
+                Assert.True(RunUntil(() => timingOutText.text == "Reconnecting... 13", 5), timingOutText.text);
+                Assert.True(RunUntil(() => timingOut.IsTransitioningOut, 10));
+                NetworkSystem.TimeoutEnabled = false;
+
+                // Locked, the session is listed no more; ended, the guest is let go.
+                session.SetAccess_Locked();
+                Assert.Null(Listed());
+                session.EndSession();
+                Assert.True(guest.WaitForExit(10000));
+                Assert.True(RunUntil(() => !NetworkSystem.IsInSession, 5));
+                Assert.True(guest.ExitCode == 0 && peers.Said(guest, "ENDED ") != null, peers.All);
+            }
+            finally
+            {
+                NetworkSystem.TimeoutEnabled = true;
+                peers.Dispose();
+                NetworkingTests.StopSteam(service);
+            }
+        }
+
+        [Fact]
+        public void TheSessionBrowserListsASessionHostedByAnotherGame()
+        {
+            var service = NetworkingTests.StartSteam();
+            var peers = new Peers(Environment.GetEnvironmentVariable("STANDIN_STEAM_SHARED_DIR"));
+            try
+            {
+                var canvas = Canvas();
+                var status = Awake<Text>("Status", canvas);
+                var rows = Inactive("Rows", canvas).transform;
+                rows.gameObject.SetActive(true);
+                var prefab = Inactive("Row");
+                prefab.AddComponent<UIFocusable>();
+                var item = Add<UISessionListItem>(prefab, ("text_hostname", Awake<Text>("Hostname", prefab.transform)));
+                var browser = Awake<UIPartyModeSessionList>("Browser", canvas, ("text_status", status), ("listTransform", rows), ("prefabListItem", item));
+                int refreshed = 0;
+                browser.OnRefreshed += items => refreshed++;
+
+                browser.Refresh();
+                Assert.True(RunUntil(() => refreshed == 1, 10));
+                Assert.Equal("No sessions found!", status.text);
+                Assert.True(status.gameObject.activeSelf);
+
+                var host = peers.Run(SessionPeer.Program, "host");
+                Assert.NotNull(peers.WaitFor(host, "LOBBY ", 30));
+                browser.Refresh();
+                Assert.True(RunUntil(() => refreshed == 2, 10));
+                var row = Assert.Single(rows.Cast<Transform>());
+                Assert.Equal("Hostname", row.GetComponent<UISessionListItem>().text_hostname.text);
+                Assert.False(status.gameObject.activeSelf);
+            }
+            finally
+            {
+                peers.Dispose();
+                NetworkingTests.StopSteam(service);
+            }
+        }
+    }
+}
