@@ -45,7 +45,7 @@ namespace Tests
         private static bool booted;
 
         // A Steam service of its own, in a shared folder of its own.
-        internal static SteamService StartSteam()
+        private static SteamService StartSteam()
         {
             string dir = Path.Combine(Path.GetTempPath(), "standin-steam-test-" + Guid.NewGuid().ToString("N"));
             Environment.SetEnvironmentVariable("STANDIN_STEAM_SHARED_DIR", dir);
@@ -57,7 +57,7 @@ namespace Tests
         }
 
         // The session goes first, so that it leaves its lobby while Steam still runs.
-        internal static void StopSteam(SteamService service)
+        private static void StopSteam(SteamService service)
         {
             if (SessionBase.Instance != null) UnityEngine.Object.DestroyImmediate(SessionBase.Instance);
             UnityEngine.Object.DestroyImmediate(service.gameObject);

@@ -13,6 +13,7 @@ using SBM.UI.Utilities.Focus;
 using SBM.UI.Utilities.Transitioner;
 using Tests.Session;
 using Torviza.Networking;
+using Torviza.Networking.Steam;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -43,6 +44,26 @@ namespace Tests
             return widget;
         }
 
+        // This game as a Steam user in the peers' Steam folder, booted with the build scenes given.
+        private static SteamService Boot(Peers peers, params string[] scenes)
+        {
+            Environment.SetEnvironmentVariable("STANDIN_STEAM_SHARED_DIR", peers.Dir);
+            PlayerRoster.Clear();
+            EngineHost.SetBuildScenes(scenes);
+            EngineHost.Boot();
+            var service = new GameObject("Network").AddComponent<SteamService>();
+            UnityEngine.Object.DontDestroyOnLoad(service.gameObject);
+            return service;
+        }
+
+        // The session goes first, so that it leaves its lobby while Steam still runs.
+        private static void Stop(SteamService service, Peers peers)
+        {
+            if (SessionBase.Instance != null) UnityEngine.Object.DestroyImmediate(SessionBase.Instance);
+            UnityEngine.Object.DestroyImmediate(service.gameObject);
+            peers.Dispose();
+        }
+
         private static NetworkSessionId[] Listed()
         {
             var list = Network.Service.FetchSessionList(Region.Near, false);
@@ -53,10 +74,8 @@ namespace Tests
         [Fact]
         public void AGuestsNameIconPingTimeoutAndSceneShowOnTheHostsWidgetsAndTheSessionWidgetHostsInvitesLocksAndEnds()
         {
-            var service = NetworkingTests.StartSteam();
-            var peers = new Peers(Environment.GetEnvironmentVariable("STANDIN_STEAM_SHARED_DIR"));
-            PlayerRoster.Clear();
-            EngineHost.SetBuildScenes("Boot", "Level");
+            var peers = new Peers();
+            EngineHost.Reset();
             UITransitioner waiting = null;
             EngineHost.RegisterScene("Level", () =>
             {
@@ -68,13 +87,13 @@ namespace Tests
                 go.AddComponent<UINetworkWaitingForPlayersText>();
                 go.SetActive(true);
             });
+            var service = Boot(peers, "Boot", "Level");
             Audio(out _, out _);
             RegisterPlayerPrefabs();
             Locales(("en", new Dictionary<string, string> { ["TimingOut"] = "Reconnecting... {s}" }));
             var icons = ScriptableObject.CreateInstance<SpriteGroupAsset>();
             Set(icons, "textures", Enumerable.Range(1, 4).Select(i => new Sprite { name = "P" + i }).ToArray());
             EngineHost.RegisterResource("UI/PlayerIcons", icons);
-            UnityEngine.Object.DontDestroyOnLoad(service.gameObject);
             var canvas = Canvas();
             UnityEngine.Object.DontDestroyOnLoad(canvas.gameObject);
             var log = new List<string>();
@@ -136,16 +155,16 @@ namespace Tests
             finally
             {
                 NetworkSystem.TimeoutEnabled = true;
-                peers.Dispose();
-                NetworkingTests.StopSteam(service);
+                Stop(service, peers);
             }
         }
 
         [Fact]
         public void TheSessionBrowserListsASessionHostedByAnotherGame()
         {
-            var service = NetworkingTests.StartSteam();
-            var peers = new Peers(Environment.GetEnvironmentVariable("STANDIN_STEAM_SHARED_DIR"));
+            var peers = new Peers();
+            EngineHost.Reset();
+            var service = Boot(peers, "Boot");
             try
             {
                 var canvas = Canvas();
@@ -174,8 +193,7 @@ namespace Tests
             }
             finally
             {
-                peers.Dispose();
-                NetworkingTests.StopSteam(service);
+                Stop(service, peers);
             }
         }
     }
