@@ -72,7 +72,7 @@ namespace Tests
         }
 
         [Fact]
-        public void AGuestsNameIconPingTimeoutAndSceneShowOnTheHostsWidgetsAndTheSessionWidgetHostsInvitesLocksAndEnds()
+        public void NetworkWidgetsFollowAGuestInTheSessionThatTheSessionWidgetHostsLocksAndEnds()
         {
             var peers = new Peers();
             EngineHost.Reset();
