@@ -112,11 +112,15 @@ namespace Tests
                 Assert.Equal(new[] { Network.Session.Id }, Listed());
                 NetworkSystem.RequestPlayerRegistration(1, 0, 0);
                 var guest = peers.Run(SessionPeer.Program, "guest", "+connect_lobby", Network.Session.Id.ToString());
-                Assert.True(RunUntil(() => PlayerRoster.Profiles.Count == 2, 60), peers.All);
+                Assert.True(RunUntil(() => PlayerRoster.Profiles.Count == 2 && NetworkSystem.IsReadyForCoop, 60), peers.All);
 
-                // The guest's name and player icon.
+                // The guest's name, player icon and badge count (it has one badge).
                 string name = "Player" + guest.Id;
                 Assert.Equal(name, Widget<UIRemotePlayerName, Text>(canvas).GetComponent<Text>().text);
+                var injected = Widget<UINetworkUsernameInjectedString, Text>(canvas, ("preString", "With "), ("postString", "!"));
+                injected.Refresh();
+                Assert.Equal("With " + name + "!", injected.GetComponent<Text>().text);
+                Assert.Equal("1", Widget<UIRemotePlayerBadgeCount, Text>(canvas).GetComponent<Text>().text);
                 Assert.Same(icons.Get(1), Widget<UIRemotePlayerIcon, Image>(canvas).GetComponent<Image>().sprite);
                 var label = Inactive("Label", canvas);
                 Add<UIPlayerName>(label, ("playerNumber", 2), ("text", label.AddComponent<Text>()), ("locString_PlayerX_replaceStr", "{n}"));
