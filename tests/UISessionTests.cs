@@ -154,7 +154,7 @@ namespace Tests
                 session.EndSession();
                 Assert.True(guest.WaitForExit(10000));
                 Assert.True(RunUntil(() => !NetworkSystem.IsInSession, 5));
-                Assert.True(guest.ExitCode == 0 && peers.Said(guest, "ENDED ") != null, peers.All);
+                Assert.True(guest.ExitCode == 0 && peers.Said(guest, "ENDED") != null, peers.All);
             }
             finally
             {

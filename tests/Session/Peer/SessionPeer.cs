@@ -27,6 +27,7 @@ namespace Tests.Session
             public void Score(Team team, int score) => SetTeamScore(team, score);
         }
 
+        // DebugConsoleTests calls it here.
         public static bool RunUntil(Func<bool> done, float seconds) => PeerKit.RunUntil(done, seconds);
 
 #if SESSION_PEER
@@ -86,7 +87,7 @@ namespace Tests.Session
                         if (told.IsCompleted && told.Result == "freeze") { told = Task.Run(Console.ReadLine); Thread.Sleep(3000); }
                         return !NetworkSystem.IsInSession;
                     }, 120);
-                    Console.WriteLine("ENDED " + string.Join(" ", events.Distinct()));
+                    Console.WriteLine("ENDED");
                     return 0;
                 }
                 if (!RunUntil(() => GameManager.Exists && GameManager.Instance.GetTeamScore(Team.Red) == 2 && PlayerRoster.Profiles.Count == 2
