@@ -145,6 +145,7 @@ namespace Tests
                 Assert.True(RunUntil(() => timingOut.IsTransitioningIn || timingOut.IsTransitionedIn, 5));
                 Assert.Equal("Reconnecting... 14", timingOutText.text);
                 Assert.True(RunUntil(() => timingOutText.text == "Reconnecting... 13", 5), timingOutText.text);
+                guest.StandardInput.WriteLine("thaw");
                 Assert.True(RunUntil(() => timingOut.IsTransitioningOut, 10));
                 NetworkSystem.TimeoutEnabled = false;
 

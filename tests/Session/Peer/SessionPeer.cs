@@ -1,13 +1,12 @@
 // The two processes of the session test, one game each: "host" hosts a session, registers its player and, once the
 // other user is ready, loads the level, scores and drowns; "join" joins from "+connect_lobby <id>", asks the host for player 2
 // and waits to see the host's scene, round, score and death. Each has its own save with its own badge, and prints what it saw.
-// "guest" joins and asks the same, then stays until the host ends the session, freezing (no frames, no packets) for three
-// seconds each time its input says "freeze".
+// "guest" joins and asks the same, then stays until the host ends the session, frozen (no frames, no packets) from a
+// "freeze" line on its input to the next line.
 // Arguments: host | join +connect_lobby <lobby id> | guest +connect_lobby <lobby id>
 using System;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using System.Threading.Tasks;
 using SBM.Shared;
 using SBM.Shared.Level;
@@ -84,7 +83,7 @@ namespace Tests.Session
                     var told = Task.Run(Console.ReadLine);
                     RunUntil(() =>
                     {
-                        if (told.IsCompleted && told.Result == "freeze") { told = Task.Run(Console.ReadLine); Thread.Sleep(3000); }
+                        if (told.IsCompleted && told.Result == "freeze") { Console.ReadLine(); told = Task.Run(Console.ReadLine); }
                         return !NetworkSystem.IsInSession;
                     }, 120);
                     Console.WriteLine("ENDED");
