@@ -1,12 +1,13 @@
 // The two processes of the session test, one game each: "host" hosts a session, registers its player and, once the
 // other user is ready, loads the level, scores and drowns; "join" joins from "+connect_lobby <id>", asks the host for player 2
 // and waits to see the host's scene, round, score and death. Each has its own save with its own badge, and prints what it saw.
-// Arguments: host | join +connect_lobby <lobby id>
+// "guest" joins and asks the same, then stays until the host ends the session, frozen (no frames, no packets) from a
+// "freeze" line on its input to the next line.
+// Arguments: host | join +connect_lobby <lobby id> | guest +connect_lobby <lobby id>
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Threading;
+using System.Threading.Tasks;
 using SBM.Shared;
 using SBM.Shared.Level;
 using SBM.Shared.Networking;
@@ -14,6 +15,7 @@ using SBM.Shared.Save;
 using Torviza.Networking;
 using UnityEngine;
 using static Tests.Shared.SharedRig;
+using static Tests.PeerKit;
 
 namespace Tests.Session
 {
@@ -24,17 +26,8 @@ namespace Tests.Session
             public void Score(Team team, int score) => SetTeamScore(team, score);
         }
 
-        public static bool RunUntil(Func<bool> done, float seconds)
-        {
-            var clock = Stopwatch.StartNew();
-            while (!done())
-            {
-                if (clock.Elapsed.TotalSeconds > seconds) return false;
-                EngineHost.Frame();
-                Thread.Sleep(5);
-            }
-            return true;
-        }
+        // DebugConsoleTests calls it here.
+        public static bool RunUntil(Func<bool> done, float seconds) => PeerKit.RunUntil(done, seconds);
 
 #if SESSION_PEER
         public static int Main(string[] args)
@@ -85,6 +78,17 @@ namespace Tests.Session
                 NetworkSystem.AcceptPreLaunchInvitation();
                 if (!RunUntil(() => NetworkSystem.IsConnectedToHost, 20)) return Fail("JOIN");
                 NetworkSystem.RequestPlayerRegistration(2, 0, 1);
+                if (args[0] == "guest")
+                {
+                    var told = Task.Run(Console.ReadLine);
+                    RunUntil(() =>
+                    {
+                        if (told.IsCompleted && told.Result == "freeze") { Console.ReadLine(); told = Task.Run(Console.ReadLine); }
+                        return !NetworkSystem.IsInSession;
+                    }, 120);
+                    Console.WriteLine("ENDED");
+                    return 0;
+                }
                 if (!RunUntil(() => GameManager.Exists && GameManager.Instance.GetTeamScore(Team.Red) == 2 && PlayerRoster.Profiles.Count == 2
                     && Player.GetByNumber(1) != null && !Player.GetByNumber(1).Alive, 30)) return Fail("NO SCORE");
                 Console.WriteLine("DEATH " + Player.GetByNumber(1).LastDeathType);
@@ -107,22 +111,8 @@ namespace Tests.Session
             Console.WriteLine("EVENTS " + string.Join(" ", events.Distinct()));
             return 0;
         }
-
-        private static int Fail(string what)
-        {
-            Console.WriteLine("FAILED " + what);
-            return 1;
-        }
 #endif
 
-        // The peer's program, built beside the tests by SessionPeer.csproj.
-        public static string Program
-        {
-            get
-            {
-                var dir = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
-                return Path.Combine(dir.Parent.Parent.FullName, "sessionpeer", dir.Parent.Name, dir.Name, "SessionPeer.dll");
-            }
-        }
+        public static string Program => PeerKit.Program("sessionpeer", "SessionPeer");
     }
 }
