@@ -141,12 +141,12 @@ namespace Tests
                 Run("timeoutEnabled false");
                 Assert.False(NetworkSystem.TimeoutEnabled);
                 Run("host");
-                Assert.True(SessionPeer.RunUntil(() => NetworkSystem.IsHost, 10));
+                Assert.True(PeerKit.RunUntil(() => NetworkSystem.IsHost, 10));
                 Run("inviteAllDevUsers");
                 Run("debugUpdateNetworkPhysics");
                 Assert.True(NetworkSystem.NetworkPhysicsLocalDebugMode);
                 Run("disconnect");
-                Assert.True(SessionPeer.RunUntil(() => !NetworkSystem.IsInSession, 5));
+                Assert.True(PeerKit.RunUntil(() => !NetworkSystem.IsInSession, 5));
             }
             finally
             {

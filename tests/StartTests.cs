@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using Xunit;
 
@@ -12,27 +11,25 @@ namespace Tests
         {
             var bin = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
             string example = Path.Combine(bin.Parent.Parent.Parent.Parent.FullName, "example", "bin", bin.Parent.Name, bin.Name, "Example.dll");
-            string dir = Path.Combine(Path.GetTempPath(), "standin-start-" + Guid.NewGuid().ToString("N"));
-            var start = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false };
-            start.ArgumentList.Add(example);
-            start.ArgumentList.Add("2000");
-            start.Environment["STANDIN_PERSISTENT_DATA_PATH"] = dir;
-            start.Environment["STANDIN_STEAM_SHARED_DIR"] = dir;
-            start.Environment.Remove("STANDIN_STEAM_ID");
-            using var process = Process.Start(start);
-            process.StandardInput.Write("loadLevel 3\nsetPlayerSpawnCount 2\nawardBadgeCompletion 3\nhost\n");
-            process.StandardInput.Close();
-            string output = process.StandardOutput.ReadToEnd();
-            Assert.True(process.WaitForExit(60000), output);
+            using var peers = new Peers();
+            string dataPath = Environment.GetEnvironmentVariable("STANDIN_PERSISTENT_DATA_PATH");
+            Environment.SetEnvironmentVariable("STANDIN_PERSISTENT_DATA_PATH", peers.Dir);
+            var start = peers.Run(example, "2000");
+            Environment.SetEnvironmentVariable("STANDIN_PERSISTENT_DATA_PATH", dataPath);
+            start.StandardInput.Write("loadLevel 3\nsetPlayerSpawnCount 2\nawardBadgeCompletion 3\nhost\n");
+            start.StandardInput.Close();
+            Assert.True(start.WaitForExit(60000), peers.All);
+            start.WaitForExit();
 
-            int Line(string text) => output.IndexOf(text + Environment.NewLine, StringComparison.Ordinal);
+            var output = peers.Output(start) + "\n";
+            int Line(string text) => output.IndexOf(text + "\n", StringComparison.Ordinal);
             Assert.True(Line("[start] scene loaded: Logo") >= 0, output);
             Assert.True(Line("[start] scene loaded: Menu") > Line("[start] scene loaded: Logo"), output);
             Assert.True(Line("[start] scene loaded: Level_3") > Line("> loadLevel 3"), output);
             Assert.True(Line("Player 2 [P2] respawned") > Line("> setPlayerSpawnCount 2"), output);
             Assert.Contains("NetworkSession: Hosted session", output);
             Assert.DoesNotContain("Exception", output);
-            Assert.True(File.Exists(Path.Combine(dir, "SBM_SaveData.sav")), output);
+            Assert.True(File.Exists(Path.Combine(peers.Dir, "SBM_SaveData.sav")), output);
         }
     }
 }

@@ -26,9 +26,6 @@ namespace Tests.Session
             public void Score(Team team, int score) => SetTeamScore(team, score);
         }
 
-        // DebugConsoleTests calls it here.
-        public static bool RunUntil(Func<bool> done, float seconds) => PeerKit.RunUntil(done, seconds);
-
 #if SESSION_PEER
         public static int Main(string[] args)
         {
