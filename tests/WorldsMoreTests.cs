@@ -239,6 +239,35 @@ namespace Tests
         }
 
         [Fact]
+        public void AutosizeSnapsPanelsAndShortensThemOnlyAtPanelsAcrossOrCornersBeside()
+        {
+            EngineHost.Reset();
+            Transform Panel(Vector3 at, float yaw, bool corner = false)
+            {
+                var go = new GameObject("Panel");
+                go.transform.SetPositionAndRotation(at, Quaternion.Euler(0, yaw, 0));
+                go.transform.localScale = new Vector3(2, 1, 1);
+                go.AddComponent<MeshRenderer>();
+                go.AddComponent<BoxCollider>().size = new Vector3(0.1f, 0.1f, 0.1f);
+                go.AddComponent<SBM.Objects.World5.Scaffolding.ScaffoldPanel>().IsCorner = corner;
+                return go.transform;
+            }
+            var panel = Panel(new Vector3(0.2f, 0, 0), 0);
+            var across = Panel(new Vector3(0.9f, 0, 0), 90);
+            Panel(new Vector3(-1, 0, 0), 90, corner: true);
+            var inRow = Panel(new Vector3(0, 0, 3), 0);
+            Panel(new Vector3(1, 0, 3), 0);
+
+            SBM.Objects.World5.Scaffolding.ScaffoldPanel.AutosizeAllPanels();
+
+            Assert.Equal(1 - 0.15f - 0.05f, panel.localScale.x, 4);
+            Assert.True(Vector3.Distance(new Vector3(0.05f, 0.04f, 0), panel.position) < 1e-4f);
+            Assert.Equal(Vector3.one, across.localScale);
+            Assert.True(Vector3.Distance(new Vector3(1, 0.04f, 0), across.position) < 1e-4f);
+            Assert.Equal(Vector3.one, inRow.localScale);
+        }
+
+        [Fact]
         public void ForwardPipeRemoverFindsOnlyPipesThatReachIntoItsBox()
         {
             EngineHost.Reset();
