@@ -43,6 +43,7 @@ namespace Tests
     public sealed class Peers : IDisposable
     {
         public readonly string Dir;
+        public readonly Dictionary<string, string> Env = new Dictionary<string, string>();
         private readonly bool ownDir;
         private readonly Dictionary<Process, List<string>> lines = new Dictionary<Process, List<string>>();
 
@@ -57,6 +58,7 @@ namespace Tests
             var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardInput = true, UseShellExecute = false };
             start.Environment["STANDIN_STEAM_SHARED_DIR"] = Dir;
             start.Environment.Remove("STANDIN_STEAM_ID");
+            foreach (var setting in Env) start.Environment[setting.Key] = setting.Value;
             foreach (var arg in args.Prepend(program)) start.ArgumentList.Add(arg);
             var process = Process.Start(start);
             var said = lines[process] = new List<string>();
