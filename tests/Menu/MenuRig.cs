@@ -94,5 +94,12 @@ namespace Tests.Menu
             rt.position = new Vector3(960, 540, 0);
             return rt;
         }
+
+        /// <summary>No save file: the save system reads an empty one on its next use.</summary>
+        public static void FreshSave()
+        {
+            System.IO.File.Delete(System.IO.Path.Combine(Application.persistentDataPath, "SBM_SaveData.sav"));
+            typeof(SBM.Shared.Save.SaveSystem).GetField("initialized", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, false);
+        }
     }
 }
