@@ -507,12 +507,6 @@ namespace Tests
             return go.AddComponent<ScreenFader>();
         }
 
-        private static void FreshSave()
-        {
-            System.IO.File.Delete(System.IO.Path.Combine(Application.persistentDataPath, "SBM_SaveData.sav"));
-            typeof(SaveSystem).GetField("initialized", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, false);
-        }
-
         [Fact]
         public void StoryResultsShowTheLevelTimesBadgesAndNextLevel()
         {
