@@ -481,24 +481,6 @@ namespace Tests
             Assert.Same(losers, players[0].parent);
         }
 
-        private static LevelSystem Levels()
-        {
-            var go = Node("LevelSystem", active: false);
-            var levels = go.AddComponent<LevelSystem>();
-            var worlds = new World[5];
-            int[] requirements = { 0, 15, 34, 57, 80 };
-            for (int i = 0; i < worlds.Length; i++)
-            {
-                worlds[i] = new World();
-                Set(worlds[i], "index", i);
-                Set(worlds[i], "badgeUnlockRequirement", requirements[i]);
-            }
-            Set(levels, "Worlds", worlds);
-            Object.DontDestroyOnLoad(go);
-            go.SetActive(true);
-            return levels;
-        }
-
         private static ScreenFader Fader(Transform parent)
         {
             var go = Node("Fader", parent);
@@ -511,7 +493,7 @@ namespace Tests
         public void StoryResultsShowTheLevelTimesBadgesAndNextLevel()
         {
             MenuStart("Menu", "Level_1", "Level_2", "Level_3");
-            Levels();
+            Tests.UI.UIRig.Levels();
             FreshSave();
             SceneSystem.LoadScene("Level_2");
             Frames(2);
@@ -658,7 +640,7 @@ namespace Tests
         public void WorldAndLevelSelectLockByBadgesAndStartTheLevel()
         {
             MenuStart("Menu", "Level_1", "Level_2");
-            Levels();
+            Tests.UI.UIRig.Levels();
             FreshSave();
             var selector = Node("Worlds").AddComponent<UIWorldSelector>();
             var selected = Record<int>(selector, "onWorldSelected");

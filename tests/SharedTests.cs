@@ -12,6 +12,7 @@ using Tests.Shared;
 using UnityEngine;
 using Xunit;
 using static Tests.Shared.SharedRig;
+using static Tests.UI.UIRig;
 
 namespace Tests
 {
@@ -523,27 +524,6 @@ namespace Tests
             Frames(2);
             Assert.Equal(GameModeType.Deathmatch, LevelSystem.CurrentPartyModeLevel.ModeType);
             Assert.Null(LevelSystem.CurrentStoryLevel);
-        }
-
-        /// <summary>The level system as the systems scene holds it, with its worlds set in the inspector.</summary>
-        private static LevelSystem Levels()
-        {
-            var go = new GameObject("LevelSystem");
-            go.SetActive(false);
-            var levels = go.AddComponent<LevelSystem>();
-            var worlds = new World[5];
-            int[] requirements = { 0, 15, 34, 57, 80 };
-            for (int i = 0; i < worlds.Length; i++)
-            {
-                worlds[i] = new World();
-                Set(worlds[i], "index", i);
-                Set(worlds[i], "badgeUnlockRequirement", requirements[i]);
-            }
-            Set(levels, "Worlds", worlds);
-            Set(levels, "maxPlayableWorldIndex", 3);
-            UnityEngine.Object.DontDestroyOnLoad(go);
-            go.SetActive(true);
-            return levels;
         }
 
         [Fact]

@@ -84,18 +84,7 @@ namespace Tests.UI
             var go = new GameObject("LevelSystem");
             go.SetActive(false);
             var levels = go.AddComponent<LevelSystem>();
-            var worlds = new World[5];
-            int[] requirements = { 0, 15, 34, 57, 80 };
-            for (int i = 0; i < worlds.Length; i++)
-            {
-                worlds[i] = new World();
-                Set(worlds[i], "index", i);
-                Set(worlds[i], "badgeUnlockRequirement", requirements[i]);
-                var color = ScriptableObject.CreateInstance<ColorAsset>();
-                Set(color, "color", new Color(0.1f * i, 0.5f, 1f));
-                Set(worlds[i], "color", color);
-            }
-            Set(levels, "Worlds", worlds);
+            Set(levels, "Worlds", Example.Content.Worlds());
             Set(levels, "maxPlayableWorldIndex", 4);
             UnityEngine.Object.DontDestroyOnLoad(go);
             go.SetActive(true);
