@@ -25,9 +25,7 @@ namespace Tests.Menu
             var input = new GameObject("InputSystem");
             input.AddComponent<SBM.Shared.Input.InputSystem>();
             input.AddComponent<Rewired.Data.UserDataStore_PlayerPrefs>();
-            var audio = Audio(out _, out _);
-            foreach (var se in new[] { "SE_UI_Submit", "SE_UI_Cancel", "SE_UI_Navigation", "SE_UI_Invalid" }) Set(audio, se, Clip(se));
-            Effects = Get<AudioSource>(audio, "soundEffects");
+            Effects = Tests.UI.UIRig.Audio(out _);
         }
 
         public static string LastSound => Effects.clip != null ? Effects.clip.name : null;

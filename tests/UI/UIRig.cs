@@ -94,29 +94,10 @@ namespace Tests.UI
         /// <summary>The audio system of the systems scene; its effects source is returned.</summary>
         public static AudioSource Audio(out AudioSource music)
         {
-            var go = new GameObject("AudioSystem");
-            go.SetActive(false);
-            music = go.AddComponent<AudioSource>();
-            var effects = new GameObject("Effects");
-            effects.transform.SetParent(go.transform, false);
-            go.AddComponent<AudioListener>();
-            Set(go.AddComponent<SBM.Shared.Audio.MusicTime.MusicTimeSourceFromAudioSource>(), "source", music);
-            var audio = go.AddComponent<AudioSystem>();
-            var mixer = new UnityEngine.Audio.AudioMixer();
-            foreach (var group in new[] { "mixerMusic", "mixerSoundDefault", "mixerSoundUnderwater" })
-            {
-                var g = new UnityEngine.Audio.AudioMixerGroup();
-                Set(g, "<audioMixer>k__BackingField", mixer);
-                Set(audio, group, g);
-            }
-            Set(audio, "musicSource", music);
-            Set(audio, "soundEffects", effects.AddComponent<AudioSource>());
+            var audio = Example.Content.Audio(out music, out _);
             foreach (var clip in new[] { "SE_UI_Submit", "SE_UI_Cancel", "SE_UI_Navigation", "SE_UI_Invalid", "SE_Badge_Award" })
                 Set(audio, clip, Clip(clip));
-            Set(audio, "playerVoiceConfig", VoiceConfig());
-            UnityEngine.Object.DontDestroyOnLoad(go);
-            go.SetActive(true);
-            return effects.GetComponent<AudioSource>();
+            return Get<AudioSource>(audio, "soundEffects");
         }
 
         /// <summary>The network service's part: raises one of NetworkSystem's events, as a session would.</summary>
