@@ -24,10 +24,7 @@ namespace Tests
         {
             MenuStart(scenes);
             EngineHost.SetLayerName(8, "Hidden");
-            var fade = Node("Fader", Canvas());
-            fade.AddComponent<Canvas>();
-            fade.AddComponent<Image>();
-            fader = Add<ScreenFader>(fade, ("fadeDuration", 0.05f));
+            fader = Tests.UI.UIRig.Fader(Canvas(), ("fadeDuration", 0.05f));
             wormhole = Wormhole();
             wormhole.gameObject.SetActive(false);
             Set(wormhole, "openOnEnable", false);

@@ -21,14 +21,6 @@ namespace Tests
 {
     public class MenuMoreTests
     {
-        private static ScreenFader Fader(Transform parent)
-        {
-            var go = Node("Fader", parent);
-            go.AddComponent<Canvas>();
-            go.AddComponent<Image>();
-            return go.AddComponent<ScreenFader>();
-        }
-
         [Fact]
         public void CarrotSuckedIntoTheWormholeRaisesTheCarrotEvent()
         {
@@ -55,7 +47,7 @@ namespace Tests
             SceneSystem.LoadScene("Level_2");
             Frames(2);
             var root = Canvas();
-            var fader = Fader(root);
+            var fader = Tests.UI.UIRig.Fader(root);
             var response = Add<UIStorySceneStateResponse>(Node("Response", root), ("screenFader", fader));
             var responder = Node("Responder", root).AddComponent<UINetworkEventResponder>();
             Get<SceneStateEvent>(responder, "onSceneStateDoesNotMatchRemoteUser").AddListener(response.OnSceneStateDoesNotMatchRemoteUser);

@@ -481,14 +481,6 @@ namespace Tests
             Assert.Same(losers, players[0].parent);
         }
 
-        private static ScreenFader Fader(Transform parent)
-        {
-            var go = Node("Fader", parent);
-            go.AddComponent<Canvas>();
-            go.AddComponent<Image>();
-            return go.AddComponent<ScreenFader>();
-        }
-
         [Fact]
         public void StoryResultsShowTheLevelTimesBadgesAndNextLevel()
         {
@@ -498,7 +490,7 @@ namespace Tests
             SceneSystem.LoadScene("Level_2");
             Frames(2);
             var root = Canvas();
-            var fader = Fader(root);
+            var fader = Tests.UI.UIRig.Fader(root);
             var name = Label("Name", root);
             Add<UIStoryLevelName>(name.gameObject, ("text", name), ("locString_LevelNumber", new LocalizedString("UI", "Level #")), ("locStringToReplace", "#"));
             var requirement = Label("Requirement", root);
@@ -542,7 +534,7 @@ namespace Tests
         {
             MenuStart();
             var root = Canvas();
-            var fader = Fader(root);
+            var fader = Tests.UI.UIRig.Fader(root);
             var quit = Node("Quit", root).AddComponent<UI_MainMenu_Quit>();
             Frames(1);
             quit.QuitGame();
@@ -685,7 +677,7 @@ namespace Tests
         {
             MenuStart("Menu", "Deathmatch_1", "Deathmatch_2");
             var root = Canvas();
-            Fader(root);
+            Tests.UI.UIRig.Fader(root);
             var mode = new PartyModeData.UIPartyGameModeData();
             Set(mode, "gameMode", GameModeType.Deathmatch);
             Set(mode, "levelIsLocked", new[] { false, false });

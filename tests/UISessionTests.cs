@@ -26,15 +26,6 @@ namespace Tests
     // The 009 widgets in a session with another game: this process is one Steam user, a SessionPeer the other.
     public class UISessionTests
     {
-        private static UITransitioner Banner(Transform parent, out Text text)
-        {
-            var go = Inactive("Banner", parent);
-            text = go.AddComponent<Text>();
-            var transitioner = go.AddComponent<UITransitioner>();
-            go.SetActive(true);
-            return transitioner;
-        }
-
         private static T Widget<T, TGraphic>(Transform parent, params (string, object)[] fields) where T : Component where TGraphic : Graphic
         {
             var go = Inactive(typeof(T).Name, parent);

@@ -74,15 +74,6 @@ namespace Tests
             Assert.Equal("Menu", SceneManager.GetActiveScene().name);
         }
 
-        private static ScreenFader Fader(Transform canvas)
-        {
-            var go = Inactive("ScreenFader", canvas);
-            go.AddComponent<Canvas>();
-            var fader = Add<ScreenFader>(go, ("fadeDuration", 0.05f));
-            go.SetActive(true);
-            return fader;
-        }
-
         [Fact]
         public void TheFaderClearsOnStartThenFadesOutToTheTargetScene()
         {
@@ -90,7 +81,7 @@ namespace Tests
             Boot("Menu", "Level_1", "Level_2");
             Audio(out var music);
             Levels();
-            var fader = Fader(Canvas());
+            var fader = Fader(Canvas(), ("fadeDuration", 0.05f));
             var image = fader.GetComponent<Image>();
             Frames(1);
             Assert.True(fader.IsFading);
@@ -207,7 +198,7 @@ namespace Tests
             Boot("Test");
             Keys();
             var canvas = Canvas();
-            var fader = Fader(canvas);
+            var fader = Fader(canvas, ("fadeDuration", 0.05f));
             var go = Inactive("Responder", canvas);
             var responder = Add<UIInputDeviceResponder>(go, ("ignoredDeviceIndexes", new[] { 2 }), ("inputType", InputType.Jump), ("inputValueType", InputValueType.ButtonDown));
             go.SetActive(true);
@@ -262,7 +253,7 @@ namespace Tests
             var badge = new Badge(50, BadgeType.Completion);
             SaveSystem.Story.Badges.RemoveBadge(badge);
             var calls = new List<string>();
-            var fader = Fader(Canvas());
+            var fader = Fader(Canvas(), ("fadeDuration", 0.05f));
             var ending = Ending(fader, calls);
             SaveSystem.Story.Badges.Unlock(badge);
             Frames(1);
@@ -274,7 +265,7 @@ namespace Tests
             Until(() => SceneManager.GetActiveScene().name == "Ending");
 
             calls.Clear();
-            Ending(Fader(Canvas()), calls).LoadCutsceneIfFirstTimeLevelComplete();
+            Ending(Fader(Canvas(), ("fadeDuration", 0.05f)), calls).LoadCutsceneIfFirstTimeLevelComplete();
             Seconds(0.2f);
             Assert.Empty(calls);
         }
@@ -605,16 +596,6 @@ namespace Tests
             Assert.Equal(Color.white, text.color);
         }
 
-        private static UITransitioner Banner(Transform parent, out Text text)
-        {
-            var go = Inactive("Banner", parent);
-            text = go.AddComponent<Text>();
-            var transitioner = go.AddComponent<UITransitioner>();
-            go.SetActive(true);
-            transitioner.Show();
-            return transitioner;
-        }
-
         [Fact]
         public void OutsideASessionTheNetworkWidgetsShowTheOfflineState()
         {
@@ -650,11 +631,12 @@ namespace Tests
             pingObject.SetActive(true);
 
             var timingOut = Banner(canvas, out var timingOutText);
+            timingOut.Show();
             Awake<UINetworkTimingOutText>("TimingOut", canvas, ("text", timingOutText), ("transitioner", timingOut));
             RegisterPlayerPrefabs();
             NewGameManager<TestGameManager>(c => c.RoundStartDelay = 1f);
             var waiting = Inactive("Waiting", canvas);
-            Banner(waiting.transform, out _);
+            Banner(waiting.transform, out _).Show();
             waiting.AddComponent<UINetworkWaitingForPlayersText>();
             waiting.SetActive(true);
 

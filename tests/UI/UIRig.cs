@@ -46,6 +46,27 @@ namespace Tests.UI
             return c;
         }
 
+        /// <summary>The screen fader with its own canvas and image, as the systems scene holds it.</summary>
+        public static SBM.UI.Components.ScreenFader Fader(Transform parent, params (string field, object value)[] fields)
+        {
+            var go = Inactive("Fader", parent);
+            go.AddComponent<Canvas>();
+            go.AddComponent<UnityEngine.UI.Image>();
+            var fader = Add<SBM.UI.Components.ScreenFader>(go, fields);
+            go.SetActive(true);
+            return fader;
+        }
+
+        /// <summary>A text banner that slides in and out.</summary>
+        public static SBM.UI.Utilities.Transitioner.UITransitioner Banner(Transform parent, out UnityEngine.UI.Text text)
+        {
+            var go = Inactive("Banner", parent);
+            text = go.AddComponent<UnityEngine.UI.Text>();
+            var transitioner = go.AddComponent<SBM.UI.Utilities.Transitioner.UITransitioner>();
+            go.SetActive(true);
+            return transitioner;
+        }
+
         public static T Awake<T>(string name, Transform parent = null, params (string field, object value)[] fields) where T : Component
         {
             var go = Inactive(name, parent);
