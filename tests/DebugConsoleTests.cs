@@ -1,7 +1,5 @@
 using System;
-using System.IO;
 using System.Linq;
-using System.Reflection;
 using SBM.Debug;
 using SBM.Objects.Items;
 using SBM.Shared;
@@ -34,15 +32,6 @@ namespace Tests
 
         private static void Run(string line) => Assert.True(DevConsole.singleton.RunLine(line), line);
 
-        private static void Shared(string helper) =>
-            typeof(SharedTests).GetMethod(helper, BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
-
-        private static void NewSave()
-        {
-            File.Delete(Path.Combine(Application.persistentDataPath, "SBM_SaveData.sav"));
-            Shared("ResetSaveSystem");
-        }
-
         [Fact]
         public void WorldCommandsSetTimeAndGravityAndDestroyByName()
         {
@@ -63,8 +52,8 @@ namespace Tests
         public void LevelCommandsLoadStoryLevelsAndSkippingAwardsTheBadges()
         {
             Start("Menu", "Level_1", "Level_2");
-            Shared("Levels");
-            NewSave();
+            Tests.UI.UIRig.Levels();
+            FreshSave();
             Console();
 
             Run("loadLevel 1");
@@ -92,15 +81,15 @@ namespace Tests
         public void BadgeCommandsChangeTheSavedBadgesAndSetBadgeCountAwardsExactlyThatMany()
         {
             Start();
-            Shared("Levels");
-            NewSave();
+            Tests.UI.UIRig.Levels();
+            FreshSave();
             Console();
             var level2 = LevelSystem.GetStoryLevel(2);
 
             Run("awardBadgesForLevel 2");
             Run("removeBadgeCarrot 2");
             Run("awardBadgeCarrot 0");
-            Shared("ResetSaveSystem");
+            ResetSaveSystem();
             Assert.True(SaveSystem.Story.Badges.IsUnlocked(level2.CompletionBadge));
             Assert.True(SaveSystem.Story.Badges.IsUnlocked(level2.TimeAttackBadge));
             Assert.False(SaveSystem.Story.Badges.IsUnlocked(level2.CarrotBadge));

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using SBM.Objects.Common;
@@ -410,8 +409,7 @@ namespace Tests
                 go.SetActive(true);
             });
             EngineHost.Boot();
-            File.Delete(Path.Combine(Application.persistentDataPath, "SBM_SaveData.sav"));
-            typeof(SaveSystem).GetField("initialized", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
+            FreshSave();
             Keys();
             EngineHost.SetLayerName(8, "Hidden");
             var wormhole = Wormhole();

@@ -284,11 +284,6 @@ namespace Tests
         }
 
         /// <summary>A restart of the program: the save system's static state is made anew on first use.</summary>
-        private static void ResetSaveSystem()
-        {
-            typeof(SaveSystem).GetField("initialized", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, false);
-        }
-
         [Fact]
         public void BadgeCountsUnlockWorldsAndLevels()
         {
@@ -500,8 +495,7 @@ namespace Tests
         {
             Start("Menu", "Level_7", "Deathmatch_2");
             Levels();
-            File.Delete(Path.Combine(Application.persistentDataPath, "SBM_SaveData.sav"));
-            ResetSaveSystem();
+            FreshSave();
             var events = new List<(SceneEvent, string)>();
             SceneSystem.OnSceneEvent += (e, scene) => events.Add((e, scene.name));
             Level loaded = null;
@@ -1091,8 +1085,7 @@ namespace Tests
                 Audio(out _, out _);
                 RegisterPlayerPrefabs();
                 Directory.CreateDirectory("Assets/Resources/Replays");
-                File.Delete(Path.Combine(Application.persistentDataPath, "SBM_SaveData.sav"));
-                ResetSaveSystem();
+                FreshSave();
                 var level = LevelSystem.GetStoryLevel(3);
                 SaveSystem.Story.Badges.Unlock(level.CompletionBadge);
                 SaveSystem.Story.Badges.Unlock(level.CarrotBadge);

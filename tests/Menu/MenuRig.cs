@@ -4,6 +4,7 @@ using SBM.Shared.Audio;
 using SBM.UI.Utilities.Focus;
 using UnityEngine;
 using UnityEngine.Events;
+using Tests.UI;
 using static Tests.Shared.SharedRig;
 
 namespace Tests.Menu
@@ -25,7 +26,7 @@ namespace Tests.Menu
             var input = new GameObject("InputSystem");
             input.AddComponent<SBM.Shared.Input.InputSystem>();
             input.AddComponent<Rewired.Data.UserDataStore_PlayerPrefs>();
-            Effects = Tests.UI.UIRig.Audio(out _);
+            Effects = UIRig.Audio(out _);
         }
 
         public static string LastSound => Effects.clip != null ? Effects.clip.name : null;
@@ -49,10 +50,8 @@ namespace Tests.Menu
 
         public static GameObject Node(string name, Transform parent = null, bool active = true)
         {
-            var go = new GameObject(name);
+            var go = UIRig.Inactive(name, parent);
             go.SetActive(active);
-            go.AddComponent<RectTransform>();
-            if (parent != null) go.transform.SetParent(parent, false);
             return go;
         }
 
@@ -83,21 +82,6 @@ namespace Tests.Menu
             return list;
         }
 
-        public static RectTransform Canvas()
-        {
-            var go = Node("Canvas");
-            go.AddComponent<Canvas>();
-            var rt = (RectTransform)go.transform;
-            rt.sizeDelta = new Vector2(1920, 1080);
-            rt.position = new Vector3(960, 540, 0);
-            return rt;
-        }
-
-        /// <summary>No save file: the save system reads an empty one on its next use.</summary>
-        public static void FreshSave()
-        {
-            System.IO.File.Delete(System.IO.Path.Combine(Application.persistentDataPath, "SBM_SaveData.sav"));
-            typeof(SBM.Shared.Save.SaveSystem).GetField("initialized", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, false);
-        }
+        public static RectTransform Canvas() => (RectTransform)UIRig.Canvas();
     }
 }

@@ -39,12 +39,7 @@ namespace Tests.UI
             return go;
         }
 
-        public static T Add<T>(GameObject go, params (string field, object value)[] fields) where T : Component
-        {
-            var c = go.AddComponent<T>();
-            foreach (var (field, value) in fields) Set(c, field, value);
-            return c;
-        }
+        public static T Add<T>(GameObject go, params (string field, object value)[] fields) where T : Component => Menu.MenuRig.Add<T>(go, fields);
 
         /// <summary>The screen fader with its own canvas and image, as the systems scene holds it.</summary>
         public static SBM.UI.Components.ScreenFader Fader(Transform parent, params (string field, object value)[] fields)
