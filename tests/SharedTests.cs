@@ -33,6 +33,13 @@ namespace Tests
             return NewGameManager<TestGameManager>(configure, gm => gm.Mode = mode);
         }
 
+        private static TestGameManager OnePlayerRound(Action<GameManagerConfig> configure)
+        {
+            SpawnPoint(0);
+            PlayerRoster.RegisterLocalPlayer(1, 0);
+            return Round(configure);
+        }
+
         [Fact]
         public void RoundGoesFromResetThroughCountdownToTheTimerRunningOut()
         {
@@ -76,9 +83,7 @@ namespace Tests
         public void ResetDuringTheCountdownStartsTheRoundAgain()
         {
             Start();
-            SpawnPoint(0);
-            PlayerRoster.RegisterLocalPlayer(1, 0);
-            var gm = Round(c => { c.RoundAutostartsAfterReset = true; c.RoundStartDelay = 0.5f; });
+            var gm = OnePlayerRound(c => { c.RoundAutostartsAfterReset = true; c.RoundStartDelay = 0.5f; });
             Frames(2);
             Assert.Equal(RoundState.Starting, gm.RoundState);
 
@@ -312,9 +317,7 @@ namespace Tests
         {
             Start();
             Keys();
-            SpawnPoint(0);
-            PlayerRoster.RegisterLocalPlayer(1, 0);
-            var gm = Round(c => { c.RoundAutostartsAfterReset = true; c.AllowRoundResetButton = true; });
+            var gm = OnePlayerRound(c => { c.RoundAutostartsAfterReset = true; c.AllowRoundResetButton = true; });
             Frames(3);
             int paused = 0;
             gm.OnPaused += () => paused++;
@@ -342,9 +345,7 @@ namespace Tests
         {
             Start();
             Keys();
-            SpawnPoint(0);
-            PlayerRoster.RegisterLocalPlayer(1, 0);
-            var gm = Round(c => c.RoundAutostartsAfterReset = true);
+            var gm = OnePlayerRound(c => c.RoundAutostartsAfterReset = true);
             Input.SetKey(KeyCode.Space, true);
             Input.SetKey(KeyCode.D, true);
             Frames(5);
@@ -377,9 +378,7 @@ namespace Tests
         {
             Start();
             Keys();
-            SpawnPoint(0);
-            PlayerRoster.RegisterLocalPlayer(1, 0);
-            var gm = Round(c => c.RoundAutostartsAfterReset = true);
+            var gm = OnePlayerRound(c => c.RoundAutostartsAfterReset = true);
             Frames(3);
             var player = Player.GetByNumber(1);
             var ground = new GameObject("Ground");
@@ -407,9 +406,7 @@ namespace Tests
         {
             Start();
             Keys();
-            SpawnPoint(0);
-            PlayerRoster.RegisterLocalPlayer(1, 0);
-            var gm = Round(c => c.RoundAutostartsAfterReset = true);
+            var gm = OnePlayerRound(c => c.RoundAutostartsAfterReset = true);
             Frames(3);
             var player = Player.GetByNumber(1);
             var box = new GameObject("Crate");
@@ -436,9 +433,7 @@ namespace Tests
         public void DeathSwapsInTheRagdollWhichDespawnsLater()
         {
             Start();
-            SpawnPoint(0);
-            PlayerRoster.RegisterLocalPlayer(1, 0);
-            var gm = Round(c => { c.RoundAutostartsAfterReset = true; c.AutoRespawn = true; c.RagdollDespawnDelay = 0.2f; c.PlayerRespawnDelay = 5f; });
+            var gm = OnePlayerRound(c => { c.RoundAutostartsAfterReset = true; c.AutoRespawn = true; c.RagdollDespawnDelay = 0.2f; c.PlayerRespawnDelay = 5f; });
             Frames(3);
             var player = Player.GetByNumber(1);
             player.transform.position = new Vector3(1, 2, 0);
@@ -463,9 +458,7 @@ namespace Tests
         public void ASpikeImpalesTheHeadAndKillsThePlayer()
         {
             Start();
-            SpawnPoint(0);
-            PlayerRoster.RegisterLocalPlayer(1, 0);
-            var gm = Round(c => c.RoundAutostartsAfterReset = true);
+            var gm = OnePlayerRound(c => c.RoundAutostartsAfterReset = true);
             Frames(3);
             Seconds(0.3f);
             var player = Player.GetByNumber(1);
@@ -1049,9 +1042,7 @@ namespace Tests
         public void TheVoicePicksAFreshClipAndKeepsPainScreamsApart()
         {
             Start();
-            SpawnPoint(0);
-            PlayerRoster.RegisterLocalPlayer(1, 0);
-            var gm = Round(c => c.RoundAutostartsAfterReset = true);
+            var gm = OnePlayerRound(c => c.RoundAutostartsAfterReset = true);
             Frames(3);
             var player = Player.GetByNumber(1);
             var source = player.Voice.GetComponent<AudioSource>();
