@@ -192,7 +192,7 @@ namespace Tests
         public void CosmeticAndSpawnPointCommandsChangeThePlayerAndItsSpawnPoint()
         {
             Start();
-            ObjectsRig.Round<ObjectsGameManager>(c => c.RoundAutostartsAfterReset = true);
+            ObjectsRig.Round<ObjectsGameManager>(c => c.RoundAutostartsAfterReset = true, players: 2);
             Console();
             var player = Player.GetByNumber(1);
 
@@ -206,9 +206,13 @@ namespace Tests
             Assert.Equal(SuperBunnyManExpression.Scared, player.GetComponentInChildren<PlayerFace>().Expression);
             Assert.Equal(SuperBunnyManExpression.Scared, player.Ragdoll.GetComponentInChildren<PlayerFace>().Expression);
 
+            // A point for each player; the points beyond the players stay where they are.
             player.transform.position = new Vector3(2.6f, 1.4f, 0.3f);
+            Player.GetByNumber(2).transform.position = new Vector3(-1.2f, 0.6f, 0);
+            SpawnPoint(7);
             Run("setSpawnPointsToPlayerPositions");
-            Assert.Equal(new Vector3(3, 1, 0), UnityEngine.Object.FindObjectOfType<PlayerSpawnPoint>().transform.position);
+            Assert.Equal(new[] { new Vector3(3, 1, 0), new Vector3(-1, 1, 0), new Vector3(7, 0, 0) },
+                UnityEngine.Object.FindObjectsOfType<PlayerSpawnPoint>().Select(p => p.transform.position));
         }
 
         [Fact]

@@ -16,7 +16,8 @@ namespace Tests
             using var peers = new Peers();
             peers.Env["STANDIN_PERSISTENT_DATA_PATH"] = peers.Dir;
             var start = peers.Run(example, "3000");
-            start.StandardInput.Write("loadLevel 3\nsetPlayerSpawnCount 2\nawardBadgeCompletion 3\nhost\ninviteDevUser 1\n");
+            start.StandardInput.Write("loadLevel 3\nsetPlayerSpawnCount 2\nsetSpawnPointsToPlayerPositions\njetpacks true\njetpacks false\n" +
+                "awardBadgeCompletion 3\nhost\ninviteDevUser 1\nfadeOutToScene Level_2\n");
             start.StandardInput.Flush();
             string lobby = peers.WaitFor(start, "NetworkSession: Hosted session", 60)?.Split(' ').Last().TrimEnd(')');
             Assert.True(lobby != null, peers.All);
@@ -32,10 +33,11 @@ namespace Tests
 
             var output = peers.Output(start) + "\n";
             int Line(string text) => output.IndexOf(text + "\n", StringComparison.Ordinal);
-            Assert.True(Line("[start] scene loaded: Logo") >= 0, output);
-            Assert.True(Line("[start] scene loaded: Menu") > Line("[start] scene loaded: Logo"), output);
+            Assert.True(Line("[start] scene loaded: Intro") >= 0, output);
+            Assert.True(Line("[start] scene loaded: Menu") > Line("[start] scene loaded: Intro"), output);
             Assert.True(Line("[start] scene loaded: Level_3") > Line("> loadLevel 3"), output);
             Assert.True(Line("Player 2 [P2] respawned") > Line("> setPlayerSpawnCount 2"), output);
+            Assert.True(Line("[start] scene loaded: Level_2") > Line("> fadeOutToScene Level_2"), output);
             Assert.DoesNotContain("Exception", peers.All);
             Assert.True(File.Exists(Path.Combine(peers.Dir, "SBM_SaveData.sav")), output);
             Assert.Contains("NetworkSession: Joined remote session", peers.Output(dev));

@@ -28,6 +28,7 @@ namespace SBM.Debug
             new ActionCommand<float>(setGravity) { alias="setGravity" },
             new ActionCommand<string>(destroy) { alias="destroy" },
             new ActionCommand<string>(loadScene) { alias="loadScene" },
+            new ActionCommand<string>(fadeOutToScene) { alias="fadeOutToScene" },
             new ActionCommand(reloadScene) { alias="reloadScene" },
             new ActionCommand(host) { alias="host" },
             new ActionCommand<bool>(timeoutEnabled) { alias="timeoutEnabled" },
@@ -166,7 +167,7 @@ namespace SBM.Debug
         }
         static void fadeOutToScene(string sceneName)
         {
-            FindObjectOfType<ScreenFader>().FadeOutToScene(sceneName);
+            FindObjectOfType<ScreenFader>(true).FadeOutToScene(sceneName);
         }
         static void reloadScene()
         {
@@ -578,7 +579,7 @@ namespace SBM.Debug
         static void setSpawnPointsToPlayerPositions()
         {
             var spawnPoints = FindObjectsOfType<PlayerSpawnPoint>();
-            for (var i = 0; i < spawnPoints.Length; i++)
+            for (var i = 0; i < spawnPoints.Length && i < Player.Count; i++)
             {
                 var player = Player.GetByIndex(i);
                 if (player == null) continue;
