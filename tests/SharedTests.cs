@@ -850,6 +850,16 @@ namespace Tests
             Assert.False(go.activeSelf);
             go.SetActive(true);
             Assert.True(go.activeSelf);
+
+            // An item picked up after the level started (after the round's scan) goes at the round's reset.
+            Example.Content.Jetpack();
+            var gm = OnePlayerRound(c => c.RoundAutostartsAfterReset = true);
+            Frames(2);
+            var jetpack = PrefabHandler.GetPrefab("Prefabs/Items/ItemWearable_Jetpack").GetComponent<SBM.Objects.Items.ItemWearable>();
+            jetpack.ItemOwner = Player.GetByNumber(1);
+            gm.ResetRound();
+            Frames(1);
+            Assert.True(jetpack == null);
         }
 
         [Fact]

@@ -5,7 +5,8 @@ using UnityEngine;
 namespace SBM.Shared
 {
     /// <summary>
-    /// Calls OnWorldReset on every IWorldResettable of the loaded scenes (found by a scan) and on those registered.
+    /// Calls OnWorldReset on every IWorldResettable of the loaded scenes (found by a scan, again at each reset, so that
+    /// what appeared after the level started is reached too) and on those registered, each once.
     /// </summary>
     public static class WorldResetHandler
     {
@@ -28,7 +29,7 @@ namespace SBM.Shared
 
         public static void ResetWorld()
         {
-            resettables.RemoveAll(IsDestroyed);
+            ScanForResettables();
 
             foreach (var resettable in resettables.ToArray())
             {
