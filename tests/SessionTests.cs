@@ -45,8 +45,8 @@ namespace Tests
             Assert.Equal("ENDED 1", peers.Said(host, "ENDED "));
             Assert.Equal("ENDED 1", peers.Said(peer, "ENDED "));
             // The events that the game's UI listens to.
-            Assert.Superset(new HashSet<string> { "hosted", "ready", "ManualDisconnection" }, peers.Said(host, "EVENTS ").Split(' ').ToHashSet());
-            Assert.Superset(new HashSet<string> { "joined", "readyHost", "hostScene1", "ManualDisconnection" }, peers.Said(peer, "EVENTS ").Split(' ').ToHashSet());
+            Assert.Superset(new HashSet<string> { "hosted", "ready", "ManualDisconnection0" }, peers.Said(host, "EVENTS ").Split(' ').ToHashSet());
+            Assert.Superset(new HashSet<string> { "joined", "readyHost", "hostScene1", "ManualDisconnection0" }, peers.Said(peer, "EVENTS ").Split(' ').ToHashSet());
             Assert.DoesNotContain("joined", peers.Said(host, "EVENTS "));
         }
 

@@ -81,7 +81,7 @@ namespace Tests
             var service = Boot(peers, "Boot", "Level");
             Audio(out _, out _);
             RegisterPlayerPrefabs();
-            Locales(("en", new Dictionary<string, string> { ["TimingOut"] = "Reconnecting... {s}" }));
+            Locales(("en", new Dictionary<string, string> { ["TimingOut"] = "Reconnecting... {s}", ["Left"] = "{name} left" }));
             var icons = ScriptableObject.CreateInstance<SpriteGroupAsset>();
             Set(icons, "textures", Enumerable.Range(1, 4).Select(i => new Sprite { name = "P" + i }).ToArray());
             EngineHost.RegisterResource("UI/PlayerIcons", icons);
@@ -140,13 +140,36 @@ namespace Tests
                 Assert.True(RunUntil(() => timingOut.IsTransitioningOut, 10));
                 NetworkSystem.TimeoutEnabled = false;
 
-                // Locked, the session is listed no more; ended, the guest is let go.
+                // Locked, the session is listed no more.
                 session.SetAccess_Locked();
                 Assert.Null(Listed());
+
+                // The guest leaves: the counts read in its disconnect event count it no more (here and on the guest);
+                // the toast still names it.
+                var counts = new List<(string, int)>();
+                Count(Awake<UINetworkEventResponder>("Responder", canvas), "onRemoteUserCountChanged", counts);
+                var below1 = new UINetworkRemoteUserCountQuery.CountQuery { CountIs = UINetworkRemoteUserCountQuery.Compare.LessThan, Value = 1,
+                    Response = new UINetworkRemoteUserCountQuery.CountEvent() };
+                below1.Response.AddListener(n => counts.Add(("< 1", n)));
+                Awake<UINetworkRemoteUserCountQuery>("Count", canvas, ("cases", new[] { below1 }), ("queryOnNetworkUserEvents", true));
+                foreach (int n in new[] { 0, 1 })
+                    Get<UnityEngine.Events.UnityEvent>(Awake<UINetworkUserCountResponder>("Users" + n, canvas, ("whenUserCountEquals", n)), "doThis")
+                        .AddListener(() => calls.Add("users == " + n));
+                var toast = Inactive("Toast");
+                toast.AddComponent<Text>();
+                toast.AddComponent<UITransitioner>();
+                var toasts = Awake<UINetworkPlayerDisconnectedText>("Toasts", canvas, ("textPrefab", toast.GetComponent<Text>()),
+                    ("locString_PlayerDisconnected", Loc("Left")), ("locString_PlayerDisconnected_ReplaceStr", "{name}"));
+                guest.StandardInput.WriteLine("leave");
+                Assert.True(guest.WaitForExit(10000) && RunUntil(() => NetworkSystem.RemoteUserCount == 0 && counts.Count == 2, 10), peers.All);
+                Assert.Equal(new[] { ("onRemoteUserCountChanged", 0), ("< 1", 0) }, counts);
+                Assert.Equal(new[] { "onSessionHosted", "users == 0" }, calls);
+                Assert.Equal(name + " left", toasts.transform.GetChild(0).GetComponent<Text>().text);
+                Assert.True(guest.ExitCode == 0 && peers.Said(guest, "ENDED ").EndsWith("0"), peers.All);
+
+                // Ended, the session is no more.
                 session.EndSession();
-                Assert.True(guest.WaitForExit(10000));
                 Assert.True(RunUntil(() => !NetworkSystem.IsInSession, 5));
-                Assert.True(guest.ExitCode == 0 && peers.Said(guest, "ENDED") != null, peers.All);
             }
             finally
             {

@@ -30,6 +30,8 @@ namespace SBM.Shared.Networking
         private static bool initialized;
         private static bool inSession;
         private static readonly List<NetworkUser> users = new List<NetworkUser>();
+        // users whose disconnect event is being raised: still found by id, no longer counted
+        private static readonly List<NetworkUser> leavingUsers = new List<NetworkUser>();
         private static readonly Dictionary<NetworkUserId, SceneState> remoteSceneStates = new Dictionary<NetworkUserId, SceneState>();
 
         private static NetworkChannel channelGame, channelPlayers, channelRoster, channelBadge, channelScene, channelUI;
@@ -57,7 +59,7 @@ namespace SBM.Shared.Networking
         public static string RemoteCoopPartnerUsername => RemoteUserCount > 0 ? GetUsername(GetRemoteUserId(0)) : string.Empty;
         public static NetworkUser Host => inSession ? GetUser(Network.Session.HostId) : null;
         public static int UserCount => RemoteUserCount + 1;
-        public static int RemoteUserCount => users.FindAll(u => !u.IsLocal).Count;
+        public static int RemoteUserCount => users.FindAll(u => !u.IsLocal && !leavingUsers.Contains(u)).Count;
         #endregion
 
         #region Users
@@ -248,10 +250,11 @@ namespace SBM.Shared.Networking
         {
             foreach (var user in users.ToArray())
             {
-                if (!user.IsLocal) { OnUserDisconnected?.Invoke(user.Id, GetInfo(user), DisconnectReason.Session); }
+                if (!user.IsLocal) { leavingUsers.Add(user); OnUserDisconnected?.Invoke(user.Id, GetInfo(user), DisconnectReason.Session); }
             }
 
             users.Clear();
+            leavingUsers.Clear();
             remoteSceneStates.Clear();
             txRoster?.CancelAllChangeRequests();
             DeregisterPlayersOf(p => p.IsRemote);
@@ -281,8 +284,10 @@ namespace SBM.Shared.Networking
             var user = GetUser(id);
             if (user == null) { return; }
 
-            // raised while the user can still be looked up
+            // raised while the user can still be looked up, but no longer counts
+            leavingUsers.Add(user);
             OnUserDisconnected?.Invoke(id, GetInfo(user), reason);
+            leavingUsers.Remove(user);
             users.Remove(user);
             remoteSceneStates.Remove(id);
 

@@ -1,8 +1,9 @@
 // The two processes of the session test, one game each: "host" hosts a session, registers its player and, once the
 // other user is ready, loads the level, scores and drowns; "join" joins from "+connect_lobby <id>", asks the host for player 2
 // and waits to see the host's scene, round, score and death. Each has its own save with its own badge, and prints what it saw.
-// "guest" joins and asks the same, then stays until the host ends the session, frozen (no frames, no packets) from a
-// "freeze" line on its input to the next line.
+// "guest" joins and asks the same, then stays until the session ends, frozen (no frames, no packets) from a
+// "freeze" line on its input to the next line; a "leave" line ends its session. Each disconnect event is told with the
+// remote user count read in it.
 // Arguments: host | join +connect_lobby <lobby id> | guest +connect_lobby <lobby id>
 using System;
 using System.IO;
@@ -55,7 +56,7 @@ namespace Tests.Session
             NetworkSystem.OnSessionJoined += () => events.Add("joined");
             NetworkSystem.OnUserConnectionReady += (id, info) => events.Add(info.IsHost ? "readyHost" : "ready");
             NetworkSystem.OnRemoteUserSceneStateConflict += (id, info, state) => events.Add((info.IsHost ? "hostScene" : "scene") + state.TargetSceneIndex);
-            NetworkSystem.OnUserDisconnected += (id, info, reason) => events.Add(reason.ToString());
+            NetworkSystem.OnUserDisconnected += (id, info, reason) => events.Add(reason.ToString() + NetworkSystem.RemoteUserCount);
 
             if (host)
             {
@@ -81,9 +82,10 @@ namespace Tests.Session
                     RunUntil(() =>
                     {
                         if (told.IsCompleted && told.Result == "freeze") { Console.ReadLine(); told = Task.Run(Console.ReadLine); }
+                        if (told.IsCompleted && told.Result == "leave") { NetworkSystem.EndSession(); told = Task.Run(Console.ReadLine); }
                         return !NetworkSystem.IsInSession;
                     }, 120);
-                    Console.WriteLine("ENDED");
+                    Console.WriteLine("ENDED " + string.Join(" ", events));
                     return 0;
                 }
                 if (!RunUntil(() => GameManager.Exists && GameManager.Instance.GetTeamScore(Team.Red) == 2 && PlayerRoster.Profiles.Count == 2
