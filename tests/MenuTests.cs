@@ -617,7 +617,8 @@ namespace Tests
             Frames(1);
             Assert.Same(blue.transform, slots[0].transform.parent);
             Assert.False(slots[2].gameObject.activeSelf);
-            selector.SetBlueTeam_ForPlayerWithInputDeviceIndex(0);
+            // Device 0 is P1's (local index 1), not P2's (local index 0, device 1).
+            selector.SetRedTeam_ForPlayerWithInputDeviceIndex(0);
             Frames(1);
             Assert.Equal((Team.Red, Team.Blue), (PlayerRoster.GetProfile(1).Team, PlayerRoster.GetProfile(2).Team));
             Assert.Same(red.transform, slots[0].transform.parent);

@@ -189,7 +189,7 @@ namespace SBM.UI.MainMenu.PartyMode
 
     private void SetTeamForPlayerWithInputDeviceIndex(int inputDeviceIndex, Team team)
     {
-      var player = PlayerRoster.GetProfile(NetworkSystem.LocalUserId, inputDeviceIndex);
+      var player = PlayerRoster.GetByInputDeviceIndex(inputDeviceIndex);
       if (player != null)
       {
         if (player.IsRemote)
