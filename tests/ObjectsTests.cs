@@ -76,6 +76,10 @@ namespace Tests
             Assert.Equal(4, gm.GetPlayerLives(1));
             Assert.True(pickup == null);
             Assert.True(point.OccupyingItemPickupTrigger == null);
+            // The pickup sound's object lasts the clip's second.
+            Assert.NotNull(GameObject.Find("WearableItemPickup_SoundEffect"));
+            Seconds(0.8f);
+            Assert.Null(GameObject.Find("WearableItemPickup_SoundEffect"));
         }
 
         [Fact]

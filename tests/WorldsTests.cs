@@ -97,6 +97,7 @@ namespace Tests
             Seconds(0.6f);
             Assert.True(boulders[0].gameObject.activeSelf);
             Assert.Equal(spawner.transform.position.y, boulders[0].transform.position.y, 3);
+            Assert.Equal(3f, boulders[0].GetComponent<Rigidbody>().velocity.x, 3);
 
             gm.ResetRound();
             Seconds(0.2f);

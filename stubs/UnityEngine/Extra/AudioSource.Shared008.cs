@@ -20,8 +20,6 @@ namespace UnityEngine
             set => startTime = Time.unscaledTime - value;
         }
 
-        public void PlayOneShot(AudioClip clip)
-        {
-        }
+        public void PlayOneShot(AudioClip clip) => PlayOneShot(clip, 1f);
     }
 }

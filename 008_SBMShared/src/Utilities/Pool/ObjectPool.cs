@@ -4,7 +4,7 @@ using UnityEngine;
 namespace SBM.Shared.Utilities.Pool
 {
     /// <summary>
-    /// A fixed number of prefab instances under this object; an inactive one is available.
+    /// A fixed number of prefab instances under this object; an inactive one is available, and is handed out at rest.
     /// </summary>
     public class ObjectPool : MonoBehaviour
     {
@@ -33,6 +33,11 @@ namespace SBM.Shared.Utilities.Pool
             {
                 if (instance.activeSelf) continue;
 
+                foreach (var body in instance.GetComponentsInChildren<Rigidbody>(true))
+                {
+                    body.velocity = Vector3.zero;
+                    body.angularVelocity = Vector3.zero;
+                }
                 instance.SetActive(true);
                 return instance;
             }
