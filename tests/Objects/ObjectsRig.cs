@@ -4,7 +4,6 @@ using SBM.Objects.Common.Carrot;
 using SBM.Objects.Common.Wormhole;
 using SBM.Shared.Cameras;
 using SBM.Objects.Common.SpringTrap;
-using SBM.Objects.Items;
 using SBM.Shared;
 using SBM.Shared.Utilities.Water;
 using Torviza.Networking.Physics.Objects;
@@ -20,11 +19,7 @@ namespace Tests.Objects
     /// <summary>The host's part for the 007 tests: prefabs and level objects built from the game's real components.</summary>
     internal static class ObjectsRig
     {
-        public static GameObject Prefab(string path, GameObject root)
-        {
-            EngineHost.RegisterResource(path, root);
-            return root;
-        }
+        public static GameObject Prefab(string path, GameObject root) => Example.Content.Prefab(path, root);
 
         public static AnimationCurve Curve(float t0, float v0, float t1, float v1) => Example.Content.Curve(t0, v0, t1, v1);
 
