@@ -259,6 +259,7 @@ namespace Tests
             Assert.Same(root, Get<Rigidbody>(test, "highestParent"));
             Assert.Same(root, leaf.GetHighestComponentInParents<Rigidbody>());
             Assert.Same(root, root.GetHighestComponentInParents<Rigidbody>());
+            Assert.Same(root, root.gameObject.GetHighestComponentInParents<Rigidbody>());
         }
 
         [Fact]

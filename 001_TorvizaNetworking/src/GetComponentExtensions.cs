@@ -24,6 +24,10 @@ namespace Torviza.Networking
         
         public static T GetHighestComponentInParents<T>(this GameObject g) where T : Component
         {
+            if (g.TryGetComponent<T>(out T own))
+            {
+                return own.GetHighestComponentInParents<T>();
+            }
             return g.transform.GetHighestComponentInParents<T>();
         }
     }
