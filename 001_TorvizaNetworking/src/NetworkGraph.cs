@@ -83,7 +83,7 @@ namespace Torviza.Networking
                 plot.enabled = false;
             }
 
-            for (int i = 0; i < remoteMembers.Count; i++)
+            for (int i = 0; i < remoteMembers.Count && i < plots.Count; i++)
             {
                 var id = remoteMembers[i];
                 float ping = Network.Session.GetMemberPing(id);
@@ -360,7 +360,7 @@ namespace Torviza.Networking
             
             float Map(float z, float fMin, float fMax, float tMin, float tMax)
             {
-                float a = (z - fMin) / (fMax - fMin) * (tMax - tMin); 
+                float a = fMax != fMin ? (z - fMin) / (fMax - fMin) * (tMax - tMin) : 0f; 
                 return tMax - a;
             }
             
