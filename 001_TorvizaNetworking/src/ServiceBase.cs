@@ -42,6 +42,9 @@ namespace Torviza.Networking
 
         private void OnDestroy()
         {
+            if (Instance != this)
+                return;
+
             if (Network.Session.Exists)
                 Destroy(SessionBase.Instance);
 
