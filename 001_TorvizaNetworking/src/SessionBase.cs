@@ -30,6 +30,7 @@ namespace Torviza.Networking
         [SerializeField] private SessionAccess accessType;
         private bool initialized = false;
         private bool initializing = false;
+        private bool isDuplicate = false;
 
         [Header("Members")]
         [SerializeField] private List<SessionMember> members = null;
@@ -135,6 +136,7 @@ namespace Torviza.Networking
             if (Instance != null)
             {
                 Log("Only one instance of a NetworkSession can exist at a time!");
+                isDuplicate = true;
                 DestroyImmediate(this);
                 return;
             }
@@ -148,6 +150,8 @@ namespace Torviza.Networking
 
         private void OnDestroy()
         {
+            if (isDuplicate) return;
+
             for (int i = 0; i < members.Count; i++)
                 Destroy(members[i].gameObject);
 
@@ -318,11 +322,11 @@ namespace Torviza.Networking
             // if we're hosting, connect our own session member, otherwise assume that the newly
             // hosted session knows about the member and will send connect messages if it migrates
             // the session.
-            if (host)
+            if (host && success)
                 ConnectMember(hostId);
 
             initializing = false;
-            initialized = true;
+            initialized = success;
 
             return success;
         }
@@ -367,7 +371,7 @@ namespace Torviza.Networking
             if (!IsHost)
             {
                 Log("Attemped to migrate session, but we are not the host of the current session!");
-                return null;
+                return Task.FromResult(false);
             }
 
             return MigrateUsersAsync(newSessionId);
