@@ -98,6 +98,8 @@ namespace Torviza.Networking
 		private void Start()
 		{
 			IsLocal = id == Network.Service.UserId;
+			dbgGraphKeyPing = $"Ping_{Username}";
+			dbgGraphKeyPingPacketLoss = $"PacketLoss_{Username}";
 			if (IsLocal)
 			{
 				return;
