@@ -13,7 +13,7 @@ namespace Torviza.Networking.Steam
         /// <param name="lobby">The lobby instance to set the data on.</param>
         /// <param name="key">Max length of 255 chars. ALL_UPPERCASE recommended.</param>
         /// <param name="value">Max length of 8,192 chars. Use JSON if you need to store more complexity.</param>
-        internal static bool SetData<T>(this Lobby lobby, string key, T value) => lobby.SetData(key, value.ToString());
+        internal static bool SetData<T>(this Lobby lobby, string key, T value) => lobby.SetData(key, Convert.ToString(value, CultureInfo.InvariantCulture));
 
         /// <summary>
         /// Tells whether this lobby instance has metadata that would be readable by anyone browsing for lobbies.
