@@ -610,7 +610,7 @@ namespace Torviza.Networking.Steam
             // Handle lobby migration...
             if (LobbyHasDataForKey(LobbyDataKeyMigrationTarget))
             {
-                MigrateToLobby(new Lobby(GetLobbyData<ulong>(LobbyDataKeyMigrationTarget)));
+                MigrateToLobby(new Lobby(currentLobby.GetData<ulong>(LobbyDataKeyMigrationTarget)));
                 return;
             }
 
@@ -645,7 +645,7 @@ namespace Torviza.Networking.Steam
                 {
                     ulong userId = ulong.Parse(commandArgs[0]);
                     var username = Network.Service.GetUsernameById(new NetworkUserId(userId));
-                    string reason = commandArgs[1];
+                    string reason = string.Join(ChatCommandSeparator.ToString(), commandArgs, 1, commandArgs.Length - 1);
 
                     Log("Lobby owner kicked member (username: " + username + ", reason: " + reason + ").");
 
