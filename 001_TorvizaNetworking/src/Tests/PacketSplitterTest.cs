@@ -71,12 +71,14 @@ namespace Torviza.Networking.Tests {
             if (autoPopulate) {
                 autoPopulate = false;
                 AutopopulateDataToSend();
+                outputBytes = new byte[dataToSend.Length];
             }
 
 
 
             if (bigTest) {
                 bigTest = false;
+                bool passed = true;
 
 
                 for (int i=0; i<bigTestIterations; i++) {
@@ -84,10 +86,11 @@ namespace Torviza.Networking.Tests {
 
                     if (!Test()) {
                         Log("BIG PACKET JOIN TEST: FAILED!");
+                        passed = false;
                         break;                        
                     }
                 }
-                Log("BIG PACKET JOIN TEST: SUCCESS");
+                if (passed) Log("BIG PACKET JOIN TEST: SUCCESS");
             }
 
 
