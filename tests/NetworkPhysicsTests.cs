@@ -362,6 +362,17 @@ namespace Tests
             AssertNear(Vector3.Scale(sent.transform.position, new Vector3(1f, 0f, 1f)), output.Position);
             AssertNear(new Vector3(0f, 5f, 0f), output.Velocity);
             Assert.Equal(Vector3.zero, output.AngularVelocity);
+
+            // sixteen joints come back as sixteen
+            var state = new NObjectState { ContainsJointData = true };
+            for (int i = 0; i < 16; i++) state.Joints.Add();
+            var bytes = new byte[1024];
+            var ser = new Serializer();
+            ser.SetTarget(bytes, 0);
+            state.Serialize(ser, SyncAxes.X, SyncAxes.X, SyncAxes.X, SyncAxes.X);
+            ser.SetTarget(bytes, 0);
+            output.Deserialize(ser, SyncAxes.X, SyncAxes.X, SyncAxes.X, SyncAxes.X);
+            Assert.Equal(16, output.Joints.Count);
         }
 
         [Fact]

@@ -171,7 +171,7 @@ namespace Torviza.Networking.Physics.Objects {
                 angularVelocity.z = bitPacker.UnpackFloat(compression_angVelocity);
 
             if (containsJointData) {
-                byte propCount = propCountAndIsSleeping.GetLowerBits(4);
+                byte propCount = propCountAndIsSleeping.GetLowerBits(5);
                 for (int i = 0; i < propCount; i++) {
                     JointData newProp = joints.Add();
                     deser.Deserialize(newProp);
