@@ -47,14 +47,14 @@ namespace Torviza.Networking.Physics.Objects {
                 return;
 
             all = new List<NObject>();
-            lookUpById = new NObject[NObjectId.Max];
+            lookUpById = new NObject[NObjectId.Max + 1];
             lookUpByCol = new Dictionary<Collider, NObject>();
             lookUpByRb = new Dictionary<Rigidbody, NObject>();
             idPool = new List<NObjectId>();
             reservedIds = new Dictionary<NObject, NObjectId>();
             tmpColliders = new List<Collider>();
 
-            exists = new bool[NObjectId.Max];
+            exists = new bool[NObjectId.Max + 1];
 
             ClearLog();
 
@@ -117,6 +117,7 @@ namespace Torviza.Networking.Physics.Objects {
                     item.Init();
             }
             Array.Clear(lookUpById, 0, lookUpById.Length);
+            Array.Clear(exists, 0, exists.Length);
             lookUpByCol.Clear();
             lookUpByRb.Clear();
 
