@@ -49,6 +49,8 @@ namespace Torviza.Networking.Physics.Test
 
 		private void OnDestroy()
 		{
+			Network.Session.OnStart -= OnSessionStart;
+
 			// The session is ended only if one exists.
 			if(Network.Session.Exists)
 			{
