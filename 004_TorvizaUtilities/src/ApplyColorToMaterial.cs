@@ -18,6 +18,7 @@ namespace Torviza.Utilities
         [SerializeField] private int MaterialIndex;
 
         private Renderer renderer;
+        private Material[] instancedMaterials;
 
         private void Awake()
         {
@@ -29,6 +30,14 @@ namespace Torviza.Utilities
         private void OnDestroy()
         {
             all.Remove(this);
+
+            if (instancedMaterials != null)
+            {
+                foreach (Material mat in instancedMaterials)
+                {
+                    Destroy(mat);
+                }
+            }
         }
 
         public void SetColor(Color c)
@@ -39,7 +48,8 @@ namespace Torviza.Utilities
                 case MeshRenderer m:
                     // Renderer.materials gives this renderer its own material copies;
                     // MaterialIndex must be below the material count.
-                    m.materials[MaterialIndex].color = c;
+                    instancedMaterials = m.materials;
+                    instancedMaterials[MaterialIndex].color = c;
                     break;
 
                 case SpriteRenderer s:
