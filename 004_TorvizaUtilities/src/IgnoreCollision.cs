@@ -115,6 +115,10 @@ namespace Torviza.Utilities
                             contact.otherCollider,
                             true);
                     }
+                    else
+                    {
+                        continue;
+                    }
                 }
                 else
                 {
