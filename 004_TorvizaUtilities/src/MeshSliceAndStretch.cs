@@ -247,6 +247,18 @@ namespace Torviza.Utilities
 
 			var mf = GetComponent<MeshFilter>();
 
+			if (sourceMeshClone != null)
+			{
+				if (Application.isPlaying)
+				{
+					Destroy(sourceMeshClone);
+				}
+				else
+				{
+					DestroyImmediate(sourceMeshClone);
+				}
+			}
+
 			sourceMeshClone = Mesh.Instantiate(sourceMesh);
 			// The UTC file-time suffix gives each regenerated mesh a new name, so name-based
 			// comparisons see it as a new mesh.
