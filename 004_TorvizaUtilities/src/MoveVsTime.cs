@@ -29,7 +29,8 @@ namespace Torviza.Utilities
 			elapsed = elapsed > TimeVsPosition.Duration() ? 0 : elapsed;
 			var pos = TimeVsPosition.Evaluate(elapsed);
 
-			// Only the exact unit vectors right, up and forward are handled. The other two
+			// The exact unit vectors right, up and forward each set one component; any other
+			// axis is scaled by the curve value. For the unit vectors the other two
 			// components are set to 0, so they come only from startPos.
 			if (axis == Vector3.right)
 			{
@@ -42,6 +43,10 @@ namespace Torviza.Utilities
 			else if(axis == Vector3.forward)
             {
 				transform.position = new Vector3(0, 0, pos);
+			}
+			else
+			{
+				transform.position = axis * pos;
 			}
 
 			// startPos is the world position captured in Start.
