@@ -23,9 +23,12 @@ namespace Torviza.Utilities
 				// target's up axis.
 				transform.RotateAround(RotateAround.transform.position, RotateAround.transform.up, t);
 
-				transform.up = Vector3.up;
-				// Set after up, so the pointing at the target wins and may tilt up again.
-				transform.right = (RotateAround.transform.position - transform.position).normalized;
+				if (AlignToTangent)
+				{
+					transform.up = Vector3.up;
+					// Set after up, so the pointing at the target wins and may tilt up again.
+					transform.right = (RotateAround.transform.position - transform.position).normalized;
+				}
 			}
 
 		}
