@@ -73,6 +73,7 @@ namespace SBM.Objects.Common
         {
             // clear previous collisions
             int size = 0;
+            bool playerFound = false;
 
             switch (this.volumeType)
             {
@@ -103,6 +104,7 @@ namespace SBM.Objects.Common
                             this.absorbedCameraTargets.Add(p.CameraTarget);
 
                         p.CameraTarget.TrackingEnabled = false;
+                        playerFound = true;
                     }
                     else
                     {
@@ -110,6 +112,9 @@ namespace SBM.Objects.Common
                     }
                 }
             }
+
+            if (playerFound)
+                return; // players still inside while absorbing
 
             // if there isn't a tracking enable/disable change pending, go ahead and disable given no colliders
             //  assists the mid-way split functionality of the safety net - avoid a permenantly stuck camera
