@@ -257,6 +257,11 @@ namespace Tests
             Assert.Single(UnityEngine.Object.FindObjectsOfType<Carrot>());
             Seconds(0.5f);
             Assert.Equal(2, UnityEngine.Object.FindObjectsOfType<Carrot>().Length);
+
+            // a collider on a child takes its whole carrot
+            destroyer.SendMessage("OnTriggerEnter", carrots[1].GetComponentInChildren<SphereCollider>());
+            Frames(1);
+            Assert.True(carrots[1] == null);
         }
 
         [Fact]

@@ -16,12 +16,13 @@ namespace SBM.Objects.Common.Carrot
         }
 
         /// <summary>
-        /// Destroys only the entering collider's object, which may be a carrot child.
+        /// Destroys the carrot that owns the entering collider, even when the collider is on a child.
         /// </summary>
         private void OnTriggerEnter(Collider col)
         {
-            if (col.GetComponentInParent<Carrot>() != null)
-                Destroy(col.gameObject);
+            var carrot = col.GetComponentInParent<Carrot>();
+            if (carrot != null)
+                Destroy(carrot.gameObject);
         }
     }
 }
