@@ -16,7 +16,11 @@ namespace SBM.Objects.Common.Easter
         private void SetRandomMaterial()
         {
             MeshRenderer mr = GetComponent<MeshRenderer>();
-            mr.material = easterEggMaterials[Random.Range(0, easterEggMaterials.Length)];
+            Material chosen = easterEggMaterials[Random.Range(0, easterEggMaterials.Length)];
+            if (Application.isPlaying)
+                mr.material = chosen;
+            else
+                mr.sharedMaterial = chosen;
         }
     }
 }
