@@ -222,7 +222,8 @@ namespace SBM.Objects.Common.Wormhole
 
         void OnDestroy()
         {
-            Instance = null;
+            if (Instance == this)
+                Instance = null;
         }
 
         void OnEnable()
@@ -766,8 +767,8 @@ namespace SBM.Objects.Common.Wormhole
 
                 suckInTask.Elapsed += Time.deltaTime;
                 var newLocalVelocity = suckInTask.LocalVelocity;
-                newLocalVelocity.x = Mathf.Clamp(newLocalVelocity.x - suckInRbSlowdownRate * Time.deltaTime, 0f, float.MaxValue);
-                newLocalVelocity.y = Mathf.Clamp(newLocalVelocity.y - suckInRbSlowdownRate * Time.deltaTime, 0f, float.MaxValue);
+                newLocalVelocity.x = Mathf.MoveTowards(newLocalVelocity.x, 0f, suckInRbSlowdownRate * Time.deltaTime);
+                newLocalVelocity.y = Mathf.MoveTowards(newLocalVelocity.y, 0f, suckInRbSlowdownRate * Time.deltaTime);
                 newLocalVelocity.z = 0f;
 
                 var localPos = transform.InverseTransformPoint(suckInTask.Suckable.Copy.transform.position);
