@@ -113,6 +113,9 @@ namespace SBM.Objects.GameModes.Basketball
         /// <param name="delay">The delay in seconds before the ball spawns.</param>
         public void Respawn(float delay = 0f)
         {
+            if (this.cDespawnBall != null)
+                StopCoroutine(this.cDespawnBall);
+
             if (this.cRespawnBall != null)
                 StopCoroutine(this.cRespawnBall);
 
