@@ -241,8 +241,11 @@ namespace SBM.Objects.Items
             //Spawn despawn particles
             var pos = this.transform.position;
             var particlesGO = Instantiate(this.Prefab_DespawnParticles, pos, Quaternion.identity);
-            // Parented to the owner so the particles follow the player.
-            particlesGO.transform.parent = this.ItemOwner.transform;
+            // Parented to the owner, if any, so the particles follow the player.
+            if (this.ItemOwner != null)
+            {
+                particlesGO.transform.parent = this.ItemOwner.transform;
+            }
 
             // The sound plays from its own object so it outlives the jetpack.
             var SE_Go = new GameObject("JetpackDespawn_SoundEffect");
