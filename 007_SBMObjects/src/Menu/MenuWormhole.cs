@@ -46,7 +46,7 @@ namespace SBM.Objects.Menu
         /// <summary>
         /// Returns the forward direction while sucking in.
         /// </summary>
-        public Vector3 EntryForwardDirection => SuckInVanishingPointTransform.position;
+        public Vector3 EntryForwardDirection => SuckInVanishingPointTransform.forward;
 
         /// <summary>
         /// Returns whether the wormhole is currently idling.
