@@ -85,6 +85,8 @@ namespace SBM.Objects.Menu.Ragdoll
 
         private float jumpDanceStartHeight;
 
+        private float jumpAnimOffsetHeight;
+
         private ArmsIKController armsIKController;
         private PlayerFace face;
 
@@ -116,12 +118,13 @@ namespace SBM.Objects.Menu.Ragdoll
                 jumpAnimT = musicTimeSource.GetAnim_T(jumpAnimDurationInBars, jumpAnimOffset_T);
 
                 Vector3 localPos = transform.localPosition;
-                localPos = new Vector3(localPos.x, jumpDanceStartHeight + jumpDanceAnim.Evaluate(jumpAnimT), localPos.z);
+                jumpAnimOffsetHeight = jumpDanceAnim.Evaluate(jumpAnimT);
+                localPos = new Vector3(localPos.x, jumpDanceStartHeight + jumpAnimOffsetHeight, localPos.z);
                 transform.localPosition = localPos;
             }
             else
             {
-                jumpDanceStartHeight = transform.localPosition.y;
+                jumpDanceStartHeight = transform.localPosition.y - jumpAnimOffsetHeight;
             }
 
             if (DancingEnabled)
