@@ -46,6 +46,7 @@ namespace SBM.Objects.Menu.Ragdoll
             // The first change comes 1.5 s after enabling. Later gaps are drawn between the min
             // and max times.
             nextHeadMoveTime = 1.5f;
+            headMoveTimerElapsed = 0f;
         }
 
         private void Update()
