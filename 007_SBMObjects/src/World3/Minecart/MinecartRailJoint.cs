@@ -122,12 +122,12 @@ namespace SBM.Objects.World3.Minecart
             }
 
             // Detect/Ignore rail collisions
-            if (railPrevious == null && rail != null)
+            if (rail != null && railPrevious != rail)
             {
                 IgnoreRailColliders(rail, wheel_L, true);
                 IgnoreRailColliders(rail, wheel_R, true);
             }
-            if (railPrevious != null && rail == null)
+            if (railPrevious != null && railPrevious != rail)
             {
                 IgnoreRailColliders(railPrevious, wheel_L, false);
                 IgnoreRailColliders(railPrevious, wheel_R, false);
@@ -157,6 +157,11 @@ namespace SBM.Objects.World3.Minecart
 
         void IWorldResettable.OnWorldReset()
         {
+            if (railPrevious != null)
+            {
+                IgnoreRailColliders(railPrevious, wheel_L, false);
+                IgnoreRailColliders(railPrevious, wheel_R, false);
+            }
             rail = null;
             railPrevious = null;
             railJoint.yMotion = ConfigurableJointMotion.Free;
