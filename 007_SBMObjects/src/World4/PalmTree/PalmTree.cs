@@ -43,7 +43,7 @@ namespace SBM.Objects.World4.PalmTree
             if (ApplyWindForce)
             {
                 float gameTime = GameManager.Exists ? GameManager.Instance.WorldTime : Time.timeSinceLevelLoad;
-                float timeBasedWindForce = WindForceMax * Mathf.Sin(gameTime / WindPeriod);
+                float timeBasedWindForce = WindForceMax * Mathf.Sin(2f * Mathf.PI * gameTime / WindPeriod);
 
                 TrunkTopRigidbody.AddForce(Vector3.right * timeBasedWindForce);
             }
