@@ -131,7 +131,7 @@ namespace SBM.Objects.World4.PalmTree
             restPoseRecorder.Restore(Rigidbody);
             foreach (GrabModifier grabModifier in playerGrabModifiers)
             {
-                grabModifier.CanBeGrabbed = true;
+                grabModifier.CanBeGrabbed = !treeOnPlayerAxis || leafIsInPlayerAxis;
             }
             audioSource.Stop();
             timeSinceReset = 0f;
@@ -195,6 +195,7 @@ namespace SBM.Objects.World4.PalmTree
 
         private void OnLeafJointDestroyed()
         {
+            leafJointExistedLastFrame = false;
             transform.parent = null;
 
             foreach (GrabModifier grabModifier in playerGrabModifiers)
