@@ -250,6 +250,8 @@ namespace SBM.Objects.World4.SeaMine
             {
                 Rigidbody rb = explosionRangeColliders[i].attachedRigidbody;
                 if (rb == null) continue;
+                //Each rigidbody is propelled only once, even with several colliders
+                if (explosionRangeColliders.Take(i).Any(c => c.attachedRigidbody == rb)) continue;
                 //Spikes cannot propel one another
                 if (seaMineSpikes.Contains(rb)) continue;
 
