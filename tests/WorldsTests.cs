@@ -294,6 +294,8 @@ namespace Tests
             Particles("Bubbles", spike.transform);
             var seaMineSpike = spike.AddComponent<SeaMineSpike>();
             spike.SetActive(true);
+            spike.SendMessage("OnCollisionEnter", new Collision(spikeCol, impaled.Head.Collider));
+            Assert.True(impaled.Alive);
             seaMineSpike.Eject();
             Seconds(0.3f);
             spike.SendMessage("OnCollisionEnter", new Collision(spikeCol, impaled.Head.Collider));

@@ -45,7 +45,7 @@ namespace SBM.Objects.World4.SeaMine
 
         private void OnCollisionEnter(Collision collision)
         {
-            if (timeSinceEjected < EjectionTimeForKilling)
+            if (ejected && timeSinceEjected < EjectionTimeForKilling)
             {
                 foreach (ContactPoint cp in collision.contacts)
                 {
