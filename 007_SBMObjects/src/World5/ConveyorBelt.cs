@@ -320,7 +320,7 @@ namespace SBM.Objects.World5
             return new SplineData()
             {
                 Point = transform.TransformPoint(sample.location),
-                Tangent = sample.tangent,
+                Tangent = transform.TransformDirection(sample.tangent),
                 Normal = sample.normal,
                 Distance = distance
             };
