@@ -145,10 +145,10 @@ namespace SBM.Objects.World5
         
         void IWorldResettable.OnWorldReset()
         {
-            elapsed = normalizedStartTime % normalizedLengthVsTime.Duration();
+            elapsed = (normalizedStartTime * normalizedLengthVsTime.Duration()) % normalizedLengthVsTime.Duration();
             extensionFactor = normalizedLengthVsTime.Evaluate(elapsed);
 
-            piston.transform.localPosition = new Vector3(0, -extensionFactor, 0);
+            piston.transform.localPosition = new Vector3(0, -extensionFactor * pistonMaxTravel, 0);
 
             SetJointExtension(extensionFactor);
             
