@@ -50,14 +50,15 @@ namespace SBM.Objects.World5.Scaffolding
             Transform trans = transform;
             Vector3 pos = trans.position;
             Vector3 extents = trans.lossyScale * 0.5f;
-            Bounds bounds = new Bounds { min = pos - extents, max = pos + extents };
+            Bounds bounds = new Bounds { min = -extents, max = extents };
+            Quaternion invRot = Quaternion.Inverse(trans.rotation);
 
             Debug.DrawLine(pos - extents, pos - extents + Vector3.up * 0.1f, Color.cyan, 3f);
             Debug.DrawLine(pos + extents, pos + extents + Vector3.up * 0.1f, Color.red, 3f);
             Debug.DrawLine(start, end, Color.green, 3f);
 
             float d = Vector3.Distance(start, end);
-            bool ret = bounds.IntersectRay(new Ray(start, end - start), out float hitDistance) && hitDistance < d;
+            bool ret = bounds.IntersectRay(new Ray(invRot * (start - pos), invRot * (end - start)), out float hitDistance) && hitDistance < d;
             return ret;
         }
     }
