@@ -670,7 +670,7 @@ namespace Tests
 
             Assert.Equal(2f, rb.mass);
             Assert.Equal(0.5f * 2f * 30f, joint.angularYZDrive.positionSpring);
-            Assert.Equal(2f * 30f, joint.linearLimitSpring.spring);
+            Assert.Equal(2f * 2f * 30f, joint.linearLimitSpring.spring);
             Assert.Equal(ConfigurableJointMotion.Limited, joint.yMotion);
             Assert.Equal(-3f, joint.targetAngularVelocity.z);
 

@@ -99,7 +99,7 @@ namespace SBM.Objects.World5
             cj.linearLimit = limit;          
             
             var spring = cj.linearLimitSpring;
-            spring.spring = linearCenteringSpringFactor * LinearCenteringSpringPerMass;
+            spring.spring = linearCenteringSpringFactor * rb.mass * LinearCenteringSpringPerMass;
             cj.linearLimitSpring = spring;
 
             // Disable linear motion if spring limit is zero
