@@ -437,6 +437,8 @@ namespace SBM.Shared.Audio
             source.clip = clip;
 
             source.pitch = 1f;
+            source.CancelVolumeFade();
+            source.volume = 1f;
 
             if (soundEffect == SoundEffect.SBMScream)
             {
