@@ -180,7 +180,7 @@ namespace SBM.Shared.Cameras
 
       if (randomRoll && beatNumber == 1)
       {
-        var currRollAngle = cam.transform.localEulerAngles.z;
+        var currRollAngle = Mathf.DeltaAngle(0f, cam.transform.localEulerAngles.z);
         var angleRange = maxRollAngle - minRollAngle;
         var midAngle = minRollAngle + angleRange/2;
         var min = minRollAngle;
