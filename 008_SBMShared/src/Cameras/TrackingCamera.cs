@@ -78,13 +78,20 @@ namespace SBM.Shared.Cameras
       if (CameraTarget.All.Count > 0)
       {
         trackingBounds = new Bounds(transform.position, Vector3.zero);
+        var boundsInitialized = false;
         foreach (var trackable in CameraTarget.All)
         {
           if (trackable.TrackingEnabled == false)
             continue;
 
           var trackingPoint = trackable.GetTrackingPosition();
-          trackingBounds.Encapsulate(trackingPoint);
+          if (boundsInitialized)
+            trackingBounds.Encapsulate(trackingPoint);
+          else
+          {
+            trackingBounds = new Bounds(trackingPoint, Vector3.zero);
+            boundsInitialized = true;
+          }
         }
 
         //All players are positioned inside a box with X and Y dimensions. The camera only moves along
