@@ -195,6 +195,12 @@ namespace Tests
             Assert.Null(Player.GetByNumber(3));
             Assert.Equal(0, gm.GetPlayerLives(3));
             Assert.Equal(1, Player.Count);
+
+            // a second manager destroys itself and leaves the round's players be
+            NewGameManager<TestGameManager>(c => { });
+            Frames(1);
+            Assert.True(GameManager.Exists);
+            Assert.Equal(1, Player.Count);
         }
 
         [Fact]

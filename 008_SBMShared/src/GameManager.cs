@@ -222,6 +222,9 @@ namespace SBM.Shared
 
         protected virtual void OnDestroy()
         {
+            if (Instance != this)
+                return;
+
             PlayerRoster.OnRosterEvent -= OnPlayerRosterEvent;
             Player.OnFirstInput -= OnPlayerFirstInput;
             Player.OnRespawn -= OnPlayerRespawned;
