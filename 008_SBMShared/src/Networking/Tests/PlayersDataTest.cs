@@ -22,6 +22,12 @@ namespace SBM.Shared.Networking.Tests
             outputSer = new();
         }
 
+        private void OnDisable()
+        {
+            if (input != null) DestroyImmediate(input);
+            if (output != null) DestroyImmediate(output);
+        }
+
         private void Update()
         {
             inputSer.SetTarget(bytes, 0);
