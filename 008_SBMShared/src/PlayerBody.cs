@@ -328,6 +328,7 @@ namespace SBM.Shared
                 if (otherCollider == ShinL.Collider || otherCollider == ShinR.Collider)
                     continue;
                 OnChestImpact(relativeSpeed, cp.point);
+                break;
             }
         }
 
