@@ -332,6 +332,7 @@ namespace SBM.Shared
 					else
 					{
 						float maxRaycastAngleRange = ConcaveMeshColRaycastAngleMax - ConcaveMeshColRaycastAngleMin;
+						float minRaycastDistance = float.MaxValue;
 						for (int raycastIndex = 0; raycastIndex < ConcaveMeshColRaycastCount; raycastIndex++)
 						{
 							Vector3 raycastDirection = Quaternion.AngleAxis (
@@ -340,8 +341,6 @@ namespace SBM.Shared
 							
 							int raycastCount = Physics.RaycastNonAlloc(sphereCenter, raycastDirection, concaveMeshColRaycastHits,
 								FeetContactRadius, LayerHelper.DefaultMask, QueryTriggerInteraction.Ignore);
-
-							float minRaycastDistance = float.MaxValue;
 
 							for (int raycastHitIndex = 0; raycastHitIndex < raycastCount; raycastHitIndex++)
 							{
@@ -415,10 +414,11 @@ namespace SBM.Shared
 								{
 									kickTimes.Insert(0, 0f);
 
-									if (kickTimes.Count < kicksPerSecondToBreakLegs) return;
-									
-									us.Legs.BreakLeftLeg();
-									us.Legs.BreakRightLeg();
+									if (kickTimes.Count >= kicksPerSecondToBreakLegs)
+									{
+										us.Legs.BreakLeftLeg();
+										us.Legs.BreakRightLeg();
+									}
 								}
 							}
 						}
@@ -497,6 +497,16 @@ namespace SBM.Shared
 		{
 			bool broke_leftOrRight = (legSide == LegSide.Left && legBroken_L) ||
 			                         (legSide == LegSide.Right && legBroken_R);
+
+			switch (legSide)
+			{
+				case LegSide.Left:
+					legBroken_L = true;
+					break;
+				case LegSide.Right:
+					legBroken_R = true;
+					break;
+			}
 			
 			if (player.Alive)
 			{
@@ -511,16 +521,6 @@ namespace SBM.Shared
 			else
 			{
 				player.Ragdoll.SetLegBroken(legSide, true);
-			}
-
-			switch (legSide)
-			{
-				case LegSide.Left:
-					legBroken_L = true;
-					break;
-				case LegSide.Right:
-					legBroken_R = true;
-					break;
 			}
 		}
 
