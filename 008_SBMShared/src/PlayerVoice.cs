@@ -57,6 +57,9 @@ namespace SBM.Shared
             switch (voiceType)
             {
                 case VoiceType.NooooScreamLong:
+                    if (voice.isPlaying && config.VoiceClipIsNonInterruptable(voice.clip))
+                        return;
+
                     voice.FadeVolume(1f, 0f, config.LongScreamVolumeFalloffTime);
                     break;
                 case VoiceType.ImpactOof:
