@@ -97,6 +97,7 @@ namespace SBM.Shared
             }  
 
             //Get a random clip.
+            if (randomPool.Count == 0) return null;
             AudioClip c = randomPool[Random.Range(0, randomPool.Count)];
 
             //Save the clip index so we can make sure it's not selected next time.
