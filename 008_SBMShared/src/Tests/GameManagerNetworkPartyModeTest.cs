@@ -36,6 +36,12 @@ namespace SBM.Shared.Tests
             base.Awake();
         }
 
+        protected override void OnDestroy()
+        {
+            NetworkSystem.OnSessionEnded -= OnNetworkSessionEnded;
+            base.OnDestroy();
+        }
+
         protected override void Update()
         {
             base.Update();
