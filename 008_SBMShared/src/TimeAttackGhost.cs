@@ -112,7 +112,7 @@ namespace SBM.Shared
                     byte[] fileBytes = file.bytes;
 
                     int replayRecordingFrameCount = (fileBytes.Length / 13);
-                    float timeAttackFPS = GetTimeAttackFPS();
+                    float timeAttackFPS = TimeAttackFPS = GetTimeAttackFPS();
                     TotalFrameCount = replayRecordingFrameCount / 40;
 
                     TimeAttackDuration = TotalFrameCount * (1f / timeAttackFPS);
