@@ -39,7 +39,10 @@ namespace SBM.Shared
         void Awake()
         {
             if (!Application.isEditor)
+            {
                 DestroyImmediate(this);
+                return;
+            }
 
             WorldResetHandler.RegisterWorldResettable(this);
         }
