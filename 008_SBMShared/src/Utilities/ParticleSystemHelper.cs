@@ -22,7 +22,8 @@ namespace SBM.Shared.Utilities
             ParticleSystem.EmissionModule emission = ps.emission;
             emission.enabled = !stopEmission;
 
-            ps.name += " (detached from: " + parentPrev.name + ")";
+            if (parentPrev != null)
+                ps.name += " (detached from: " + parentPrev.name + ")";
         }
     }
 }
