@@ -500,7 +500,7 @@ namespace SBM.Shared.Utilities.Water
 
 		private void RandomWave()
 		{
-			int i = UnityEngine.Random.Range(0, waterPoints.Count - 1);
+			int i = UnityEngine.Random.Range(0, waterPoints.Count);
 			var velocity = UnityEngine.Random.Range(config.MinVelocity, config.MaxVelocity);
 			waterPoints[i].Velocity += velocity;
 
@@ -620,7 +620,7 @@ namespace SBM.Shared.Utilities.Water
 
 			int colliderWaterPointIndex1 = GetClosestWaterPointIndex(left);
 			int colliderWaterPointIndex2 = GetClosestWaterPointIndex(right);
-			for (int i = colliderWaterPointIndex1; i < colliderWaterPointIndex2; i++)
+			for (int i = colliderWaterPointIndex1; i <= colliderWaterPointIndex2; i++)
 			{
 				int colCount = Physics.OverlapSphereNonAlloc(waterPoints[i].Position, overlapSphereRadius, overlapSphereColliders,
 							LayerHelper.DefaultMask, QueryTriggerInteraction.Ignore);
@@ -819,7 +819,7 @@ namespace SBM.Shared.Utilities.Water
 				}
 
 				float dragMag = normalVelDot * dragCoefficient * edgeLength * waterDensity * vMag * vMag;
-				dragMag = Mathf.Min(dragMag, maxDrag);
+				dragMag = Mathf.Max(dragMag, -maxDrag);
 				Vector2 dragForce = velocity * dragMag * dragMultiplier;
 
 				if (!edgeMidPoint.ContainsNaN())
@@ -1045,7 +1045,7 @@ namespace SBM.Shared.Utilities.Water
 		{
 			// If xPos is left of the left edge, returns 0
 			// If xPos is right of the right edge, returns xSegments
-			return Mathf.RoundToInt(Mathf.Clamp(Mathf.Abs(leftEdgeX - xPos), 0f, width) / xSegmentWidth);
+			return Mathf.RoundToInt(Mathf.Clamp(xPos - leftEdgeX, 0f, width) / xSegmentWidth);
 		}
 
 		/// <summary>
