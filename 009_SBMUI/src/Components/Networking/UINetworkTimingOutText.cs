@@ -37,11 +37,11 @@ namespace SBM.UI.Components.Networking
 					transitioner.TransitionInFrom(Direction.Right);
 				}
 
-				remainingSeconds = 0;
+				remainingSeconds = int.MaxValue;
 				for (int i = 0; i < NetworkSystem.RemoteUserCount; i++)
 				{
 					float remain = NetworkSystem.GetUserTimeoutRemaining(NetworkSystem.GetRemoteUserId(i));
-					remainingSeconds = Mathf.RoundToInt(remain);
+					remainingSeconds = Mathf.Min(remainingSeconds, Mathf.RoundToInt(remain));
 				}
 				RefreshText();
 			}
