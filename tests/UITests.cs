@@ -81,7 +81,9 @@ namespace Tests
             Boot("Menu", "Level_1", "Level_2");
             Audio(out var music);
             Levels();
-            var fader = Fader(Canvas(), ("fadeDuration", 0.05f));
+            var canvas = Canvas();
+            UnityEngine.Object.DontDestroyOnLoad(canvas.gameObject);
+            var fader = Fader(canvas, ("fadeDuration", 0.05f));
             var image = fader.GetComponent<Image>();
             Frames(1);
             Assert.True(fader.IsFading);
@@ -102,6 +104,12 @@ namespace Tests
             Until(() => SceneManager.GetActiveScene().name == "Level_1");
             Assert.Equal(1f, image.color.a);
             Assert.Same(LevelSystem.GetStoryLevel(1), LevelSystem.CurrentLevel);
+
+            // a scene change asked for while the screen fades in turns it back to black and loads
+            Until(() => !fader.FadingOutToScene);
+            fader.FadeIn();
+            fader.FadeOutToScene("Level_2");
+            Until(() => SceneManager.GetActiveScene().name == "Level_2");
         }
 
         [Fact]

@@ -118,12 +118,13 @@ namespace SBM.UI.Components
             if (buildIndex < 1 || buildIndex >= UnityEngine.SceneManagement.SceneManager.sceneCountInBuildSettings)
                 throw new System.Exception("ScreenFader.FadeOutToScene(int buildIndex) was called with an invalid scene build index! (scene build index = " + buildIndex + ").");
 
+            // Do nothing if screen is already fading out.
+            if (cFadeOutToScene != null) return;
+
             CoreSys.TargetSceneIndex = buildIndex;
 
             // Do nothing if the target scene is already loaded.
             if (buildIndex == CoreSys.CurrentSceneIndex) return;
-            // Do nothing if screen is already fading out.
-            if (cFadeOutToScene != null) return;
 
             Utilities.Focus.UIFocusable.ReleaseFocusedObject();
 
@@ -134,6 +135,7 @@ namespace SBM.UI.Components
                 AudioSystem.FadeOutMusicVolume();
 
             if (!IsFading) FadeOut();
+            else if (endColor != black) BeginFade(fadeImage.color, black);
 
             if (cFadeOutToScene != null) StopCoroutine(cFadeOutToScene);
             cFadeOutToScene = StartCoroutine(_LoadTargetScene());
