@@ -48,7 +48,7 @@ namespace SBM.UI.Components
 			if (NetworkSystem.IsInSession)
 			{
 				var remotebadges = NetworkSystem.GetUserBadges(NetworkSystem.GetRemoteUserId(0));
-				remotePlayerHasCompletedLevelBefore = remotebadges.IsUnlocked(build);
+				remotePlayerHasCompletedLevelBefore = remotebadges != null && remotebadges.IsUnlocked(build);
 			}
 		}
 
