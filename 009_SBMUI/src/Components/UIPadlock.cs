@@ -73,7 +73,7 @@ public class UIPadlock : MonoBehaviour
     /// </summary>
     IEnumerator BulgeAnimRoutine()
     {
-        Vector2 startScale = rt.localScale;
+        Vector3 startScale = rt.localScale;
         uiScaleAnim.enabled = false;
         AudioSystem.PlaySoundEffect(SoundEffect.Invalid);
 
@@ -81,7 +81,7 @@ public class UIPadlock : MonoBehaviour
         float duration = BulgeAnim.Duration();
         do
         {
-            elapsed += Time.deltaTime;
+            elapsed += Time.unscaledDeltaTime;
             rt.localScale = startScale * BulgeAnim.Evaluate(elapsed);
 
             yield return new WaitForEndOfFrame();
