@@ -45,7 +45,9 @@ public class UIPlayerName : MonoBehaviour
     {
         // The placeholder locString_PlayerX_replaceStr in the localized text is replaced by
         // playerNumber.
-        string defaultName = locString_PlayerX.GetLocalizedString().Replace(locString_PlayerX_replaceStr, playerNumber.ToString());
+        string defaultName = locString_PlayerX.GetLocalizedString();
+        if (!string.IsNullOrEmpty(locString_PlayerX_replaceStr))
+            defaultName = defaultName.Replace(locString_PlayerX_replaceStr, playerNumber.ToString());
 
         // Outside play mode only the default label is shown, which lets OnValidate preview it in
         // the editor.
