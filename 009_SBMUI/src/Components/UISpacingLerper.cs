@@ -111,7 +111,7 @@ public class UISpacingLerper : MonoBehaviour
         bool changed = false;
         for (int i = children.Count - 1; i >= 0; i--)
         {
-            if (!children[i].IsChildOf(transform))
+            if (children[i].parent != transform)
             {
                 RemoveChild(i);
                 changed = true;
