@@ -65,8 +65,8 @@ namespace SBM.UI.Game.StoryMode
                     badges  = NetworkSystem.GetUserBadges(userId);
                 }
 
-                // If there is no remote user available, cancel UI initialization.
-                else return;
+                // If there is no remote user or badge data available, cancel UI initialization.
+                if (badges == null) { initialized = false; return; }
             }
 
             // Use local badges.
