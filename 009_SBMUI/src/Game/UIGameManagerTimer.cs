@@ -26,6 +26,12 @@ namespace SBM.UI.Game
             OnRoundStateChanged(gm.RoundState);
         }
 
+        void OnDestroy()
+        {
+            if (gm != null)
+                gm.OnRoundStateSet -= OnRoundStateChanged;
+        }
+
         private void OnRoundStateChanged(RoundState state)
         {
             switch (state)
