@@ -94,7 +94,7 @@ namespace SBM.UI.Game
                     if (gm.TeamsEnabled)
                     {
                         List<int> winnerPlayerNumbers = new List<int>();
-                        for (int i = 0; i < PlayerRoster.Profiles.Count; i++)
+                        for (int i = 0; i < players.Length; i++)
                         {
                             PlayerRoster.Profile profile = PlayerRoster.GetProfile(i + 1);
                             if (profile != null)
