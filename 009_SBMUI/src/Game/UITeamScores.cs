@@ -42,6 +42,11 @@ namespace SBM.UI.Game
             Player.OnRespawn += OnPlayerRespawned;
             PlayerRoster.OnRosterEvent += OnPlayerRosterEvent;
 
+            if (gm == null)
+            {
+                return;
+            }
+
             leftTeamScoreText.text = gm.GetTeamScore(GameManager.Instance.LeftTeam).ToString();
             rightTeamScoreText.text = gm.GetTeamScore(GameManager.Instance.RightTeam).ToString();
 
@@ -79,6 +84,11 @@ namespace SBM.UI.Game
 
         private void Refresh()
         {
+            if (gm == null)
+            {
+                return;
+            }
+
             Team leftTeam = gm.LeftTeam;
             Team rightTeam = gm.RightTeam;
 
