@@ -579,7 +579,7 @@ namespace Tests
             Frames(2);
             Assert.True(((Text)inviteTexts[1].Item2).gameObject.activeSelf);
             Assert.False(((Text)inviteTexts[0].Item2).gameObject.activeSelf);
-            Assert.False(invite.GetComponent<UIFocusable>().InputEnabled);
+            Assert.True(invite.GetComponent<UIFocusable>().InputEnabled);
             var cancelled = Count(inviter, "onInviteCancelled");
             inviter.OnCancelButton();
             Seconds(1.1f);

@@ -86,6 +86,7 @@ namespace SBM.UI.MainMenu.StoryMode
             if (!NetworkSystem.ServiceIsConnected)
             {
                 SetStatusText(textStatus_Error_CantConnectToNetworkService);
+                focusable.InputEnabled = true;
                 while (true)
                 {
                     //loop forever
@@ -115,7 +116,6 @@ namespace SBM.UI.MainMenu.StoryMode
                 if (!NetworkSystem.ServiceIsConnected)
                 {
                     SetStatusText(textStatus_Error_CantConnectToNetworkService);
-                    cInvite = null;
                     yield break;
                 }
 
@@ -125,8 +125,14 @@ namespace SBM.UI.MainMenu.StoryMode
                     remotePlayerName = NetworkSystem.RemoteCoopPartnerUsername;
                     SetStatusText(textStatus_Player2Joining);
                     yield return new WaitForSeconds(1);
-                    yield return new WaitUntil(() => NetworkSystem.IsReadyForCoop);
-                    invitationAccepted = true;
+                    yield return new WaitUntil(() => NetworkSystem.IsReadyForCoop || NetworkSystem.RemoteUserCount < 1);
+                    if (NetworkSystem.IsReadyForCoop)
+                        invitationAccepted = true;
+                    else
+                    {
+                        SetStatusText(textStatus_WaitingForFriend);
+                        focusable.InputEnabled = true;
+                    }
                 }
 
                 yield return new WaitForEndOfFrame();
