@@ -96,6 +96,12 @@ namespace SBM.UI.Scaler
             if (negativePulseOnEnable) NegativePulse();
         }
 
+        private void OnDisable()
+        {
+            isPulsating = false;
+            cPulsating = null;
+        }
+
         void OnDestroy()
         {
             if (focusable != null)
