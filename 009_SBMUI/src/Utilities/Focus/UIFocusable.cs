@@ -48,6 +48,8 @@ namespace SBM.UI.Utilities.Focus
 
         Coroutine cFocusAfterDelay;
         Coroutine cDisableInputForTime;
+        bool inputDisableActive;
+        bool inputEnabledBeforeDisable;
 
         const float InputCooldown = 0.05f; //50ms
         static float inputCooldownElapsed = 0;
@@ -301,7 +303,6 @@ namespace SBM.UI.Utilities.Focus
                 Log("Focused", this);
                 onFocusChanged?.Invoke(true);
                 onFocused?.Invoke();
-                onFocusChanged?.Invoke(true);
             }
         }
 
@@ -343,11 +344,16 @@ namespace SBM.UI.Utilities.Focus
         {
             if (cDisableInputForTime != null)
                 StopCoroutine(cDisableInputForTime);
+            if (!inputDisableActive)
+            {
+                inputEnabledBeforeDisable = InputEnabled;
+                inputDisableActive = true;
+            }
             cDisableInputForTime = StartCoroutine(c(duration));
 
             IEnumerator c(float seconds)
             {
-                bool inputEnabledPrev = InputEnabled;
+                bool inputEnabledPrev = inputEnabledBeforeDisable;
 
                 float elapsed = 0f;
                 while (elapsed < seconds)
@@ -358,6 +364,7 @@ namespace SBM.UI.Utilities.Focus
                 }
 
                 InputEnabled = inputEnabledPrev;
+                inputDisableActive = false;
             }
         }
 
