@@ -1,4 +1,4 @@
-// Stand-in for Unity's Mathf: the members 008 adds.
+// Stand-in for Unity's Mathf: the tangent.
 namespace UnityEngine
 {
     public static partial class Mathf

@@ -1,4 +1,4 @@
-// Stand-in for Unity's AudioSource: volume, pitch and the playback position that 008 reads and sets.
+// Stand-in for Unity's AudioSource: volume, pitch and the playback position that the game reads and sets.
 namespace UnityEngine
 {
     public sealed partial class AudioSource

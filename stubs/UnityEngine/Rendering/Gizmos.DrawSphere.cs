@@ -1,4 +1,4 @@
-// Stand-in for Unity's Gizmos: the solid sphere that 008 draws, kept like the other draw calls.
+// Stand-in for Unity's Gizmos: the solid sphere that the game draws, kept like the other draw calls.
 namespace UnityEngine
 {
     public static partial class Gizmos

@@ -1,4 +1,4 @@
-// Stand-in for Unity's ParticleSystem: the emission module, stop action and start colour that 008 sets; kept as settings.
+// Stand-in for Unity's ParticleSystem: the emission module, stop action and start colour that the game sets; kept as settings.
 namespace UnityEngine
 {
     public sealed partial class ParticleSystem
