@@ -23,7 +23,7 @@ using static Tests.UI.UIRig;
 
 namespace Tests
 {
-    // The 009 widgets in a session with another game: this process is one Steam user, a SessionPeer the other.
+    // The SBM.UI widgets in a session with another game: this process is one Steam user, a SessionPeer the other.
     public class UISessionTests
     {
         private static T Widget<T, TGraphic>(Transform parent, params (string, object)[] fields) where T : Component where TGraphic : Graphic

@@ -16,7 +16,7 @@ namespace Tests.Objects
     {
     }
 
-    /// <summary>The host's part for the 007 tests: prefabs and level objects built from the game's real components.</summary>
+    /// <summary>The host's part for the SBM.Objects tests: prefabs and level objects built from the game's real components.</summary>
     internal static class ObjectsRig
     {
         public static GameObject Prefab(string path, GameObject root) => Example.Content.Prefab(path, root);

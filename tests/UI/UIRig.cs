@@ -13,7 +13,7 @@ using static Tests.Shared.SharedRig;
 namespace Tests.UI
 {
     /// <summary>
-    /// The host's part for the 009 tests: canvases, UI objects, the systems scene and the string tables, built from
+    /// The host's part for the SBM.UI tests: canvases, UI objects, the systems scene and the string tables, built from
     /// the game's real components with their inspector fields set before they wake.
     /// </summary>
     internal static class UIRig
