@@ -145,6 +145,25 @@ namespace Tests
         }
 
         [Fact]
+        public void JointsToBodiesWithoutARegisteredIdCrossUnconnected()
+        {
+            LoadLevel(() => Body("X", Vector3.zero));
+            NObject x = N("X");
+            var joint = x.gameObject.AddComponent<ConfigurableJoint>();
+            joint.connectedBody = new GameObject("Plain").AddComponent<Rigidbody>();
+            Step();
+            var state = new NObjectState();
+            x.GetState(state);
+            Assert.False(state.Joints[0].HasConnectedBody);
+
+            state.Joints[0].ConnectedBodyId = (ushort)9;
+            UnityEngine.Object.DestroyImmediate(joint);
+            x.PushState(state);
+            NObject.ApplyPushedStates();
+            Assert.Null(x.GetComponent<ConfigurableJoint>().connectedBody);
+        }
+
+        [Fact]
         public void AuthorityChainsFollowContactsAndRanksAndRemoteAuthorityGuardsJoints()
         {
             LoadLevel(() =>

@@ -652,8 +652,8 @@ namespace Torviza.Networking.Physics.Objects
                         ConfigurableJoint joint = joints[j];
                         jointData.Anchor = joint.anchor;
                         jointData.ConnectedAnchor = joint.connectedAnchor;
-                        Rigidbody cb = joint.connectedBody;
-                        jointData.ConnectedBodyId = cb != null ? NRegistry.LookUpByRigidbody(cb).id : NObjectId.None;
+                        NObject cb = joint.connectedBody != null ? NRegistry.LookUpByRigidbody(joint.connectedBody) : null;
+                        jointData.ConnectedBodyId = cb != null ? cb.id : NObjectId.None;
                     }
                 }
             }
@@ -807,7 +807,7 @@ namespace Torviza.Networking.Physics.Objects
                             createdJoint.autoConfigureConnectedAnchor = false;
                             createdJoint.anchor = jd.Anchor;
                             createdJoint.connectedAnchor = jd.ConnectedAnchor;
-                            if (jd.HasConnectedBody)
+                            if (jd.HasConnectedBody && NRegistry.IdIsregistered(jd.ConnectedBodyId))
                             {
                                 NObject cb = GetById(jd.ConnectedBodyId);
                                 createdJoint.connectedBody = cb.Rigidbody;
