@@ -286,10 +286,15 @@ namespace Tests
             Frames(2);
             Assert.True(target.TrackingEnabled);
             player.transform.position = Vector3.zero;
+            var timed = new GameObject("TimedTarget").AddComponent<CameraTarget>();
+            timed.SetTrackingEnabledAfterTime(enabled: false, time: 0.5f);
             Seconds(0.3f);
             Assert.True(target.TrackingEnabled);
+            Assert.True(timed.TrackingChangePending);
             Seconds(0.4f);
             Assert.False(target.TrackingEnabled);
+            // a change that has run is no longer pending
+            Assert.False(timed.TrackingEnabled || timed.TrackingChangePending);
         }
 
         [Fact]

@@ -87,6 +87,7 @@ namespace SBM.Shared.Cameras
 			{
 				yield return new WaitForSeconds(time);
 				trackingEnabled = enabled;
+				cSetTrackingEnabledAfterTime = null;
 			}
 		}
 
