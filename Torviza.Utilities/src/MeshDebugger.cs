@@ -22,14 +22,14 @@ namespace Torviza.Utilities
 		/// </summary>
 		private void OnDrawGizmos()
 		{
-			if (meshFilter.mesh != null && DebugDrawNormals)
+			if (meshFilter.sharedMesh != null && DebugDrawNormals)
 			{
 				Gizmos.color = DebugNormalsColor;
-				for (int vertexIdx = 0; vertexIdx < meshFilter.mesh.vertexCount; vertexIdx++)
+				for (int vertexIdx = 0; vertexIdx < meshFilter.sharedMesh.vertexCount; vertexIdx++)
 				{
-					var worldPoint = meshFilter.transform.TransformPoint(meshFilter.mesh.vertices[vertexIdx]);
+					var worldPoint = meshFilter.transform.TransformPoint(meshFilter.sharedMesh.vertices[vertexIdx]);
 					// Expects one normal per vertex index.
-					Gizmos.DrawLine(worldPoint, worldPoint + meshFilter.transform.TransformDirection(meshFilter.mesh.normals[vertexIdx]) * DebugNormalsLength);
+					Gizmos.DrawLine(worldPoint, worldPoint + meshFilter.transform.TransformDirection(meshFilter.sharedMesh.normals[vertexIdx]) * DebugNormalsLength);
 				}
 			}
 		}
