@@ -454,7 +454,8 @@ namespace Tests
             var g = new GameObject("mesh");
             g.transform.position = new Vector3(0, 10, 0);
             var filter = g.AddComponent<MeshFilter>();
-            filter.sharedMesh = Cube(1);
+            var mesh = Cube(1);
+            filter.sharedMesh = mesh;
             var normals = Add<MeshDebugger>(g, ("meshFilter", filter), ("DebugDrawNormals", true), ("DebugNormalsLength", 2f));
             var logger = g.AddComponent<DebugLogMeshPoints>();
             var bounds = g.AddComponent<BoxCollider>();
@@ -471,6 +472,7 @@ namespace Tests
             Call(normals, "OnDrawGizmos");
             Call(boundsDrawer, "OnDrawGizmos");
 
+            Assert.Same(mesh, filter.sharedMesh);
             Assert.Single(log);
             Assert.Contains("7: 1, 11, 1", log[0]);
             Assert.Equal(8, Gizmos.Drawn.FindAll(d => d.Shape == "Line").Count);
@@ -552,6 +554,9 @@ namespace Tests
             distinct.AddRangeDistinct(new[] { 1, 2, 2 });
             Assert.Equal(new List<int> { 1, 2 }, distinct);
             Assert.Equal(new[] { 3, 4 }, new[] { 1, 2, 3, 4, 5 }.RangeSubset(2, 2));
+            var v = new Vector3(5, -5, 0.5f);
+            v.Clamp(Vector3.zero, Vector3.one);
+            Assert.Equal(new Vector3(1, 0, 0.5f), v);
 
             var curve = Line(0.5f, 0, 2, 3);
             Assert.Equal(2f, curve.Duration());

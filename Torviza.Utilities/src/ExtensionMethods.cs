@@ -27,7 +27,7 @@ namespace Torviza.Utilities
             return float.IsNaN(v.x) || float.IsNaN(v.y);
         }
 
-        public static void Clamp(this Vector3 thisVector3, Vector3 min, Vector3 max)
+        public static void Clamp(this ref Vector3 thisVector3, Vector3 min, Vector3 max)
         {
             if (thisVector3.x > max.x) thisVector3 = new Vector3(max.x, thisVector3.y, thisVector3.z);
             if (thisVector3.x < min.x) thisVector3 = new Vector3(min.x, thisVector3.y, thisVector3.z);
